@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[RequireComponent(typeof(AudioSource))]
+public class StreamedMusicFixer : MonoBehaviour
+{
+	/// <summary>
+	/// The inspector volume is the base level; the router multiplier scales it.
+	/// </summary>
+	private void Start()
+	{
+		this.m_audioSource = base.GetComponent<AudioSource>();
+		this.m_volume = this.m_audioSource.volume;
+		this.m_subscriptions.Add(EventRouter.Global.Subscribe(new EventRouter.Handler2(this.OnSetMusicVolumeMultipler), new Enum[]
+		{
+			AudioEventCode.SetMusicVolumeMultiplier
+		}));
+	}
+
+	/// <summary>
+	/// Disposes each subscription so the global router no longer calls back into a destroyed
+	/// object.
+	/// </summary>
+	private void OnDestroy()
+	{
+		foreach (RouterSubscription routerSubscription in this.m_subscriptions)
+		{
+			routerSubscription.Dispose();
+		}
+	}
+
+	private void Update()
+	{
+		this.UpdateMusicVolume();
+	}
+
+	/// <summary>
+	/// Both pausing and resuming silence the music; only resuming starts the fade in.
+	/// </summary>
+	private void OnApplicationPause(bool isPaused)
+	{
+		if (this.m_audioSource != null)
+		{
+			this.m_audioSource.volume = 0f;
+			this.m_isFadingIn = !isPaused;
+			this.m_fadeStart = Time.unscaledTime;
+		}
+	}
+
+	private void UpdateMusicVolume()
+	{
+		// Target volume; all fades and ducking move toward this value.
+		float num = this.m_volume * this.m_volumeMultiplier;
+		if (this.m_isFadingIn)
+		{
+			// 0.5 s of silence after resume, then a 0.5 s sine ease up to the target.
+			if (Time.unscaledTime > this.m_fadeStart + 0.5f)
+			{
+				float num2 = Mathf.Clamp01((Time.unscaledTime - this.m_fadeStart - 0.5f) / 0.5f);
+				this.m_audioSource.volume = CurveUtils.SineInOut(num2) * num;
+				// SineInOut is assumed to reach 1 at the end, letting volume equal the target and
+				// ending the fade.
+				if (this.m_audioSource.volume >= num)
+				{
+					this.m_isFadingIn = false;
+				}
+			}
+			else
+			{
+				this.m_audioSource.volume = 0f;
+			}
+		}
+		else if (this.m_audioSource.volume < num)
+		{
+			// Outside a fade, volume moves linearly toward the target at m_duckRate per unscaled
+			// second, without overshooting.
+			this.m_audioSource.volume += Time.unscaledDeltaTime * this.m_duckRate;
+			if (this.m_audioSource.volume > num)
+			{
+				this.m_audioSource.volume = num;
+			}
+		}
+		else if (this.m_audioSource.volume > num)
+		{
+			this.m_audioSource.volume -= Time.unscaledDeltaTime * this.m_duckRate;
+			if (this.m_audioSource.volume < num)
+			{
+				this.m_audioSource.volume = num;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Parameter may be null (multiplier 1, rate 2), a single float multiplier, or an object[] of
+	/// multiplier and optional duck rate.
+	/// </summary>
+	private void OnSetMusicVolumeMultipler(Enum enumValue, object parameter)
+	{
+		float num = 1f;
+		float num2 = 2f;
+		if (parameter != null)
+		{
+			if (parameter is Array)
+			{
+				object[] array = parameter as object[];
+				if (array.Length > 0)
+				{
+					num = (float)array[0];
+				}
+				if (array.Length > 1)
+				{
+					num2 = (float)array[1];
+				}
+			}
+			else
+			{
+				num = (float)parameter;
+			}
+			// A negative multiplier is clamped to 0; the duck rate is not checked.
+			if (num < 0f)
+			{
+				num = 0f;
+			}
+		}
+		this.m_volumeMultiplier = num;
+		this.m_duckRate = num2;
+	}
+
+	private const float k_deadTime = 0.5f;
+
+	private const float k_fadeTime = 0.5f;
+
+	private const float k_defaultDuckRate = 2f;
+
+	private AudioSource m_audioSource;
+
+	private bool m_isFadingIn;
+
+	private float m_fadeStart;
+
+	private float m_volume = 1f;
+
+	private float m_volumeMultiplier = 1f;
+
+	private float m_duckRate = 2f;
+
+	private List<RouterSubscription> m_subscriptions = new List<RouterSubscription>();
+}
