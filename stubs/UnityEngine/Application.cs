@@ -1,0 +1,129 @@
+// Stand-in for UnityEngine.Application (Unity engine): the data folder (GAME_DATA_PATH, else a temporary folder), the platform, the log event.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error,
+		Assert,
+		Warning,
+		Log,
+		Exception
+	}
+
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0,
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		WindowsEditor = 7,
+		IPhonePlayer = 8,
+		Android = 11,
+		LinuxPlayer = 13,
+		LinuxEditor = 16,
+		tvOS = 31
+	}
+
+	public enum SystemLanguage
+	{
+		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
+		French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
+		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
+		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+	}
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		static string s_persistentDataPath;
+
+		public static event LogCallback logMessageReceived;
+
+		internal static void Write(string message, string stackTrace, LogType type)
+		{
+			string prefix = type == LogType.Log ? "" : type + ": ";
+			Console.WriteLine(prefix + message);
+			logMessageReceived?.Invoke(message, stackTrace, type);
+		}
+
+		/// <summary>The folder named by GAME_DATA_PATH, else a temporary folder made once a run.</summary>
+		public static string persistentDataPath
+		{
+			get
+			{
+				if (s_persistentDataPath == null)
+				{
+					string path = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+					if (string.IsNullOrEmpty(path))
+					{
+						path = Path.Combine(Path.GetTempPath(), "game-data-" + Guid.NewGuid().ToString("N"));
+					}
+					Directory.CreateDirectory(path);
+					s_persistentDataPath = path;
+				}
+				return s_persistentDataPath;
+			}
+		}
+
+		public static string temporaryCachePath
+		{
+			get { return persistentDataPath; }
+		}
+
+		public static string dataPath
+		{
+			get { return AppContext.BaseDirectory; }
+		}
+
+		public static string streamingAssetsPath
+		{
+			get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
+		}
+
+		public static bool isPlaying
+		{
+			get { return true; }
+		}
+
+		public static bool isEditor
+		{
+			get { return false; }
+		}
+
+		public static bool isMobilePlatform
+		{
+			get { return false; }
+		}
+
+		public static RuntimePlatform platform
+		{
+			get { return RuntimePlatform.LinuxPlayer; }
+		}
+
+		public static SystemLanguage systemLanguage
+		{
+			get { return SystemLanguage.English; }
+		}
+
+		public static string version { get; } = "1.0";
+		public static string identifier { get; } = "com.game";
+		public static string productName { get; } = "Game";
+		public static string unityVersion { get; } = "stand-in";
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
+
+		public static void OpenURL(string url)
+		{
+			Debug.Log("OpenURL " + url);
+		}
+
+		public static void Quit()
+		{
+			Debug.Log("Application.Quit");
+		}
+	}
+}

@@ -1,0 +1,99 @@
+// Stand-in for UnityEngine.Bounds (Unity engine): real maths, the members that the game calls.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	/// <summary>An axis-aligned box given by its centre and its half-size (extents).</summary>
+	[Serializable]
+	public struct Bounds : IEquatable<Bounds>
+	{
+		Vector3 m_Center;
+		Vector3 m_Extents;
+
+		/// <summary>The box around center with the full size size.</summary>
+		public Bounds(Vector3 center, Vector3 size)
+		{
+			m_Center = center;
+			m_Extents = size * 0.5f;
+		}
+
+		public Vector3 center
+		{
+			get { return m_Center; }
+			set { m_Center = value; }
+		}
+
+		/// <summary>The full size: twice the extents.</summary>
+		public Vector3 size
+		{
+			get { return m_Extents * 2f; }
+			set { m_Extents = value * 0.5f; }
+		}
+
+		/// <summary>Half the size.</summary>
+		public Vector3 extents
+		{
+			get { return m_Extents; }
+			set { m_Extents = value; }
+		}
+
+		/// <summary>The smallest corner: center - extents; setting it keeps max.</summary>
+		public Vector3 min
+		{
+			get { return m_Center - m_Extents; }
+			set { SetMinMax(value, max); }
+		}
+
+		/// <summary>The largest corner: center + extents; setting it keeps min.</summary>
+		public Vector3 max
+		{
+			get { return m_Center + m_Extents; }
+			set { SetMinMax(min, value); }
+		}
+
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			m_Extents = (max - min) * 0.5f;
+			m_Center = min + m_Extents;
+		}
+
+		/// <summary>True when the point is inside the box or on its surface.</summary>
+		public bool Contains(Vector3 point)
+		{
+			Vector3 low = min;
+			Vector3 high = max;
+			return point.x >= low.x && point.x <= high.x && point.y >= low.y && point.y <= high.y && point.z >= low.z && point.z <= high.z;
+		}
+
+		public static bool operator ==(Bounds lhs, Bounds rhs)
+		{
+			return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents;
+		}
+
+		public static bool operator !=(Bounds lhs, Bounds rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public bool Equals(Bounds other)
+		{
+			return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Bounds bounds && Equals(bounds);
+		}
+
+		public override int GetHashCode()
+		{
+			return HashCode.Combine(m_Center, m_Extents);
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
+		}
+	}
+}

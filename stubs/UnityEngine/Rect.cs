@@ -1,0 +1,166 @@
+// Stand-in for UnityEngine.Rect (Unity engine): real maths, the members that the game calls.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	/// <summary>An axis-aligned rectangle: a corner (x, y) at its minimum and a width and height.</summary>
+	[Serializable]
+	public struct Rect : IEquatable<Rect>
+	{
+		float m_XMin;
+		float m_YMin;
+		float m_Width;
+		float m_Height;
+
+		public Rect(float x, float y, float width, float height)
+		{
+			m_XMin = x;
+			m_YMin = y;
+			m_Width = width;
+			m_Height = height;
+		}
+
+		public Rect(Vector2 position, Vector2 size)
+		{
+			m_XMin = position.x;
+			m_YMin = position.y;
+			m_Width = size.x;
+			m_Height = size.y;
+		}
+
+		public static Rect zero
+		{
+			get { return new Rect(0f, 0f, 0f, 0f); }
+		}
+
+		public float x
+		{
+			get { return m_XMin; }
+			set { m_XMin = value; }
+		}
+
+		public float y
+		{
+			get { return m_YMin; }
+			set { m_YMin = value; }
+		}
+
+		public float width
+		{
+			get { return m_Width; }
+			set { m_Width = value; }
+		}
+
+		public float height
+		{
+			get { return m_Height; }
+			set { m_Height = value; }
+		}
+
+		public Vector2 position
+		{
+			get { return new Vector2(m_XMin, m_YMin); }
+			set
+			{
+				m_XMin = value.x;
+				m_YMin = value.y;
+			}
+		}
+
+		public Vector2 size
+		{
+			get { return new Vector2(m_Width, m_Height); }
+			set
+			{
+				m_Width = value.x;
+				m_Height = value.y;
+			}
+		}
+
+		public Vector2 center
+		{
+			get { return new Vector2(m_XMin + m_Width * 0.5f, m_YMin + m_Height * 0.5f); }
+		}
+
+		/// <summary>The left edge; setting it keeps the right edge where it is.</summary>
+		public float xMin
+		{
+			get { return m_XMin; }
+			set
+			{
+				float right = xMax;
+				m_XMin = value;
+				m_Width = right - m_XMin;
+			}
+		}
+
+		/// <summary>The bottom edge; setting it keeps the top edge where it is.</summary>
+		public float yMin
+		{
+			get { return m_YMin; }
+			set
+			{
+				float top = yMax;
+				m_YMin = value;
+				m_Height = top - m_YMin;
+			}
+		}
+
+		/// <summary>The right edge; setting it changes the width.</summary>
+		public float xMax
+		{
+			get { return m_XMin + m_Width; }
+			set { m_Width = value - m_XMin; }
+		}
+
+		/// <summary>The top edge; setting it changes the height.</summary>
+		public float yMax
+		{
+			get { return m_YMin + m_Height; }
+			set { m_Height = value - m_YMin; }
+		}
+
+		/// <summary>True when the point lies inside: the minimum edges count as inside, the maximum ones do not.</summary>
+		public bool Contains(Vector2 point)
+		{
+			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+		}
+
+		/// <summary>As Contains of (x, y); z is ignored.</summary>
+		public bool Contains(Vector3 point)
+		{
+			return Contains(new Vector2(point.x, point.y));
+		}
+
+		public static bool operator ==(Rect lhs, Rect rhs)
+		{
+			return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height;
+		}
+
+		public static bool operator !=(Rect lhs, Rect rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public bool Equals(Rect other)
+		{
+			return m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Rect rect && Equals(rect);
+		}
+
+		public override int GetHashCode()
+		{
+			return HashCode.Combine(m_XMin, m_YMin, m_Width, m_Height);
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", m_XMin, m_YMin, m_Width, m_Height);
+		}
+	}
+}

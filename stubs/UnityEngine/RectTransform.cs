@@ -1,0 +1,85 @@
+// Stand-in for UnityEngine.RectTransform (Unity engine): the rectangle of a UI object; the anchored position is the local position.
+namespace UnityEngine
+{
+	public sealed class RectTransform : Transform
+	{
+		public enum Axis
+		{
+			Horizontal,
+			Vertical
+		}
+
+		public enum Edge
+		{
+			Left,
+			Right,
+			Top,
+			Bottom
+		}
+
+		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+		public Vector2 anchoredPosition
+		{
+			get { return localPosition; }
+			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+		}
+
+		public Vector3 anchoredPosition3D
+		{
+			get { return localPosition; }
+			set { localPosition = value; }
+		}
+
+		/// <summary>The size: sizeDelta plus the part of the parent's size between the anchors.</summary>
+		public Rect rect
+		{
+			get
+			{
+				Vector2 size = sizeDelta;
+				if (parent is RectTransform parentRect)
+				{
+					Rect parentSize = parentRect.rect;
+					size += Vector2.Scale(anchorMax - anchorMin, new Vector2(parentSize.width, parentSize.height));
+				}
+				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+			}
+		}
+
+		public void SetSizeWithCurrentAnchors(Axis axis, float size)
+		{
+			Rect current = rect;
+			Vector2 delta = sizeDelta;
+			if (axis == Axis.Horizontal)
+			{
+				delta.x += size - current.width;
+			}
+			else
+			{
+				delta.y += size - current.height;
+			}
+			sizeDelta = delta;
+		}
+
+		public void GetWorldCorners(Vector3[] fourCornersArray)
+		{
+			Rect r = rect;
+			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+		}
+
+		public void GetLocalCorners(Vector3[] fourCornersArray)
+		{
+			Rect r = rect;
+			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
+			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
+			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
+			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
+		}
+	}
+}
