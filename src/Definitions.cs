@@ -24,6 +24,8 @@ public enum ButtonActionType
 	ToggleSelected,
 	QuitApp,
 	Custom,
+	ClosePopup,
+	Dismiss,
 }
 
 public enum ButtonAnimationNames

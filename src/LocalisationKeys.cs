@@ -804,9 +804,15 @@ public enum LocalisationKeys
     YOUR_FRIEND_CODE,
     YOUR_TURN,
     /// <summary>
-    /// Custom is the last member and has the highest number, 757. Any range check written as "below
+    /// Custom has the number 757; the keys after it were appended later. Any range check written as "below
     /// Custom" covers every key above it, and keys appended after Custom would fall outside such a
     /// check.
     /// </summary>
-    Custom
+    Custom,
+    Menu_Mission_Confirm,
+    GarageMenuGo,
+    PVP_RACE_UI_BUTTON_RETRY_PVP,
+    HUD_DEATH_BUTTON_Retry,
+    STUNT_NOTIFICATION_CONFIRM,
+    STUNT_NOTIFICATION_DENY,
 }

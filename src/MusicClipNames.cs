@@ -1,0 +1,7 @@
+/// <summary>
+/// Music clips, played by name with ZalnoviaAudioEventCode.PlayMusic.
+/// </summary>
+public enum MusicClipNames
+{
+	FrontendMusic
+}

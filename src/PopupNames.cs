@@ -1,0 +1,27 @@
+/// <summary>
+/// The popups of the interface, opened over a screen.
+/// </summary>
+public enum PopupNames
+{
+	ConfirmPopup,
+	ConfirmBuyPopup,
+	ConfirmPurchasePopup,
+	NotEnoughPopup,
+	PausePopup,
+	Store,
+	Popup_NoNetwork,
+	Facebook_Popup,
+	UnlockPopUp,
+	VehicleSignPostPopup,
+	PrestigePopupNew,
+	TutorialGasPopup,
+	TutorialBrakePopup,
+	TutorialMascotPopup,
+	SetCompletion_Popup,
+	HighwayContinuePopup,
+	HighwayHelpPopup,
+	HighwayRequestRetryPopup,
+	HighwayRewardPopup,
+	HighwayUnlockPopup,
+	PopupHtWUnlockCriteria
+}

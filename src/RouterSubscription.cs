@@ -1,0 +1,43 @@
+using System;
+
+/// <summary>
+/// A handler subscribed to one or more event codes of an EventRouter. Dispose removes it, after which it
+/// receives nothing.
+/// </summary>
+public class RouterSubscription : IDisposable
+{
+	EventRouter m_router;
+	readonly object[] m_eventCodes;
+	readonly Action<object, object> m_handler;
+
+	internal RouterSubscription(EventRouter router, object[] eventCodes, Action<object, object> handler)
+	{
+		m_router = router;
+		m_eventCodes = eventCodes;
+		m_handler = handler;
+	}
+
+	public bool IsDisposed
+	{
+		get { return m_router == null; }
+	}
+
+	internal object[] EventCodes
+	{
+		get { return m_eventCodes; }
+	}
+
+	internal void Invoke(object eventCode, object parameter)
+	{
+		m_handler(eventCode, parameter);
+	}
+
+	public void Dispose()
+	{
+		if (m_router != null)
+		{
+			m_router.Remove(this);
+			m_router = null;
+		}
+	}
+}
