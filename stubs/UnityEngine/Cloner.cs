@@ -93,26 +93,34 @@ namespace UnityEngine
 
 		static Object CloneAsset(Object original)
 		{
-			Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
-			CopyFields(original, copy, new Dictionary<Object, Object>());
+			Object copy;
+			if (original is Material material)
+			{
+				copy = new Material(material);
+			}
+			else
+			{
+				copy = (Object)Activator.CreateInstance(original.GetType(), true);
+				CopyFields(original, copy, new Dictionary<Object, Object>());
+			}
 			copy.name = original.name + "(Clone)";
 			return copy;
 		}
 
-		/// <summary>Whether Unity's serializer keeps this field: engine components keep all their state; scripts keep public and [SerializeField] fields of a serializable type.</summary>
+		/// <summary>Whether Unity's serializer keeps this field: engine components keep all their state but their run-time marks; scripts keep public and [SerializeField] fields of a serializable type.</summary>
 		internal static bool IsSerialized(FieldInfo field)
 		{
 			if (field.IsStatic || field.IsInitOnly || field.IsLiteral || typeof(Delegate).IsAssignableFrom(field.FieldType))
 			{
 				return false;
 			}
-			if (field.DeclaringType.Assembly == typeof(Object).Assembly)
-			{
-				return true;
-			}
 			if (field.IsNotSerialized)
 			{
 				return false;
+			}
+			if (field.DeclaringType.Assembly == typeof(Object).Assembly)
+			{
+				return true;
 			}
 			return (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && IsSerializableType(field.FieldType);
 		}

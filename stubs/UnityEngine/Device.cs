@@ -1,0 +1,155 @@
+// Stand-in for UnityEngine.Screen, Input, SystemInfo and QualitySettings (Unity engine): a screen of a kept size, an input with no device pressed, the host's system figures, the quality settings as set.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1024;
+		public static int height { get; private set; } = 768;
+		public static bool fullScreen { get; set; }
+		public static int sleepTimeout { get; set; } = -2;
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+			fullScreen = fullscreen;
+		}
+	}
+
+	public enum TouchPhase
+	{
+		Began,
+		Moved,
+		Stationary,
+		Ended,
+		Canceled
+	}
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+		public int tapCount { get; set; }
+	}
+
+	/// <summary>No keyboard, mouse, touch or pad is pressed: the axes are 0, no button is down, no touch is on the screen.</summary>
+	public static class Input
+	{
+		public static bool multiTouchEnabled { get; set; } = true;
+
+		public static Vector3 mousePosition
+		{
+			get { return Vector3.zero; }
+		}
+
+		public static Touch[] touches
+		{
+			get { return new Touch[0]; }
+		}
+
+		public static int touchCount
+		{
+			get { return 0; }
+		}
+
+		public static float GetAxis(string axisName)
+		{
+			return 0f;
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return false;
+		}
+
+		public static string[] GetJoystickNames()
+		{
+			return new string[0];
+		}
+	}
+
+	/// <summary>The figures of the machine that runs the stand-in; it has no graphics device, as Unity run without graphics.</summary>
+	public static class SystemInfo
+	{
+		public static string deviceModel
+		{
+			get
+			{
+				const string k_product = "/sys/class/dmi/id/product_name";
+				return File.Exists(k_product) ? File.ReadAllText(k_product).Trim() : Environment.MachineName;
+			}
+		}
+
+		public static string deviceUniqueIdentifier { get; } = Environment.MachineName;
+
+		public static string operatingSystem
+		{
+			get { return RuntimeInformation.OSDescription; }
+		}
+
+		public static string processorType
+		{
+			get { return RuntimeInformation.ProcessArchitecture.ToString(); }
+		}
+
+		public static int processorCount
+		{
+			get { return Environment.ProcessorCount; }
+		}
+
+		public static int systemMemorySize
+		{
+			get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); }
+		}
+
+		public static string graphicsDeviceName
+		{
+			get { return "Null Device"; }
+		}
+
+		public static int graphicsMemorySize
+		{
+			get { return 0; }
+		}
+
+		public static int graphicsShaderLevel
+		{
+			get { return 0; }
+		}
+	}
+
+	public static class QualitySettings
+	{
+		static int s_level = 2;
+
+		public static string[] names { get; } = { "Low", "Medium", "High" };
+		public static int vSyncCount { get; set; } = 1;
+		public static int antiAliasing { get; set; }
+
+		public static int GetQualityLevel()
+		{
+			return s_level;
+		}
+
+		public static void SetQualityLevel(int index)
+		{
+			SetQualityLevel(index, true);
+		}
+
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+		{
+			s_level = Mathf.Clamp(index, 0, names.Length - 1);
+		}
+	}
+}
