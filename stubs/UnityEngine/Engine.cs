@@ -31,7 +31,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 		static float s_fixedAccumulator;
 
-		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate, Update, invokes, coroutines, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
+		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, invokes, coroutines, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
 		public static void Step(float deltaTime = 1f / 60f)
 		{
 			Time.Advance(deltaTime);
@@ -43,6 +43,8 @@ namespace UnityEngine
 				Time.s_fixedTime += Time.fixedDeltaTime;
 				Time.s_inFixedTimeStep = true;
 				Broadcast("FixedUpdate");
+				Rigidbody2D.Step(Time.fixedDeltaTime);
+				Rigidbody.Step(Time.fixedDeltaTime);
 				Time.s_inFixedTimeStep = false;
 			}
 			Broadcast("Update");
