@@ -1,4 +1,6 @@
 using System;
+using UniRx;
+using UnityEngine;
 
 /// <summary>
 /// A handler subscribed to one or more event codes of an EventRouter. Dispose removes it, after which it
@@ -30,6 +32,14 @@ public class RouterSubscription : IDisposable
 	internal void Invoke(object eventCode, object parameter)
 	{
 		m_handler(eventCode, parameter);
+	}
+
+	/// <summary>
+	/// Disposes the subscription when the component's object is destroyed.
+	/// </summary>
+	public RouterSubscription AddTo(Component component)
+	{
+		return DisposableExtensions.AddTo(this, component);
 	}
 
 	public void Dispose()

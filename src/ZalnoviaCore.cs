@@ -19,9 +19,12 @@ public class ZalnoviaCore : ZalnoviaSingleton<ZalnoviaCore>
 
 	#region Logging
 
-	public static void Log(string message)
+	/// <summary>
+	/// Logs the message followed by the values given after it.
+	/// </summary>
+	public static void Log(string message, params object[] values)
 	{
-		Debug.Log(message);
+		Debug.Log(values.Length == 0 ? message : message + string.Concat(values));
 	}
 
 	public static void LogWarning(string message)
