@@ -45,6 +45,20 @@ namespace UnityEngine
 		public RigidbodyType2D bodyType { get; set; }
 		public Vector2 centerOfMass { get; set; }
 
+		/// <summary>The body's place: that of its transform, which setting it moves.</summary>
+		public Vector2 position
+		{
+			get { return transform.position; }
+			set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
+		}
+
+		/// <summary>The body's angle about z, in degrees: that of its transform.</summary>
+		public float rotation
+		{
+			get { return transform.eulerAngles.z; }
+			set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
+		}
+
 		public bool isKinematic
 		{
 			get { return bodyType == RigidbodyType2D.Kinematic; }

@@ -34,6 +34,30 @@ namespace UnityEngine
 			set { localPosition = value; }
 		}
 
+		/// <summary>The lower left corner relative to the lower left anchor.</summary>
+		public Vector2 offsetMin
+		{
+			get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
+			set
+			{
+				Vector2 offset = value - offsetMin;
+				sizeDelta -= offset;
+				anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
+			}
+		}
+
+		/// <summary>The upper right corner relative to the upper right anchor.</summary>
+		public Vector2 offsetMax
+		{
+			get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
+			set
+			{
+				Vector2 offset = value - offsetMax;
+				sizeDelta += offset;
+				anchoredPosition += Vector2.Scale(offset, pivot);
+			}
+		}
+
 		/// <summary>The size: sizeDelta plus the part of the parent's size between the anchors.</summary>
 		public Rect rect
 		{
