@@ -1,0 +1,103 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The audio players of the game and the front end: routed audio events play their sources; the streamed music ducks and fades.</summary>
+public class AudioTests : SceneTest
+{
+	/// <summary>Sets a field as Unity's serializer does from the prefab.</summary>
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+
+	static AudioSource Source(GameObject owner, string name)
+	{
+		AudioSource source = new GameObject(name).AddComponent<AudioSource>();
+		source.transform.SetParent(owner.transform, false);
+		source.clip = AudioClip.Create(name, 44100, 1, 44100, false);
+		source.playOnAwake = false;
+		return source;
+	}
+
+	[Fact]
+	public void RoutedAudioEventPlaysItsSource()
+	{
+		GameObject level = new GameObject("InGameAudio");
+		level.SetActive(false);
+		InGameAudio inGame = level.AddComponent<InGameAudio>();
+		AudioSource hawk = Source(level, "hawk");
+		AudioSource fuel = Source(level, "fuel");
+		Set(inGame, "m_hawkCry", hawk);
+		Set(inGame, "m_fuelPickup", fuel);
+		level.SetActive(true);
+		FrontEndAudio frontEnd = Make<FrontEndAudio>();
+		frontEnd.raceWon = Source(frontEnd.gameObject, "won");
+		frontEnd.collectCoins = Source(frontEnd.gameObject, "coins");
+		AnimAudioEventRouter animation = Make<AnimAudioEventRouter>();
+		Frames(1);
+
+		// From an animation event, and routed by a script.
+		animation.RouteAudioEvent(AudioEventCode.HawkCry);
+		EventRouter.Global.RouteEvent(AudioEventCode.RaceWon);
+		EventRouter.Global.RouteEvent(AudioEventCode.GiftDiamond);
+		Assert.True(hawk.isPlaying);
+		Assert.True(frontEnd.raceWon.isPlaying);
+		Assert.False(fuel.isPlaying);
+		Assert.False(frontEnd.collectCoins.isPlaying);
+
+		// Destroyed players hear nothing.
+		Object.Destroy(level);
+		Object.Destroy(frontEnd.gameObject);
+		Frames(1);
+		EventRouter.Global.RouteEvent(AudioEventCode.FuelCollected);
+		EventRouter.Global.RouteEvent(AudioEventCode.GiftCoins);
+		Assert.False(fuel.isPlaying);
+	}
+
+	[Fact]
+	public void EngineRevClimbsInPitchAndDecaysWhenIdle()
+	{
+		FrontEndAudio frontEnd = Make<FrontEndAudio>();
+		frontEnd.engineRev = Source(frontEnd.gameObject, "rev");
+		Frames(1);
+
+		EventRouter.Global.RouteEvent(AudioEventCode.UIEngineRev);
+		EventRouter.Global.RouteEvent(AudioEventCode.UIEngineRev);
+		float quick = frontEnd.engineRev.pitch;
+		Frames(30);
+		EventRouter.Global.RouteEvent(AudioEventCode.UIEngineRev);
+
+		Assert.Equal(1.25f, quick);
+		Assert.Equal(1f, frontEnd.engineRev.pitch, 3);
+		Assert.True(frontEnd.engineRev.isPlaying);
+	}
+
+	[Fact]
+	public void StreamedMusicDucksRestoresAndFadesInAfterPause()
+	{
+		StreamedMusicFixer music = Make<StreamedMusicFixer>();
+		AudioSource source = music.GetComponent<AudioSource>();
+		source.volume = 0.8f;
+		Frames(1);
+
+		EventRouter.Global.RouteEvent(AudioEventCode.SetMusicVolumeMultiplier, 0.25f);
+		Frames(6, 0.05f);
+		Assert.Equal(0.2f, source.volume, 3);
+		// Multiplier and duck rate: back up at 4 a second.
+		EventRouter.Global.RouteEvent(AudioEventCode.SetMusicVolumeMultiplier, 1f, 4f);
+		Frames(1, 0.1f);
+		Assert.Equal(0.6f, source.volume, 3);
+		Frames(1, 0.1f);
+		Assert.Equal(0.8f, source.volume, 3);
+
+		// Back from a pause: silent for half a second, then faded in over half a second.
+		music.SendMessage("OnApplicationPause", false);
+		Frames(4, 0.1f);
+		Assert.Equal(0f, source.volume);
+		Frames(1, 0.35f);
+		Assert.Equal(0.4f, source.volume, 3);
+		Frames(3, 0.1f);
+		Assert.Equal(0.8f, source.volume, 3);
+	}
+}
