@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using System;
 using UnityEngine.UI;
-using TMPro;
 
 /// <summary>
 /// Drives the card animator from highway events. Animation events on the clips call the public

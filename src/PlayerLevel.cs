@@ -1,9 +1,6 @@
 using UnityEngine;
 using UniRx;
-using Routers;
 using System;
-using Services.Boot;
-using Services.Game;
 
 public class PlayerLevel : PlayerComponent
 {

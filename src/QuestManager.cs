@@ -3,20 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
-using Scoops;
-using Zalnovia.CCF;
-using Zalnovia.HillDash2;
-using Zalnovia.HillDash2.Modals;
-using Zalnovia.HillDash2.Singletons;
-using Zalnovia.HillDash2.VehicleShop;
-using Zalnovia.HillDash2.Quests;
-using Zalnovia.HillDash2.Metabolism;
-using Zalnovia.HillDash2.AI;
-using Zalnovia.HillDash2.AssetBundles;
-using PushNotificationsZalnovia;
-using Currency = Zalnovia.HillDash2.Monetization.Currency;
-using Zalnovia.HillDash2.Tools;
 
 /// <summary>
 /// Keeps the quest catalogue authored in the inspector and the server-issued quest list, with

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Zalnovia.MM;
 using System.Text;
 
 public class Truck : MonoBehaviour, IUnlockable

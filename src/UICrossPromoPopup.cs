@@ -1,6 +1,5 @@
 using System.Collections;
 using Zalnovia;
-using Zalnovia.CrossPromotion;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Zalnovia;
-using Game;
 using System;
 
 public class UIHighwayButton : ZalnoviaButton

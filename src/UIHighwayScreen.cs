@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MilestonesResources;
-using MilestonesResources.Utils;
-using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Purchasing;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using Zalnovia;
-using I2.Loc;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

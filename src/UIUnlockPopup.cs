@@ -1,5 +1,4 @@
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// A popup to congratulate a user when they unlock a truck or level.

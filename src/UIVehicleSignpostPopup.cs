@@ -1,5 +1,4 @@
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// A popup to show a unlit signpost info.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Zalnovia;
-using Zalnovia.Analytics;
-using Zalnovia.Backend;
 
 namespace Zalnovia
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zalnovia.Backend;
-using Zalnovia.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

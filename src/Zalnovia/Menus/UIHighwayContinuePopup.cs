@@ -1,4 +1,3 @@
-using Zalnovia.Extensions;
 using Zalnovia;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using Zalnovia.Backend;
-using Zalnovia.Extensions;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zalnovia.Extensions;
 using UnityEngine;
 
 namespace Zalnovia.Menus

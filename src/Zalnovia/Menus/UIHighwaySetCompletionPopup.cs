@@ -1,5 +1,4 @@
 using System;
-using Zalnovia.Extensions;
 using UnityEngine;
 
 namespace Zalnovia.Menus
