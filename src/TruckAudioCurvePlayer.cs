@@ -74,11 +74,11 @@ public class TruckAudioCurve
     {
         get {
             // Throws if either curve has no keys, so both curves need at least one key. The result
-            // is scaled by m_scale, not m_length. For example, last keys at 0.8 and 1.0 with scale
+            // is in seconds, scaled by m_length. For example, last keys at 0.8 and 1.0 with length
             // 2 give 2.0.
             float volumeTime = m_volume.keys[m_volume.keys.Length - 1].time;
             float pitchTime = m_pitch.keys[m_pitch.keys.Length - 1].time;
-            return Mathf.Max(volumeTime, pitchTime) * m_scale;
+            return Mathf.Max(volumeTime, pitchTime) * m_length;
         }
     }
 

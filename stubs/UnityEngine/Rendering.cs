@@ -184,7 +184,7 @@ namespace UnityEngine
 			set { m_Materials = (Material[])value.Clone(); }
 		}
 
-		/// <summary>The renderer's own copy of its first material, made at the first read.</summary>
+		/// <summary>The renderer's own copy of its first material, made at the first read (null when it has none).</summary>
 		public Material material
 		{
 			get
@@ -220,10 +220,6 @@ namespace UnityEngine
 				return;
 			}
 			m_instanced = true;
-			if (m_Materials.Length == 0)
-			{
-				m_Materials = new[] { new Material((Shader)null) { name = "Default-Material" } };
-			}
 			for (int i = 0; i < m_Materials.Length; ++i)
 			{
 				if (m_Materials[i] != null)
