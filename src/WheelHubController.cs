@@ -53,7 +53,7 @@ public class WheelHubController : MonoBehaviour
 
         if (m_lockRotationToAxle && m_axle != null)
         {
-            m_transform.eulerAngles = m_axle.right;
+            m_transform.eulerAngles = m_axle.eulerAngles;
             m_transform.localEulerAngles = new Vector3(0, 0, m_transform.localEulerAngles.z);
         }
     }
