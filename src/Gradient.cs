@@ -63,8 +63,8 @@ public class Gradient : BaseMeshEffect
 					x = x3;
 				}
 			}
-			float num = y2 - y;
-			float num2 = x2 - x;
+			float num = Mathf.Max(y2 - y, Mathf.Epsilon);
+			float num2 = Mathf.Max(x2 - x, Mathf.Epsilon);
 			UIVertex vertex = default(UIVertex);
 			for (int j = 0; j < helper.currentVertCount; j++)
 			{
