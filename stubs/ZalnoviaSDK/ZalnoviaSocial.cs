@@ -1,4 +1,4 @@
-// Stand-in for ZalnoviaSocial (the maker's SDK: the social networks' sign-in, leaderboards, achievements and profile pictures): signed out; a sign-in fails, no score comes and no picture loads unless a test gives the networks' answers.
+// Stand-in for ZalnoviaSocial (the maker's SDK: the social networks' sign-in, leaderboards, achievements and profile pictures): signed out; a sign-in fails and no score comes unless a test gives the networks' answers; no profile picture loads (off line).
 using System;
 using System.Collections.Generic;
 using System.Linq;
