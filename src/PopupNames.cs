@@ -23,5 +23,6 @@ public enum PopupNames
 	HighwayRequestRetryPopup,
 	HighwayRewardPopup,
 	HighwayUnlockPopup,
-	PopupHtWUnlockCriteria
+	PopupHtWUnlockCriteria,
+	MultiplayerFreeStaminaPopup
 }
