@@ -8,7 +8,7 @@ using UnityEngine;
 public class GameCamera : MonoBehaviour
 {
 	[SerializeField] private Vector3 m_offset = new Vector3(4.0f, 2.0f, -18.0f);
-	/// <summary>How quickly the camera closes on where it should be: about 1 - e^(-sharpness * t) of the gap in t seconds.</summary>
+	/// <summary>How quickly the camera closes on where it should be: sharpness * t of the gap in t seconds.</summary>
 	[SerializeField] private float m_followSharpness = 6.0f;
 
 	private Camera m_camera;
@@ -53,7 +53,7 @@ public class GameCamera : MonoBehaviour
 		Quaternion orbit = m_touchLook ? m_touchLook.Orbit : Quaternion.identity;
 		Vector3 focus = m_target.TransformNear.position;
 		Vector3 wanted = focus + orbit * m_offset;
-		float blend = 1.0f - Mathf.Exp(-m_followSharpness * Time.deltaTime);
+		float blend = Mathf.Clamp01(m_followSharpness * Time.deltaTime);
 
 		transform.position = Vector3.Lerp(transform.position, wanted, blend);
 		transform.rotation = orbit * m_baseRotation;

@@ -24,5 +24,6 @@ public enum PopupNames
 	HighwayRewardPopup,
 	HighwayUnlockPopup,
 	PopupHtWUnlockCriteria,
-	MultiplayerFreeStaminaPopup
+	MultiplayerFreeStaminaPopup,
+	UpgradePopup
 }

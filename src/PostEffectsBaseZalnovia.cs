@@ -43,7 +43,7 @@ public class PostEffectsBaseZalnovia : MonoBehaviour
 		int height = source.height >> downsample;
 		int passOffset = sgx ? 2 : 0;
 
-		material.SetVector("_Parameter", new Vector4(blurSize * widthMod, -blurSize * widthMod, 0.0f, 0.0f));
+		material.SetVector(Shader.PropertyToID("_Parameter"), new Vector4(blurSize * widthMod, -blurSize * widthMod, 0.0f, 0.0f));
 
 		RenderTexture current = source;
 		if (intermediateDownsample && downsample > 1)
@@ -65,7 +65,7 @@ public class PostEffectsBaseZalnovia : MonoBehaviour
 		for (int i = 0; i < iterations; ++i)
 		{
 			float iterationOffset = i * 1.0f;
-			material.SetVector("_Parameter", new Vector4(blurSize * widthMod + iterationOffset, -blurSize * widthMod - iterationOffset, 0.0f, 0.0f));
+			material.SetVector(Shader.PropertyToID("_Parameter"), new Vector4(blurSize * widthMod + iterationOffset, -blurSize * widthMod - iterationOffset, 0.0f, 0.0f));
 
 			RenderTexture vertical = RenderTexture.GetTemporary(width, height, 0, source.format);
 			vertical.filterMode = FilterMode.Bilinear;

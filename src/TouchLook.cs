@@ -39,8 +39,8 @@ public class TouchLook : MonoBehaviour
 		else
 		{
 			float step = m_returnSpeed * Time.unscaledDeltaTime;
-			m_yaw = Mathf.MoveTowards(m_yaw, 0.0f, step);
-			m_pitch = Mathf.MoveTowards(m_pitch, 0.0f, step);
+			m_yaw -= Mathf.Clamp(m_yaw, -step, step);
+			m_pitch -= Mathf.Clamp(m_pitch, -step, step);
 		}
 	}
 }

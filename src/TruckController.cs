@@ -36,8 +36,9 @@ public class TruckController : MonoBehaviour
 	[SerializeField] private Rigidbody2D m_bodyFar;
 	[SerializeField] private Rigidbody2D m_frontWheel;
 	[SerializeField] private Rigidbody2D m_rearWheel;
-	[SerializeField] private WheelJoint2D m_frontWheelJoint;
-	[SerializeField] private WheelJoint2D m_rearWheelJoint;
+	/// <summary>The suspension springs between the chassis and each wheel.</summary>
+	[SerializeField] private SpringJoint2D m_frontSuspension;
+	[SerializeField] private SpringJoint2D m_rearSuspension;
 
 	/// <summary>The art that the ghost label and the camera look at.</summary>
 	public Transform m_artShell;
@@ -61,8 +62,8 @@ public class TruckController : MonoBehaviour
 	[Header("Fuel and boost")]
 	/// <summary>Share of a full tank burnt per second while a pedal is held: 0.025 empties the tank in 40 seconds.</summary>
 	[SerializeField] private float m_fuelBurnRate = 0.025f;
-	/// <summary>Speed gained per second along the chassis while boosting.</summary>
-	[SerializeField] private float m_boostAcceleration = 20.0f;
+	/// <summary>The push along the chassis while boosting.</summary>
+	[SerializeField] private float m_boostForce = 40.0f;
 
 	#endregion
 
@@ -184,7 +185,7 @@ public class TruckController : MonoBehaviour
 			Collider2D collider = wheel.GetComponent<Collider2D>();
 			if (collider)
 			{
-				collider.sharedMaterial = new PhysicsMaterial2D(wheel.name + "Friction");
+				collider.sharedMaterial = new PhysicsMaterial2D { name = wheel.name + "Friction" };
 			}
 		}
 
@@ -252,15 +253,16 @@ public class TruckController : MonoBehaviour
 		}
 
 		// The pedal reaches full throttle over m_throttleTime; 0 gives it at once.
-		m_throttle = Mathf.MoveTowards(m_throttle, target, m_throttleTime > 0.0f ? deltaTime / m_throttleTime : 1.0f);
+		float throttleStep = m_throttleTime > 0.0f ? deltaTime / m_throttleTime : 1.0f;
+		m_throttle += Mathf.Clamp(target - m_throttle, -throttleStep, throttleStep);
 
 		if (m_isPlayer && canDrive && (m_rightInput || m_leftInput) && m_fuelLevel > 0.0f)
 		{
 			m_fuelLevel = Mathf.Max(0.0f, m_fuelLevel - m_fuelBurnRate * deltaTime);
 		}
 
-		DriveWheels(deltaTime);
-		RotateInAir(deltaTime);
+		DriveWheels();
+		RotateInAir();
 		ApplySurfaceAndWater(deltaTime);
 		UpdateBoost(deltaTime);
 
@@ -317,11 +319,10 @@ public class TruckController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Gas spins the wheels clockwise (forward, to the right) towards m_forwardSpeed, brake towards the same speed
-	/// backwards; the spin changes at most by m_maxTorque over the wheel's mass each second. Without a pedal the wheels
-	/// roll freely.
+	/// Gas turns the wheels clockwise (forward, to the right) with m_maxTorque until they spin at m_forwardSpeed, brake
+	/// the other way; without a pedal the wheels roll freely.
 	/// </summary>
-	private void DriveWheels(float deltaTime)
+	private void DriveWheels()
 	{
 		if (Mathf.Approximately(m_throttle, 0.0f))
 		{
@@ -329,26 +330,33 @@ public class TruckController : MonoBehaviour
 		}
 
 		float targetSpeed = -m_throttle * m_forwardSpeed;
-		float maxChange = m_maxTorque * Mathf.Abs(m_throttle) / Mathf.Max(m_wheelMass, 0.01f) * deltaTime;
 		foreach (Rigidbody2D wheel in Wheels)
 		{
-			wheel.angularVelocity = Mathf.MoveTowards(wheel.angularVelocity, targetSpeed, maxChange);
+			bool belowSpeed = m_throttle > 0.0f ? wheel.angularVelocity > targetSpeed : wheel.angularVelocity < targetSpeed;
+			if (belowSpeed)
+			{
+				wheel.AddTorque(-m_throttle * m_maxTorque);
+			}
 		}
 	}
 
 	/// <summary>
-	/// With neither wheels nor shells on the ground, gas turns the nose up (anticlockwise) and brake turns it down, by
-	/// m_midAirTorque each second up to m_midAirMaxRotate.
+	/// With neither wheels nor shells on the ground, gas turns the nose up (anticlockwise) and brake turns it down with
+	/// m_midAirTorque, until the chassis turns at m_midAirMaxRotate.
 	/// </summary>
-	private void RotateInAir(float deltaTime)
+	private void RotateInAir()
 	{
 		if (!m_bodyNear || AreWheelsGrounded || m_areShellsGrounded || Mathf.Approximately(m_throttle, 0.0f))
 		{
 			return;
 		}
 
-		float target = m_throttle * m_midAirMaxRotate;
-		m_bodyNear.angularVelocity = Mathf.MoveTowards(m_bodyNear.angularVelocity, target, m_midAirTorque * Mathf.Abs(m_throttle) * deltaTime);
+		float targetSpeed = m_throttle * m_midAirMaxRotate;
+		bool belowSpeed = m_throttle > 0.0f ? m_bodyNear.angularVelocity < targetSpeed : m_bodyNear.angularVelocity > targetSpeed;
+		if (belowSpeed)
+		{
+			m_bodyNear.AddTorque(m_throttle * m_midAirTorque);
+		}
 	}
 
 	/// <summary>
@@ -373,17 +381,17 @@ public class TruckController : MonoBehaviour
 				shell.angularDrag = m_waterPoolAngularDrag;
 			}
 
-			Vector3 bounds = WaterBounds;
-			float depth = bounds.z - m_bodyNear.position.y;
-			Vector2 velocity = m_bodyNear.velocity;
+			// The deeper the chassis, the harder the water lifts it.
+			float depth = WaterBounds.z - TransformNear.position.y;
 			if (depth > 0.0f)
 			{
-				velocity.y += m_waterPoolBuoyancy * depth * deltaTime;
+				m_bodyNear.AddForce(Vector2.up * m_waterPoolBuoyancy * depth);
 			}
 
-			m_thrust = Mathf.MoveTowards(m_thrust, m_throttle * m_maxThrust, m_throttleTimeThrust > 0.0f ? m_maxThrust * deltaTime / m_throttleTimeThrust : m_maxThrust);
-			velocity += (Vector2)TransformNear.right * m_thrust * deltaTime;
-			m_bodyNear.velocity = velocity;
+			// Thrust builds up to m_maxThrust over m_throttleTimeThrust.
+			float thrustStep = m_throttleTimeThrust > 0.0f ? m_maxThrust * deltaTime / m_throttleTimeThrust : m_maxThrust;
+			m_thrust += Mathf.Clamp(m_throttle * m_maxThrust - m_thrust, -thrustStep, thrustStep);
+			m_bodyNear.AddForce((Vector2)TransformNear.right * m_thrust);
 		}
 		else
 		{
@@ -616,8 +624,8 @@ public class TruckController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// While boosting the chassis gains m_boostAcceleration along its forward axis each second; when the time runs out
-	/// the race screen hears "BoostUsed".
+	/// While boosting the chassis is pushed along its forward axis with m_boostForce; when the time runs out the race
+	/// screen hears "BoostUsed".
 	/// </summary>
 	private void UpdateBoost(float deltaTime)
 	{
@@ -628,7 +636,7 @@ public class TruckController : MonoBehaviour
 
 		if (m_bodyNear && !m_isDead)
 		{
-			m_bodyNear.velocity += (Vector2)TransformNear.right * m_boostAcceleration * deltaTime;
+			m_bodyNear.AddForce((Vector2)TransformNear.right * m_boostForce);
 		}
 
 		m_boostTimer -= deltaTime;
@@ -757,7 +765,6 @@ public class TruckController : MonoBehaviour
 			Vector3 offset = Quaternion.Inverse(chassisRestRotation) * (m_restPositions[i] - chassisRest);
 			m_restTransforms[i].position = chassis.TransformPoint(offset);
 			m_restTransforms[i].rotation = chassis.rotation * Quaternion.Inverse(chassisRestRotation) * m_restRotations[i];
-			body.position = m_restTransforms[i].position;
 			body.velocity = Vector2.zero;
 			body.angularVelocity = 0.0f;
 		}
@@ -774,8 +781,6 @@ public class TruckController : MonoBehaviour
 		foreach (Rigidbody2D body in GetComponentsInChildren<Rigidbody2D>(true))
 		{
 			bool isWheel = body == m_frontWheel || body == m_rearWheel;
-			body.position = body.transform.position;
-			body.rotation = body.transform.eulerAngles.z;
 			body.velocity = velocity;
 			body.angularVelocity = isWheel ? 0.0f : angularVelocity;
 		}
@@ -1194,7 +1199,7 @@ public class TruckController : MonoBehaviour
 		}
 	}
 
-	/// <summary>The spring frequency of both wheel joints.</summary>
+	/// <summary>The spring frequency of both suspension springs.</summary>
 	public float SuspensionStiffness
 	{
 		get { return m_suspensionStiffness; }
@@ -1205,7 +1210,7 @@ public class TruckController : MonoBehaviour
 		}
 	}
 
-	/// <summary>The damping ratio of both wheel joints.</summary>
+	/// <summary>The damping ratio of both suspension springs.</summary>
 	public float SuspensionDamping
 	{
 		get { return m_suspensionDamping; }
@@ -1231,17 +1236,13 @@ public class TruckController : MonoBehaviour
 
 	private void ApplySuspension()
 	{
-		foreach (WheelJoint2D joint in new[] { m_frontWheelJoint, m_rearWheelJoint })
+		foreach (SpringJoint2D spring in new[] { m_frontSuspension, m_rearSuspension })
 		{
-			if (!joint)
+			if (spring)
 			{
-				continue;
+				spring.frequency = m_suspensionStiffness;
+				spring.dampingRatio = m_suspensionDamping;
 			}
-
-			JointSuspension2D suspension = joint.suspension;
-			suspension.frequency = m_suspensionStiffness;
-			suspension.dampingRatio = m_suspensionDamping;
-			joint.suspension = suspension;
 		}
 	}
 

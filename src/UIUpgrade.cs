@@ -111,7 +111,6 @@ public class UIUpgrade : MonoBehaviour
 	private void Upgrade(Truck truck)
 	{
 		truck.IncrementUpgradeLevel(m_upgradePart);
-		EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, SoundClipNames.Upgrade);
 		EventRouter.Global.RouteEvent("UpgradeComplete");
 	}
 
