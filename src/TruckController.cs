@@ -268,7 +268,8 @@ public class TruckController : MonoBehaviour
 
 		m_courseDistance = Mathf.Max(m_courseDistance, PlayerPosition);
 
-		if (canDrive && ZalnoviaSingleton<Game>.Exists && Game.Level != null && m_courseDistance >= Game.Level.GetLevelDistance())
+		// Reaching the end of the course in a race finishes it.
+		if (canDrive && ZalnoviaSingleton<Game>.Exists && Game.Level != null && Game.Level.HasRaceStarted && Game.Level.GetLevelDistance() > 0.0f && m_courseDistance >= Game.Level.GetLevelDistance())
 		{
 			m_hasFinished = true;
 			RightInput = false;
@@ -319,8 +320,8 @@ public class TruckController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Gas turns the wheels clockwise (forward, to the right) with m_maxTorque until they spin at m_forwardSpeed, brake
-	/// the other way; without a pedal the wheels roll freely.
+	/// Gas turns the wheels clockwise (forward, to the right) with up to m_maxTorque until they spin at m_forwardSpeed,
+	/// brake the other way; without a pedal the wheels roll freely.
 	/// </summary>
 	private void DriveWheels()
 	{
@@ -332,17 +333,23 @@ public class TruckController : MonoBehaviour
 		float targetSpeed = -m_throttle * m_forwardSpeed;
 		foreach (Rigidbody2D wheel in Wheels)
 		{
-			bool belowSpeed = m_throttle > 0.0f ? wheel.angularVelocity > targetSpeed : wheel.angularVelocity < targetSpeed;
-			if (belowSpeed)
-			{
-				wheel.AddTorque(-m_throttle * m_maxTorque);
-			}
+			wheel.AddTorque(TorqueTowards(wheel, targetSpeed, Mathf.Abs(m_throttle) * m_maxTorque));
 		}
 	}
 
 	/// <summary>
+	/// The torque that brings the body's spin towards targetSpeed (degrees a second) in one physics step, at most
+	/// maxTorque, like a motor: it pushes no further once the spin is reached.
+	/// </summary>
+	private static float TorqueTowards(Rigidbody2D body, float targetSpeed, float maxTorque)
+	{
+		float needed = (targetSpeed - body.angularVelocity) * Mathf.Deg2Rad * body.inertia / Time.fixedDeltaTime;
+		return Mathf.Clamp(needed, -maxTorque, maxTorque);
+	}
+
+	/// <summary>
 	/// With neither wheels nor shells on the ground, gas turns the nose up (anticlockwise) and brake turns it down with
-	/// m_midAirTorque, until the chassis turns at m_midAirMaxRotate.
+	/// up to m_midAirTorque, until the chassis turns at m_midAirMaxRotate.
 	/// </summary>
 	private void RotateInAir()
 	{
@@ -351,12 +358,7 @@ public class TruckController : MonoBehaviour
 			return;
 		}
 
-		float targetSpeed = m_throttle * m_midAirMaxRotate;
-		bool belowSpeed = m_throttle > 0.0f ? m_bodyNear.angularVelocity < targetSpeed : m_bodyNear.angularVelocity > targetSpeed;
-		if (belowSpeed)
-		{
-			m_bodyNear.AddTorque(m_throttle * m_midAirTorque);
-		}
+		m_bodyNear.AddTorque(TorqueTowards(m_bodyNear, m_throttle * m_midAirMaxRotate, Mathf.Abs(m_throttle) * m_midAirTorque));
 	}
 
 	/// <summary>
