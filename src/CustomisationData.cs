@@ -11,11 +11,6 @@ public class CustomisationData : ScriptableObject, IGoogleSheetRoot
 	[SerializeField]
 	private CustomisationList[] m_lists = new CustomisationList[0];
 
-	public CustomisationList[] Lists
-	{
-		get { return m_lists; }
-	}
-
 	public void SetWorkSheets(IEnumerable<ScriptableObject> worksheets)
 	{
 		m_lists = worksheets.Cast<CustomisationList>().ToArray();

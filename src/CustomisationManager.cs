@@ -125,7 +125,7 @@ public class CustomisationManager : MonoBehaviour
 	#region Worn items
 
 	/// <summary>The item the truck wears in that category; "Default" is the first row of its sheet.</summary>
-	public CustomisationItem GetEquippedItem(Truck truck, CustomisationItem.Category category)
+	private CustomisationItem GetEquippedItem(Truck truck, CustomisationItem.Category category)
 	{
 		if (truck == null)
 		{
