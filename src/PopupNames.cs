@@ -23,5 +23,7 @@ public enum PopupNames
 	HighwayRequestRetryPopup,
 	HighwayRewardPopup,
 	HighwayUnlockPopup,
-	PopupHtWUnlockCriteria
+	PopupHtWUnlockCriteria,
+	MultiplayerFreeStaminaPopup,
+	UpgradePopup
 }
