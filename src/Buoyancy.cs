@@ -87,9 +87,6 @@ public class Buoyancy : MonoBehaviour
 			m_tBuoyancyAids[i].parent = transform;
 			m_tBuoyancyAids[i].localPosition = Vector3.zero;
 			m_tBuoyancyAids[i].localRotation = Quaternion.identity;
-			// Seeds the last height so the first FixedUpdate sees no vertical speed and adds no
-			// damping.
-			m_fPositionThisFrame[i] = m_tBuoyancyAids[i].position.y;
 		}
 
 		// Set buoyancy aids positions
@@ -105,6 +102,13 @@ public class Buoyancy : MonoBehaviour
 		else
 		{
 			m_tBuoyancyAids[0].localPosition = new Vector3(0f, m_fBuoyancyAidsHeight + m_fSingleBuoyancyAidOffset, 0f);
+		}
+
+		for (int i = 0; i < m_tBuoyancyAids.Length; i++)
+		{
+			// Seeds the last height so the first FixedUpdate sees no vertical speed and adds no
+			// damping.
+			m_fPositionThisFrame[i] = m_tBuoyancyAids[i].position.y;
 		}
 	}
 
