@@ -1,4 +1,4 @@
-// Stand-in for Unity's animator (Animator, AnimatorStateInfo, StateMachineBehaviour, RuntimeAnimatorController; Unity engine): parameters are kept as set; the current state is the one played, its time runs with the frames; no state machine or curve is run.
+// Stand-in for Unity's animator (Animator, AnimatorStateInfo, StateMachineBehaviour, RuntimeAnimatorController; Unity engine): parameters are kept as set; the current state is the one played and its time runs with the frames; no state machine or curve is run.
 using System;
 using System.Collections.Generic;
 
@@ -10,34 +10,13 @@ namespace UnityEngine
 
 	public struct AnimatorStateInfo
 	{
-		int m_Name;
-		float m_Length;
 		float m_NormalizedTime;
-		float m_Speed;
 		bool m_Loop;
 
-		internal AnimatorStateInfo(int nameHash, float length, float normalizedTime, float speed, bool loop)
+		internal AnimatorStateInfo(float normalizedTime, bool loop)
 		{
-			m_Name = nameHash;
-			m_Length = length;
 			m_NormalizedTime = normalizedTime;
-			m_Speed = speed;
 			m_Loop = loop;
-		}
-
-		public int shortNameHash
-		{
-			get { return m_Name; }
-		}
-
-		public int fullPathHash
-		{
-			get { return m_Name; }
-		}
-
-		public float length
-		{
-			get { return m_Length; }
 		}
 
 		/// <summary>The state's time in cycles: the whole part counts the loops, 1 is the end of the first pass.</summary>
@@ -46,19 +25,9 @@ namespace UnityEngine
 			get { return m_NormalizedTime; }
 		}
 
-		public float speed
-		{
-			get { return m_Speed; }
-		}
-
 		public bool loop
 		{
 			get { return m_Loop; }
-		}
-
-		public bool IsName(string name)
-		{
-			return Animator.StringToHash(name) == m_Name;
 		}
 	}
 
@@ -89,7 +58,7 @@ namespace UnityEngine
 		[NonSerialized]
 		readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
 		[NonSerialized]
-		int m_state;
+		string m_state = "";
 		/// <summary>Seconds the current state has played, counted up to m_countedAt.</summary>
 		[NonSerialized]
 		float m_stateTime;
@@ -98,11 +67,13 @@ namespace UnityEngine
 		[NonSerialized]
 		float m_speed = 1f;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		[SerializeField]
+		RuntimeAnimatorController m_Controller;
 
+		/// <summary>Whether the animator runs a controller: it has one and is active and enabled.</summary>
 		public bool hasBoundPlayables
 		{
-			get { return runtimeAnimatorController != null && isActiveAndEnabled; }
+			get { return m_Controller != null && isActiveAndEnabled; }
 		}
 
 		public float speed
@@ -113,16 +84,6 @@ namespace UnityEngine
 				Count();
 				m_speed = value;
 			}
-		}
-
-		public static int StringToHash(string name)
-		{
-			int hash = 0;
-			foreach (char c in name ?? "")
-			{
-				hash = hash * 31 + c;
-			}
-			return hash;
 		}
 
 		/// <summary>Adds the time played since the last count, while the animator runs.</summary>
@@ -148,18 +109,17 @@ namespace UnityEngine
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			Count();
-			int state = StringToHash(stateName);
-			if (state != m_state || !float.IsNegativeInfinity(normalizedTime))
+			if (stateName != m_state || !float.IsNegativeInfinity(normalizedTime))
 			{
 				m_stateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * k_emptyStateLength;
 			}
-			m_state = state;
+			m_state = stateName;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			Count();
-			return new AnimatorStateInfo(m_state, k_emptyStateLength, m_stateTime / k_emptyStateLength, m_speed, false);
+			return new AnimatorStateInfo(m_stateTime / k_emptyStateLength, false);
 		}
 
 		/// <summary>No transition is run, so none is in progress.</summary>
@@ -201,11 +161,6 @@ namespace UnityEngine
 		public void SetInteger(string name, int value)
 		{
 			m_ints[name] = value;
-		}
-
-		public int GetInteger(string name)
-		{
-			return m_ints.TryGetValue(name, out int value) ? value : 0;
 		}
 	}
 }

@@ -1,30 +1,11 @@
-// Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility (Unity engine): the canvas settings; turning a canvas on or off tells the UI under it, as Unity does.
+// Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility (Unity engine): turning a canvas on or off tells the UI under it, as Unity does; the group keeps its alpha and interactable state.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public enum RenderMode
-	{
-		ScreenSpaceOverlay,
-		ScreenSpaceCamera,
-		WorldSpace
-	}
-
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
-		public Camera worldCamera { get; set; }
-		public int sortingOrder { get; set; }
-		public bool overrideSorting { get; set; }
-		public float planeDistance { get; set; } = 100f;
-		public float scaleFactor { get; set; } = 1f;
-
-		public bool isRootCanvas
-		{
-			get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
-		}
-
 		internal override void OnEnabled()
 		{
 			NotifyHierarchy();
@@ -60,37 +41,10 @@ namespace UnityEngine
 		}
 
 		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
-		public bool ignoreParentGroups { get; set; }
 	}
 
 	public sealed class CanvasRenderer : Component
 	{
-		float m_alpha = 1f;
-
-		public Color GetColor()
-		{
-			return m_color;
-		}
-
-		public void SetColor(Color color)
-		{
-			m_color = color;
-		}
-
-		Color m_color = Color.white;
-
-		public float GetAlpha()
-		{
-			return m_alpha;
-		}
-
-		public void SetAlpha(float alpha)
-		{
-			m_alpha = alpha;
-		}
-
-		public bool cull { get; set; }
 	}
 
 	public static class RectTransformUtility

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Input, SystemInfo and QualitySettings (Unity engine): a screen of a kept size, an input with no device pressed, the host's system figures, the quality settings as set.
+// Stand-in for UnityEngine.Screen, Input, SystemInfo and QualitySettings (Unity engine): a screen of a fixed size, an input with no device pressed, the host's system figures, the quality settings as set.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -7,42 +7,18 @@ namespace UnityEngine
 {
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1024;
-		public static int height { get; private set; } = 768;
-		public static bool fullScreen { get; set; }
-		public static int sleepTimeout { get; set; } = -2;
-
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			Screen.width = width;
-			Screen.height = height;
-			fullScreen = fullscreen;
-		}
-	}
-
-	public enum TouchPhase
-	{
-		Began,
-		Moved,
-		Stationary,
-		Ended,
-		Canceled
+		public static int width { get; } = 1024;
+		public static int height { get; } = 768;
 	}
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
 		public int tapCount { get; set; }
 	}
 
 	/// <summary>No keyboard, mouse, touch or pad is pressed: the axes are 0, no button is down, no touch is on the screen.</summary>
 	public static class Input
 	{
-		public static bool multiTouchEnabled { get; set; } = true;
-
 		public static Vector3 mousePosition
 		{
 			get { return Vector3.zero; }
@@ -53,22 +29,12 @@ namespace UnityEngine
 			get { return new Touch[0]; }
 		}
 
-		public static int touchCount
-		{
-			get { return 0; }
-		}
-
 		public static float GetAxis(string axisName)
 		{
 			return 0f;
 		}
 
 		public static bool GetMouseButton(int button)
-		{
-			return false;
-		}
-
-		public static bool GetMouseButtonDown(int button)
 		{
 			return false;
 		}
@@ -90,8 +56,6 @@ namespace UnityEngine
 				return File.Exists(k_product) ? File.ReadAllText(k_product).Trim() : Environment.MachineName;
 			}
 		}
-
-		public static string deviceUniqueIdentifier { get; } = Environment.MachineName;
 
 		public static string operatingSystem
 		{
@@ -129,13 +93,13 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>The project's three quality levels (low, medium, high), the highest at start as on a desktop player.</summary>
 	public static class QualitySettings
 	{
-		static int s_level = 2;
+		const int k_levels = 3;
+		static int s_level = k_levels - 1;
 
-		public static string[] names { get; } = { "Low", "Medium", "High" };
 		public static int vSyncCount { get; set; } = 1;
-		public static int antiAliasing { get; set; }
 
 		public static int GetQualityLevel()
 		{
@@ -144,12 +108,7 @@ namespace UnityEngine
 
 		public static void SetQualityLevel(int index)
 		{
-			SetQualityLevel(index, true);
-		}
-
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
-		{
-			s_level = Mathf.Clamp(index, 0, names.Length - 1);
+			s_level = Mathf.Clamp(index, 0, k_levels - 1);
 		}
 	}
 }

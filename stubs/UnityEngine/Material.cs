@@ -46,11 +46,6 @@ namespace UnityEngine
 			s_globals[PropertyToID(name)] = value;
 		}
 
-		public static float GetGlobalFloat(string name)
-		{
-			return s_globals.TryGetValue(PropertyToID(name), out object value) && value is float f ? f : 0f;
-		}
-
 		public static void EnableKeyword(string keyword)
 		{
 			s_keywords.Add(keyword);
@@ -59,11 +54,6 @@ namespace UnityEngine
 		public static void DisableKeyword(string keyword)
 		{
 			s_keywords.Remove(keyword);
-		}
-
-		public static bool IsKeywordEnabled(string keyword)
-		{
-			return s_keywords.Contains(keyword);
 		}
 	}
 
@@ -92,18 +82,12 @@ namespace UnityEngine
 			m_keywords.UnionWith(source.m_keywords);
 		}
 
-		public Shader shader { get; set; }
-
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
+		public Shader shader { get; }
 
 		public Texture mainTexture
 		{
-			get { return GetTexture("_MainTex"); }
-			set { SetTexture("_MainTex", value); }
+			get { return Get<Texture>(Shader.PropertyToID("_MainTex")); }
+			set { m_properties[Shader.PropertyToID("_MainTex")] = value; }
 		}
 
 		/// <summary>A property counts as present once it has been set.</summary>
@@ -119,12 +103,7 @@ namespace UnityEngine
 
 		public void SetFloat(string name, float value)
 		{
-			SetFloat(Shader.PropertyToID(name), value);
-		}
-
-		public void SetFloat(int nameID, float value)
-		{
-			m_properties[nameID] = value;
+			m_properties[Shader.PropertyToID(name)] = value;
 		}
 
 		public float GetFloat(string name)
@@ -160,16 +139,6 @@ namespace UnityEngine
 		public Matrix4x4 GetMatrix(string name)
 		{
 			return Get<Matrix4x4>(Shader.PropertyToID(name));
-		}
-
-		public void SetTexture(string name, Texture value)
-		{
-			m_properties[Shader.PropertyToID(name)] = value;
-		}
-
-		public Texture GetTexture(string name)
-		{
-			return Get<Texture>(Shader.PropertyToID(name));
 		}
 
 		public void EnableKeyword(string keyword)

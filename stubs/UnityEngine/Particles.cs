@@ -52,13 +52,6 @@ namespace UnityEngine
 			public ParticleSystemCurveMode mode
 			{
 				get { return m_Mode; }
-				set { m_Mode = value; }
-			}
-
-			public float constant
-			{
-				get { return m_ConstantMax; }
-				set { m_ConstantMax = value; }
 			}
 
 			public float constantMin
@@ -67,15 +60,11 @@ namespace UnityEngine
 				set { m_ConstantMin = value; }
 			}
 
+			/// <summary>The upper constant, which is also the constant of a one-constant curve and what a module's multiplier sets.</summary>
 			public float constantMax
 			{
 				get { return m_ConstantMax; }
 				set { m_ConstantMax = value; }
-			}
-
-			public static implicit operator MinMaxCurve(float constant)
-			{
-				return new MinMaxCurve(constant);
 			}
 		}
 
@@ -85,16 +74,12 @@ namespace UnityEngine
 		{
 			public bool loop = true;
 			public float duration = 5f;
-			public MinMaxCurve startLifetime = 5f;
-			public MinMaxCurve startSpeed = 5f;
-			public MinMaxCurve startSize = 1f;
-			public Color startColor = Color.white;
+			public MinMaxCurve startLifetime = new MinMaxCurve(5f);
+			public MinMaxCurve startSpeed = new MinMaxCurve(5f);
+			public MinMaxCurve startSize = new MinMaxCurve(1f);
 			public bool emissionEnabled = true;
-			public MinMaxCurve rateOverTime = 10f;
-			public bool velocityEnabled;
-			public MinMaxCurve velocityX;
+			public MinMaxCurve rateOverTime = new MinMaxCurve(10f);
 			public MinMaxCurve velocityY;
-			public MinMaxCurve velocityZ;
 		}
 
 		public struct MainModule
@@ -110,18 +95,6 @@ namespace UnityEngine
 			{
 				get { return m_settings.loop; }
 				set { m_settings.loop = value; }
-			}
-
-			public float duration
-			{
-				get { return m_settings.duration; }
-				set { m_settings.duration = value; }
-			}
-
-			public MinMaxCurve startLifetime
-			{
-				get { return m_settings.startLifetime; }
-				set { m_settings.startLifetime = value; }
 			}
 
 			public float startLifetimeMultiplier
@@ -153,12 +126,6 @@ namespace UnityEngine
 				get { return m_settings.startSize.constantMax; }
 				set { m_settings.startSize.constantMax = value; }
 			}
-
-			public Color startColor
-			{
-				get { return m_settings.startColor; }
-				set { m_settings.startColor = value; }
-			}
 		}
 
 		public struct EmissionModule
@@ -174,12 +141,6 @@ namespace UnityEngine
 			{
 				get { return m_settings.emissionEnabled; }
 				set { m_settings.emissionEnabled = value; }
-			}
-
-			public MinMaxCurve rateOverTime
-			{
-				get { return m_settings.rateOverTime; }
-				set { m_settings.rateOverTime = value; }
 			}
 
 			public float rateOverTimeMultiplier
@@ -198,39 +159,17 @@ namespace UnityEngine
 				m_settings = settings;
 			}
 
-			public bool enabled
-			{
-				get { return m_settings.velocityEnabled; }
-				set { m_settings.velocityEnabled = value; }
-			}
-
-			public MinMaxCurve x
-			{
-				get { return m_settings.velocityX; }
-				set { m_settings.velocityX = value; }
-			}
-
 			public MinMaxCurve y
 			{
 				get { return m_settings.velocityY; }
 				set { m_settings.velocityY = value; }
-			}
-
-			public MinMaxCurve z
-			{
-				get { return m_settings.velocityZ; }
-				set { m_settings.velocityZ = value; }
 			}
 		}
 
 		public struct Particle
 		{
 			public Vector3 position { get; set; }
-			public Vector3 velocity { get; set; }
 			public float remainingLifetime { get; set; }
-			public float startLifetime { get; set; }
-			public float startSize { get; set; }
-			public Color32 startColor { get; set; }
 		}
 
 		[SerializeField]
@@ -242,8 +181,6 @@ namespace UnityEngine
 		float m_countedAt;
 		[NonSerialized]
 		bool m_playing;
-		[NonSerialized]
-		bool m_paused;
 		[NonSerialized]
 		float m_playedAt;
 
@@ -265,22 +202,7 @@ namespace UnityEngine
 		/// <summary>Playing from Play until Stop, or until its duration has passed when it does not loop.</summary>
 		public bool isPlaying
 		{
-			get { return m_playing && !m_paused && (m_settings.loop || Time.time - m_playedAt < m_settings.duration); }
-		}
-
-		public bool isPaused
-		{
-			get { return m_paused; }
-		}
-
-		public bool isStopped
-		{
-			get { return !isPlaying && !m_paused && particleCount == 0; }
-		}
-
-		public bool isEmitting
-		{
-			get { return isPlaying && m_settings.emissionEnabled; }
+			get { return m_playing && (m_settings.loop || Time.time - m_playedAt < m_settings.duration); }
 		}
 
 		public int particleCount
@@ -297,20 +219,11 @@ namespace UnityEngine
 		{
 			foreach (ParticleSystem system in WithChildren(withChildren))
 			{
-				if (!system.m_playing || !system.isPlaying)
+				if (!system.isPlaying)
 				{
 					system.m_playedAt = Time.time;
 				}
 				system.m_playing = true;
-				system.m_paused = false;
-			}
-		}
-
-		public void Pause(bool withChildren = true)
-		{
-			foreach (ParticleSystem system in WithChildren(withChildren))
-			{
-				system.m_paused = system.m_playing;
 			}
 		}
 
@@ -319,7 +232,6 @@ namespace UnityEngine
 			foreach (ParticleSystem system in WithChildren(withChildren))
 			{
 				system.m_playing = false;
-				system.m_paused = false;
 				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
 				{
 					system.m_particles.Clear();
@@ -341,13 +253,13 @@ namespace UnityEngine
 			return WithChildren(withChildren).Any(s => s.isPlaying || s.particleCount > 0);
 		}
 
-		/// <summary>Adds particles at the system's origin, with the start settings of the main module.</summary>
+		/// <summary>Adds particles at the system's origin, living for the main module's start lifetime.</summary>
 		public void Emit(int count)
 		{
 			List<Particle> live = Live();
 			for (int i = 0; i < count; ++i)
 			{
-				live.Add(new Particle { remainingLifetime = m_settings.startLifetime.constantMax, startLifetime = m_settings.startLifetime.constantMax, startSize = m_settings.startSize.constantMax, startColor = m_settings.startColor });
+				live.Add(new Particle { remainingLifetime = m_settings.startLifetime.constantMax });
 			}
 		}
 
@@ -356,7 +268,7 @@ namespace UnityEngine
 		{
 			float elapsed = Time.time - m_countedAt;
 			m_countedAt = Time.time;
-			if (elapsed > 0f && !m_paused)
+			if (elapsed > 0f)
 			{
 				for (int i = 0; i < m_particles.Count; ++i)
 				{

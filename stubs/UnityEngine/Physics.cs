@@ -5,14 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum ForceMode
-	{
-		Force = 0,
-		Impulse = 1,
-		VelocityChange = 2,
-		Acceleration = 5
-	}
-
 	public sealed class Rigidbody : Component
 	{
 		static readonly HashSet<Rigidbody> s_pushed = new HashSet<Rigidbody>();
@@ -25,19 +17,12 @@ namespace UnityEngine
 		public Vector3 angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public Vector3 centerOfMass { get; set; }
-		public bool isKinematic { get; set; }
-
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-		{
-			float dt = Time.fixedDeltaTime;
-			m_force += mode == ForceMode.Force ? force : mode == ForceMode.Acceleration ? force * mass : mode == ForceMode.Impulse ? force / dt : force * mass / dt;
-			s_pushed.Add(this);
-		}
 
 		/// <summary>A force at a point; the turn that it would give is not kept.</summary>
-		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+		public void AddForceAtPosition(Vector3 force, Vector3 position)
 		{
-			AddForce(force, mode);
+			m_force += force;
+			s_pushed.Add(this);
 		}
 
 		public void MovePosition(Vector3 position)
@@ -51,7 +36,7 @@ namespace UnityEngine
 		{
 			foreach (Rigidbody body in s_pushed.ToList())
 			{
-				if (body && !body.isKinematic && body.mass > 0f)
+				if (body && body.mass > 0f)
 				{
 					body.velocity += body.m_force * (dt / body.mass);
 				}

@@ -8,10 +8,8 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		Color = 2,
 		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		Depth = 3
 	}
 
 	public sealed class Camera : Behaviour
@@ -19,12 +17,9 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
 
 		/// <summary>The part of the screen (or target texture) that the camera draws to, in 0..1.</summary>
@@ -40,11 +35,6 @@ namespace UnityEngine
 		public static Camera[] allCameras
 		{
 			get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
-		}
-
-		public static int allCamerasCount
-		{
-			get { return allCameras.Length; }
 		}
 
 		public int pixelWidth
@@ -65,11 +55,6 @@ namespace UnityEngine
 
 		float? m_aspect;
 
-		public void ResetAspect()
-		{
-			m_aspect = null;
-		}
-
 		public void ResetProjectionMatrix()
 		{
 		}
@@ -79,12 +64,9 @@ namespace UnityEngine
 			fieldOfView = other.fieldOfView;
 			nearClipPlane = other.nearClipPlane;
 			farClipPlane = other.farClipPlane;
-			orthographic = other.orthographic;
-			orthographicSize = other.orthographicSize;
 			depth = other.depth;
 			cullingMask = other.cullingMask;
 			clearFlags = other.clearFlags;
-			backgroundColor = other.backgroundColor;
 			targetTexture = other.targetTexture;
 			rect = other.rect;
 			m_aspect = other.m_aspect;
@@ -97,10 +79,10 @@ namespace UnityEngine
 		{
 		}
 
-		/// <summary>The half sizes of the view at one unit of depth (perspective) or in all (orthographic).</summary>
+		/// <summary>The half sizes of the view at the given depth.</summary>
 		Vector2 HalfExtent(float depthAt)
 		{
-			float halfHeight = orthographic ? orthographicSize : depthAt * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float halfHeight = depthAt * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			return new Vector2(halfHeight * aspect, halfHeight);
 		}
 
@@ -111,7 +93,7 @@ namespace UnityEngine
 			return new Vector3((local.x / half.x + 1f) * 0.5f, (local.y / half.y + 1f) * 0.5f, local.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
+		Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			Vector2 half = HalfExtent(position.z);
 			Vector3 local = new Vector3((position.x * 2f - 1f) * half.x, (position.y * 2f - 1f) * half.y, position.z);
@@ -134,7 +116,7 @@ namespace UnityEngine
 			return new Vector3((position.x - pixels.x) / pixels.width, (position.y - pixels.y) / pixels.height, position.z);
 		}
 
-		public Vector3 ViewportToScreenPoint(Vector3 position)
+		Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect pixels = PixelRect();
 			return new Vector3(position.x * pixels.width + pixels.x, position.y * pixels.height + pixels.y, position.z);
@@ -157,14 +139,6 @@ namespace UnityEngine
 		bool m_instanced;
 
 		public bool enabled { get; set; } = true;
-		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-
-		public bool isVisible
-		{
-			get { return enabled && gameObject.activeInHierarchy; }
-		}
-
 		public Material sharedMaterial
 		{
 			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
@@ -178,12 +152,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = (Material[])value.Clone(); }
-		}
-
 		/// <summary>The renderer's own copy of its first material, made at the first read (null when it has none).</summary>
 		public Material material
 		{
@@ -195,20 +163,6 @@ namespace UnityEngine
 			set
 			{
 				sharedMaterial = value;
-				m_instanced = true;
-			}
-		}
-
-		public Material[] materials
-		{
-			get
-			{
-				Instance();
-				return sharedMaterials;
-			}
-			set
-			{
-				sharedMaterials = value;
 				m_instanced = true;
 			}
 		}
@@ -306,7 +260,7 @@ namespace UnityEngine
 		[SerializeField]
 		Vector2[] m_uv = new Vector2[0];
 		[SerializeField]
-		Vector2[] m_uv2 = new Vector2[0];
+		Color32[] m_colors32 = new Color32[0];
 		[SerializeField]
 		int[] m_triangles = new int[0];
 		[SerializeField]
@@ -328,10 +282,10 @@ namespace UnityEngine
 			set { m_uv = (Vector2[])value.Clone(); }
 		}
 
-		public Vector2[] uv2
+		public Color32[] colors32
 		{
-			get { return (Vector2[])m_uv2.Clone(); }
-			set { m_uv2 = (Vector2[])value.Clone(); }
+			get { return (Color32[])m_colors32.Clone(); }
+			set { m_colors32 = (Color32[])value.Clone(); }
 		}
 
 		public int[] triangles
@@ -339,13 +293,6 @@ namespace UnityEngine
 			get { return (int[])m_triangles.Clone(); }
 			set { m_triangles = (int[])value.Clone(); }
 		}
-
-		public int vertexCount
-		{
-			get { return m_vertices.Length; }
-		}
-
-		public Bounds bounds { get; set; }
 
 		public int blendShapeCount
 		{
@@ -365,57 +312,25 @@ namespace UnityEngine
 		{
 			m_vertices = new Vector3[0];
 			m_uv = new Vector2[0];
-			m_uv2 = new Vector2[0];
+			m_colors32 = new Color32[0];
 			m_triangles = new int[0];
 		}
-
-		public void RecalculateBounds()
-		{
-			if (m_vertices.Length == 0)
-			{
-				bounds = new Bounds();
-				return;
-			}
-			Vector3 min = m_vertices[0];
-			Vector3 max = m_vertices[0];
-			foreach (Vector3 v in m_vertices)
-			{
-				min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
-				max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
-			}
-			Bounds b = new Bounds();
-			b.SetMinMax(min, max);
-			bounds = b;
-		}
-	}
-
-	public enum LightType
-	{
-		Spot,
-		Directional,
-		Point
 	}
 
 	public sealed class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
-		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
 	}
 
 	public static class RenderSettings
 	{
 		public static Material skybox { get; set; }
-		public static Color ambientLight { get; set; }
-		public static bool fog { get; set; }
 	}
 
 	public static class Graphics
 	{
-		/// <summary>Copies a texture into a render target (null: the screen); the stand-in has no pixels, so only the active target follows.</summary>
+		/// <summary>Copies a texture into a render target (null: the screen): there are no pixels to copy.</summary>
 		public static void Blit(Texture source, RenderTexture dest)
 		{
-			RenderTexture.active = dest;
 		}
 	}
 

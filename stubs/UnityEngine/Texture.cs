@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture, Texture2D, RenderTexture, Cubemap, Sprite and ImageConversion (Unity engine): sizes and settings are kept; no pixels are drawn; LoadImage reads a PNG's or a JPEG's size.
+// Stand-in for UnityEngine.Texture, Texture2D, RenderTexture, Cubemap, Sprite and ImageConversion (Unity engine): sizes are kept and no pixels are drawn; LoadImage takes a PNG or JPEG image's size.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -12,26 +12,14 @@ namespace UnityEngine
 		Trilinear
 	}
 
-	public enum TextureWrapMode
-	{
-		Repeat,
-		Clamp
-	}
-
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5
+		RGBA32 = 4
 	}
 
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
-		Default = 7
+		ARGB32 = 0
 	}
 
 	public class Texture : Object
@@ -39,21 +27,17 @@ namespace UnityEngine
 		internal int m_width = 2;
 		internal int m_height = 2;
 
-		public virtual int width
+		public int width
 		{
 			get { return m_width; }
-			set { m_width = value; }
 		}
 
-		public virtual int height
+		public int height
 		{
 			get { return m_height; }
-			set { m_height = value; }
 		}
 
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public sealed class Texture2D : Texture
@@ -73,13 +57,6 @@ namespace UnityEngine
 		{
 			m_width = width;
 			m_height = height;
-			format = textureFormat;
-		}
-
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-
-		public void Apply()
-		{
 		}
 
 		/// <summary>The image as PNG: the PNG it was loaded from, else a blank (transparent) PNG of its size.</summary>
@@ -200,7 +177,7 @@ namespace UnityEngine
 		{
 		}
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
+		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32)
 		{
 		}
 
@@ -208,30 +185,6 @@ namespace UnityEngine
 		{
 			m_width = width;
 			m_height = height;
-			this.depth = depth;
-			this.format = format;
-		}
-
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
-		public static RenderTexture active { get; set; }
-
-		bool m_created;
-
-		public bool Create()
-		{
-			m_created = true;
-			return true;
-		}
-
-		public bool IsCreated()
-		{
-			return m_created;
-		}
-
-		public void Release()
-		{
-			m_created = false;
 		}
 	}
 
@@ -242,18 +195,10 @@ namespace UnityEngine
 	/// <summary>A part of a texture; a blank sprite (missing art) covers the whole of a blank texture.</summary>
 	public sealed class Sprite : Object
 	{
-		Texture2D m_texture;
-		Rect m_rect;
+		readonly Texture2D m_texture = new Texture2D(2, 2);
 
 		Sprite()
 		{
-			m_texture = new Texture2D(2, 2);
-			m_rect = new Rect(0f, 0f, 2f, 2f);
-		}
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			return new Sprite { m_texture = texture, m_rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
 		}
 
 		public Texture2D texture
@@ -261,16 +206,9 @@ namespace UnityEngine
 			get { return m_texture; }
 		}
 
-		public Rect rect
-		{
-			get { return m_rect; }
-		}
-
 		public Rect textureRect
 		{
-			get { return m_rect; }
+			get { return new Rect(0f, 0f, m_texture.width, m_texture.height); }
 		}
-
-		public Vector2 pivot { get; private set; }
 	}
 }

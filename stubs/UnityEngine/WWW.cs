@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.WWW (Unity engine): there is no network; a file:// address is read from disk, any other fails as on a device that is offline.
 using System;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -9,9 +8,9 @@ namespace UnityEngine
 	{
 		readonly byte[] m_bytes;
 
+		/// <summary>Fetches the address at once: the request is done when made.</summary>
 		public WWW(string url)
 		{
-			this.url = url;
 			Uri uri;
 			if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile)
 			{
@@ -30,27 +29,16 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get; }
 		public string error { get; }
-
-		public bool isDone
-		{
-			get { return true; }
-		}
 
 		public byte[] bytes
 		{
 			get { return m_bytes ?? new byte[0]; }
 		}
 
-		public string text
-		{
-			get { return m_bytes == null ? "" : Encoding.UTF8.GetString(m_bytes); }
-		}
-
 		public override bool keepWaiting
 		{
-			get { return !isDone; }
+			get { return false; }
 		}
 
 		public void Dispose()

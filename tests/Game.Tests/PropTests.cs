@@ -17,7 +17,6 @@ public class PropTests : SceneTest
 		object contact = new ContactPoint2D();
 		Set(contact, "m_Point", point);
 		Set(contact, "m_Normal", normal);
-		Set(contact, "m_Collider", other);
 		Collision2D collision = new Collision2D();
 		Set(collision, "m_Collider", other);
 		Set(collision, "m_RelativeVelocity", relativeVelocity);

@@ -16,8 +16,8 @@ public class UIEffectTests : SceneTest
 			Vector2[] corners = { new Vector2(r.xMin, r.yMin), new Vector2(r.xMin, r.yMax), new Vector2(r.xMax, r.yMax), new Vector2(r.xMax, r.yMin) };
 			for (int i = 0; i < 4; ++i)
 			{
-				quad[i] = UIVertex.simpleVert;
 				quad[i].position = corners[i];
+				quad[i].color = new Color32(255, 255, 255, 255);
 			}
 			vh.AddUIVertexQuad(quad);
 		}

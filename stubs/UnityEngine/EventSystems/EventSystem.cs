@@ -32,15 +32,7 @@ namespace UnityEngine.EventSystems
 			return isActiveAndEnabled;
 		}
 
-		protected virtual void OnRectTransformDimensionsChange()
-		{
-		}
-
 		protected virtual void OnCanvasHierarchyChanged()
-		{
-		}
-
-		protected virtual void OnCanvasGroupChanged()
 		{
 		}
 	}
@@ -126,22 +118,7 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	public abstract class AbstractEventData
-	{
-		protected bool m_Used;
-
-		public virtual bool used
-		{
-			get { return m_Used; }
-		}
-
-		public virtual void Use()
-		{
-			m_Used = true;
-		}
-	}
-
-	public class BaseEventData : AbstractEventData
+	public class BaseEventData
 	{
 		readonly EventSystem m_EventSystem;
 
@@ -149,45 +126,21 @@ namespace UnityEngine.EventSystems
 		{
 			m_EventSystem = eventSystem;
 		}
-
-		public GameObject selectedObject
-		{
-			get { return m_EventSystem?.currentSelectedGameObject; }
-			set { m_EventSystem?.SetSelectedGameObject(value); }
-		}
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton
-		{
-			Left,
-			Right,
-			Middle
-		}
-
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
 		}
 
 		public int pointerId { get; set; } = -1;
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public InputButton button { get; set; }
-		public int clickCount { get; set; }
-		public GameObject pointerEnter { get; set; }
-		public GameObject pointerPress { get; set; }
-		public bool dragging { get; set; }
 	}
 
 	public struct RaycastResult
 	{
 		public GameObject gameObject { get; set; }
-		public float distance;
-		public int index;
-		public Vector3 worldPosition;
-		public Vector2 screenPosition;
 	}
 
 	public enum EventTriggerType
@@ -211,8 +164,8 @@ namespace UnityEngine.EventSystems
 		Cancel
 	}
 
-	/// <summary>Calls the callbacks of its entries for the events that reach it.</summary>
-	public class EventTrigger : MonoBehaviour, IPointerClickHandler, ISelectHandler, IDeselectHandler
+	/// <summary>Calls the callbacks of its entries for the clicks that reach it.</summary>
+	public class EventTrigger : MonoBehaviour, IPointerClickHandler
 	{
 		[Serializable]
 		public class TriggerEvent : UnityEvent<BaseEventData>
@@ -249,16 +202,6 @@ namespace UnityEngine.EventSystems
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
 			Execute(EventTriggerType.PointerClick, eventData);
-		}
-
-		public virtual void OnSelect(BaseEventData eventData)
-		{
-			Execute(EventTriggerType.Select, eventData);
-		}
-
-		public virtual void OnDeselect(BaseEventData eventData)
-		{
-			Execute(EventTriggerType.Deselect, eventData);
 		}
 	}
 }

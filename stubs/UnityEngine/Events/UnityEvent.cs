@@ -7,8 +7,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	/// <summary>A call set in the inspector (in a data file: { "m_Target": "@path#Type", "m_MethodName": "Name" }).</summary>
 	[Serializable]
@@ -77,11 +75,6 @@ namespace UnityEngine.Events
 			m_listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			m_listeners.Remove(call);
-		}
-
 		public override void RemoveAllListeners()
 		{
 			m_listeners.Clear();
@@ -105,11 +98,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call)
 		{
 			m_listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			m_listeners.Remove(call);
 		}
 
 		public override void RemoveAllListeners()

@@ -7,15 +7,8 @@ namespace UnityEngine
 	public struct UIVertex
 	{
 		public Vector3 position;
-		public Vector3 normal;
-		public Vector4 tangent;
 		public Color32 color;
-		public Vector2 uv0;
 		public Vector2 uv1;
-		public Vector2 uv2;
-		public Vector2 uv3;
-
-		public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255), normal = new Vector3(0f, 0f, -1f), tangent = new Vector4(1f, 0f, 0f, -1f) };
 	}
 }
 
@@ -25,15 +18,13 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
+		static readonly Material s_defaultMaterial = new Material((Shader)null) { name = "Default UI Material" };
+
 		[SerializeField]
 		protected Material m_Material;
 		[SerializeField]
 		Color m_Color = Color.white;
-		[SerializeField]
-		bool m_RaycastTarget = true;
 		internal bool m_verticesDirty = true;
-
-		public static Material defaultGraphicMaterial { get; } = new Material((Shader)null) { name = "Default UI Material" };
 
 		public virtual Color color
 		{
@@ -45,31 +36,16 @@ namespace UnityEngine.UI
 			}
 		}
 
+		/// <summary>The material set, else the default UI material that all graphics share.</summary>
 		public virtual Material material
 		{
-			get { return m_Material != null ? m_Material : defaultGraphicMaterial; }
+			get { return m_Material != null ? m_Material : s_defaultMaterial; }
 			set { m_Material = value; }
-		}
-
-		public virtual bool raycastTarget
-		{
-			get { return m_RaycastTarget; }
-			set { m_RaycastTarget = value; }
-		}
-
-		public virtual Texture mainTexture
-		{
-			get { return null; }
 		}
 
 		public RectTransform rectTransform
 		{
 			get { return transform as RectTransform; }
-		}
-
-		public CanvasRenderer canvasRenderer
-		{
-			get { return GetComponent<CanvasRenderer>(); }
 		}
 
 		public Canvas canvas
@@ -82,24 +58,13 @@ namespace UnityEngine.UI
 		{
 			m_verticesDirty = true;
 		}
-
-		public virtual void SetAllDirty()
-		{
-			SetVerticesDirty();
-		}
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
-	public interface IMeshModifier
-	{
-		void ModifyMesh(VertexHelper verts);
-	}
-
-	public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+	public abstract class BaseMeshEffect : UIBehaviour
 	{
 		protected Graphic graphic
 		{
@@ -120,7 +85,7 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>The vertices and triangle indices of a UI mesh being built.</summary>
-	public class VertexHelper : System.IDisposable
+	public class VertexHelper
 	{
 		readonly List<UIVertex> m_vertices = new List<UIVertex>();
 		readonly List<int> m_indices = new List<int>();
@@ -128,11 +93,6 @@ namespace UnityEngine.UI
 		public int currentVertCount
 		{
 			get { return m_vertices.Count; }
-		}
-
-		public int currentIndexCount
-		{
-			get { return m_indices.Count; }
 		}
 
 		public void Clear()
@@ -151,33 +111,12 @@ namespace UnityEngine.UI
 			m_vertices[i] = vertex;
 		}
 
-		public void AddVert(UIVertex v)
-		{
-			m_vertices.Add(v);
-		}
-
-		public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
-		{
-			UIVertex v = UIVertex.simpleVert;
-			v.position = position;
-			v.color = color;
-			v.uv0 = uv0;
-			m_vertices.Add(v);
-		}
-
-		public void AddTriangle(int idx0, int idx1, int idx2)
-		{
-			m_indices.Add(idx0);
-			m_indices.Add(idx1);
-			m_indices.Add(idx2);
-		}
-
+		/// <summary>Adds four corners as two triangles.</summary>
 		public void AddUIVertexQuad(UIVertex[] verts)
 		{
 			int start = m_vertices.Count;
 			m_vertices.AddRange(verts);
-			AddTriangle(start, start + 1, start + 2);
-			AddTriangle(start + 2, start + 3, start);
+			m_indices.AddRange(new[] { start, start + 1, start + 2, start + 2, start + 3, start });
 		}
 
 		/// <summary>Adds a stream of triangles, three vertices each.</summary>
@@ -199,11 +138,6 @@ namespace UnityEngine.UI
 			{
 				stream.Add(m_vertices[index]);
 			}
-		}
-
-		public void Dispose()
-		{
-			Clear();
 		}
 	}
 }

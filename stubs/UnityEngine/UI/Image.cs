@@ -1,25 +1,8 @@
-// Stand-in for UnityEngine.UI.Image, RawImage and Mask (Unity UI): the sprite or texture shown and how; nothing is drawn.
+// Stand-in for UnityEngine.UI.Image and RawImage (Unity UI): the sprite or texture shown, the fill and the UV rectangle; nothing is drawn.
 namespace UnityEngine.UI
 {
 	public class Image : MaskableGraphic
 	{
-		public enum Type
-		{
-			Simple,
-			Sliced,
-			Tiled,
-			Filled
-		}
-
-		public enum FillMethod
-		{
-			Horizontal,
-			Vertical,
-			Radial90,
-			Radial180,
-			Radial360
-		}
-
 		[SerializeField]
 		Sprite m_Sprite;
 		[SerializeField]
@@ -31,14 +14,9 @@ namespace UnityEngine.UI
 			set
 			{
 				m_Sprite = value;
-				SetAllDirty();
+				SetVerticesDirty();
 			}
 		}
-
-		public Sprite overrideSprite { get; set; }
-		public Type type { get; set; }
-		public FillMethod fillMethod { get; set; }
-		public bool preserveAspect { get; set; }
 
 		public float fillAmount
 		{
@@ -48,11 +26,6 @@ namespace UnityEngine.UI
 				m_FillAmount = Mathf.Clamp01(value);
 				SetVerticesDirty();
 			}
-		}
-
-		public override Texture mainTexture
-		{
-			get { return (overrideSprite ?? m_Sprite)?.texture; }
 		}
 	}
 
@@ -69,7 +42,7 @@ namespace UnityEngine.UI
 			set
 			{
 				m_Texture = value;
-				SetAllDirty();
+				SetVerticesDirty();
 			}
 		}
 
@@ -82,16 +55,5 @@ namespace UnityEngine.UI
 				SetVerticesDirty();
 			}
 		}
-
-		public override Texture mainTexture
-		{
-			get { return m_Texture; }
-		}
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class Mask : EventSystems.UIBehaviour
-	{
-		public bool showMaskGraphic { get; set; } = true;
 	}
 }

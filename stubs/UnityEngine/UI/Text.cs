@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Text and Font (Unity UI): the string and the settings it is shown with; no glyphs are made.
+// Stand-in for UnityEngine.UI.Text (Unity UI): the string and the size and alignment it is shown with; no glyphs are made.
 namespace UnityEngine
 {
 	public enum TextAnchor
@@ -13,19 +13,6 @@ namespace UnityEngine
 		LowerCenter,
 		LowerRight
 	}
-
-	public enum FontStyle
-	{
-		Normal,
-		Bold,
-		Italic,
-		BoldAndItalic
-	}
-
-	public sealed class Font : Object
-	{
-		public Material material { get; set; }
-	}
 }
 
 namespace UnityEngine.UI
@@ -35,13 +22,9 @@ namespace UnityEngine.UI
 		[SerializeField]
 		protected string m_Text = "";
 		[SerializeField]
-		Font m_Font;
-		[SerializeField]
 		int m_FontSize = 14;
 		[SerializeField]
 		TextAnchor m_Alignment;
-		[SerializeField]
-		FontStyle m_FontStyle;
 
 		public virtual string text
 		{
@@ -56,12 +39,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public Font font
-		{
-			get { return m_Font; }
-			set { m_Font = value; SetAllDirty(); }
-		}
-
 		public int fontSize
 		{
 			get { return m_FontSize; }
@@ -73,14 +50,5 @@ namespace UnityEngine.UI
 			get { return m_Alignment; }
 			set { m_Alignment = value; SetVerticesDirty(); }
 		}
-
-		public FontStyle fontStyle
-		{
-			get { return m_FontStyle; }
-			set { m_FontStyle = value; SetVerticesDirty(); }
-		}
-
-		public bool supportRichText { get; set; } = true;
-		public bool resizeTextForBestFit { get; set; }
 	}
 }
