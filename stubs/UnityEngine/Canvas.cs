@@ -16,12 +16,12 @@ namespace UnityEngine
 			NotifyHierarchy();
 		}
 
-		/// <summary>Sends OnCanvasHierarchyChanged to the UI behaviours under the canvas.</summary>
+		/// <summary>Sends OnCanvasHierarchyChanged to the enabled UI behaviours under the canvas.</summary>
 		void NotifyHierarchy()
 		{
 			foreach (UIBehaviour behaviour in gameObject.GetComponentsInChildren<UIBehaviour>(true))
 			{
-				if (behaviour.isActiveAndEnabled)
+				if (behaviour.m_live)
 				{
 					Engine.SendMessage(behaviour, "OnCanvasHierarchyChanged", null);
 				}

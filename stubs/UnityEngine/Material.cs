@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Material, Shader and MaterialPropertyBlock (Unity engine): the properties and keywords that the code sets, read back as set; nothing is rendered.
+// Stand-in for UnityEngine.Material and Shader (Unity engine): the properties, keywords and shader globals that the code sets, read back as set; nothing is rendered.
 using System.Collections.Generic;
 
 namespace UnityEngine

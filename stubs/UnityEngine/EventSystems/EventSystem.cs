@@ -61,14 +61,10 @@ namespace UnityEngine.EventSystems
 		static readonly List<EventSystem> s_systems = new List<EventSystem>();
 		GameObject m_selected;
 
+		/// <summary>The first enabled event system.</summary>
 		public static EventSystem current
 		{
 			get { return s_systems.Count > 0 ? s_systems[0] : null; }
-			set
-			{
-				s_systems.Remove(value);
-				s_systems.Insert(0, value);
-			}
 		}
 
 		public GameObject currentSelectedGameObject
