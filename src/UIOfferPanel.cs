@@ -115,7 +115,7 @@ public class UIOfferPanel : ScreenTransitionListener
                 m_title.text = ZalnoviaCore.Localise("SPECIAL_OFFER_SEASONAL_TITLE");
                 m_body.text = ZalnoviaCore.Localise("SEASONAL_OFFER_BODY");
             }
-            else if (offerBundle.m_items[0].m_type == EventRewardType.Vehicle)
+            else if (offerBundle.m_items[0].m_type == OfferBundle.ItemType.Vehicle)
             {
                 Truck offerTruck = Game.TruckLibrary.GetTruck(offerBundle.m_items[0].m_name);
                 string offerTruckLocalisedName = offerTruck.LocalisedNameForPrestigeLevel(0);
@@ -183,7 +183,7 @@ public class UIOfferPanel : ScreenTransitionListener
         // Only a store parent has its content refreshed, so a claimed offer drops out of the list.
         if (m_parentScreen is UIStore)
         {
-            ((UIStore) m_parentScreen).RefreshContent();
+            ((UIStore) m_parentScreen).RefreshContent(null);
         }
     }
 }

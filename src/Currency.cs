@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using UniRx;
+using UnityEngine;
+
+/// <summary>
+/// The player's balances, one per currency name: Premium, Workshop, Prestige, Stamina and the coins of each truck
+/// ("MicroCoins", ...). Balances are kept in the player's profile prefs, so they persist and travel with the cloud
+/// profile. The server's balances of the four hard currencies (hardCurrency1 to 4) come in the user profile that the
+/// server sends with its answers, and replace the local ones. Every change of a balance routes Event.BalanceChanged
+/// with a CurrencyChangeEventData through EventRouter.
+/// </summary>
+public class Currency : MonoBehaviour
+{
+	#region Types
+	public enum Event
+	{
+		BalanceChanged
+	}
+
+	/// <summary>
+	/// What the player spends a currency on, for analytics.
+	/// </summary>
+	public enum PurchaseType
+	{
+		Vehicle,
+		HotState,
+		HtWRetry,
+		PVPOpponent,
+		VehicleCooldown
+	}
+
+	/// <summary>
+	/// A quantity of one currency.
+	/// </summary>
+	[Serializable]
+	public class Amount
+	{
+		public string Name;
+		public int Quantity;
+
+		public Amount(string name, int quantity)
+		{
+			Name = name;
+			Quantity = quantity;
+		}
+	}
+
+	/// <summary>
+	/// The payload of Event.BalanceChanged: the currency, its new balance, the change, and whether the player is to be
+	/// shown a notification of it.
+	/// </summary>
+	public class CurrencyChangeEventData
+	{
+		public string currencyName;
+		public int balance;
+		public int change;
+		public bool displayNotification;
+
+		public CurrencyChangeEventData(string name, int newBalance, int delta, bool notify)
+		{
+			currencyName = name;
+			balance = newBalance;
+			change = delta;
+			displayNotification = notify;
+		}
+	}
+
+	[Serializable]
+	public class CurrencyIcon
+	{
+		public string m_name;
+		public Sprite m_icon;
+	}
+	#endregion
+
+	private const string k_prefsPrefix = "Currency_";
+
+	/// <summary>
+	/// The currencies whose server balance the user profile carries, in the order of its keys hardCurrency1 to 4.
+	/// </summary>
+	private static readonly string[] k_hardCurrencies = { "Premium", "Workshop", "Prestige", "Stamina" };
+
+	[SerializeField] private CurrencyIcon[] m_currencyIcons = new CurrencyIcon[0];
+
+	private readonly Dictionary<string, int> m_balances = new Dictionary<string, int>();
+
+	void Awake()
+	{
+		foreach (string name in k_hardCurrencies)
+		{
+			AddCurrency(name);
+		}
+		EventRouter.Global.Subscribe(GameEventCode.Network_ReceivedUserProfile, OnReceivedUserProfile).AddTo(this);
+	}
+
+	/// <summary>
+	/// Registers a currency, with the balance that the profile holds for it (0 for a new one).
+	/// </summary>
+	public void AddCurrency(string currencyName)
+	{
+		if (!m_balances.ContainsKey(currencyName))
+		{
+			m_balances.Add(currencyName, ZalnoviaPlayerPrefs.GetInt(k_prefsPrefix + currencyName, 0));
+		}
+	}
+
+	public int GetBalance(string currencyName)
+	{
+		AddCurrency(currencyName);
+		return m_balances[currencyName];
+	}
+
+	public bool CanAfford(Amount amount)
+	{
+		return GetBalance(amount.Name) >= amount.Quantity;
+	}
+
+	public void SetBalance(Amount amount)
+	{
+		ChangeBalance(amount.Name, amount.Quantity, false);
+	}
+
+	public void ResetBalance(string currencyName)
+	{
+		ChangeBalance(currencyName, 0, false);
+	}
+
+	/// <summary>
+	/// Adds the amount. displayNotification asks the listeners to show the player the gain; logAnalytics logs it.
+	/// </summary>
+	public void AddToBalance(Amount amount, bool displayNotification = false, bool logAnalytics = true)
+	{
+		int balance = ChangeBalance(amount.Name, GetBalance(amount.Name) + amount.Quantity, displayNotification);
+		if (logAnalytics)
+		{
+			var parameters = new Dictionary<string, string>(3);
+			parameters.Add("Currency", amount.Name);
+			parameters.Add("Amount", amount.Quantity.ToString());
+			parameters.Add("Balance", balance.ToString());
+			ZalnoviaAnalytics.Log("CurrencyEarned", parameters, ZalnoviaAnalytics.EAnalyticsProvider.k_eAll);
+		}
+	}
+
+	/// <summary>
+	/// Takes the amount off its balance (not below zero) and logs what it was spent on.
+	/// </summary>
+	public void RemoveFromBalance(Amount amount, PurchaseType purchaseType, string itemName)
+	{
+		int spent = Mathf.Min(amount.Quantity, GetBalance(amount.Name));
+		ChangeBalance(amount.Name, GetBalance(amount.Name) - spent, false);
+		string name = amount.Name;
+		ZalnoviaSingleton<AnalyticsCollector>.Get.CurrencySpent(purchaseType, itemName,
+			name == "Premium" || name == "Workshop" || name == "Prestige" ? null : name,
+			name == "Premium" ? spent : 0,
+			name == "Premium" || name == "Workshop" || name == "Prestige" ? 0 : spent,
+			name == "Workshop" ? spent : 0,
+			name == "Prestige" ? spent : 0,
+			Truck.UpgradePart.None);
+	}
+
+	/// <summary>
+	/// Spends an amount that the device settles without the server; refused (false) when the balance is too low.
+	/// </summary>
+	public bool SpendOfflineCurrency(Amount amount, PurchaseType purchaseType, string itemName)
+	{
+		if (!CanAfford(amount))
+		{
+			return false;
+		}
+		RemoveFromBalance(amount, purchaseType, itemName);
+		return true;
+	}
+
+	/// <summary>
+	/// Credits a reward earned on the device (an overtaken ghost) in the coins of the loaded truck.
+	/// </summary>
+	public void ClaimOfflineCurrency(int quantity)
+	{
+		AddToBalance(new Amount(Game.Player.LoadedTruck.CurrencyName, quantity), true);
+	}
+
+	/// <summary>
+	/// The icon of the currency: the one set for its name, else the coin icon of the truck whose currency it is.
+	/// </summary>
+	public static Sprite GetCurrencyIcon(string currencyName)
+	{
+		foreach (CurrencyIcon icon in Game.Currency.m_currencyIcons)
+		{
+			if (icon.m_name == currencyName)
+			{
+				return icon.m_icon;
+			}
+		}
+		foreach (Truck truck in Game.TruckLibrary.Trucks)
+		{
+			if (truck.CurrencyName == currencyName)
+			{
+				return truck.CurrencyIcon;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Sets the balance, keeps it in the profile and routes the change; answers the new balance.
+	/// </summary>
+	private int ChangeBalance(string currencyName, int balance, bool displayNotification)
+	{
+		int change = balance - GetBalance(currencyName);
+		m_balances[currencyName] = balance;
+		ZalnoviaPlayerPrefs.SetInt(k_prefsPrefix + currencyName, balance);
+		EventRouter.Global.RouteEvent(Event.BalanceChanged, new CurrencyChangeEventData(currencyName, balance, change, displayNotification));
+		return balance;
+	}
+
+	private void OnReceivedUserProfile(Enum eventCode, object parameter)
+	{
+		var user = parameter as IDictionary<string, object>;
+		if (user == null)
+		{
+			return;
+		}
+		for (int i = 0; i < k_hardCurrencies.Length; ++i)
+		{
+			object value;
+			if (user.TryGetValue("hardCurrency" + (i + 1), out value) && value != null)
+			{
+				int balance = Convert.ToInt32(value);
+				if (balance != GetBalance(k_hardCurrencies[i]))
+				{
+					ChangeBalance(k_hardCurrencies[i], balance, false);
+				}
+			}
+		}
+	}
+}
