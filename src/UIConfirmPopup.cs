@@ -63,7 +63,7 @@ public class UIConfirmPopup : UIConfirmPopup<UIConfirmPopup.Data>
             CancelAction = cancelAction;
         }
 
-        public void SetOneButton(bool isOneButton)
+        public void SetOneButton(bool isOneButton = true)
         {
             m_isOneButton = isOneButton;
         }
@@ -73,9 +73,10 @@ public class UIConfirmPopup : UIConfirmPopup<UIConfirmPopup.Data>
             m_confirmButtonText = text;
         }
 
-        public void SetCancelText(LocalisationKeys text)
+        public Data SetCancelText(LocalisationKeys text)
         {
             m_cancelButtonText = text;
+            return this;
         }
 
         public void ShowCloseButton(bool showCloseButton)

@@ -130,7 +130,7 @@ public class UIStore : ZalnoviaScreenBase<UIStore.Data>
 		// add a second handler.
 		ZalnoviaSingleton<ZalnoviaStore>.Get.CurrencyBalanceChanged += OnCurrencyBalanceChanged;
 		
-		SubscribeToEvent(OnChangeTruckCurrency, Events.ChangeTruckCurrency);
+		SubscribeToEvent(OnChangeTruckCurrency, UICurrencyOverlay.Events.ChangeTruckCurrency);
 		SubscribeToEvent(OnOfferTriggered, GameEventCode.PlayerOffers_OfferTriggered);
 		base.OnWillTransitionIn();
 	}

@@ -54,6 +54,16 @@ namespace UnityEngine.EventSystems
 		void OnPointerClick(PointerEventData eventData);
 	}
 
+	public interface IPointerDownHandler : IEventSystemHandler
+	{
+		void OnPointerDown(PointerEventData eventData);
+	}
+
+	public interface IPointerUpHandler : IEventSystemHandler
+	{
+		void OnPointerUp(PointerEventData eventData);
+	}
+
 	public interface ISelectHandler : IEventSystemHandler
 	{
 		void OnSelect(BaseEventData eventData);
