@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -26,6 +27,8 @@ public class CoinObject : MonoBehaviour
     public Color m_colour = Color.black;
     private string m_currencyName;
     private AudioSource m_audio;
+    private const float k_magnetStartSpeed = 5.0f;
+    private const float k_magnetAcceleration = 40.0f;
 
     private void Awake()
     {
@@ -113,6 +116,27 @@ public class CoinObject : MonoBehaviour
 
             EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, SoundClipNames.CoinPickup);
             EventRouter.Global.RouteEvent(FeedbackEventCode.CoinPickup);
+        }
+    }
+
+    /// <summary>
+    /// The coin magnet: the coin flies to the truck, faster and faster, until the truck's collider
+    /// collects it.
+    /// </summary>
+    private IEnumerator MoveToTruck()
+    {
+        float speed = k_magnetStartSpeed;
+        while (!m_coin.m_collected)
+        {
+            TruckController controller = Game.Player.LoadedTruck.TruckController;
+            if (controller == null)
+            {
+                yield break;
+            }
+            Vector3 target = controller.TransformNear.position;
+            speed += k_magnetAcceleration * Time.deltaTime;
+            transform.position = Vector3.MoveTowards(transform.position, new Vector3(target.x, target.y, transform.position.z), speed * Time.deltaTime);
+            yield return null;
         }
     }
 

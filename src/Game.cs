@@ -1627,4 +1627,84 @@ public class Game : ZalnoviaSingleton<Game>
 		Credentials = 5,
 	}
 #endregion
+
+#region Level Environment
+	private GameObject m_lightingInstance;
+	private PhysicsMaterial2D[] m_hillPhysicsMaterials;
+	private AnimationCurve m_equaliseCurve;
+
+	/// <summary>
+	/// The ground's physics material for each LevelSection.SurfaceType, loaded by SetupPhysicsMaterial.
+	/// </summary>
+	public static PhysicsMaterial2D[] HillPhysicsMaterials
+	{
+		get { return Get.m_hillPhysicsMaterials; }
+	}
+
+	/// <summary>
+	/// The height of the loaded level's ground along x, made by CalculateEqualiseCurves.
+	/// </summary>
+	public static AnimationCurve EqualiseCurve
+	{
+		get { return Get.m_equaliseCurve; }
+	}
+
+	/// <summary>
+	/// Replaces the lighting with the environment's ("<environment>Lighting", else its fallbacks).
+	/// </summary>
+	public static void SetupLighting(Level.EnvironmentType environmentType)
+	{
+		string path = environmentType + "Lighting";
+		if (Get.m_lightingInstance != null)
+		{
+			Destroy(Get.m_lightingInstance);
+		}
+		GameObject lighting = ResourceManager.LoadResource<GameObject>(path, false, GetFallbackPath(path, false), GetFallbackPath(path, true));
+		if (lighting != null)
+		{
+			Get.m_lightingInstance = Instantiate(lighting);
+			Get.m_lightingInstance.tag = "LevelAsset";
+		}
+	}
+
+	/// <summary>
+	/// Samples the loaded level's ground, section by section, into one curve of height along x.
+	/// </summary>
+	public static void CalculateEqualiseCurves()
+	{
+		AnimationCurve curve = new AnimationCurve();
+		foreach (LevelSection section in Level.LevelSections)
+		{
+			foreach (Vector2 point in section.EdgePoints)
+			{
+				curve.AddKey(point.x, point.y);
+			}
+		}
+		Get.m_equaliseCurve = curve;
+	}
+
+	/// <summary>
+	/// Loads the environment's physics material of each surface type ("<environment>Physics<Surface>",
+	/// else its fallbacks).
+	/// </summary>
+	public static void SetupPhysicsMaterial(Level.EnvironmentType environmentType)
+	{
+		string[] surfaces = Enum.GetNames(typeof(LevelSection.SurfaceType));
+		Get.m_hillPhysicsMaterials = new PhysicsMaterial2D[surfaces.Length];
+		for (int i = 0; i < surfaces.Length; ++i)
+		{
+			string path = environmentType + "Physics" + surfaces[i];
+			Get.m_hillPhysicsMaterials[i] = ResourceManager.LoadResource<PhysicsMaterial2D>(path, false, GetFallbackPath(path, false), GetFallbackPath(path, true));
+		}
+	}
+
+	/// <summary>
+	/// The object with the tag, else the object with the name.
+	/// </summary>
+	public static GameObject FindGameObjectWithTagOrName(string tagOrName)
+	{
+		GameObject found = GameObject.FindGameObjectWithTag(tagOrName);
+		return found != null ? found : GameObject.Find(tagOrName);
+	}
+#endregion
 }

@@ -382,5 +382,6 @@ public partial class Level : MonoBehaviour
         loadBackgroundAndStartline();
         loadFinishLine();
         loadCarCrushing();
+        new cz { aez = this, fallbackEnvironment = fallbackEnvironment, defaultEnvironment = defaultEnvironment }.GenerateAll();
     }
 }

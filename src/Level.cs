@@ -655,7 +655,7 @@ public partial class Level : MonoBehaviour
 			{
 				// If not using custom environment, but have a fallback one then use that for the static props.
 				GameObject environment = null;
-				if (m_environmentType != LevelDescription.EnvironmentType.Custom)
+				if (m_environmentType != Level.EnvironmentType.Custom)
 					environment = (GameObject)Resources.Load(fallbackEnvironment + "LevelTileFinish" + "/LevelTileFinish", typeof(GameObject));
 
 				if (environment)

@@ -25,5 +25,6 @@ public enum PopupNames
 	HighwayUnlockPopup,
 	PopupHtWUnlockCriteria,
 	MultiplayerFreeStaminaPopup,
-	UpgradePopup
+	UpgradePopup,
+	RespawnPopup
 }

@@ -76,6 +76,11 @@ namespace UnityEngine
 			return (int)Math.Floor(f);
 		}
 
+		public static int CeilToInt(float f)
+		{
+			return (int)Math.Ceiling(f);
+		}
+
 		/// <summary>Rounds to the nearest integer; a value halfway between goes to the even one.</summary>
 		public static int RoundToInt(float f)
 		{
@@ -125,6 +130,12 @@ namespace UnityEngine
 		public static float Lerp(float a, float b, float t)
 		{
 			return a + (b - a) * Clamp01(t);
+		}
+
+		public static float LerpAngle(float a, float b, float t)
+		{
+			float delta = Repeat(b - a, 360f);
+			return a + (delta > 180f ? delta - 360f : delta) * Clamp01(t);
 		}
 
 		/// <summary>Interpolates from from to to with a smooth start and end (Hermite 3t² - 2t³); t is clamped to [0, 1].</summary>

@@ -64,6 +64,12 @@ namespace UnityEngine
 			return lhs.x * rhs.x + lhs.y * rhs.y;
 		}
 
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+		}
+
 		/// <summary>Multiplies the two vectors component by component.</summary>
 		public static Vector2 Scale(Vector2 a, Vector2 b)
 		{
