@@ -24,5 +24,7 @@ public enum PopupNames
 	HighwayRewardPopup,
 	HighwayUnlockPopup,
 	PopupHtWUnlockCriteria,
-	MultiplayerFreeStaminaPopup
+	MultiplayerFreeStaminaPopup,
+	UpgradePopup,
+	RespawnPopup
 }
