@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Newtonsoft.Json;
+using UniRx;
 using UnityEngine;
 using Zalnovia.HillDash2.Tournaments;
 
@@ -194,6 +195,18 @@ public class MultiplayerManager : MonoBehaviour
 	public void Init()
 	{
 		m_networkInterface = Application.isEditor ? (IMPNetworkInterface)new MockMPNetworkInterface() : new RestMPNetworkInterface();
+		EventRouter.Global.Subscribe(GameEventCode.Level_Finished, OnLevelFinished).AddTo(this);
+	}
+
+	/// <summary>
+	/// A challenge race ends (finished or dead) on the multiplayer results.
+	/// </summary>
+	private void OnLevelFinished()
+	{
+		if (m_isInChallenge)
+		{
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.MultiplayerResults);
+		}
 	}
 
 	#region State
@@ -878,9 +891,9 @@ public class MultiplayerManager : MonoBehaviour
 	#region Challenge
 
 	/// <summary>
-	/// Sets up a challenge race on a stage: the backend starts the race for the previewed vehicle
-	/// (which then cools down), the vehicle and stage are loaded and the opponent's run is made ready.
-	/// Ends in OnSetupChallengeSuccess or OnSetupChallengeFailed.
+	/// Sets up a challenge race on a stage: another player's run is fetched as the opponent's replay,
+	/// the backend starts the race for the previewed vehicle (which then cools down), and the vehicle
+	/// and stage are loaded. Ends in OnSetupChallengeSuccess or OnSetupChallengeFailed.
 	/// </summary>
 	public void UpdateChallengeReplays(int stageId, Action<bool> onComplete)
 	{
@@ -892,20 +905,33 @@ public class MultiplayerManager : MonoBehaviour
 		Player player = Game.Player;
 		Truck truck = player.LastPreviewedTruck;
 
+		// A stage ghost races from the stage's own data; another player's run comes from the server
+		// (the opponent answer names no slot or region).
+		if (!IsZalnoviaGhost && !string.IsNullOrEmpty(m_opponentId))
+		{
+			bool fetching = true;
+			bool fetched = false;
+			Game.ReplayManager.UpdateExternalReplay(m_opponentId, stageId, 0, null, ReplayManager.ReplayType.Multiplayer, success =>
+			{
+				fetched = success;
+				fetching = false;
+			});
+			while (fetching)
+			{
+				yield return null;
+			}
+			if (!fetched)
+			{
+				FailChallengeSetup(LocalisationKeys.PVP_FAIL_TO_START_CHALLENGE_REPLAY, onComplete);
+				yield break;
+			}
+		}
+
 		bool started = false;
 		yield return StartRaceRoutine(truck, false, success => started = success);
 		if (!started)
 		{
-			UILoadingOverlay.Hide();
-			OpenMessagePopup(LocalisationKeys.CONNECTION_ERROR_TITLE, LocalisationKeys.FAIL_TO_GENERATE_CHALLENGE);
-			if (onComplete != null)
-			{
-				onComplete(false);
-			}
-			if (OnSetupChallengeFailed != null)
-			{
-				OnSetupChallengeFailed();
-			}
+			FailChallengeSetup(LocalisationKeys.FAIL_TO_GENERATE_CHALLENGE, onComplete);
 			yield break;
 		}
 
@@ -921,7 +947,7 @@ public class MultiplayerManager : MonoBehaviour
 		}
 		Game.OnLevelLoaded -= onLevelLoaded;
 
-		m_opponentReplay = CreateOpponentReplay();
+		m_opponentReplay = CreateOpponentReplay(stageId);
 
 		UILoadingOverlay.Hide();
 		if (onComplete != null)
@@ -931,6 +957,20 @@ public class MultiplayerManager : MonoBehaviour
 		if (OnSetupChallengeSuccess != null)
 		{
 			OnSetupChallengeSuccess();
+		}
+	}
+
+	private void FailChallengeSetup(LocalisationKeys body, Action<bool> onComplete)
+	{
+		UILoadingOverlay.Hide();
+		OpenMessagePopup(LocalisationKeys.CONNECTION_ERROR_TITLE, body);
+		if (onComplete != null)
+		{
+			onComplete(false);
+		}
+		if (OnSetupChallengeFailed != null)
+		{
+			OnSetupChallengeFailed();
 		}
 	}
 
@@ -975,18 +1015,28 @@ public class MultiplayerManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The opponent's run as a replay description: a stage ghost carries its index as avatar, another
-	/// player their Facebook id.
+	/// The opponent's run for the level: the fetched run of another player, or the opponent's figures
+	/// with the recording of the stage ghost when one is kept. A stage ghost carries its index as
+	/// avatar, another player their Facebook id.
 	/// </summary>
-	private ReplayDescription CreateOpponentReplay()
+	private ReplayDescription CreateOpponentReplay(int stageId)
 	{
-		bool isGhost = IsZalnoviaGhost;
-		ReplayDescription replay = new ReplayDescription(m_opponentDistance, m_opponentTime, OpponentAliasName, isGhost ? ReplayManager.ReplayType.Zalnovia : ReplayManager.ReplayType.Social, 0, null);
-		if (isGhost)
+		ReplayManager replayManager = Game.ReplayManager;
+		if (IsZalnoviaGhost)
 		{
-			replay.avatarInfo = m_opponentGhostIndex.ToString(CultureInfo.InvariantCulture);
+			ReplayDescription ghost = replayManager.GetReplay(ReplayManager.ReplayType.Zalnovia, stageId);
+			ReplayDescription ghostReplay = new ReplayDescription(m_opponentDistance, m_opponentTime, OpponentAliasName, ReplayManager.ReplayType.Zalnovia, ghost != null ? ghost.trackVersion : 0, ghost != null ? ghost.ghostData : null);
+			ghostReplay.avatarInfo = m_opponentGhostIndex.ToString(CultureInfo.InvariantCulture);
+			return ghostReplay;
 		}
-		else if (!string.IsNullOrEmpty(m_opponentFacebookId))
+
+		ReplayDescription fetched = string.IsNullOrEmpty(m_opponentId) ? null : replayManager.GetReplay(ReplayManager.ReplayType.Multiplayer, stageId);
+		if (fetched != null)
+		{
+			return fetched;
+		}
+		ReplayDescription replay = new ReplayDescription(m_opponentDistance, m_opponentTime, OpponentAliasName, ReplayManager.ReplayType.Multiplayer, 0, null);
+		if (!string.IsNullOrEmpty(m_opponentFacebookId))
 		{
 			replay.avatarInfo = "FB:" + m_opponentFacebookId;
 		}

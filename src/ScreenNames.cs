@@ -14,5 +14,6 @@ public enum ScreenNames
 	Pvp,
 	RaceEvent,
 	MultiplayerInEvent,
-	HUDPvP
+	HUDPvP,
+	MultiplayerResults
 }
