@@ -696,18 +696,18 @@ public class MultiplayerManager : MonoBehaviour
 
 		// A new season means the tournament the player was in has ended: its reward comes from the
 		// player's last rank, and the league it moved to from the new status.
-		bool seasonEnded = false;
+		bool rewardEarned = false;
 		if (data.ContainsKey("seasonId"))
 		{
 			string seasonId = Convert.ToString(response["seasonId"], CultureInfo.InvariantCulture);
 			if (m_seasonId != null && seasonId != m_seasonId)
 			{
 				m_tournamentEnded = true;
-				seasonEnded = true;
 				MultiplayerLeaderboard.Entry entry = m_leaderboard != null ? m_leaderboard.GetEntry(m_leaderboard.PlayerIndex) : null;
 				if (entry != null)
 				{
 					m_pendingReward = new TournamentReward(m_seasonId, entry.m_rank, entry.m_premiumCurrency, entry.m_workshopCurrency, entry.m_prestigeCurrency, m_league, m_league);
+					rewardEarned = true;
 				}
 			}
 			m_seasonId = seasonId;
@@ -716,7 +716,7 @@ public class MultiplayerManager : MonoBehaviour
 		if (data.ContainsKey("playerMultiplayerStatus"))
 		{
 			ParseStatus(data.GetDictionary("playerMultiplayerStatus"));
-			if (seasonEnded && m_pendingReward != null)
+			if (rewardEarned)
 			{
 				m_pendingReward.m_newLeague = m_league;
 			}
