@@ -1049,7 +1049,7 @@ public class MultiplayerManager : MonoBehaviour
 	/// </summary>
 	public void RestartLevel()
 	{
-		if (!Game.CheckConnection(m_allowUserToQuit, k_connectionTimeout, RestartLevel, () => RaiseRestartComplete(false)))
+		if (!Game.CheckConnection(m_allowUserToQuit, k_connectionTimeout, RestartLevel, FailRestart))
 		{
 			return;
 		}
@@ -1069,7 +1069,7 @@ public class MultiplayerManager : MonoBehaviour
 		}
 		else
 		{
-			RaiseRestartComplete(false);
+			FailRestart();
 		}
 	}
 
@@ -1088,11 +1088,7 @@ public class MultiplayerManager : MonoBehaviour
 
 		if (!started)
 		{
-			if (OnSetupChallengeFailed != null)
-			{
-				OnSetupChallengeFailed();
-			}
-			RaiseRestartComplete(false);
+			FailRestart();
 			yield break;
 		}
 
@@ -1104,6 +1100,18 @@ public class MultiplayerManager : MonoBehaviour
 
 		// Reset after the listeners have reported the race that ended.
 		Game.Level.Reset(false);
+	}
+
+	/// <summary>
+	/// A restart that did not start a new attempt fails as a challenge setup and as a restart.
+	/// </summary>
+	private void FailRestart()
+	{
+		if (OnSetupChallengeFailed != null)
+		{
+			OnSetupChallengeFailed();
+		}
+		RaiseRestartComplete(false);
 	}
 
 	private void RaiseRestartComplete(bool success)
