@@ -93,7 +93,7 @@ namespace UnityEngine
 			return new Vector3((local.x / half.x + 1f) * 0.5f, (local.y / half.y + 1f) * 0.5f, local.z);
 		}
 
-		Vector3 ViewportToWorldPoint(Vector3 position)
+		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			Vector2 half = HalfExtent(position.z);
 			Vector3 local = new Vector3((position.x * 2f - 1f) * half.x, (position.y * 2f - 1f) * half.y, position.z);
