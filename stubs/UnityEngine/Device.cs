@@ -48,6 +48,16 @@ namespace UnityEngine
 	/// <summary>The figures of the machine that runs the stand-in; it has no graphics device, as Unity run without graphics.</summary>
 	public static class SystemInfo
 	{
+		/// <summary>The machine's own identifier (/etc/machine-id), else its name.</summary>
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				const string k_machineId = "/etc/machine-id";
+				return File.Exists(k_machineId) ? File.ReadAllText(k_machineId).Trim() : Environment.MachineName;
+			}
+		}
+
 		public static string deviceModel
 		{
 			get
