@@ -222,6 +222,7 @@ namespace UnityEngine
 		{
 			Transform old = transform;
 			replacement.m_gameObject = this;
+			replacement.name = old.name;
 			replacement.CopyFrom(old);
 			m_components[0] = replacement;
 			old.m_gameObject = null;
