@@ -35,12 +35,12 @@ namespace UnityEngine
 			NotifyHierarchy();
 		}
 
-		/// <summary>Sends OnCanvasHierarchyChanged to the UI behaviours under the canvas.</summary>
+		/// <summary>Sends OnCanvasHierarchyChanged to the UI behaviours under the canvas, disabled ones too.</summary>
 		void NotifyHierarchy()
 		{
 			foreach (UIBehaviour behaviour in gameObject.GetComponentsInChildren<UIBehaviour>(true))
 			{
-				if (behaviour.isActiveAndEnabled)
+				if (behaviour.gameObject.activeInHierarchy)
 				{
 					Engine.SendMessage(behaviour, "OnCanvasHierarchyChanged", null);
 				}
