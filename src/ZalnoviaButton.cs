@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A button that, besides its onClick listeners, runs its action type on the screen it sits on
-/// (go to a screen, open a popup, back, close, confirm, cancel, prev, next, quit). Presses go through
+/// (go to a screen, open a popup, back, close, confirm, cancel, prev, next, quit; a popup's close
+/// button closes it as cancel does, or dismisses it without an action). Presses go through
 /// the GestureController gate, so a second press within its cooldown is ignored.
 /// </summary>
 public class ZalnoviaButton : Button
@@ -75,7 +76,11 @@ public class ZalnoviaButton : Button
 				screen.Confirm(gameObject);
 				break;
 			case ButtonActionType.Cancel:
+			case ButtonActionType.ClosePopup:
 				screen.Cancel(gameObject);
+				break;
+			case ButtonActionType.Dismiss:
+				screen.Close();
 				break;
 			case ButtonActionType.Prev:
 				screen.Prev(gameObject);
