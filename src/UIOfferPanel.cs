@@ -183,7 +183,7 @@ public class UIOfferPanel : ScreenTransitionListener
         // Only a store parent has its content refreshed, so a claimed offer drops out of the list.
         if (m_parentScreen is UIStore)
         {
-            ((UIStore) m_parentScreen).RefreshContent();
+            ((UIStore) m_parentScreen).RefreshContent(null);
         }
     }
 }

@@ -224,7 +224,7 @@ public class UITopBar : UICurrencyOverlay
 
     public void OnStoreClicked()
     {
-        if (!Game.CheckConnection())
+        if (!Game.CheckConnection(true))
         {
             return;
         }
