@@ -16,12 +16,12 @@ namespace UnityEngine
 			NotifyHierarchy();
 		}
 
-		/// <summary>Sends OnCanvasHierarchyChanged to the enabled UI behaviours under the canvas.</summary>
+		/// <summary>Sends OnCanvasHierarchyChanged to the UI behaviours under the canvas, disabled ones too.</summary>
 		void NotifyHierarchy()
 		{
 			foreach (UIBehaviour behaviour in gameObject.GetComponentsInChildren<UIBehaviour>(true))
 			{
-				if (behaviour.m_live)
+				if (behaviour.gameObject.activeInHierarchy)
 				{
 					Engine.SendMessage(behaviour, "OnCanvasHierarchyChanged", null);
 				}
