@@ -70,6 +70,12 @@ namespace UnityEngine
 		[SerializeField]
 		RuntimeAnimatorController m_Controller;
 
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return m_Controller; }
+			set { m_Controller = value; }
+		}
+
 		/// <summary>Whether the animator runs a controller: it has one and is active and enabled.</summary>
 		public bool hasBoundPlayables
 		{

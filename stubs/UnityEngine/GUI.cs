@@ -1,4 +1,4 @@
-// Stand-in for Unity's IMGUI (GUI, GUILayout, GUIStyle, GUILayoutOption; Unity engine): draws nothing; a button is never pressed; other controls hand back the value passed in.
+// Stand-in for Unity's IMGUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin; Unity engine): draws nothing; a button is never pressed; other controls hand back the value passed in.
 namespace UnityEngine
 {
 	public sealed class GUILayoutOption
@@ -13,13 +13,124 @@ namespace UnityEngine
 		}
 	}
 
+	public enum FontStyle
+	{
+		Normal,
+		Bold,
+		Italic,
+		BoldAndItalic
+	}
+
+	public class GUIStyleState
+	{
+		public Color textColor { get; set; } = Color.black;
+		public Texture2D background { get; set; }
+	}
+
 	public class GUIStyle
 	{
+		public GUIStyle()
+		{
+		}
+
+		public GUIStyle(GUIStyle other)
+		{
+			name = other.name;
+			fontSize = other.fontSize;
+			fontStyle = other.fontStyle;
+			alignment = other.alignment;
+			wordWrap = other.wordWrap;
+			richText = other.richText;
+			normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+			fixedWidth = other.fixedWidth;
+			fixedHeight = other.fixedHeight;
+		}
+
+		public static GUIStyle none
+		{
+			get { return new GUIStyle { name = "none" }; }
+		}
+
+		public string name { get; set; } = "";
+		public int fontSize { get; set; }
+		public FontStyle fontStyle { get; set; }
+		public TextAnchor alignment { get; set; }
+		public bool wordWrap { get; set; }
+		public bool richText { get; set; } = true;
+		public GUIStyleState normal { get; set; } = new GUIStyleState();
+		public float fixedWidth { get; set; }
+		public float fixedHeight { get; set; }
+	}
+
+	public class GUIContent
+	{
+		public GUIContent()
+		{
+		}
+
+		public GUIContent(string text)
+		{
+			this.text = text;
+		}
+
+		public GUIContent(string text, Texture image)
+		{
+			this.text = text;
+			this.image = image;
+		}
+
+		public string text { get; set; } = "";
+		public Texture image { get; set; }
+		public string tooltip { get; set; } = "";
+	}
+
+	public sealed class GUISkin : ScriptableObject
+	{
+		public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
+		public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
+		public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
+		public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
+		public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
+		public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
 	}
 
 	public class GUI
 	{
+		static GUISkin s_skin;
+
 		public static bool enabled { get; set; } = true;
+		public static Color color { get; set; } = Color.white;
+		public static Color backgroundColor { get; set; } = Color.white;
+		public static int depth { get; set; }
+		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+		public static GUISkin skin
+		{
+			get { return s_skin ?? (s_skin = ScriptableObject.CreateInstance<GUISkin>()); }
+			set { s_skin = value; }
+		}
+
+		public static void Label(Rect position, string text)
+		{
+		}
+
+		public static void Label(Rect position, string text, GUIStyle style)
+		{
+		}
+
+		public static void Box(Rect position, string text)
+		{
+		}
+
+		public static bool Button(Rect position, string text)
+		{
+			return false;
+		}
+
+		public static bool Button(Rect position, string text, GUIStyle style)
+		{
+			return false;
+		}
 	}
 
 	public class GUILayout
@@ -39,7 +150,16 @@ namespace UnityEngine
 			return new GUILayoutOption("ExpandWidth", expand);
 		}
 
+		public static GUILayoutOption ExpandHeight(bool expand)
+		{
+			return new GUILayoutOption("ExpandHeight", expand);
+		}
+
 		public static void BeginHorizontal(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
 		{
 		}
 
@@ -80,7 +200,16 @@ namespace UnityEngine
 		{
 		}
 
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
 		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			return false;
+		}
+
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
 		{
 			return false;
 		}
@@ -98,6 +227,11 @@ namespace UnityEngine
 		public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options)
 		{
 			return selected;
+		}
+
+		public static string TextField(string text, params GUILayoutOption[] options)
+		{
+			return text;
 		}
 	}
 }

@@ -1,5 +1,7 @@
-// Stand-in for the layout parts of Unity UI (the layout groups and LayoutRebuilder): nothing is laid out, so the rects keep what the code sets.
+// Stand-in for the layout parts of Unity UI (the layout groups, LayoutRebuilder, ScrollRect): nothing is laid out or scrolled by itself, so the rects keep what the code sets.
+using System;
 using UnityEngine.EventSystems;
+using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
@@ -21,6 +23,76 @@ namespace UnityEngine.UI
 		/// <summary>Lays out the rect at once: there is no layout to run.</summary>
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
 		{
+		}
+	}
+
+	[RequireComponent(typeof(RectTransform))]
+	public class ScrollRect : UIBehaviour
+	{
+		[Serializable]
+		public class ScrollRectEvent : UnityEvent<Vector2>
+		{
+		}
+
+		[SerializeField]
+		RectTransform m_Content;
+		[SerializeField]
+		RectTransform m_Viewport;
+		[SerializeField]
+		ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+		Vector2 m_NormalizedPosition;
+
+		public RectTransform content
+		{
+			get { return m_Content; }
+			set { m_Content = value; }
+		}
+
+		public RectTransform viewport
+		{
+			get { return m_Viewport; }
+			set { m_Viewport = value; }
+		}
+
+		public bool horizontal { get; set; } = true;
+		public bool vertical { get; set; } = true;
+		public bool inertia { get; set; } = true;
+		public Vector2 velocity { get; set; }
+
+		public ScrollRectEvent onValueChanged
+		{
+			get { return m_OnValueChanged; }
+			set { m_OnValueChanged = value; }
+		}
+
+		public Vector2 normalizedPosition
+		{
+			get { return m_NormalizedPosition; }
+			set
+			{
+				if (m_NormalizedPosition != value)
+				{
+					m_NormalizedPosition = value;
+					m_OnValueChanged.Invoke(value);
+				}
+			}
+		}
+
+		public float horizontalNormalizedPosition
+		{
+			get { return m_NormalizedPosition.x; }
+			set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
+		}
+
+		public float verticalNormalizedPosition
+		{
+			get { return m_NormalizedPosition.y; }
+			set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
+		}
+
+		public virtual void StopMovement()
+		{
+			velocity = Vector2.zero;
 		}
 	}
 }
