@@ -254,6 +254,8 @@ public partial class Level : MonoBehaviour
 	private List<PropObject> m_props;
 	private readonly Dictionary<CoinObject, LevelSection.Coin> m_coinAssignments = new Dictionary<CoinObject, LevelSection.Coin>();
 	private readonly Dictionary<FuelObject, LevelSection.Fuel> m_fuelAssignments = new Dictionary<FuelObject, LevelSection.Fuel>();
+	private readonly Dictionary<PropObject, bool> m_propActive = new Dictionary<PropObject, bool>();
+	private RouterSubscription m_resetSubscription;
 
 	#endregion
 
@@ -272,6 +274,7 @@ public partial class Level : MonoBehaviour
 	private float m_raceTime = -1f;
 	private bool m_isInRace;
 	private bool m_raceEnded;
+	private bool m_deathHandled;
 	private bool m_playerWasDebugMoved;
 	private bool m_isWaitingForRespawnStart;
 	private int m_numRespawns;
@@ -419,6 +422,23 @@ public partial class Level : MonoBehaviour
 		m_opponentRaceRecorder = recorders.Length > 1 ? recorders[1] : gameObject.AddComponent<RaceRecorder>();
 		m_playerRaceRecorder.enabled = false;
 		m_opponentRaceRecorder.enabled = false;
+
+		m_resetSubscription = EventRouter.Global.Subscribe(GameEventCode.Level_Reset, OnLevelReset);
+	}
+
+	/// <summary>
+	/// After a reset (a new race or a respawn) the streamed pieces are placed again from the
+	/// player's section and the props' states are read afresh, since a reset shows them all.
+	/// </summary>
+	private void OnLevelReset()
+	{
+		m_propActive.Clear();
+		m_previousRavineSection = -1;
+		m_previousLoopSection = -1;
+		m_previousLoopSplitSection = -1;
+		m_previousLoopDoubleSection = -1;
+		m_previousBoosterSection = -1;
+		m_previousSwitchbackSection = -1;
 	}
 
 	private void Update()
@@ -443,6 +463,10 @@ public partial class Level : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		if (m_resetSubscription != null)
+		{
+			m_resetSubscription.Dispose();
+		}
 		if (m_opponentTruck != null)
 		{
 			m_opponentTruck.DestroyController();
@@ -524,6 +548,7 @@ public partial class Level : MonoBehaviour
 		Truck truck = Game.Player.LoadedTruck;
 		m_truckController = truck.TruckController;
 		m_raceEnded = false;
+		m_deathHandled = false;
 		m_isWaitingForRespawnStart = false;
 
 		m_truckController.RightInput = false;
@@ -653,19 +678,25 @@ public partial class Level : MonoBehaviour
 			return;
 		}
 
+		// A death is handled once; a respawn (Reset(true)) brings the truck back to life.
 		if (PlayerIsDead)
 		{
-			m_raceEnded = true;
-			if (Game.MultiplayerManager.IsInMultiplayer)
+			if (!m_deathHandled)
 			{
-				FinishRace();
-			}
-			else
-			{
-				ZalnoviaScreenManager.OpenPopup(PopupNames.RespawnPopup);
+				m_deathHandled = true;
+				if (Game.MultiplayerManager.IsInMultiplayer)
+				{
+					m_raceEnded = true;
+					FinishRace();
+				}
+				else
+				{
+					ZalnoviaScreenManager.OpenPopup(PopupNames.RespawnPopup);
+				}
 			}
 			return;
 		}
+		m_deathHandled = false;
 
 		if (m_isWaitingForRespawnStart)
 		{
@@ -685,15 +716,6 @@ public partial class Level : MonoBehaviour
 				EventRouter.Global.RouteEvent(GameEventCode.Checkpoint_Reached);
 			}
 		}
-	}
-
-	/// <summary>
-	/// A respawn after a death brings the race back: Reset(true) has put the truck at the
-	/// checkpoint, and the race resumes with its next pedal.
-	/// </summary>
-	public void OnRespawned()
-	{
-		m_raceEnded = false;
 	}
 
 	/// <summary>
@@ -1023,16 +1045,18 @@ public partial class Level : MonoBehaviour
 	#region Pickups and props
 
 	/// <summary>
-	/// Hands the pooled coins and fuel cans to the uncollected pickups near the player, in track
-	/// order; the rest of the pool is switched off.
+	/// Hands the pooled coins and fuel cans to the pickups near the player. A piece stays with its
+	/// pickup while that is in range (a collected coin keeps it for its pickup sound); a free piece
+	/// goes to the next uncollected pickup without one, in track order; pieces whose pickup left the
+	/// range are switched off.
 	/// </summary>
 	private void UpdatePickups()
 	{
 		float from = m_playerPosition - k_activeDistanceBehind;
 		float to = m_playerPosition + k_activeDistanceAhead;
 
-		int coinIndex = 0;
-		int fuelIndex = 0;
+		List<KeyValuePair<LevelSection.Coin, Vector3>> coins = new List<KeyValuePair<LevelSection.Coin, Vector3>>();
+		List<KeyValuePair<LevelSection.Fuel, Vector3>> fuel = new List<KeyValuePair<LevelSection.Fuel, Vector3>>();
 		for (int i = 0; i < m_levelSections.Count; ++i)
 		{
 			LevelSection section = m_levelSections[i];
@@ -1040,75 +1064,84 @@ public partial class Level : MonoBehaviour
 			{
 				continue;
 			}
-			for (int j = 0; m_coins != null && j < section.m_coins.Count && coinIndex < m_coins.Length; ++j)
+			foreach (LevelSection.Coin coin in section.m_coins)
 			{
-				LevelSection.Coin coin = section.m_coins[j];
-				Vector3 position = section.GetWorldPosition(coin.m_position) + m_playerOffset;
-				if (coin.m_collected || position.x < from || position.x > to)
-				{
-					continue;
-				}
-				AssignCoin(m_coins[coinIndex++], coin, position);
+				AddIfInRange(coins, coin, section.GetWorldPosition(coin.m_position) + m_playerOffset, from, to);
 			}
-			for (int j = 0; m_fuel != null && j < section.m_fuel.Count && fuelIndex < m_fuel.Length; ++j)
+			foreach (LevelSection.Fuel can in section.m_fuel)
 			{
-				LevelSection.Fuel fuel = section.m_fuel[j];
-				Vector3 position = section.GetWorldPosition(fuel.m_position) + m_playerOffset;
-				if (fuel.m_collected || position.x < from || position.x > to)
-				{
-					continue;
-				}
-				AssignFuel(m_fuel[fuelIndex++], fuel, position);
+				AddIfInRange(fuel, can, section.GetWorldPosition(can.m_position) + m_playerOffset, from, to);
 			}
 		}
 
-		// A coin keeps its object until it leaves the range, so its pickup effect can play.
-		for (int i = coinIndex; m_coins != null && i < m_coins.Length; ++i)
-		{
-			LevelSection.Coin coin;
-			if (m_coinAssignments.TryGetValue(m_coins[i], out coin) && !coin.m_collected)
+		UpdatePool(m_coins, m_coinAssignments, coins, coin => coin.m_collected, (coinObject, coin, position) =>
 			{
-				m_coinAssignments.Remove(m_coins[i]);
-				m_coins[i].gameObject.SetActive(false);
-			}
-		}
-		for (int i = fuelIndex; m_fuel != null && i < m_fuel.Length; ++i)
+				coinObject.StopAllCoroutines();
+				coinObject.transform.position = position;
+				coinObject.Coin = coin;
+				coinObject.Value = coin.m_value;
+				coinObject.ResetCoin();
+			});
+		UpdatePool(m_fuel, m_fuelAssignments, fuel, can => can.m_collected, (fuelObject, can, position) =>
+			{
+				fuelObject.transform.position = position;
+				fuelObject.Fuel = can;
+			});
+	}
+
+	private static void AddIfInRange<T>(List<KeyValuePair<T, Vector3>> pickups, T pickup, Vector3 position, float from, float to)
+	{
+		if (position.x >= from && position.x <= to)
 		{
-			m_fuelAssignments.Remove(m_fuel[i]);
-			m_fuel[i].gameObject.SetActive(false);
+			pickups.Add(new KeyValuePair<T, Vector3>(pickup, position));
 		}
 	}
 
-	private void AssignCoin(CoinObject coinObject, LevelSection.Coin coin, Vector3 position)
+	private static void UpdatePool<TObject, TPickup>(TObject[] pool, Dictionary<TObject, TPickup> assignments, List<KeyValuePair<TPickup, Vector3>> inRange,
+		Func<TPickup, bool> isCollected, Action<TObject, TPickup, Vector3> assign) where TObject : Component where TPickup : class
 	{
-		LevelSection.Coin assigned;
-		if (!m_coinAssignments.TryGetValue(coinObject, out assigned) || assigned != coin)
+		if (pool == null)
 		{
-			m_coinAssignments[coinObject] = coin;
-			coinObject.StopAllCoroutines();
-			coinObject.transform.position = position;
-			coinObject.Coin = coin;
-			coinObject.Value = coin.m_value;
-			coinObject.ResetCoin();
+			return;
 		}
-		if (!coinObject.gameObject.activeSelf)
-		{
-			coinObject.gameObject.SetActive(true);
-		}
-	}
 
-	private void AssignFuel(FuelObject fuelObject, LevelSection.Fuel fuel, Vector3 position)
-	{
-		LevelSection.Fuel assigned;
-		if (!m_fuelAssignments.TryGetValue(fuelObject, out assigned) || assigned != fuel)
+		HashSet<TPickup> assigned = new HashSet<TPickup>();
+		foreach (TObject piece in pool)
 		{
-			m_fuelAssignments[fuelObject] = fuel;
-			fuelObject.transform.position = position;
-			fuelObject.Fuel = fuel;
+			TPickup pickup;
+			if (!assignments.TryGetValue(piece, out pickup))
+			{
+				continue;
+			}
+			if (inRange.Exists(x => x.Key == pickup))
+			{
+				assigned.Add(pickup);
+			}
+			else
+			{
+				assignments.Remove(piece);
+				piece.gameObject.SetActive(false);
+			}
 		}
-		if (!fuelObject.gameObject.activeSelf)
+
+		int free = 0;
+		foreach (KeyValuePair<TPickup, Vector3> pickup in inRange)
 		{
-			fuelObject.gameObject.SetActive(true);
+			if (assigned.Contains(pickup.Key) || isCollected(pickup.Key))
+			{
+				continue;
+			}
+			while (free < pool.Length && assignments.ContainsKey(pool[free]))
+			{
+				++free;
+			}
+			if (free == pool.Length)
+			{
+				break;
+			}
+			assignments[pool[free]] = pickup.Key;
+			assign(pool[free], pickup.Key, pickup.Value);
+			pool[free].gameObject.SetActive(true);
 		}
 	}
 
@@ -1127,6 +1160,12 @@ public partial class Level : MonoBehaviour
 			float x = prop.transform.position.x;
 			float range = prop.ExtendDeactivateRange;
 			bool active = x >= m_playerPosition - k_activeDistanceBehind - range && x <= m_playerPosition + k_activeDistanceAhead + range;
+			bool wasActive;
+			if (m_propActive.TryGetValue(prop, out wasActive) && wasActive == active)
+			{
+				continue;
+			}
+			m_propActive[prop] = active;
 			prop.EnableRendering(active);
 			prop.EnablePhysics(active, false);
 		}
@@ -1409,6 +1448,10 @@ public partial class Level : MonoBehaviour
 	/// </summary>
 	private GameObject GetPooledInstance(ref GameObject[] pool, List<int> filter, LevelSection section, string assetName)
 	{
+		if (!m_render)
+		{
+			return null;
+		}
 		if (pool == null)
 		{
 			string path = m_environmentType + assetName;
