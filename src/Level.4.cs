@@ -193,6 +193,7 @@ public partial class Level : MonoBehaviour
 	private EdgeCollider2D[] m_hillEffectorColliders;
 	private AreaEffector2D[] m_hillEffectors;
 	private int[] m_hillIDs;
+	private bool[] m_hillPartBuilt;
 
 	// Background, start line and finish line.
 	private GameObject m_backgroundInstance;
@@ -1260,13 +1261,18 @@ public partial class Level : MonoBehaviour
 			++first;
 		}
 		int last = Mathf.Min(first + m_hillIDs.Length, m_hillLevelSections.Count) - 1;
+		if (m_hillPartBuilt == null || m_hillPartBuilt.Length != m_hillIDs.Length)
+		{
+			m_hillPartBuilt = new bool[m_hillIDs.Length];
+		}
 		for (int i = first; i <= last; ++i)
 		{
 			int part = i % m_hillIDs.Length;
-			if (m_hillIDs[part] == m_hillLevelSections[i])
+			if (m_hillPartBuilt[part] && m_hillIDs[part] == m_hillLevelSections[i])
 			{
 				continue;
 			}
+			m_hillPartBuilt[part] = true;
 			m_hillMaterials[i] = m_hillMaterials[i] ?? CreateHillMaterial(m_hillLevelSections[i]);
 			PrepareMesh(m_hillMeshes[part], m_hillMeshRenderers[part], i);
 			DeformMesh(m_hillMeshes[part], m_hillLevelSections[i]);
@@ -1919,6 +1925,7 @@ public partial class Level : MonoBehaviour
 		m_hillEffectorColliders = null;
 		m_hillEffectors = null;
 		m_hillIDs = null;
+		m_hillPartBuilt = null;
 		m_hillMaterials = null;
 
 		DestroyObject(m_backgroundInstance);
