@@ -21,7 +21,8 @@ public class Player : MonoBehaviour
 		Fell,
 		Mascot,
 		NoFuel,
-		Restart
+		Restart,
+		Quit
 	}
 
 	/// <summary>

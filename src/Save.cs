@@ -27,6 +27,8 @@ public class Save : ZalnoviaSave
 		public float m_personalBest = 0.0f;
 		public VehicleType m_bestVehicle = VehicleType.None;
 		public int m_bestVehiclePrestigeLevel = 0;
+		public int m_bestDistance = 0;
+		public List<StageInfo.TruckBest> m_truckBests = new List<StageInfo.TruckBest>();
 	}
 
 	/// <summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// One stage of the game: its identity and level prefab, when it unlocks, the built-in ghosts, and
 /// the player's record on it (runs, completion, personal best and the best of each truck), kept in
-/// the save. The set library numbers the stages and calls Init before anything reads them.
+/// the save (Save.StageData). The set library numbers the stages and calls Init before anything reads them.
 /// </summary>
 public class StageInfo : MonoBehaviour
 {
@@ -40,28 +40,6 @@ public class StageInfo : MonoBehaviour
 		public bool m_finished;
 	}
 
-	/// <summary>
-	/// What the save keeps of a stage (Save.GetDataForStage).
-	/// </summary>
-	[Serializable]
-	public class SaveData : ZalnoviaSave
-	{
-		public bool m_isUnlocked;
-		public bool m_isCompleted;
-		public int m_runs;
-		public int m_failureCount;
-
-		// Personal best.
-		public bool m_hasBest;
-		public int m_bestDistance;
-		public float m_bestTime;
-		public bool m_bestFinished;
-		public VehicleType m_bestVehicle = VehicleType.None;
-		public int m_bestPrestigeLevel;
-
-		public List<TruckBest> m_truckBests = new List<TruckBest>();
-	}
-
 	public int m_id;
 	public string m_name = string.Empty;
 	/// <summary>
@@ -90,7 +68,7 @@ public class StageInfo : MonoBehaviour
 
 	private int m_levelIndex;
 	private bool m_initialized;
-	private SaveData m_save;
+	private Save.StageData m_save;
 	private Leaderboard m_leaderboard;
 	private Leaderboard m_rosterLeaderboard;
 	private readonly List<IUnlockable> m_goals = new List<IUnlockable>();
@@ -182,9 +160,9 @@ public class StageInfo : MonoBehaviour
 		if (!m_leaderboard.Load())
 		{
 			AddGhostEntries();
-			if (m_save.m_hasBest)
+			if (HasBest)
 			{
-				m_leaderboard.UpdatePlayerEntry(CreatePlayerEntry(m_save.m_bestDistance, m_save.m_bestTime, m_save.m_bestFinished, Game.TruckLibrary.GetTruckByType(m_save.m_bestVehicle), m_save.m_bestPrestigeLevel), false);
+				m_leaderboard.UpdatePlayerEntry(CreateBestEntry(), false);
 			}
 		}
 		BuildRosterLeaderboard();
@@ -202,8 +180,10 @@ public class StageInfo : MonoBehaviour
 		m_save.m_isCompleted = false;
 		m_save.m_runs = 0;
 		m_save.m_failureCount = 0;
-		m_save.m_hasBest = false;
+		m_save.m_personalBest = 0f;
+		m_save.m_bestDistance = 0;
 		m_save.m_bestVehicle = VehicleType.None;
+		m_save.m_bestVehiclePrestigeLevel = 0;
 		m_save.m_truckBests.Clear();
 
 		m_leaderboard = new Leaderboard(this);
@@ -230,6 +210,14 @@ public class StageInfo : MonoBehaviour
 			m_rosterLeaderboard.AddEntry(new Leaderboard.LeaderboardEntry(truck.LocalisedName, best.m_time, best.m_distance, false, -1, best.m_finished, string.Empty, truck, best.m_prestigeLevel));
 		}
 		m_rosterLeaderboard.SortEntries();
+	}
+
+	/// <summary>
+	/// The personal best as the player's leaderboard entry.
+	/// </summary>
+	private Leaderboard.LeaderboardEntry CreateBestEntry()
+	{
+		return CreatePlayerEntry(m_save.m_bestDistance, m_save.m_personalBest, IsBestFinished, Game.TruckLibrary.GetTruckByType(m_save.m_bestVehicle), m_save.m_bestVehiclePrestigeLevel);
 	}
 
 	private static Leaderboard.LeaderboardEntry CreatePlayerEntry(int distance, float time, bool finished, Truck truck, int prestigeLevel)
@@ -294,14 +282,30 @@ public class StageInfo : MonoBehaviour
 		m_save.m_isCompleted = completed;
 	}
 
+	/// <summary>
+	/// A run has been recorded as the personal best (its truck is kept with it).
+	/// </summary>
+	private bool HasBest
+	{
+		get { return m_save.m_bestVehicle != VehicleType.None; }
+	}
+
+	/// <summary>
+	/// The personal best finished the stage; it has a time then.
+	/// </summary>
+	private bool IsBestFinished
+	{
+		get { return m_save.m_personalBest > 0f; }
+	}
+
 	public VehicleType BestVehicle
 	{
-		get { return m_save.m_hasBest ? m_save.m_bestVehicle : VehicleType.None; }
+		get { return m_save.m_bestVehicle; }
 	}
 
 	public int BestVehiclePrestigeLevel
 	{
-		get { return m_save.m_hasBest ? m_save.m_bestPrestigeLevel : 0; }
+		get { return m_save.m_bestVehiclePrestigeLevel; }
 	}
 
 	/// <summary>
@@ -312,11 +316,11 @@ public class StageInfo : MonoBehaviour
 	{
 		get
 		{
-			if (m_save.m_hasBest && m_save.m_bestFinished)
+			if (IsBestFinished)
 			{
-				return string.Format("{0}:{1:00.00}", (int)m_save.m_bestTime / 60, m_save.m_bestTime % 60f);
+				return string.Format("{0}:{1:00.00}", (int)m_save.m_personalBest / 60, m_save.m_personalBest % 60f);
 			}
-			return (m_save.m_hasBest ? m_save.m_bestDistance : 0) + Game.Player.GetDistanceCharacterString;
+			return m_save.m_bestDistance + Game.Player.GetDistanceCharacterString;
 		}
 	}
 
@@ -400,18 +404,14 @@ public class StageInfo : MonoBehaviour
 		if (isValidRun)
 		{
 			Leaderboard.LeaderboardEntry entry = CreatePlayerEntry(distance, time, finished, truck, prestigeLevel);
-			Leaderboard.LeaderboardEntry best = m_save.m_hasBest
-				? CreatePlayerEntry(m_save.m_bestDistance, m_save.m_bestTime, m_save.m_bestFinished, Game.TruckLibrary.GetTruckByType(m_save.m_bestVehicle), m_save.m_bestPrestigeLevel)
-				: null;
+			Leaderboard.LeaderboardEntry best = HasBest ? CreateBestEntry() : null;
 			isNewRecord = best == null || entry.BeatsEntry(best);
 			if (isNewRecord)
 			{
-				m_save.m_hasBest = true;
 				m_save.m_bestDistance = distance;
-				m_save.m_bestTime = time;
-				m_save.m_bestFinished = finished;
+				m_save.m_personalBest = finished ? time : 0f;
 				m_save.m_bestVehicle = truck.Type;
-				m_save.m_bestPrestigeLevel = prestigeLevel;
+				m_save.m_bestVehiclePrestigeLevel = prestigeLevel;
 
 				m_leaderboard.UpdatePlayerEntry(entry, true);
 				m_leaderboard.Save();
