@@ -27,7 +27,9 @@ public class Currency : MonoBehaviour
 		HotState,
 		HtWRetry,
 		PVPOpponent,
-		VehicleCooldown
+		VehicleCooldown,
+		Customisation,
+		Upgrade
 	}
 
 	/// <summary>
@@ -83,32 +85,25 @@ public class Currency : MonoBehaviour
 
 	[SerializeField] private CurrencyIcon[] m_currencyIcons = new CurrencyIcon[0];
 
-	private readonly Dictionary<string, int> m_balances = new Dictionary<string, int>();
-
 	void Awake()
 	{
-		foreach (string name in k_hardCurrencies)
-		{
-			AddCurrency(name);
-		}
 		EventRouter.Global.Subscribe(GameEventCode.Network_ReceivedUserProfile, OnReceivedUserProfile).AddTo(this);
 	}
 
 	/// <summary>
-	/// Registers a currency, with the balance that the profile holds for it (0 for a new one).
+	/// Gives the profile a balance of the currency, 0 when it holds none yet; a balance already held is kept.
 	/// </summary>
 	public void AddCurrency(string currencyName)
 	{
-		if (!m_balances.ContainsKey(currencyName))
+		if (ZalnoviaPlayerPrefs.GetInt(k_prefsPrefix + currencyName, -1) < 0)
 		{
-			m_balances.Add(currencyName, ZalnoviaPlayerPrefs.GetInt(k_prefsPrefix + currencyName, 0));
+			ZalnoviaPlayerPrefs.SetInt(k_prefsPrefix + currencyName, 0);
 		}
 	}
 
 	public int GetBalance(string currencyName)
 	{
-		AddCurrency(currencyName);
-		return m_balances[currencyName];
+		return ZalnoviaPlayerPrefs.GetInt(k_prefsPrefix + currencyName, 0);
 	}
 
 	public bool CanAfford(Amount amount)
@@ -208,7 +203,6 @@ public class Currency : MonoBehaviour
 	private int ChangeBalance(string currencyName, int balance, bool displayNotification)
 	{
 		int change = balance - GetBalance(currencyName);
-		m_balances[currencyName] = balance;
 		ZalnoviaPlayerPrefs.SetInt(k_prefsPrefix + currencyName, balance);
 		EventRouter.Global.RouteEvent(Event.BalanceChanged, new CurrencyChangeEventData(currencyName, balance, change, displayNotification));
 		return balance;

@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// The player: the truck that is loaded, the one previewed in the garage and the last unlocked one chosen, the stage
 /// selected, the onboarding and A/B cohorts, the flags of the profile that the server sends, friends, and the
-/// player's own stunt tracker, recorder and offers (components that the boot object holds beside this one).
+/// player's own stunt tracker, recorder and offers (components that the boot object holds beside this one), and
+/// the parts of the player (PlayerComponent: the player level, the collections) on its object, loaded at boot.
 /// </summary>
 public class Player : MonoBehaviour
 {
@@ -21,7 +22,8 @@ public class Player : MonoBehaviour
 		Fell,
 		Mascot,
 		NoFuel,
-		Restart
+		Restart,
+		Quit
 	}
 
 	/// <summary>
@@ -48,7 +50,6 @@ public class Player : MonoBehaviour
 
 	#region Serialized
 	[SerializeField] private StuntTracker m_stuntTracker = null;
-	[SerializeField] private RecordingManager m_recordingManager = null;
 	[SerializeField] private PlayerOffers m_playerOffers = null;
 
 	/// <summary>
@@ -68,6 +69,7 @@ public class Player : MonoBehaviour
 	[SerializeField] private bool m_magnetAvailable = true;
 	#endregion
 
+	private RecordingManager m_recordingManager = null;
 	private Truck m_loadedTruck = null;
 	private Truck m_lastPreviewedTruck = null;
 	private Truck m_lastValidSelectedTruck = null;
@@ -75,7 +77,20 @@ public class Player : MonoBehaviour
 
 	void Awake()
 	{
+		m_recordingManager = new RecordingManager();
 		EventRouter.Global.Subscribe(GameEventCode.Network_ReceivedUserProfile, OnReceivedUserProfile).AddTo(this);
+		EventRouter.Global.Subscribe(OnGameInitialized, BootCodes.BOOT_GameInitialized).AddTo(this);
+	}
+
+	/// <summary>
+	/// The profile's prefs are in place: the player's parts (PlayerLevel, the collections...) load their state.
+	/// </summary>
+	private void OnGameInitialized()
+	{
+		foreach (PlayerComponent component in GetComponentsInChildren<PlayerComponent>(true))
+		{
+			component.LoadFromPrefs();
+		}
 	}
 
 	#region Trucks

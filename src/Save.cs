@@ -10,26 +10,6 @@ using System.Collections.Generic;
 public class Save : ZalnoviaSave
 {
 	/// <summary>
-	/// What a stage keeps between runs: unlocked, completed, runs and failures, the personal best and the truck that
-	/// set it.
-	/// </summary>
-	[Serializable]
-	public class StageData : ZalnoviaSave
-	{
-		public bool m_isUnlocked = false;
-		public bool m_isCompleted = false;
-		public int m_runs = 0;
-		public int m_failureCount = 0;
-
-		/// <summary>
-		/// The best finishing time in seconds; 0 while the stage has never been finished.
-		/// </summary>
-		public float m_personalBest = 0.0f;
-		public VehicleType m_bestVehicle = VehicleType.None;
-		public int m_bestVehiclePrestigeLevel = 0;
-	}
-
-	/// <summary>
 	/// What the multiplayer tournament keeps on the device.
 	/// </summary>
 	[Serializable]
@@ -57,7 +37,7 @@ public class Save : ZalnoviaSave
 	public MultiplayerData m_multiplayerSave = new MultiplayerData();
 
 	public Dictionary<VehicleType, Truck.SaveData> m_trucks = new Dictionary<VehicleType, Truck.SaveData>();
-	public Dictionary<int, StageData> m_stages = new Dictionary<int, StageData>();
+	public Dictionary<int, StageInfo.SaveData> m_stages = new Dictionary<int, StageInfo.SaveData>();
 
 	/// <summary>
 	/// The record of the truck of this type; a truck met for the first time gets a new, locked record.
@@ -76,12 +56,12 @@ public class Save : ZalnoviaSave
 	/// <summary>
 	/// The record of the stage with this id; a stage met for the first time gets a new, locked record.
 	/// </summary>
-	public StageData GetDataForStage(int stageId)
+	public StageInfo.SaveData GetDataForStage(int stageId)
 	{
-		StageData data;
+		StageInfo.SaveData data;
 		if (!m_stages.TryGetValue(stageId, out data) || data == null)
 		{
-			data = new StageData();
+			data = new StageInfo.SaveData();
 			m_stages[stageId] = data;
 		}
 		return data;
@@ -90,7 +70,7 @@ public class Save : ZalnoviaSave
 	public int CountNumLevelsUnlocked()
 	{
 		int count = 0;
-		foreach (StageData stage in m_stages.Values)
+		foreach (StageInfo.SaveData stage in m_stages.Values)
 		{
 			if (stage != null && stage.m_isUnlocked)
 			{

@@ -25,6 +25,13 @@ public class ZalnoviaAds : ZalnoviaService<ZalnoviaAds>
 	}
 
 	/// <summary>
+	/// Asks for the ad of the zone to be fetched ahead; none ever comes.
+	/// </summary>
+	public void CacheAd(string zoneId)
+	{
+	}
+
+	/// <summary>
 	/// Asks for the ad of the zone; returns whether one is shown (never).
 	/// </summary>
 	public bool ShowAd(string zoneId, AdShowOptions options)
