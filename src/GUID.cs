@@ -19,11 +19,6 @@ public class GUID : IEquatable<GUID>
 		m_value = value ?? string.Empty;
 	}
 
-	public bool IsEmpty
-	{
-		get { return string.IsNullOrEmpty(m_value); }
-	}
-
 	public bool Equals(GUID other)
 	{
 		return !ReferenceEquals(other, null) && string.Equals(m_value, other.m_value, StringComparison.OrdinalIgnoreCase);

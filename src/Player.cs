@@ -5,9 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// The player: the truck that is loaded, the one previewed in the garage and the last unlocked one chosen, the stage
-/// selected, the onboarding and A/B cohorts, the flags of the profile that the server sends, friends, and the
-/// player's own stunt tracker, recorder and offers (components that the boot object holds beside this one), and
-/// the parts of the player (PlayerComponent: the player level, the collections) on its object, loaded at boot.
+/// selected, the onboarding and A/B cohorts, the flags of the profile that the server sends, friends, the player's
+/// stunt tracker and offers (components that the boot object holds beside this one), its recording manager, and the
+/// parts of the player (PlayerComponent: the player level, the collections) on its object, loaded at boot.
 /// </summary>
 public class Player : MonoBehaviour
 {
@@ -361,8 +361,8 @@ public class Player : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Invites friends through Facebook: a player not yet connected to it is asked to connect. The source names the
-	/// screen, for analytics.
+	/// Logs the invitation with the screen it came from; a player not yet connected to Facebook, whose friends fill the
+	/// leaderboards, is asked to connect.
 	/// </summary>
 	public void InviteFriends(string source)
 	{
