@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static Constants;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

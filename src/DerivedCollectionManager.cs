@@ -1,4 +1,3 @@
-using static Constants;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,8 +8,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.Impl;
-using UnityEngine.Networking;
 using System.Collections;
 using DelayableScheduler.Extensions;
 using UniRx;

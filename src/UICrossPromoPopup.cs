@@ -1,5 +1,6 @@
 using System.Collections;
 using Zalnovia;
+using ElteRex;
 using UnityEngine;
 using UnityEngine.UI;
 

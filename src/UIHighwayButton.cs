@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Zalnovia;
+using Zalnovia.Extensions;
 using System;
 
 public class UIHighwayButton : ZalnoviaButton
@@ -28,7 +29,7 @@ public class UIHighwayButton : ZalnoviaButton
     {
         // While the fuse lock is set, the button stays disabled and the status markers are left as
         // they are.
-        if (HighwayManager.m_isFuseLocked)
+        if (Game.HighwayManager.m_isFuseLocked)
         {
             interactable = false;
         }
@@ -40,15 +41,15 @@ public class UIHighwayButton : ZalnoviaButton
 
     public void UpdateStatus()
     {
-        if (HighwayManager.IsUnlocked)
+        if (Game.HighwayManager.IsUnlocked)
         {
-            if (ZalnoviaBackend.Get.IsConnected && LoginManager.HasSynced)
+            if (ZalnoviaBackend.Get.IsConnected && Game.LoginManager.HasSynced)
             {
-                TimeSpan nextState = HighwayManager.TimeToNextH2W;
+                TimeSpan nextState = Game.HighwayManager.TimeToNextH2W;
 
                 // The countdown shows only while the round has ended and time remains; at zero or
                 // below the button re-enables, and a tap resets the round first.
-                if (HighwayManager.CurrentState.ended && nextState.TotalSeconds > 0d)
+                if (Game.HighwayManager.CurrentState.ended && nextState.TotalSeconds > 0d)
                 {
                     // Hours, minutes and seconds are padded to two digits, e.g. 3h 7m 5s reads
                     // "03:07:05". Days are not shown, so 26 hours reads "02:00:00".
@@ -81,9 +82,9 @@ public class UIHighwayButton : ZalnoviaButton
 
     public void OnClicked()
     {
-        if (HighwayManager.CurrentState.ended)
+        if (Game.HighwayManager.CurrentState.ended)
         {
-            HighwayManager.ResetAndGetState();
+            Game.HighwayManager.ResetAndGetState();
 
             // Subscribes GoToHighway to the next QueryReady_State, so the scene loads only after
             // the reset state has arrived, not with the ended round.
@@ -114,7 +115,7 @@ public class UIHighwayButton : ZalnoviaButton
         {
             EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, PopupNames.Popup_NoNetwork);
         }
-        else if (!HighwayManager.IsUnlocked)
+        else if (!Game.HighwayManager.IsUnlocked)
         {
             EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, PopupNames.PopupHtWUnlockCriteria);
         }

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 using Random = UnityEngine.Random;
 using UnityEngine.UI;
+using Zalnovia.Menus;
 
 public class UIHighwayScreen : ZalnoviaScreenBase
 {

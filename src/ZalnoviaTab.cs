@@ -15,6 +15,12 @@ public class ZalnoviaTab : ZalnoviaToggle
 		ShowPage(isOn);
 	}
 
+	/// <summary>Turns the tab on or off, as a click would.</summary>
+	public void Toggle(bool state)
+	{
+		isOn = state;
+	}
+
 	private void ShowPage(bool state)
 	{
 		if (m_page != null)

@@ -12,15 +12,26 @@ namespace UnityEngine
 		Static
 	}
 
+	public enum ForceMode2D
+	{
+		Force,
+		Impulse
+	}
+
 	public class PhysicsMaterial2D : Object
 	{
+		public float friction { get; set; } = 0.4f;
+		public float bounciness { get; set; }
 	}
 
 	public sealed class Rigidbody2D : Component
 	{
 		static readonly HashSet<Rigidbody2D> s_pushed = new HashSet<Rigidbody2D>();
+		static readonly HashSet<Rigidbody2D> s_lastPushed = new HashSet<Rigidbody2D>();
 		[NonSerialized]
 		Vector2 m_force;
+		[NonSerialized]
+		Vector2 m_impulse;
 		[NonSerialized]
 		float m_torque;
 
@@ -28,8 +39,12 @@ namespace UnityEngine
 		public float angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float inertia { get; set; } = 1f;
+		public float gravityScale { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
 		public bool simulated { get; set; } = true;
 		public RigidbodyType2D bodyType { get; set; }
+		public Vector2 centerOfMass { get; set; }
 
 		public bool isKinematic
 		{
@@ -51,39 +66,68 @@ namespace UnityEngine
 			set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
 		}
 
-		/// <summary>A force at a point: the force on the body, and the turn that it gives about the body's centre.</summary>
-		public void AddForceAtPosition(Vector2 force, Vector2 position)
+		public Vector2 worldCenterOfMass
 		{
-			Vector2 arm = position - this.position;
-			m_force += force;
-			AddTorque(arm.x * force.y - arm.y * force.x);
+			get { return transform.TransformPoint(centerOfMass); }
 		}
 
-		public void AddTorque(float torque)
+		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
 		{
-			m_torque += torque;
+			if (mode == ForceMode2D.Force)
+			{
+				m_force += force;
+			}
+			else
+			{
+				m_impulse += force;
+			}
+			s_pushed.Add(this);
+		}
+
+		/// <summary>A force at a point: the force on the body, and the turn that it gives about the centre of mass.</summary>
+		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+		{
+			AddForce(force, mode);
+			Vector2 arm = position - worldCenterOfMass;
+			AddTorque(arm.x * force.y - arm.y * force.x, mode);
+		}
+
+		public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
+		{
+			m_torque += mode == ForceMode2D.Force ? torque : torque / Time.fixedDeltaTime;
 			s_pushed.Add(this);
 		}
 
 		/// <summary>The velocity of the body at a world point: its velocity plus that of its turn.</summary>
 		public Vector2 GetPointVelocity(Vector2 point)
 		{
-			Vector2 arm = point - position;
+			Vector2 arm = point - worldCenterOfMass;
 			float spin = angularVelocity * Mathf.Deg2Rad;
 			return velocity + new Vector2(-spin * arm.y, spin * arm.x);
 		}
 
+		/// <summary>The force that the last physics step applied to the body (impulses spread over the step).</summary>
+		[NonSerialized]
+		internal Vector2 m_lastForce;
+
 		/// <summary>One physics step: the forces added since the last step change the velocities of the dynamic, simulated bodies.</summary>
 		internal static void Step(float dt)
 		{
+			foreach (Rigidbody2D body in s_lastPushed)
+			{
+				body.m_lastForce = Vector2.zero;
+			}
+			s_lastPushed.Clear();
+			s_lastPushed.UnionWith(s_pushed);
 			foreach (Rigidbody2D body in s_pushed.ToList())
 			{
+				body.m_lastForce = dt > 0f ? body.m_force + body.m_impulse / dt : body.m_force;
 				if (body && body.simulated && body.bodyType == RigidbodyType2D.Dynamic && body.mass > 0f)
 				{
-					body.velocity += body.m_force * (dt / body.mass);
+					body.velocity += (body.m_force * dt + body.m_impulse) / body.mass;
 					body.angularVelocity += body.m_torque * dt / body.inertia * Mathf.Rad2Deg;
 				}
-				body.m_force = Vector2.zero;
+				body.m_force = body.m_impulse = Vector2.zero;
 				body.m_torque = 0f;
 			}
 			s_pushed.Clear();
@@ -108,6 +152,10 @@ namespace UnityEngine
 			get
 			{
 				Vector2[] corners = LocalPoints().Select(p => (Vector2)transform.TransformPoint(p + offset)).ToArray();
+				if (corners.Length == 0)
+				{
+					return new Bounds(transform.position, Vector3.zero);
+				}
 				Vector2 min = corners[0];
 				Vector2 max = corners[0];
 				foreach (Vector2 c in corners)
@@ -164,6 +212,11 @@ namespace UnityEngine
 			set { m_Points = (Vector2[])value.Clone(); }
 		}
 
+		public int pointCount
+		{
+			get { return m_Points.Length; }
+		}
+
 		internal override IEnumerable<Vector2> LocalPoints()
 		{
 			return m_Points;
@@ -175,6 +228,8 @@ namespace UnityEngine
 	{
 		Vector2 m_Point;
 		Vector2 m_Normal;
+		Collider2D m_Collider;
+		Collider2D m_OtherCollider;
 
 		public Vector2 point
 		{
@@ -185,12 +240,23 @@ namespace UnityEngine
 		{
 			get { return m_Normal; }
 		}
+
+		public Collider2D collider
+		{
+			get { return m_Collider; }
+		}
+
+		public Collider2D otherCollider
+		{
+			get { return m_OtherCollider; }
+		}
 	}
 
-	/// <summary>A collision as the physics reports it to OnCollisionEnter2D/Stay2D: the other collider, the relative velocity, the contacts.</summary>
+	/// <summary>A collision as the physics reports it to OnCollisionEnter2D/Stay2D/Exit2D: the other collider, the relative velocity, the contacts.</summary>
 	public class Collision2D
 	{
 		Collider2D m_Collider;
+		Collider2D m_OtherCollider;
 		Vector2 m_RelativeVelocity;
 		ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
 
@@ -199,9 +265,24 @@ namespace UnityEngine
 			get { return m_Collider; }
 		}
 
+		public Collider2D otherCollider
+		{
+			get { return m_OtherCollider; }
+		}
+
 		public Rigidbody2D rigidbody
 		{
 			get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
+		}
+
+		public GameObject gameObject
+		{
+			get { return m_Collider != null ? m_Collider.gameObject : null; }
+		}
+
+		public Transform transform
+		{
+			get { return m_Collider != null ? m_Collider.transform : null; }
 		}
 
 		public Vector2 relativeVelocity
@@ -222,14 +303,37 @@ namespace UnityEngine
 		public float max { get; set; }
 	}
 
+	[Serializable]
+	public struct JointTranslationLimits2D
+	{
+		public float min { get; set; }
+		public float max { get; set; }
+	}
+
+	[Serializable]
+	public struct JointMotor2D
+	{
+		public float motorSpeed { get; set; }
+		public float maxMotorTorque { get; set; }
+	}
+
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody { get; set; }
+		public bool enableCollision { get; set; }
+		public float breakForce { get; set; } = float.PositiveInfinity;
+		public float breakTorque { get; set; } = float.PositiveInfinity;
 
-		/// <summary>The force that the joint applies to hold its bodies: none, as nothing is simulated.</summary>
+		/// <summary>The force that the joint applies to hold its body: against the force that the last physics step applied to the body.</summary>
 		public Vector2 GetReactionForce(float timeStep)
 		{
-			return Vector2.zero;
+			Rigidbody2D body = GetComponent<Rigidbody2D>();
+			return body != null ? -body.m_lastForce : Vector2.zero;
+		}
+
+		public float GetReactionTorque(float timeStep)
+		{
+			return 0f;
 		}
 	}
 
@@ -237,19 +341,32 @@ namespace UnityEngine
 	{
 		public Vector2 anchor { get; set; }
 		public Vector2 connectedAnchor { get; set; }
+		public bool autoConfigureConnectedAnchor { get; set; } = true;
 	}
 
 	public sealed class HingeJoint2D : AnchoredJoint2D
 	{
+		public bool useMotor { get; set; }
+		public bool useLimits { get; set; }
+		public JointMotor2D motor { get; set; }
 		public JointAngleLimits2D limits { get; set; }
 	}
 
 	public sealed class SpringJoint2D : AnchoredJoint2D
 	{
+		public float distance { get; set; } = 1f;
+		public bool autoConfigureDistance { get; set; } = true;
+		public float dampingRatio { get; set; }
+		public float frequency { get; set; } = 1f;
 	}
 
 	public sealed class SliderJoint2D : AnchoredJoint2D
 	{
+		public float angle { get; set; }
+		public bool useMotor { get; set; }
+		public bool useLimits { get; set; }
+		public JointMotor2D motor { get; set; }
+		public JointTranslationLimits2D limits { get; set; }
 	}
 
 	public enum EffectorSelection2D
@@ -273,7 +390,10 @@ namespace UnityEngine
 
 	public class AreaEffector2D : Effector2D
 	{
+		public float forceAngle { get; set; }
+		public bool useGlobalAngle { get; set; }
 		public float forceMagnitude { get; set; }
+		public float forceVariation { get; set; }
 		public float drag { get; set; }
 		public float angularDrag { get; set; }
 		public EffectorSelection2D forceTarget { get; set; }
@@ -282,6 +402,10 @@ namespace UnityEngine
 	public class PointEffector2D : Effector2D
 	{
 		public float forceMagnitude { get; set; }
+		public float forceVariation { get; set; }
+		public float distanceScale { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; }
 		public EffectorSelection2D forceSource { get; set; }
 		public EffectorSelection2D forceTarget { get; set; }
 		public EffectorForceMode2D forceMode { get; set; }

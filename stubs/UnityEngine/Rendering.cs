@@ -55,8 +55,32 @@ namespace UnityEngine
 
 		float? m_aspect;
 
+		Matrix4x4? m_projectionMatrix;
+
+		/// <summary>The perspective projection from the field of view, aspect and clip planes, unless one was set.</summary>
+		public Matrix4x4 projectionMatrix
+		{
+			get
+			{
+				if (m_projectionMatrix.HasValue)
+				{
+					return m_projectionMatrix.Value;
+				}
+				float f = 1f / (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+				Matrix4x4 m = Matrix4x4.zero;
+				m[0, 0] = f / aspect;
+				m[1, 1] = f;
+				m[2, 2] = -(farClipPlane + nearClipPlane) / (farClipPlane - nearClipPlane);
+				m[2, 3] = -2f * farClipPlane * nearClipPlane / (farClipPlane - nearClipPlane);
+				m[3, 2] = -1f;
+				return m;
+			}
+			set { m_projectionMatrix = value; }
+		}
+
 		public void ResetProjectionMatrix()
 		{
+			m_projectionMatrix = null;
 		}
 
 		public void CopyFrom(Camera other)
@@ -299,6 +323,33 @@ namespace UnityEngine
 			get { return m_blendShapes.Count; }
 		}
 
+		[SerializeField]
+		Bounds m_bounds;
+
+		public Bounds bounds
+		{
+			get { return m_bounds; }
+			set { m_bounds = value; }
+		}
+
+		/// <summary>The box around the vertices.</summary>
+		public void RecalculateBounds()
+		{
+			if (m_vertices.Length == 0)
+			{
+				m_bounds = new Bounds(Vector3.zero, Vector3.zero);
+				return;
+			}
+			Vector3 min = m_vertices[0];
+			Vector3 max = m_vertices[0];
+			foreach (Vector3 v in m_vertices)
+			{
+				min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
+				max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
+			}
+			m_bounds = new Bounds((min + max) * 0.5f, max - min);
+		}
+
 		/// <summary>Adds a frame to the named blend shape (a new shape for a new name); the vertex offsets are not kept.</summary>
 		public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
 		{
@@ -330,6 +381,11 @@ namespace UnityEngine
 	{
 		/// <summary>Copies a texture into a render target (null: the screen): there are no pixels to copy.</summary>
 		public static void Blit(Texture source, RenderTexture dest)
+		{
+		}
+
+		/// <summary>Draws a texture into a render target through a pass of a material: there are no pixels to draw.</summary>
+		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
 		{
 		}
 	}

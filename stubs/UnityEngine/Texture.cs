@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -185,6 +186,31 @@ namespace UnityEngine
 		{
 			m_width = width;
 			m_height = height;
+			this.format = format;
+		}
+
+		public RenderTextureFormat format { get; set; }
+
+		static readonly List<RenderTexture> s_released = new List<RenderTexture>();
+
+		/// <summary>A render texture of that size and format: one released earlier, else a new one.</summary>
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
+		{
+			RenderTexture found = s_released.Find(t => t.width == width && t.height == height && t.format == format);
+			if (found != null)
+			{
+				s_released.Remove(found);
+				return found;
+			}
+			return new RenderTexture(width, height, depthBuffer, format);
+		}
+
+		public static void ReleaseTemporary(RenderTexture temp)
+		{
+			if (temp != null && !s_released.Contains(temp))
+			{
+				s_released.Add(temp);
+			}
 		}
 	}
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zalnovia.Backend;
 using UnityEngine;
 using UnityEngine.UI;
 

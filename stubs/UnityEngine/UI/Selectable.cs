@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.UI.Selectable, Button and Toggle (Unity UI): interactable state and the events that a click or a change of value raises.
+// Stand-in for UnityEngine.UI.Selectable, Button, Toggle and ToggleGroup (Unity UI): interactable state, the events that a click or a change of value raises, one toggle on in a group.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -69,9 +70,11 @@ namespace UnityEngine.UI
 
 		[SerializeField]
 		bool m_IsOn;
+		[SerializeField]
+		ToggleGroup m_Group;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
-		/// <summary>Setting a new value raises onValueChanged.</summary>
+		/// <summary>Setting a new value raises onValueChanged; turning on turns the others of the group off.</summary>
 		public bool isOn
 		{
 			get { return m_IsOn; }
@@ -80,9 +83,30 @@ namespace UnityEngine.UI
 				if (m_IsOn != value)
 				{
 					m_IsOn = value;
+					if (value && m_Group != null)
+					{
+						m_Group.NotifyToggleOn(this);
+					}
 					onValueChanged.Invoke(m_IsOn);
 				}
 			}
+		}
+
+		public ToggleGroup group
+		{
+			get { return m_Group; }
+			set
+			{
+				m_Group?.m_Toggles.Remove(this);
+				m_Group = value;
+				m_Group?.m_Toggles.Add(this);
+			}
+		}
+
+		protected override void Awake()
+		{
+			base.Awake();
+			m_Group?.m_Toggles.Add(this);
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData)
@@ -90,6 +114,32 @@ namespace UnityEngine.UI
 			if (IsActive() && IsInteractable())
 			{
 				isOn = !isOn;
+			}
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		internal readonly List<Toggle> m_Toggles = new List<Toggle>();
+
+		public bool allowSwitchOff { get; set; }
+
+		internal void NotifyToggleOn(Toggle toggle)
+		{
+			foreach (Toggle other in m_Toggles.ToArray())
+			{
+				if (other != toggle)
+				{
+					other.isOn = false;
+				}
+			}
+		}
+
+		public void SetAllTogglesOff()
+		{
+			foreach (Toggle toggle in m_Toggles.ToArray())
+			{
+				toggle.isOn = false;
 			}
 		}
 	}
