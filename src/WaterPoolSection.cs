@@ -137,9 +137,9 @@ public class WaterPoolSection : MonoBehaviour
 
                 Vector3 forward = particleTransforms[i].position + (Vector3)trackedVelocities[i];
 
-                // Taking the absolute y makes a falling truck aim the splash upward as well. For
-                // example, a velocity of (2, -3) from the surface point aims up at +3.
-                forward.y = Mathf.Abs(forward.y);
+                // Taking the absolute y of the velocity makes a falling truck aim the splash upward
+                // as well. For example, a velocity of (2, -3) from the surface point aims up at +3.
+                forward.y = particleTransforms[i].position.y + Mathf.Abs(trackedVelocities[i].y);
 
                 particleTransforms[i].LookAt(forward);
 

@@ -40,6 +40,8 @@ public class WaterAndBridgeTests : SceneTest
 		Assert.Equal(2.5f, splashes[0].main.startSizeMultiplier);
 		Assert.Equal(25f, splashes[0].emission.rateOverTimeMultiplier);
 		Assert.All(splashes.Skip(1), s => Assert.False(s.isPlaying));
+		// A falling truck's splash aims up along its speed: (3, -4) aims at (3, 4).
+		Assert.Equal(new Vector3(0.6f, 0.8f, 0f), splashes[0].transform.forward);
 
 		// The next physics step forgets the truck that left the water.
 		Frames(1, Time.fixedDeltaTime);
@@ -74,5 +76,34 @@ public class WaterAndBridgeTests : SceneTest
 		listener.Dispose();
 
 		Assert.Equal(125f, heard);
+	}
+
+	[Fact]
+	public void RopeBridgePlankBreaksItsHingeUnderTooGreatAForceUntilEnabledAgain()
+	{
+		GameObject plank = Object.Instantiate(Resources.Load<GameObject>("TropicalBridgeSection"));
+		AudioSource snap = plank.AddComponent<AudioSource>();
+		snap.clip = AudioClip.Create("Snap", 44100, 1, 44100, false);
+		plank.SetActive(false);
+		plank.SetActive(true);
+		RopeBridgeSection section = plank.GetComponent<RopeBridgeSection>();
+		Frames(1, Time.fixedDeltaTime);
+
+		// The joint answers the force of the last physics step: 1.5 holds against a break force of 2, 2.5 breaks it.
+		section.m_rigidbody.AddForce(new Vector2(0f, -1.5f));
+		Frames(2, Time.fixedDeltaTime);
+		Assert.True(section.m_hingeJoint.enabled);
+		section.m_rigidbody.AddForce(new Vector2(1.5f, -2f));
+		Frames(2, Time.fixedDeltaTime);
+		Assert.False(section.m_hingeJoint.enabled);
+		Assert.True(snap.isPlaying);
+		Frames(2, Time.fixedDeltaTime);
+		Assert.False(section.m_hingeJoint.enabled);
+
+		// Placed again (switched off and on), the plank hangs from its hinge once more.
+		plank.SetActive(false);
+		plank.SetActive(true);
+		Frames(1, Time.fixedDeltaTime);
+		Assert.True(section.m_hingeJoint.enabled);
 	}
 }
