@@ -1865,7 +1865,8 @@ public partial class Level : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Gives the colliders the ground line of a section; the player's collider may be null (a
+	/// Gives the colliders the ground line of a section, in each collider's own space (a
+	/// drawbridge's trigger stands on the placed drawbridge); the player's collider may be null (a
 	/// ravine's or drawbridge's trigger has only one).
 	/// </summary>
 	private void GenerateHillCollider(EdgeCollider2D propsCollider, EdgeCollider2D playerCollider, int sectionIndex)
@@ -1873,13 +1874,11 @@ public partial class Level : MonoBehaviour
 		Vector2[] points = m_levelSections[sectionIndex].EdgePoints.ToArray();
 		if (propsCollider)
 		{
-			propsCollider.transform.position = Vector3.zero;
-			propsCollider.points = points;
+			propsCollider.points = Array.ConvertAll(points, p => (Vector2)propsCollider.transform.InverseTransformPoint(p));
 		}
 		if (playerCollider)
 		{
-			playerCollider.transform.position = Vector3.zero;
-			playerCollider.points = points;
+			playerCollider.points = Array.ConvertAll(points, p => (Vector2)playerCollider.transform.InverseTransformPoint(p));
 		}
 	}
 

@@ -1,0 +1,72 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A stage's track built from its sections, and the race on it: start, checkpoints, respawn, finish, quit, pickups.</summary>
+public class RaceTests : SceneTest
+{
+	static T At<T>(float x) where T : Component
+	{
+		T found = Object.FindObjectsOfType<T>().FirstOrDefault(c => Mathf.Abs(c.transform.position.x - x) < 0.01f);
+		Assert.True(found != null, typeof(T).Name + " at " + x);
+		return found;
+	}
+
+	[Fact]
+	public void TrackIsBuiltFromTheStagesSectionsWithEachPieceOnItsSection()
+	{
+		Boot.Start();
+		Level level = Game.Level;
+
+		// Countryside: a rope bridge of 13 planks a lane over the ravine from 50 to 62, fixed at both ends.
+		RopeBridgeSection[] planks = Object.FindObjectsOfType<RopeBridgeSection>().Where(p => p.transform.position.z < 0f).OrderBy(p => p.transform.position.x).ToArray();
+		Assert.Equal(13, planks.Length);
+		Assert.Equal(50.15f, planks[0].transform.position.x, 3);
+		Assert.Equal(61.85f, planks[12].transform.position.x, 3);
+		Assert.True(planks[0].m_rigidbody.isKinematic && planks[12].m_rigidbody.isKinematic && !planks[6].m_rigidbody.isKinematic);
+		// Four hills share three hill parts: the fourth (from 122) is built once the truck reaches the third.
+		EdgeCollider2D[] hills = Object.FindObjectsOfType<EdgeCollider2D>().Where(c => c.name == "TropicalHillColliderPlayer").ToArray();
+		Assert.Equal(new[] { 0f, 30f, 82f }, hills.Select(c => c.points[0].x).OrderBy(x => x));
+		Race.DriveTo(90f);
+		Frames(1);
+		Assert.Equal(new[] { 30f, 82f, 122f }, hills.Select(c => c.points[0].x).OrderBy(x => x));
+		Assert.Equal(level.LevelSections[6].EdgePoints, hills.First(c => c.points[0].x == 122f).points);
+
+		level = Race.Load(1);
+		// Quarry: each section starts where the one before ends, and the race ends at the finish line.
+		for (int i = 1; i < level.LevelSections.Count; ++i)
+		{
+			Assert.Equal(level.LevelSections[i - 1].EndPos, level.LevelSections[i].StartPos);
+		}
+		Assert.Equal(398f, level.GetLevelDistance());
+		At<StartlineSection>(0f);
+		At<FinishLineSection>(398f);
+		// Five crumble pieces a lane over the ravine from 20 to 30, and a platform bridge of its width.
+		Assert.Equal(new[] { 21.12f, 23.06f, 25f, 26.94f, 28.88f }, Object.FindObjectsOfType<CrumbleBridgeSection>().Where(p => p.transform.position.z > 0f).Select(p => (float)System.Math.Round(p.transform.position.x, 2)).OrderBy(x => x));
+		Assert.Equal(9.85f, At<PlatformBridgeSection>(50f).m_end.transform.localPosition.x, 3);
+		DrawBridgeSection drawbridge = At<DrawBridgeSection>(60f);
+		Assert.True(drawbridge.m_startOpen);
+		LoopSection loop = At<LoopSection>(80f);
+		Assert.Equal(new Vector3(120f, 0f, 0f), loop.EndPos);
+		At<FlipFlapSection>(120f);
+		Assert.NotNull(level.LevelSections[7].transform.Find("Switchback"));
+		At<SeeSawSection>(170f);
+		At<SeeSawSmashSection>(190f);
+		At<WreckingBallSection>(210f);
+		At<DoorDropSection>(230f);
+		At<PowerPulleySection>(250f);
+		Assert.Equal(8f, At<BoulderBashSection>(270f).m_end.transform.localPosition.x);
+		At<CarCrushingSection>(278f);
+		Assert.Equal(8f, At<BoosterSection>(348f).BoostForce);
+		Assert.Same(level.LevelSections[17], At<BoosterBehaviour>(348f).m_parentSction);
+
+		// Pickups near the truck are placed in its lane; the props further on wait switched off.
+		Assert.Equal(new[] { 8f, 12f }, Object.FindObjectsOfType<CoinObject>().Select(c => c.transform.position.x).OrderBy(x => x));
+		Assert.Empty(Object.FindObjectsOfType<FuelObject>());
+		PropObject fan = At<PropObject>(388f);
+		Assert.Equal(new Vector3(388f, 9f, -3.9f), fan.transform.position);
+		Race.DriveTo(360f);
+		Frames(1);
+		Assert.Equal(new Vector3(383f, 12f, -3.9f), Object.FindObjectOfType<FuelObject>().transform.position);
+	}
+}
