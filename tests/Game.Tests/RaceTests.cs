@@ -69,4 +69,103 @@ public class RaceTests : SceneTest
 		Frames(1);
 		Assert.Equal(new Vector3(383f, 12f, -3.9f), Object.FindObjectOfType<FuelObject>().transform.position);
 	}
+
+	[Fact]
+	public void FirstPedalStartsTheRaceARespawnReturnsToTheLastCheckpointAndTheFinishRecordsTheRun()
+	{
+		UIRaceScreen hud = Race.Open();
+		Level level = Game.Level;
+		StageInfo stage = level.StageInfo;
+		Frames(10);
+		Assert.False(level.HasRaceStarted);
+		Assert.False(level.PlayerRaceRecorder.enabled);
+
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Assert.True(level.HasRaceStarted);
+		Assert.True(Race.Truck.RightInput);
+		Assert.True(level.PlayerRaceRecorder.enabled);
+		Assert.True(Game.CloudProfileManager.SyncPaused);
+
+		// Past the checkpoint section (62 to 82), a crash puts the truck back on its middle and it waits for the pedal.
+		Race.DriveTo(70f);
+		Frames(2);
+		Assert.Same(level.LevelSections[3], level.FurthestCheckpointPassed);
+		Race.Hold(hud, "Gas", false);
+		Race.Truck.TriggerOutOfFuelDeath();
+		UIRespawn respawn = Race.Popup<UIRespawn>();
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 10));
+		Race.Click(respawn, "BuyRespawn");
+		Assert.False(Race.Truck.IsDead);
+		Assert.Equal(72f, Race.Truck.PlayerPosition);
+		Assert.Equal(1, level.NumRespawns);
+		Assert.True(level.IsWaitingForRespawnStart);
+		float time = level.RaceTime;
+		Frames(30);
+		Assert.Equal(time, level.RaceTime);
+		Race.Hold(hud, "Gas");
+		Frames(2);
+		Assert.False(level.IsWaitingForRespawnStart);
+		Assert.True(level.RaceTime > time);
+
+		// Over the finish line: the run is the personal best and the ghost to race next, and the next stage can unlock.
+		Assert.Null(Game.SetLibrary.GetPendingStageUnlock());
+		Race.DriveTo(153f);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIResultsSP));
+		Assert.False(level.PlayerRaceRecorder.enabled);
+		Assert.False(Game.CloudProfileManager.SyncPaused);
+		Assert.True(stage.IsCompleted);
+		Assert.Equal(1, stage.Runs);
+		Assert.True(Race.Truck.HasSetNewRecord);
+		Assert.Same(Game.SetLibrary.Stages[1], Game.SetLibrary.GetPendingStageUnlock());
+		ReplayDescription ghost = Game.ReplayManager.GetGhostReplay(stage.m_id);
+		Assert.Equal(152, ghost.distanceCovered);
+		Assert.Equal(level.RaceTime, ghost.timeTaken);
+		Assert.Equal("Micro", RaceRecorder.ExtractData(ghost.ghostData, false).m_truckType);
+	}
+
+	[Fact]
+	public void CoinsPayTheTruckUnlessFullyUpgradedTheMagnetPullsThemAndFuelRefills()
+	{
+		UIRaceScreen hud = Race.Open();
+		Level level = Game.Level;
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Collider2D truck = Race.Truck.TransformNear.GetComponent<Collider2D>();
+		Truck micro = Game.Player.LoadedTruck;
+
+		CoinObject coin = At<CoinObject>(10f);
+		coin.SendMessage("OnTriggerEnter2D", truck);
+		coin.SendMessage("OnTriggerEnter2D", truck);
+		Assert.Equal(1, Game.Currency.GetBalance(micro.CurrencyName));
+		Assert.Equal(1, level.NormalCurrencyCollected);
+
+		// The truck's shell starts the pull; the coin flies to the chassis, faster and faster.
+		micro.HasCoinMagnet = true;
+		CoinObject next = At<CoinObject>(14f);
+		next.SendMessage("OnTriggerEnter2D", Race.Truck.m_artShell.GetComponent<Collider2D>());
+		float before = Vector3.Distance(next.transform.position, Race.Truck.TransformNear.position);
+		Frames(10);
+		Assert.True(Vector3.Distance(next.transform.position, Race.Truck.TransformNear.position) < before - 1f);
+		Assert.Equal(1, Game.Currency.GetBalance(micro.CurrencyName));
+
+		// A fully upgraded truck still counts the coins of the run, but is paid none.
+		for (Truck.UpgradePart part = Truck.UpgradePart.Speed; part < Truck.UpgradePart.None; ++part)
+		{
+			micro.DebugSetUpgradeLevel(part, micro.MaxUpgradeLevel);
+		}
+		Assert.True(micro.IsAtMaxUpgrades);
+		next.SendMessage("OnTriggerEnter2D", truck);
+		Assert.Equal(1, Game.Currency.GetBalance(micro.CurrencyName));
+		Assert.Equal(2, level.NormalCurrencyCollected);
+
+		// Fuel fills the tank and is gone.
+		Race.DriveTo(35f);
+		Frames(120);
+		Assert.True(Race.Truck.FuelLevel < 1f);
+		FuelObject fuel = Object.FindObjectOfType<FuelObject>();
+		fuel.SendMessage("OnTriggerEnter2D", truck);
+		Assert.Equal(1f, Race.Truck.FuelLevel);
+		Assert.False(fuel.gameObject.activeSelf);
+	}
 }
