@@ -1229,6 +1229,7 @@ public partial class Level : MonoBehaviour
 			po.transform.localScale = new Vector3(1,1,-1);
 
 			prop = po.GetComponent<PropObject>();
+			prop.PlayerType = Truck.PlayerType.Opponent;
 			m_props.Add(prop);
 			prop.EnableRendering(false);
 			prop.EnablePhysics(false, false);

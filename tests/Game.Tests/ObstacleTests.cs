@@ -19,7 +19,7 @@ public class ObstacleTests : SceneTest
 	}
 
 	/// <summary>A collision as Unity's physics reports it: the other collider, the relative velocity and one contact.</summary>
-	static Collision2D Hit(Collider2D other, Vector2 relativeVelocity)
+	internal static Collision2D Hit(Collider2D other, Vector2 relativeVelocity)
 	{
 		Collision2D collision = new Collision2D();
 		object contact = new ContactPoint2D();
@@ -170,6 +170,21 @@ public class ObstacleTests : SceneTest
 		Fixed(1);
 		Assert.Equal(98f, section.m_flapPlayer.limits.max);
 		Assert.Equal(0f, section.m_flapOpponent.limits.max);
+	}
+
+	[Fact]
+	public void WreckingBallSwingsOnceItsLanesTruckComesWithin20()
+	{
+		Boot.Start();
+		Race.Load(1);
+		WreckingBallSection section = Object.FindObjectOfType<WreckingBallSection>();
+		Race.DriveTo(185f);
+		Fixed(3);
+		Assert.True(section.m_wreckingBallPlayer.isKinematic);
+		Race.DriveTo(195f);
+		Fixed(3);
+		Assert.False(section.m_wreckingBallPlayer.isKinematic);
+		Assert.True(section.m_wreckingBallOpponent.isKinematic);
 	}
 
 	[Fact]

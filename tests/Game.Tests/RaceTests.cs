@@ -168,4 +168,56 @@ public class RaceTests : SceneTest
 		Assert.Equal(1f, Race.Truck.FuelLevel);
 		Assert.False(fuel.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void PropsBreakExplodeAndBlowByTheirTrucksScales()
+	{
+		Boot.Start();
+		Collider2D truck = Race.Truck.TransformNear.GetComponent<Collider2D>();
+		Game.Player.LoadedTruck.PropWindForceScale = 1.5f;
+
+		// Countryside's log breaks under a hit of more than its break force of 10.
+		Race.DriveTo(130f);
+		Frames(1);
+		PropObject log = At<PropObject>(137f);
+		MeshRenderer logMesh = log.m_master.GetComponentInChildren<MeshRenderer>();
+		Assert.True(logMesh.enabled);
+		log.m_master.SendMessage("OnCollisionEnter2D", ObstacleTests.Hit(truck, new Vector2(-9f, 0f)));
+		Frames(1, Time.fixedDeltaTime);
+		Assert.True(logMesh.enabled);
+		log.m_master.SendMessage("OnCollisionEnter2D", ObstacleTests.Hit(truck, new Vector2(-11f, 0f)));
+		Frames(1, Time.fixedDeltaTime);
+		Assert.False(logMesh.enabled);
+
+		Race.Load(1);
+		// Each lane's start-line explosive collides with its own lane's truck.
+		PropObject[] startline = Object.FindObjectsOfType<PropObject>().Where(p => p.name.StartsWith("PropExplosiveStartline")).OrderBy(p => p.transform.position.z).ToArray();
+		Assert.Equal(LayerMask.NameToLayer("Player Only"), startline[0].m_master.gameObject.layer);
+		Assert.Equal(LayerMask.NameToLayer("Opponent Only"), startline[1].m_master.gameObject.layer);
+
+		// Quarry's fan blows 2 along 15, times the truck's wind scale for the truck's bodies.
+		Race.DriveTo(360f);
+		Frames(1);
+		PropObject fan = At<PropObject>(388f);
+		Assert.Equal(2f, fan.m_areaEffectorDefault.forceMagnitude);
+		Assert.Equal(3f, fan.m_areaEffectorTruck.forceMagnitude);
+		Assert.Equal(15f, fan.m_colliderTruck.size.x);
+
+		// The incendiary waits for the truck to cross 10 before it, then blows up 2 s later and kills near it.
+		PropObject bomb = At<PropObject>(376f);
+		bool exploded = false;
+		RouterSubscription listener = EventRouter.Global.Subscribe(FeedbackEventCode.PipeExplode, () => exploded = true);
+		bomb.SendMessage("OnTriggerEnter2D", truck);
+		Frames(110);
+		Assert.False(exploded);
+		Frames(15);
+		listener.Dispose();
+		Assert.True(exploded);
+		PointEffector2D blast = bomb.GetComponentInChildren<PointEffector2D>();
+		Assert.True(blast.enabled);
+		Assert.Equal(10f, blast.forceMagnitude);
+		Assert.True(bomb.transform.Find("DeathTrigger").GetComponent<Collider2D>().enabled);
+		Frames(10);
+		Assert.False(blast.enabled);
+	}
 }
