@@ -38,13 +38,20 @@ public static class Race
 		return Game.Level;
 	}
 
-	/// <summary>Boots the game (on the stage of the given index) and goes to the race HUD.</summary>
-	public static UIRaceScreen Open(int stage = 0)
+	/// <summary>Boots the game (on the stage of the given index, after setup) and goes to the race HUD.</summary>
+	public static UIRaceScreen Open(int stage = 0, Action setup = null)
 	{
 		Boot.Start();
+		// The first launch asks for Facebook: the player says no.
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Assert.False(Game.ScreenManager.IsAnyPopupOpen());
 		if (stage > 0)
 		{
 			Load(stage);
+		}
+		if (setup != null)
+		{
+			setup();
 		}
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
 		Assert.True(Until(() => Game.ScreenManager.CurrentScreen is UIRaceScreen && !GestureController.WaitingForScreens));
