@@ -76,7 +76,7 @@ public static class Race
 	public static void Click(Component screen, string button)
 	{
 		Until(() => false, 20);
-		screen.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+		((IPointerClickHandler)screen.transform.Find(button).GetComponent<Selectable>()).OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
 	public static T Popup<T>() where T : ZalnoviaScreenBase

@@ -58,4 +58,58 @@ public class RaceScreenTests : SceneTest
 		Race.Popup<UIRespawn>();
 		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.OutOfFuel));
 	}
+
+	[Fact]
+	public void PausePopupStopsTimeSetsTheSoundAndResumesRestartsOrQuits()
+	{
+		UIRaceScreen hud = Race.Open();
+		Race.Hold(hud, "Gas");
+		Race.DriveTo(40f);
+		Frames(10);
+		Race.Hold(hud, "Gas", false);
+
+		Race.Click(hud, "Pause");
+		UIPausePopup pause = Race.Popup<UIPausePopup>();
+		Assert.Equal(0f, Time.timeScale);
+		float time = Game.Level.RaceTime;
+		Frames(30);
+		Assert.Equal(time, Game.Level.RaceTime);
+
+		// The toggles show the settings and set them.
+		Toggle music = pause.transform.Find("Music").GetComponent<Toggle>();
+		Assert.True(music.isOn);
+		Race.Click(pause, "Music");
+		Assert.Equal(0f, Game.Settings.MusicVolume);
+		Race.Click(pause, "Sfx");
+		Assert.Equal(0f, Game.Settings.SfxVolume);
+		Race.Click(pause, "Music");
+		Assert.Equal(1f, Game.Settings.MusicVolume);
+
+		bool unpaused = false;
+		EventRouter.Global.Subscribe(GameEventCode.Level_UnPaused, () => unpaused = true);
+		Race.Click(pause, "Resume");
+		Assert.True(unpaused);
+		Assert.False(Game.ScreenManager.IsAnyPopupOpen());
+		Assert.True(FramesUntil(() => Time.timeScale == 1f && Game.Level.RaceTime > time));
+
+		// Restart: the same race from the start, waiting for the pedal.
+		Race.Click(hud, "Pause");
+		Race.Click(Race.Popup<UIPausePopup>(), "Restart");
+		Assert.False(Game.Level.HasRaceStarted);
+		Assert.Equal(-5f, Race.Truck.PlayerPosition);
+
+		// Quit: back to the garage, the run not counted.
+		Race.Hold(hud, "Gas");
+		Frames(2);
+		Race.Hold(hud, "Gas", false);
+		bool quit = false;
+		EventRouter.Global.Subscribe(GameEventCode.Level_Quit, () => quit = true);
+		Race.Click(hud, "Pause");
+		Race.Click(Race.Popup<UIPausePopup>(), "Quit");
+		Assert.True(quit);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));
+		Assert.False(Game.Level.HasRaceStarted);
+		Assert.Equal(0, Game.Level.StageInfo.Runs);
+		Assert.False(Game.CloudProfileManager.SyncPaused);
+	}
 }
