@@ -112,4 +112,46 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal(0, Game.Level.StageInfo.Runs);
 		Assert.False(Game.CloudProfileManager.SyncPaused);
 	}
+
+	[Fact]
+	public void InputRecordedOnARaceIsPlayedBackOnTheNext()
+	{
+		UIRaceScreen hud = Race.Open();
+		string file = Path.Combine(Application.persistentDataPath, "RecordedInput", "Micro_Countryside_0_0_0_0.txt");
+		Assert.Equal("Micro_Countryside_0_0_0_0", UIRaceScreen.GetPlaybackName());
+		Assert.False(UIRaceScreen.PlaybackInput());
+		Assert.True(UIRaceScreen.RecordInput());
+
+		// Gas from the start for 0.5 s, then brake for 0.25 s.
+		Race.Hold(hud, "Gas");
+		Frames(30);
+		Race.Hold(hud, "Gas", false);
+		Race.Hold(hud, "Brake");
+		Frames(15);
+		Race.Hold(hud, "Brake", false);
+		Assert.False(UIRaceScreen.RecordInput());
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Assert.True(FramesUntil(() => File.Exists(file)));
+		Assert.False(UIRaceScreen.m_recordInput);
+
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+		Assert.True(FramesUntil(() => hud.IsOpen && !GestureController.WaitingForScreens));
+		Assert.True(UIRaceScreen.PlaybackInput());
+		Assert.True(Game.Level.HasRaceStarted);
+		Assert.False(hud.transform.Find("Gas").GetComponent<ZalnoviaRapidActionButton>().enabled);
+		Frames(2);
+		Assert.True(Race.Truck.RightInput);
+		Frames(30);
+		Assert.False(Race.Truck.RightInput);
+		Assert.True(Race.Truck.LeftInput);
+		Frames(15);
+		Assert.False(Race.Truck.LeftInput);
+
+		// Stopped, the pedals are the player's again.
+		Assert.True(UIRaceScreen.PlaybackInput(false));
+		Assert.True(hud.transform.Find("Gas").GetComponent<ZalnoviaRapidActionButton>().enabled);
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Assert.True(Race.Truck.RightInput);
+	}
 }
