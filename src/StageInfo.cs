@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -318,7 +319,7 @@ public class StageInfo : MonoBehaviour
 		{
 			if (IsBestFinished)
 			{
-				return string.Format("{0}:{1:00.00}", (int)m_save.m_personalBest / 60, m_save.m_personalBest % 60f);
+				return string.Format(CultureInfo.InvariantCulture, "{0}:{1:00.00}", (int)m_save.m_personalBest / 60, m_save.m_personalBest % 60f);
 			}
 			return m_save.m_bestDistance + Game.Player.GetDistanceCharacterString;
 		}

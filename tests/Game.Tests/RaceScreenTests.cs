@@ -154,4 +154,102 @@ public class RaceScreenTests : SceneTest
 		Frames(1);
 		Assert.True(Race.Truck.RightInput);
 	}
+
+	/// <summary>Blows the truck up, as a blast's death trigger reaching its chassis does.</summary>
+	void Explode()
+	{
+		CircleCollider2D blast = Make<CircleCollider2D>("Blast");
+		blast.tag = "ExplosionDeathTrigger";
+		Race.Truck.TransformNear.SendMessage("OnTriggerEnter2D", blast);
+	}
+
+	[Fact]
+	public void RespawnCostsMorePremiumEachTimeAndSendsAShortPlayerToTheStore()
+	{
+		UIRaceScreen hud = Race.Open();
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Race.Hold(hud, "Gas", false);
+		Explode();
+		UIRespawn respawn = Race.Popup<UIRespawn>();
+		Assert.Equal(Player.CauseOfDeath.Exploded, Race.Truck.CauseOfDeath);
+		Assert.Equal("RESULT_EXPLOSION", Text(respawn, "DeathText"));
+		Assert.Equal("10", Text(respawn, "BuyRespawn/Cost"));
+
+		// 4 Premium short of 10: the not-enough popup asks for the 6 missing.
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 4));
+		Race.Click(respawn, "BuyRespawn");
+		UINotEnoughPopup notEnough = Race.Popup<UINotEnoughPopup>();
+		Assert.Equal("6", Text(notEnough, "Amount"));
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Assert.True(Race.Truck.IsDead);
+		Assert.True(respawn.IsOpen);
+
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 26));
+		Race.Click(respawn, "BuyRespawn");
+		Assert.False(Race.Truck.IsDead);
+		Assert.Equal(20, Game.Currency.GetBalance("Premium"));
+		Assert.True(FramesUntil(() => !Game.ScreenManager.IsAnyPopupOpen()));
+
+		// The second costs 20, the third and later 40.
+		Race.Hold(hud, "Gas");
+		Frames(2);
+		Race.Hold(hud, "Gas", false);
+		Explode();
+		Assert.Equal("20", Text(Race.Popup<UIRespawn>(), "BuyRespawn/Cost"));
+	}
+
+	[Fact]
+	public void ResultsShowTheRunThePersonalBestAndTheLeaderboardsAndContinue()
+	{
+		UIRaceScreen hud = Race.Open();
+		Race.Hold(hud, "Gas");
+		Race.DriveTo(40f);
+		Frames(2);
+		Race.Hold(hud, "Gas", false);
+		Explode();
+		Race.Popup<UIRespawn>();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIResultsSP && !GestureController.WaitingForScreens));
+		UIResultsSP results = (UIResultsSP)Game.ScreenManager.CurrentScreen;
+
+		// A crash at 40 of 152: the first run is a record, shown as a distance.
+		Assert.True(results.transform.Find("Fail").gameObject.activeSelf);
+		Assert.False(results.transform.Find("Success").gameObject.activeSelf);
+		Assert.Equal("RESULT_EXPLODED", Text(results, "Fail"));
+		Assert.Equal("40", Text(results, "Score"));
+		Assert.Equal("/152m", Text(results, "MaxDistance"));
+		Assert.Equal("40", Text(results, "PersonalBest"));
+		Assert.Equal("m", Text(results, "PersonalBest/Fraction"));
+		Assert.True(results.transform.Find("NewRecord").gameObject.activeSelf);
+		// The stage's board (two ghosts and the player), then the player's trucks.
+		ZalnoviaScrollRect board = results.transform.Find("Leaderboard").GetComponent<ZalnoviaScrollRect>();
+		Assert.Equal(3, board.content.GetComponentsInChildren<ZalnoviaScrollerItem>().Length);
+		results.OnLeaderboardTabClicked(1);
+		Assert.Single(board.content.GetComponentsInChildren<ZalnoviaScrollerItem>());
+		Race.Click(results, "Continue");
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));
+
+		// A finish on a device that writes decimals with a comma: the time splits at its decimal point.
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+		try
+		{
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+			Assert.True(FramesUntil(() => hud.IsOpen && !GestureController.WaitingForScreens));
+			Race.Hold(hud, "Gas");
+			Frames(60);
+			Race.DriveTo(153f);
+			Assert.True(FramesUntil(() => results.IsOpen));
+			Assert.Equal("0:00,98", Text(results, "Score"));
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+		Assert.True(results.transform.Find("Success").gameObject.activeSelf);
+		Assert.Equal("0:00", Text(results, "PersonalBest"));
+		Assert.Equal(".98", Text(results, "PersonalBest/Fraction"));
+		Assert.True(results.transform.Find("NewRecord").gameObject.activeSelf);
+	}
 }
