@@ -277,9 +277,7 @@ public class SetLibrary : MonoBehaviour
                 return m_stages[index + 1];
             }
         }
-        // The fallback reads the current level rather than the stage passed in, so a stage missing
-        // from the list while the current level is the last one still returns the last stage.
-        if(Game.Level.StageInfo.LevelIndex == Game.SetLibrary.Stages.Count)
+        if(stage.LevelIndex == Game.SetLibrary.Stages.Count)
         {
             // this is the last stage. This can happen in tutorial set if the player hasn't completed all the levels, so still return the last level.
             Debug.LogWarning("No Next Stage: returning last stage instead");

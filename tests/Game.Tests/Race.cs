@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -84,6 +85,35 @@ public static class Race
 		T popup = null;
 		Assert.True(Until(() => (popup = UnityEngine.Object.FindObjectOfType<T>()) != null && popup.IsOpen && !GestureController.WaitingForScreens));
 		return popup;
+	}
+
+	/// <summary>
+	/// Puts the device on line with a server that signs the player in, links Facebook and answers each other request
+	/// with answer(request) (null: refused). SignOut puts the server stand-in back.
+	/// </summary>
+	public static void SignIn(Func<RESTAPIRequest, Dictionary<string, object>> answer)
+	{
+		ZalnoviaBackend.Handler = request =>
+		{
+			Dictionary<string, object> reply = request.EndPoint.StartsWith("api/user/") ? new Dictionary<string, object> { { "userId", "player" } } : answer(request);
+			if (reply != null)
+			{
+				request.Succeed(reply);
+			}
+			else
+			{
+				request.Fail(404, "Not found");
+			}
+		};
+		ZalnoviaBackend.Connected = true;
+		Game.LoginManager.SyncServer();
+		Game.LoginManager.Associate(ZalnoviaSocial.ESocialProvider.k_eFacebook, "code");
+	}
+
+	public static void SignOut()
+	{
+		ZalnoviaBackend.Handler = null;
+		ZalnoviaBackend.Connected = false;
 	}
 
 	/// <summary>Puts the truck's chassis at x on the ground, as the physics would have driven it there.</summary>
