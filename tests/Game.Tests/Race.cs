@@ -116,6 +116,28 @@ public static class Race
 		ZalnoviaBackend.Connected = false;
 	}
 
+	/// <summary>Blows the truck up, as a blast's death trigger reaching its chassis does.</summary>
+	public static void Explode()
+	{
+		CircleCollider2D blast = new GameObject("Blast").AddComponent<CircleCollider2D>();
+		blast.tag = "ExplosionDeathTrigger";
+		Truck.TransformNear.SendMessage("OnTriggerEnter2D", blast);
+	}
+
+	/// <summary>Crashes the truck at x and goes from the respawn popup to the results.</summary>
+	public static UIResultsSP CrashAt(Component hud, float x)
+	{
+		Hold(hud, "Gas");
+		DriveTo(x);
+		Until(() => false, 2);
+		Hold(hud, "Gas", false);
+		Explode();
+		Popup<UIRespawn>();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Assert.True(Until(() => Game.ScreenManager.CurrentScreen is UIResultsSP && !GestureController.WaitingForScreens));
+		return (UIResultsSP)Game.ScreenManager.CurrentScreen;
+	}
+
 	/// <summary>Puts the truck's chassis at x on the ground, as the physics would have driven it there.</summary>
 	public static void DriveTo(float x)
 	{

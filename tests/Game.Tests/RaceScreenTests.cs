@@ -155,14 +155,6 @@ public class RaceScreenTests : SceneTest
 		Assert.True(Race.Truck.RightInput);
 	}
 
-	/// <summary>Blows the truck up, as a blast's death trigger reaching its chassis does.</summary>
-	void Explode()
-	{
-		CircleCollider2D blast = Make<CircleCollider2D>("Blast");
-		blast.tag = "ExplosionDeathTrigger";
-		Race.Truck.TransformNear.SendMessage("OnTriggerEnter2D", blast);
-	}
-
 	[Fact]
 	public void RespawnCostsMorePremiumEachTimeAndSendsAShortPlayerToTheStore()
 	{
@@ -170,7 +162,7 @@ public class RaceScreenTests : SceneTest
 		Race.Hold(hud, "Gas");
 		Frames(1);
 		Race.Hold(hud, "Gas", false);
-		Explode();
+		Race.Explode();
 		UIRespawn respawn = Race.Popup<UIRespawn>();
 		Assert.Equal(Player.CauseOfDeath.Exploded, Race.Truck.CauseOfDeath);
 		Assert.Equal("RESULT_EXPLOSION", Text(respawn, "DeathText"));
@@ -195,7 +187,7 @@ public class RaceScreenTests : SceneTest
 		Race.Hold(hud, "Gas");
 		Frames(2);
 		Race.Hold(hud, "Gas", false);
-		Explode();
+		Race.Explode();
 		Assert.Equal("20", Text(Race.Popup<UIRespawn>(), "BuyRespawn/Cost"));
 	}
 
@@ -203,15 +195,7 @@ public class RaceScreenTests : SceneTest
 	public void ResultsShowTheRunThePersonalBestAndTheLeaderboardsAndContinue()
 	{
 		UIRaceScreen hud = Race.Open();
-		Race.Hold(hud, "Gas");
-		Race.DriveTo(40f);
-		Frames(2);
-		Race.Hold(hud, "Gas", false);
-		Explode();
-		Race.Popup<UIRespawn>();
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
-		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIResultsSP && !GestureController.WaitingForScreens));
-		UIResultsSP results = (UIResultsSP)Game.ScreenManager.CurrentScreen;
+		UIResultsSP results = Race.CrashAt(hud, 40f);
 
 		// A crash at 40 of 152: the first run is a record, shown as a distance.
 		Assert.True(results.transform.Find("Fail").gameObject.activeSelf);

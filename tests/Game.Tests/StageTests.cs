@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -95,5 +96,39 @@ public class StageTests : SceneTest
 		library.Reset();
 		Assert.Same(countryside, library.Stages[0]);
 		Assert.Same(countryside, library.Stages[1].m_unlockCriteria[0].Stage);
+	}
+
+	[Fact]
+	public void RunsClimbTheBoardWithTheServersFriendsPayForTheOvertakesAndTheBoardIsKept()
+	{
+		UIRaceScreen hud = Race.Open();
+		Leaderboard board = Game.Level.StageInfo.Leaderboard;
+		System.Func<string[]> names = () => System.Linq.Enumerable.Range(0, board.NumEntries).Select(i => board.GetEntry(i).m_name).ToArray();
+		// The built-in ghosts: Ace finished in 45 s, Dusty stopped at 90.
+		Assert.Equal(new[] { "Ace", "Dusty" }, names());
+
+		// Signed in with Facebook, the first pedal fetches the friends' board: Ann finished in 40 s, Bob stopped at 60.
+		Race.SignIn(request => request.EndPoint == "api/social/leaderboard/1"
+			? new Dictionary<string, object> { { "leaderboard", new List<object> { Friend("Bob", 60, null), Friend("Ann", 152, 4000) } } }
+			: null);
+		UIResultsSP results = Race.CrashAt(hud, 100f);
+		Assert.Equal(new[] { "Ann", "Ace", "MP_YOU", "Dusty", "Bob" }, names());
+		Assert.Equal(2, board.NumFriends);
+		Assert.False(board.PlayerBeatsAllFriends);
+
+		// Leaving the results pays the ghost overtaken (Dusty, 20) and the friend (25) once.
+		Race.Click(results, "Continue");
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));
+		Assert.Equal(45, Game.Currency.GetBalance("MicroCoins"));
+		board.IssueAllRewards();
+		Assert.Equal(45, Game.Currency.GetBalance("MicroCoins"));
+
+		Race.SignOut();
+		Boot.Restart();
+		board = Game.Level.StageInfo.Leaderboard;
+		Assert.Equal(new[] { "Ann", "Ace", "MP_YOU", "Dusty", "Bob" }, names());
+		Assert.Equal(2, board.PlayerIndex);
+		Assert.Equal(100, board.PlayerEntry.m_distance);
+		Assert.Equal(0, Leaderboard.CompareResults(null, null));
 	}
 }
