@@ -154,9 +154,8 @@ public class ReplayDescription
                 writer.Write(m_timeTaken);
                 writer.Write(m_displayName);
                 writer.Write(m_avatarInfo);
-                // Unused - but we need to keep this here as we hand-roll backwards compatibility - otherwise we break
-                // backwards compat on 1.02, which has no way of either using the truck or serializing it.
-                writer.Write((int)m_timeTaken);
+                // The replay type, where Deserialise reads it.
+                writer.Write((int)m_replayType);
                 writer.Write(m_trackVersion);
                 // The length prefix lets the reader know how many ghost bytes to read.
                 writer.Write(m_ghostData.Length);

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Ghosts and replays: the run recorded, kept and raced against, the friend's run from the server, the ghost's label.</summary>
+public class ReplayTests : SceneTest
+{
+	public override void Dispose()
+	{
+		Race.SignOut();
+		base.Dispose();
+	}
+
+	/// <summary>Races Countryside to its finish line and comes back to the race HUD.</summary>
+	static UIRaceScreen Finish(UIRaceScreen hud)
+	{
+		Race.Hold(hud, "Gas");
+		for (float x = 0f; x <= 150f; x += 15f)
+		{
+			Race.DriveTo(x);
+			Race.Until(() => false, 6);
+		}
+		Race.DriveTo(153f);
+		Assert.True(Race.Until(() => Game.ScreenManager.CurrentScreen is UIResultsSP));
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+		Assert.True(Race.Until(() => hud.IsOpen && !GestureController.WaitingForScreens));
+		return hud;
+	}
+
+	[Fact]
+	public void TheBestRunIsKeptAndRacedAsAGhostThatReplaysIt()
+	{
+		Finish(Race.Open());
+		ReplayDescription best = Game.ReplayManager.GetGhostReplay(1);
+		RaceRecorder.RaceData run = RaceRecorder.ExtractData(best.ghostData, true);
+		Assert.Equal("Micro", run.m_truckType);
+		Assert.Equal(150, run.m_distance);
+		Assert.True(run.m_samples.Count >= 10, run.m_samples.Count.ToString());
+
+		// Read back from the device on the next launch, the ghost is still the personal best.
+		Boot.Restart();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIRaceScreen && !GestureController.WaitingForScreens));
+		UIRaceScreen hud = (UIRaceScreen)Game.ScreenManager.CurrentScreen;
+		best = Game.Level.OpponentReplayDesc;
+		Assert.Equal(ReplayManager.ReplayType.PersonalBest, best.replayType);
+		Assert.Equal(152, best.distanceCovered);
+		Assert.Equal("OpponentMicro", Game.Level.OpponentTruck.name);
+
+		// The label over the ghost: "PB" and its time, the player's avatar.
+		Transform label = hud.transform.Find("GhostLabel");
+		Assert.True(label.gameObject.activeSelf);
+		Assert.Equal("PB", label.Find("Name").GetComponent<Text>().text);
+		Assert.Equal(string.Format("0:{0:00.00}", best.timeTaken), label.Find("Score").GetComponent<Text>().text);
+		Assert.Same(Game.DefaultAvatar, label.Find("Avatar").GetComponent<RawImage>().texture);
+
+		// From the first pedal the ghost's truck runs the recorded poses and pedals.
+		Race.Hold(hud, "Gas");
+		Frames(30);
+		TruckController ghost = Game.Level.OpponentTruckController;
+		Assert.True(ghost.RightInput);
+		Assert.InRange(ghost.PlayerPosition, run.m_samples[3].m_positions[0].x, run.m_samples[5].m_positions[0].x);
+		Assert.Equal(ghost.PlayerPosition, Game.Level.OpponentPosition);
+		// Past its last sample the ghost stands where the run ended, its pedals up.
+		Frames(60);
+		Assert.False(ghost.RightInput);
+		Assert.Equal(run.m_samples[run.m_samples.Count - 1].m_positions[0].x, ghost.PlayerPosition);
+	}
+}
