@@ -184,6 +184,18 @@ public class RaceRecorder : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// A recording that stops (the level switches the recorder off at the finish) ends with the
+	/// truck where the run ended, so its distance and time are the whole run's.
+	/// </summary>
+	private void OnDisable()
+	{
+		if (!m_replay && m_data.m_samples.Count > 0 && m_target != null && m_target.TruckController != null)
+		{
+			Record(m_target.TruckController);
+		}
+	}
+
 	private Rigidbody2D[] GetBodies(TruckController controller)
 	{
 		if (m_bodies == null)

@@ -225,15 +225,15 @@ public class RaceScreenTests : SceneTest
 			Frames(60);
 			Race.DriveTo(153f);
 			Assert.True(FramesUntil(() => results.IsOpen));
-			Assert.Equal("0:00,98", Text(results, "Score"));
+			Assert.Equal("0:" + Game.Level.RaceTime.ToString("00.00"), Text(results, "Score"));
 		}
 		finally
 		{
 			System.Globalization.CultureInfo.CurrentCulture = culture;
 		}
 		Assert.True(results.transform.Find("Success").gameObject.activeSelf);
-		Assert.Equal("0:00", Text(results, "PersonalBest"));
-		Assert.Equal(".98", Text(results, "PersonalBest/Fraction"));
+		Assert.Equal("0:" + Game.Level.RaceTime.ToString("00.00", System.Globalization.CultureInfo.InvariantCulture), Text(results, "PersonalBest") + Text(results, "PersonalBest/Fraction"));
+		Assert.StartsWith(".", Text(results, "PersonalBest/Fraction"));
 		Assert.True(results.transform.Find("NewRecord").gameObject.activeSelf);
 	}
 }

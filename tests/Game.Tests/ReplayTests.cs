@@ -36,7 +36,8 @@ public class ReplayTests : SceneTest
 		ReplayDescription best = Game.ReplayManager.GetGhostReplay(1);
 		RaceRecorder.RaceData run = RaceRecorder.ExtractData(best.ghostData, true);
 		Assert.Equal("Micro", run.m_truckType);
-		Assert.Equal(150, run.m_distance);
+		// The recording ends over the finish line.
+		Assert.Equal(153, run.m_distance);
 		Assert.True(run.m_samples.Count >= 10, run.m_samples.Count.ToString());
 
 		// Read back from the device on the next launch, the ghost is still the personal best.
@@ -68,5 +69,49 @@ public class ReplayTests : SceneTest
 		Frames(60);
 		Assert.False(ghost.RightInput);
 		Assert.Equal(run.m_samples[run.m_samples.Count - 1].m_positions[0].x, ghost.PlayerPosition);
+	}
+
+	[Fact]
+	public void TheRunOfTheFriendAheadComesFromTheServerAndIsRacedUnderTheirName()
+	{
+		UIRaceScreen hud = Finish(Race.Open());
+		byte[] run = Game.ReplayManager.GetGhostReplay(1).ghostData;
+		Dictionary<string, object> ghost = new Dictionary<string, object> { { "distanceCovered", 152 }, { "displayName", "Ann" }, { "fbid", "ann" }, { "ghostData", Convert.ToBase64String(run) } };
+		Race.SignIn(request =>
+		{
+			switch (request.EndPoint)
+			{
+				case "api/social/leaderboard/1":
+					Dictionary<string, object> ann = new Dictionary<string, object> { { "socialId", "ann" }, { "socialDisplayName", "Ann" }, { "zalnoviaId", "zAnn" }, { "vehicle", "Micro" }, { "distance", 152 }, { "time", 90 } };
+					return new Dictionary<string, object> { { "leaderboard", new List<object> { ann } } };
+				case "api/social/ghost/1":
+					return ghost;
+			}
+			return null;
+		});
+
+		// Ann finished ahead: the first pedal asks for her run, whose answer lacks its time and is not kept.
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Assert.Null(Game.ReplayManager.GetSocialReplay(1));
+		ghost["timeTaken"] = 0.9f;
+		Game.Level.StageInfo.Leaderboard.GetSocialLeaderboard(true);
+		ReplayDescription friend = Game.ReplayManager.GetSocialReplay(1);
+		Assert.Equal("Ann", friend.displayName);
+		Assert.Equal("FB:ann", friend.avatarInfo);
+		Assert.Equal(ReplayManager.ReplayType.Social, friend.replayType);
+		// Her recording tells how far and how long.
+		Assert.Equal(153, friend.distanceCovered);
+		Assert.Same(friend, Game.ReplayManager.GetGhostReplay(1));
+
+		// The next race is against her, labelled with her name and time.
+		Race.Hold(hud, "Gas", false);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+		Assert.True(FramesUntil(() => hud.IsOpen && !GestureController.WaitingForScreens));
+		Assert.Same(friend, Game.Level.OpponentReplayDesc);
+		Transform label = hud.transform.Find("GhostLabel");
+		Assert.Equal("Ann", label.Find("Name").GetComponent<Text>().text);
+		Assert.Equal(string.Format("0:{0:00.00}", friend.timeTaken), label.Find("Score").GetComponent<Text>().text);
 	}
 }
