@@ -8,7 +8,7 @@ using UnityEngine;
 /// ("MicroCoins", ...). Balances are kept in the player's profile prefs, so they persist and travel with the cloud
 /// profile. The server's balances of the four hard currencies (hardCurrency1 to 4) come in the user profile that the
 /// server sends with its answers, and replace the local ones. Every change of a balance routes Event.BalanceChanged
-/// with a CurrencyChangeEventData through EventRouter.
+/// with a CurrencyChangeEventData through EventRouter and is told to the store (ZalnoviaStore.CurrencyBalanceChanged).
 /// </summary>
 public class Currency : MonoBehaviour
 {
@@ -198,13 +198,14 @@ public class Currency : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets the balance, keeps it in the profile and routes the change; answers the new balance.
+	/// Sets the balance, keeps it in the profile, routes the change and tells it to the store; answers the new balance.
 	/// </summary>
 	private int ChangeBalance(string currencyName, int balance, bool displayNotification)
 	{
 		int change = balance - GetBalance(currencyName);
 		ZalnoviaPlayerPrefs.SetInt(k_prefsPrefix + currencyName, balance);
 		EventRouter.Global.RouteEvent(Event.BalanceChanged, new CurrencyChangeEventData(currencyName, balance, change, displayNotification));
+		ZalnoviaSingleton<ZalnoviaStore>.Get.ChangeCurrencyBalance(currencyName, balance, change);
 		return balance;
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for ZalnoviaStore (the maker's SDK: billing through the app store): it lists the products that the game registers, answers every purchase unpaid (failed) on the next frame and every restore as failed; only a test's CompletePurchase completes a purchase, which is then validated with the game's server.
+// Stand-in for ZalnoviaStore (the maker's SDK: billing through the app store): it lists the products that the game registers, answers every purchase unpaid (failed) on the next frame and every restore as failed; only a test's CompletePurchase completes a purchase, which is then validated with the game's server; the game tells it each balance change, which it hands to its CurrencyBalanceChanged listeners.
 using System;
 using System.Collections.Generic;
 
@@ -89,6 +89,18 @@ public class ZalnoviaStore : ZalnoviaService<ZalnoviaStore>
 	public void RestorePurchases()
 	{
 		m_restoreRequested = true;
+	}
+
+	/// <summary>
+	/// The game tells the store that the balance of a currency changed: the name, the new balance and
+	/// the change go to the listeners of CurrencyBalanceChanged.
+	/// </summary>
+	public void ChangeCurrencyBalance(string currencyName, int balance, int change)
+	{
+		if (CurrencyBalanceChanged != null)
+		{
+			CurrencyBalanceChanged(currencyName, balance, change);
+		}
 	}
 
 	private void Update()
