@@ -73,12 +73,9 @@ public class DebugABTests : MonoBehaviour
             }
         }
 
-        // Save & Quit and Cancel are disabled when nothing has changed; GUI.enabled is reset
-        // below.
-        if (m_abGroup == ZalnoviaScreenManager.ABTestingGroup)
-        {
-            GUI.enabled = false;
-        }
+        // Save & Quit and Cancel are disabled when nothing has changed, and enabled otherwise even
+        // when the last group button was drawn disabled; GUI.enabled is reset below.
+        GUI.enabled = m_abGroup != ZalnoviaScreenManager.ABTestingGroup;
 
         GUILayout.Space(10);
         buttonOptions = new GUILayoutOption[] { GUILayout.Width(125) };

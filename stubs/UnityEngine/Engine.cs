@@ -4,6 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+
+// The tests stand for the user at the engine's internal input hooks (GUI.s_press).
+[assembly: InternalsVisibleTo("Game.Tests")]
 
 namespace UnityEngine
 {

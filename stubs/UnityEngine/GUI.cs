@@ -1,4 +1,4 @@
-// Stand-in for Unity's IMGUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin; Unity engine): draws nothing; a button is never pressed; other controls hand back the value passed in.
+// Stand-in for Unity's IMGUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin; Unity engine): draws nothing; a control is pressed only when a test names it (GUI.s_press, internal); other controls hand back the value passed in.
 namespace UnityEngine
 {
 	public sealed class GUILayoutOption
@@ -99,6 +99,20 @@ namespace UnityEngine
 		static GUISkin s_skin;
 
 		public static bool enabled { get; set; } = true;
+
+		/// <summary>The text of the control that the user presses in the next OnGUI pass, as the mouse would (set by the tests).</summary>
+		internal static string s_press;
+
+		/// <summary>Whether the enabled control of that text is the one pressed; a press is used once.</summary>
+		internal static bool Pressed(string text)
+		{
+			if (!enabled || s_press == null || text != s_press)
+			{
+				return false;
+			}
+			s_press = null;
+			return true;
+		}
 		public static Color color { get; set; } = Color.white;
 		public static Color backgroundColor { get; set; } = Color.white;
 		public static int depth { get; set; }
@@ -124,12 +138,12 @@ namespace UnityEngine
 
 		public static bool Button(Rect position, string text)
 		{
-			return false;
+			return Pressed(text);
 		}
 
 		public static bool Button(Rect position, string text, GUIStyle style)
 		{
-			return false;
+			return Pressed(text);
 		}
 	}
 
@@ -206,17 +220,17 @@ namespace UnityEngine
 
 		public static bool Button(string text, params GUILayoutOption[] options)
 		{
-			return false;
+			return GUI.Pressed(text);
 		}
 
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
 		{
-			return false;
+			return GUI.Pressed(text);
 		}
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
 		{
-			return value;
+			return GUI.Pressed(text) ? !value : value;
 		}
 
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
@@ -226,6 +240,13 @@ namespace UnityEngine
 
 		public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options)
 		{
+			for (int i = 0; i < texts.Length; ++i)
+			{
+				if (GUI.Pressed(texts[i]))
+				{
+					return i;
+				}
+			}
 			return selected;
 		}
 
