@@ -31,8 +31,9 @@ public static class Boot
 	}
 
 	/// <summary>
-	/// A launch is a new process: the objects of the run before end and the router starts without its events (a
-	/// persistent event lasts for one run). The command line is the process's, where ZalnoviaCore reads it.
+	/// A launch is a new process: the objects of the run before end and the router starts without its events and
+	/// subscriptions (a persistent event lasts for one run; subscribe after the start). The command line is the
+	/// process's, where ZalnoviaCore reads it, for the time of the boot.
 	/// </summary>
 	private static Game Launch(bool newInstall, string[] commandLine)
 	{
