@@ -27,6 +27,12 @@ public class UIUpgrade : MonoBehaviour
 		UpdateUI();
 	}
 
+	/// <summary>The bar follows the truck that the garage previews, as the player steps through the trucks.</summary>
+	void Update()
+	{
+		UpdateUI();
+	}
+
 	/// <summary>Shows the watch-to-earn marker; the garage picks at most one bar for it.</summary>
 	public bool WatchToEarnActive
 	{

@@ -392,41 +392,34 @@ public class UIVehicleSelectScreen : ZalnoviaScreenBase
 	{
 		int newPrestigeLevel = 0; // reset, always select new vehicle at non prestige level 
 
-		// This steps through the raw Trucks array using a flat slot from GetIndex, which counts
-		// prestige slots and skips unavailable trucks, so the two only line up when no prestige is
-		// unlocked and every truck is available.
-		int newIndex = GetIndex(Game.Player.LastPreviewedTruck) + 1;
-		if (newIndex > (Game.TruckLibrary.Trucks.Length - 1))
+		// The next truck's base slot comes after the previewed truck's prestige slots (GetIndex
+		// counts them and skips unavailable trucks); Select previews the truck at that slot.
+		Truck previewedTruck = Game.Player.LastPreviewedTruck;
+		int newIndex = GetIndex(previewedTruck) - previewedTruck.SelectedPrestigeLevel + previewedTruck.UnlockedPrestigeLevel + 1;
+		if (newIndex > (Game.TruckLibrary.NumberTrucksAvailable - 1))
 		{
 			newIndex = 0;
 		}
 		m_vehicleScrollRect.SelectedIndex = newIndex;
 
-		Truck newTruck = Game.TruckLibrary.Trucks[newIndex];
-		SetVehicle(   newTruck.m_name,
-					  newPrestigeLevel,
-					  newTruck.EquippedPaintJobID,
-					  newTruck.EquippedMascotID,
-					  newTruck.EquippedHubID);
+		Select(newIndex, source);
 	}
 
 	public override void Prev(GameObject source)
 	{
 		int newPrestigeLevel = 0; // reset, always select prev vehicle at non prestige level 
 
-		int newIndex = GetIndex(Game.Player.LastPreviewedTruck) - 1;
+		int newIndex = GetIndex(Game.Player.LastPreviewedTruck) - Game.Player.LastPreviewedTruck.SelectedPrestigeLevel - 1;
 		if (newIndex < 0)
 		{
-			newIndex = Game.TruckLibrary.Trucks.Length - 1;
+			newIndex = Game.TruckLibrary.NumberTrucksAvailable - 1;
 		}
+		// That slot is the previous truck's last prestige slot; its base slot is as many before.
+		Game.TruckLibrary.GetAvailableTruckByIndex(newIndex, out newPrestigeLevel);
+		newIndex -= newPrestigeLevel;
 		m_vehicleScrollRect.SelectedIndex = newIndex;
 
-		Truck newTruck = Game.TruckLibrary.Trucks[newIndex];
-		SetVehicle(   newTruck.m_name,
-					  newPrestigeLevel,
-					  newTruck.EquippedPaintJobID,
-					  newTruck.EquippedMascotID,
-					  newTruck.EquippedHubID);
+		Select(newIndex, source);
 	}
 
 	//------------------------------------------------------------------------

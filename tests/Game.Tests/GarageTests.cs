@@ -1,0 +1,205 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The garage as the game runs it: booted, on the vehicle select screen, its buttons and popups pressed.</summary>
+public class GarageTests : SceneTest
+{
+	public override void Dispose()
+	{
+		ZalnoviaBackend.Handler = null;
+		ZalnoviaBackend.Connected = false;
+		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object>());
+		base.Dispose();
+	}
+
+	static UIVehicleSelectScreen OpenGarage()
+	{
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Frames(1);
+		return (UIVehicleSelectScreen)Game.ScreenManager.CurrentScreen;
+	}
+
+	static T Find<T>(Component root, string path) where T : Component
+	{
+		return root.transform.Find(path).GetComponent<T>();
+	}
+
+	/// <summary>A tap on the button, once the press gate lets one through.</summary>
+	static void Click(Component root, string path)
+	{
+		Frames(20);
+		Find<Selectable>(root, path).GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	static T Popup<T>() where T : Component
+	{
+		return Object.FindObjectOfType<T>();
+	}
+
+	static Truck Named(string name)
+	{
+		return Game.TruckLibrary.GetTruck(name);
+	}
+
+	static string Shown()
+	{
+		return Game.RenderTextureArea.VehicleTruckController.name;
+	}
+
+	[Fact]
+	public void NextPrevSignpostAndRaceButtonLoadTheSelectedTruckAndStage()
+	{
+		Boot.Start();
+		Truck micro = Named("Micro"), buggy = Named("Buggy"), rod = Named("MonsterRod");
+		micro.UnlockedPrestigeLevel = 1;
+		buggy.Unlock(false);
+		UIVehicleSelectScreen garage = OpenGarage();
+
+		// Next and previous step from truck to truck at their base level, past the GT slot and the trucks of other releases.
+		Click(garage, "NextButton");
+		Assert.Same(buggy, Game.Player.LastPreviewedTruck);
+		Assert.Equal("Buggy", Shown());
+		Assert.Equal(buggy.LocalisedName, Find<Text>(garage, "Name").text);
+		Click(garage, "NextButton");
+		Assert.Same(rod, Game.Player.LastPreviewedTruck);
+		Assert.True(garage.transform.Find("LockedPanel").gameObject.activeSelf);
+		Click(garage, "NextButton");
+		Assert.Same(micro, Game.Player.LastPreviewedTruck);
+		Assert.Equal(0, micro.SelectedPrestigeLevel);
+		Click(garage, "PrevButton");
+		Assert.Same(rod, Game.Player.LastPreviewedTruck);
+
+		// The signpost popup selects its truck; the race button races it on the stage picked to load.
+		ZalnoviaScreenManager.OpenPopup(PopupNames.VehicleSignPostPopup, buggy);
+		Click(Popup<UIVehicleSignpostPopup>(), "ConfirmButton");
+		Assert.Same(buggy, Game.Player.LastValidSelectedTruck);
+		StageInfo quarry = Game.SetLibrary.Stages[1];
+		Game.Player.StageToLoad = quarry;
+		Click(garage, "RaceButton");
+		Assert.True(FramesUntil(() => Game.Level != null && Game.Level.StageInfo == quarry && Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.MainScreen));
+		Assert.Same(buggy, Game.Player.LoadedTruck);
+		Assert.Equal("PlayerTruck_Buggy", buggy.TruckController.name);
+	}
+
+	[Fact]
+	public void LibraryFindsTrucksCountsPrestigeSlotsAndHandsOverTheTruckEarnedOnAStage()
+	{
+		Boot.Start();
+		TruckLibrary library = Game.TruckLibrary;
+		Truck micro = library.GetTruck("Micro"), buggy = library.GetTruckByType(VehicleType.Buggy);
+		Assert.Same(buggy, library.GetTruckById((int)VehicleType.Buggy));
+		Assert.Equal(1, library.GetTruckID("Buggy"));
+		Assert.Equal(-1, library.GetTruckID("Hovercraft"));
+		Assert.Same(micro, library.GetTruck("Hovercraft"));
+		Assert.Equal(new[] { micro }, library.GetOwnedTrucks());
+
+		// A slot for each truck of this release (the beta leaves out APC and Tank) and one for each prestige level unlocked.
+		Assert.Equal(3, library.NumberTrucksAvailable);
+		micro.UnlockedPrestigeLevel = 2;
+		int prestige;
+		Assert.Same(micro, library.GetAvailableTruckByIndex(2, out prestige));
+		Assert.Equal(2, prestige);
+		Assert.Same(buggy, library.GetAvailableTruckByIndex(3, out prestige));
+		Assert.Equal(0, prestige);
+		Assert.Null(library.GetAvailableTruckByIndex(5, out prestige));
+
+		// Completing the first stage earns the Buggy: the garage shows it with the unlock popup and it is owned.
+		Assert.Null(library.GetPendingTruckUnlock());
+		Game.SetLibrary.Stages[0].DebugSetCompleted(true);
+		Assert.Same(buggy, library.GetPendingTruckUnlock());
+		UIVehicleSelectScreen garage = OpenGarage();
+		Assert.True(buggy.IsUnlocked);
+		Assert.Same(buggy, Game.Player.LastPreviewedTruck);
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
+		Assert.Equal(buggy.LocalisedName, Popup<UIUnlockPopup>().transform.Find("Anim/Body").GetComponent<ZalnoviaText>().LocalisationParameter);
+		Assert.Equal(2, library.NumOwnedVehicles);
+		Assert.Null(library.GetPendingTruckUnlock());
+
+		// The "Trucks" debug section comes with the debug panel and draws a truck opened in it.
+		Make<DebugPanel>();
+		micro.ExpandDebug = true;
+		Frames(2);
+		Assert.Contains("Trucks", DebugPanelTests.Titles());
+		Assert.DoesNotContain(m_log, line => line.StartsWith("Exception"));
+	}
+
+	[Fact]
+	public void UpgradePopupSpendsTheTrucksCoinsAndRaisesThePartInTheController()
+	{
+		Boot.Start();
+		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object> { { "Micro.TopSpeed", 1000.0f } });
+		Truck micro = Named("Micro");
+		Game.Currency.AddToBalance(new Currency.Amount(micro.CurrencyName, 120));
+		UIVehicleSelectScreen garage = OpenGarage();
+		Assert.Equal("50", Find<Text>(garage, "Details/Upgrades/Speed/Cost/Text").text);
+
+		Click(garage, "Details/Upgrades/Speed/Button");
+		UIUpgradePopup popup = Popup<UIUpgradePopup>();
+		Assert.Equal("50", Find<Text>(popup, "ConfirmButton/Cost").text);
+		Click(popup, "ConfirmButton");
+
+		// Level 1 of Speed: its row of the Speed table, added to the A/B test's top speed, reaches the controller.
+		Assert.Equal(70, Game.Currency.GetBalance(micro.CurrencyName));
+		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
+		Assert.Equal(1060.0f, micro.TruckController.m_forwardSpeed);
+		Assert.Equal(840.0f, micro.TruckController.m_maxTorque);
+		Assert.Equal("2/10", Find<Text>(garage, "Details/Upgrades/Speed/Level").text);
+		Assert.Equal("10000", micro.UpgradeString);
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.UpgradePopup));
+
+		// Too few coins buy nothing; a maxed part costs nothing and its button is off.
+		Click(garage, "Details/Upgrades/Speed/Button");
+		Click(Popup<UIUpgradePopup>(), "ConfirmButton");
+		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
+		micro.DebugSetUpgradeLevel(Truck.UpgradePart.Grip, 20);
+		Frames(1);
+		Assert.True(micro.IsMaxUpgraded(Truck.UpgradePart.Grip));
+		Assert.Equal(0, micro.GetCostOfNextUpgrade(Truck.UpgradePart.Grip));
+		Assert.False(Find<Selectable>(garage, "Details/Upgrades/Grip/Button").interactable);
+		Assert.Equal("19000", micro.UpgradeString);
+		Click(garage, "NextButton");
+		Frames(1);
+		Assert.Equal("80", Find<Text>(garage, "Details/Upgrades/Speed/Cost/Text").text);
+
+		// The upgrade code of a ghost: a letter for the levels past 9, as an SX truck reaches.
+		Assert.Equal(new[] { 1, 10, 13, 0, 9 }, Truck.ParseUpgradeString("1AD09"));
+		micro.ApplyUpgrades(Truck.ParseUpgradeString("00000"));
+		Assert.Equal(1000.0f, micro.TruckController.m_forwardSpeed);
+	}
+
+	[Fact]
+	public void UnlockingATruckWithPremiumAsksToConfirmAndSaysWhatIsMissing()
+	{
+		Boot.Start();
+		Truck buggy = Named("Buggy");
+		UIVehicleSelectScreen garage = OpenGarage();
+		Click(garage, "NextButton");
+		Assert.True(garage.transform.Find("RaceButton/BuyText").gameObject.activeSelf);
+		Assert.Equal("150", Find<Text>(garage, "LockedPanel/Cost").text);
+
+		// Not enough Premium: the purchase popup leads to the not-enough popup, and the truck stays locked.
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 100));
+		Click(garage, "RaceButton");
+		UIConfirmPurchasePopup purchase = Popup<UIConfirmPurchasePopup>();
+		Assert.Equal("150", Find<Text>(purchase, "Price").text);
+		Click(purchase, "ConfirmButton");
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.NotEnoughPopup));
+		Assert.Equal("50", Find<Text>(Popup<UINotEnoughPopup>(), "Amount").text);
+		Assert.False(buggy.IsUnlocked);
+		Assert.Equal(100, Game.Currency.GetBalance("Premium"));
+		Click(Popup<UINotEnoughPopup>(), "CancelButton");
+
+		// Enough: the Premium is spent, the truck is unlocked and the unlock popup shows it.
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 100));
+		Click(garage, "RaceButton");
+		Click(Popup<UIConfirmPurchasePopup>(), "ConfirmButton");
+		Assert.True(buggy.IsUnlocked);
+		Assert.Equal(50, Game.Currency.GetBalance("Premium"));
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
+		Assert.Same(buggy, Game.Player.LastValidSelectedTruck);
+		Assert.False(garage.transform.Find("LockedPanel").gameObject.activeSelf);
+	}
+}
