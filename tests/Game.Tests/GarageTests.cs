@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using P31;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -38,9 +40,10 @@ public class GarageTests : SceneTest
 		Find<Selectable>(root, path).GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
+	/// <summary>The popup of that class last opened (the main screen's Facebook popup is a confirm popup too).</summary>
 	static T Popup<T>() where T : Component
 	{
-		return Object.FindObjectOfType<T>();
+		return Object.FindObjectsOfType<T>().Last(popup => popup.GetType() == typeof(T));
 	}
 
 	static Truck Named(string name)
@@ -205,5 +208,109 @@ public class GarageTests : SceneTest
 		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
 		Assert.Same(buggy, Game.Player.LastValidSelectedTruck);
 		Assert.False(garage.transform.Find("LockedPanel").gameObject.activeSelf);
+	}
+
+	/// <summary>Plays the server: it signs the player in and answers the end points given (others are not found).</summary>
+	static Dictionary<string, IDictionary<string, object>> Serve(Dictionary<string, Dictionary<string, object>> answers)
+	{
+		Dictionary<string, IDictionary<string, object>> requests = new Dictionary<string, IDictionary<string, object>>();
+		answers[LoginManager.k_loginEndPoint] = new Dictionary<string, object> { { "userId", "u1" } };
+		ZalnoviaBackend.Handler = request =>
+		{
+			requests[request.EndPoint] = request.Payload;
+			if (answers.ContainsKey(request.EndPoint))
+			{
+				request.Succeed(answers[request.EndPoint]);
+			}
+			else
+			{
+				request.Fail(404, "Not found");
+			}
+		};
+		ZalnoviaBackend.Connected = true;
+		Game.LoginManager.StartLogin();
+		return requests;
+	}
+
+	[Fact]
+	public void PrestigePopupAsksTheServerAndTheFullyUpgradedTruckComesBackAsItsGTVersion()
+	{
+		Boot.Start();
+		// A release build: the beta offers no prestige.
+		ScreenTests.SetField(ZalnoviaSingleton<Game>.Get, "m_gameState", Game.GameState.Global);
+		var requests = Serve(new Dictionary<string, Dictionary<string, object>>
+		{
+			{ "api/game/prestige", new Dictionary<string, object> { { "user", new Dictionary<string, object> { { "vehiclesPrestiged1", 1 } } } } }
+		});
+		Truck micro = Named("Micro");
+		foreach (Truck.UpgradePart part in new[] { Truck.UpgradePart.Speed, Truck.UpgradePart.Grip, Truck.UpgradePart.Stability, Truck.UpgradePart.Terrain })
+		{
+			micro.DebugSetUpgradeLevel(part, 9);
+		}
+		Game.Currency.AddToBalance(new Currency.Amount(micro.CurrencyName, 40));
+		Game.Currency.AddToBalance(new Currency.Amount("Prestige", 500));
+		UIVehicleSelectScreen garage = OpenGarage();
+
+		Click(garage, "Details/Upgrades/Import/ImportButton");
+		UIPrestigePopup popup = Popup<UIPrestigePopup>();
+		Assert.Equal("500", Find<Text>(popup, "Currency").text);
+		Assert.True(Find<Selectable>(popup, "Vehicle1/Button").interactable);
+		Assert.False(Find<Selectable>(popup, "Vehicle2/Button").interactable);
+		Click(popup, "Vehicle1/Button");
+		Click(Popup<UIConfirmPopup>(), "ConfirmButton");
+		Frames(2);
+
+		Assert.Equal("Micro", requests["api/game/prestige"]["vehicle"]);
+		Assert.Equal(1, requests["api/game/prestige"]["prestigeLevel"]);
+		Assert.Equal(1, micro.UnlockedPrestigeLevel);
+		Assert.Equal(1, micro.SelectedPrestigeLevel);
+		Assert.Equal(12, micro.MaxUpgradeLevel);
+		Assert.Equal(0, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
+		Assert.Equal(0, Game.Currency.GetBalance(micro.CurrencyName));
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.PrestigePopupNew));
+		Assert.EndsWith(" GT", Find<Text>(garage, "Name").text);
+		Assert.True(garage.transform.Find("Details/Upgrades/Boost").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PaintJobIsPreviewedWithItsMultiplierBoughtWithWorkshopAndWornOnTheRace()
+	{
+		Boot.Start();
+		var requests = Serve(new Dictionary<string, Dictionary<string, object>>
+		{
+			{ "api/game/customisations/buy", new Dictionary<string, object>() },
+			{ "api/game/customisations/equip", new Dictionary<string, object>() }
+		});
+		Truck micro = Named("Micro");
+		UIVehicleSelectScreen garage = OpenGarage();
+		Game.Currency.AddToBalance(new Currency.Amount("Workshop", 300));
+
+		// The paint jobs tab lists the truck's sets; picking a locked one previews it with its price and multiplier.
+		Click(garage, "Tabs/Paints");
+		Transform rows = garage.transform.Find("Details/Paints/List/Content");
+		Assert.Equal(3, rows.childCount);
+		Click(rows.GetChild(1), "Item");
+		Renderer paint = Game.RenderTextureArea.VehicleTruckController.transform.Find("Near/Body").GetComponent<Renderer>();
+		Assert.Equal("Micro_Flames", paint.sharedMaterial.name);
+		Assert.Equal("Default", micro.EquippedPaintJobID);
+		Assert.True(garage.transform.Find("LockedItemPanel").gameObject.activeSelf);
+		Assert.Equal("200", Find<Text>(garage, "LockedItemPanel/BuyButton/Price").text);
+		Assert.Equal("+2", Find<Text>(garage, "Multipliers/PaintJob").text);
+		Assert.Equal("x2", Find<Text>(garage, "Multipliers/Total").text);
+
+		// Bought through the server with Workshop currency, it is owned and worn.
+		Click(garage, "LockedItemPanel/BuyButton");
+		Click(Popup<UIConfirmBuyPopup>(), "ConfirmButton");
+		Assert.Equal("micro-flames-paint", requests["api/game/customisations/buy"]["customisationId"]);
+		Assert.Equal(100, Game.Currency.GetBalance("Workshop"));
+		Assert.Equal("micro-flames-paint", micro.EquippedPaintJobID);
+		Assert.False(garage.transform.Find("LockedItemPanel").gameObject.activeSelf);
+		Assert.Contains("micro-flames-paint", PlayerPrefs.GetString(CustomisationManager.k_unlockedItemsKey));
+
+		// The race button sends what the truck wears first.
+		Click(garage, "RaceButton");
+		Assert.Equal("micro-flames-paint", ((Dictionary<string, object>)((List<object>)requests["api/game/customisations/equip"]["vehicles"])[0])["paintJobId"]);
+		Assert.False(Game.CustomisationManager.HasUnsentCustomisationChanges());
+		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
 	}
 }
