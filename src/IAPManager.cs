@@ -196,6 +196,7 @@ public sealed class IAPManager : MonoBehaviour
         var product = ZalnoviaSingleton<ZalnoviaStore>.Get.GetProduct(productId);
 
         ++NumProductsPurchased;
+        m_lastPurchaseFailed = false;
 
         // No pressure to watch an ad.
         Game.AdsManager.SuppressAdZone(AdsManager.ZoneType.AfterRace, true);
@@ -215,6 +216,7 @@ public sealed class IAPManager : MonoBehaviour
             PurchaseFailed(m_purchaseProductId);
         }
         m_purchaseProductId = null;
+        m_lastPurchaseFailed = true;
     }
 
     void OnPurchaseCancelled()
