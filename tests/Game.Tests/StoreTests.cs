@@ -16,25 +16,35 @@ public class StoreTests : SceneTest
 	}
 
 	/// <summary>
-	/// Boots the game with the server on line and signed in. The server validates each purchase with the profile's
-	/// Premium balance, or refuses it when validated is false; other requests fail.
+	/// Boots the game with the server on line and signed in (the profile is user; the server's clock runs with the
+	/// frames from now on). The server validates each purchase
+	/// with the profile's Premium balance and accepts every other request, but those to the refused end points.
 	/// </summary>
-	internal static void StartOnline(List<string> requests, bool validated = true, Dictionary<string, object> user = null)
+	internal static void StartOnline(List<string> requests, Dictionary<string, object> user = null, params string[] refused)
 	{
 		ZalnoviaBackend.Handler = request =>
 		{
 			requests.Add(request.EndPoint);
-			if (request.EndPoint == LoginManager.k_loginEndPoint)
+			if (System.Array.IndexOf(refused, request.EndPoint) >= 0)
 			{
-				request.Succeed(new Dictionary<string, object> { { "userId", "u1" }, { "user", user ?? new Dictionary<string, object>() } });
+				request.Fail(403, "Refused");
 			}
-			else if (request.EndPoint == ZalnoviaStore.k_validateEndPoint && validated)
+			else if (request.EndPoint == LoginManager.k_loginEndPoint)
+			{
+				request.Succeed(new Dictionary<string, object>
+				{
+					{ "userId", "u1" },
+					{ "serverTime", System.DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'") },
+					{ "user", user ?? new Dictionary<string, object>() }
+				});
+			}
+			else if (request.EndPoint == ZalnoviaStore.k_validateEndPoint)
 			{
 				request.Succeed(new Dictionary<string, object> { { "user", new Dictionary<string, object> { { "hardCurrency1", 650 } } } });
 			}
 			else
 			{
-				request.Fail(403, "Refused");
+				request.Succeed(new Dictionary<string, object>());
 			}
 		};
 		Boot.Start();
@@ -65,7 +75,7 @@ public class StoreTests : SceneTest
 		return store.transform.Find("Tabs/Premium/Scroll/Content").GetComponentsInChildren<UIStoreScrollerItem>();
 	}
 
-	static bool Loading
+	internal static bool Loading
 	{
 		get { return Object.FindObjectOfType<UILoadingOverlay>().IsOpen; }
 	}
@@ -125,7 +135,7 @@ public class StoreTests : SceneTest
 	[Fact]
 	public void APurchaseThatTheServerRefusesAddsNoBalance()
 	{
-		StartOnline(m_requests, false);
+		StartOnline(m_requests, null, ZalnoviaStore.k_validateEndPoint);
 		object[] refused = null;
 		EventRouter.Global.Subscribe(GameEventCode.Products_StorePurchaseValidateFailed, (code, parameter) => refused = (object[])parameter);
 
@@ -139,7 +149,7 @@ public class StoreTests : SceneTest
 	[Fact]
 	public void ASpenderIsAPayingCustomerAndIsMadeNoStarterOffer()
 	{
-		StartOnline(m_requests, true, new Dictionary<string, object> { { "flags", (int)Player.ProfileFlags.Spender } });
+		StartOnline(m_requests, new Dictionary<string, object> { { "flags", (int)Player.ProfileFlags.Spender } });
 
 		UIStore store = OpenStore();
 		Assert.True(Game.IAPManager.IsPayingCustomer);
