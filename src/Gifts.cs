@@ -97,38 +97,37 @@ public class GiftItem
 
     /// <summary>
     /// Returns the first coin type with a positive amount, checked in a fixed order, and null when
-    /// none has one. This throws if any of these amounts is null, which happens when its
-    /// spreadsheet cell was empty.
+    /// none has one. An amount whose spreadsheet cell was empty is null and counts as none.
     /// </summary>
     public Currency.Amount GetSoftCurrency
     {
         get
         {
             Currency.Amount soft = GetCurrency("MicroCoins");
-            if (soft.Quantity > 0)
+            if (soft != null && soft.Quantity > 0)
                 return soft;
 
             Currency.Amount soft2 = GetCurrency("MonsterRodCoins");
-            if (soft2.Quantity > 0)
+            if (soft2 != null && soft2.Quantity > 0)
                 return soft2;
 
             Currency.Amount apc = GetCurrency("APCCoins");
-            if (apc.Quantity > 0)
+            if (apc != null && apc.Quantity > 0)
                 return apc;
             Currency.Amount buggy = GetCurrency("BuggyCoins");
-            if (buggy.Quantity > 0)
+            if (buggy != null && buggy.Quantity > 0)
                 return buggy;
             Currency.Amount tank = GetCurrency("TankCoins");
-            if (tank.Quantity > 0)
+            if (tank != null && tank.Quantity > 0)
                 return tank;
             Currency.Amount bouncer = GetCurrency("BouncerCoins");
-            if (bouncer.Quantity > 0)
+            if (bouncer != null && bouncer.Quantity > 0)
                 return bouncer;
             Currency.Amount bigrig = GetCurrency("BigRigCoins");
-            if (bigrig.Quantity > 0)
+            if (bigrig != null && bigrig.Quantity > 0)
                 return bigrig;
             Currency.Amount openclassic = GetCurrency("OpenClassicCoins");
-            if (openclassic.Quantity > 0)
+            if (openclassic != null && openclassic.Quantity > 0)
                 return openclassic;
 
             return null;
@@ -244,38 +243,36 @@ public class GiftItem
         string coins = !useFontSymbols ? "Coins" : "[";
         string premium = !useFontSymbols ? " Premium" : " ]";
 
-        // Every currency is read through Quantity, so each field must be non-null, just as in
-        // GetSoftCurrency.
         Currency.Amount micro = GetCurrency("MicroCoins");
-        if (micro.Quantity > 0)
+        if (micro != null && micro.Quantity > 0)
             awardString = AppendGiftValue(awardString, micro.Quantity + " Micro" + coins);
 
         Currency.Amount monsterrod = GetCurrency("MonsterRodCoins");
-        if (monsterrod.Quantity > 0)
+        if (monsterrod != null && monsterrod.Quantity > 0)
             awardString = AppendGiftValue(awardString, monsterrod.Quantity + " MonsterRod" + coins);
 
         Currency.Amount apc = GetCurrency("APCCoins");
-        if (apc.Quantity > 0)
+        if (apc != null && apc.Quantity > 0)
             awardString = AppendGiftValue(awardString, apc.Quantity + " APC" + coins);
         Currency.Amount buggy = GetCurrency("BuggyCoins");
-        if (buggy.Quantity > 0)
+        if (buggy != null && buggy.Quantity > 0)
             awardString = AppendGiftValue(awardString, buggy.Quantity + " Buggy" + coins);
         Currency.Amount tank = GetCurrency("TankCoins");
-        if (tank.Quantity > 0)
+        if (tank != null && tank.Quantity > 0)
             awardString = AppendGiftValue(awardString, tank.Quantity + " Tank" + coins);
         Currency.Amount bouncer = GetCurrency("BouncerCoins");
-        if (bouncer.Quantity > 0)
+        if (bouncer != null && bouncer.Quantity > 0)
             awardString = AppendGiftValue(awardString, bouncer.Quantity + " Bouncer" + coins);
         Currency.Amount bigrig = GetCurrency("BigRigCoins");
-        if (bigrig.Quantity > 0)
+        if (bigrig != null && bigrig.Quantity > 0)
             awardString = AppendGiftValue(awardString, bigrig.Quantity + " BigRig" + coins);
         Currency.Amount openclassic = GetCurrency("OpenClassicCoins");
-        if (openclassic.Quantity > 0)
+        if (openclassic != null && openclassic.Quantity > 0)
             awardString = AppendGiftValue(awardString, openclassic.Quantity + " OpenClassic" + coins);
 
 
         Currency.Amount soft = GetCurrency("Premium");
-        if (soft.Quantity > 0)
+        if (soft != null && soft.Quantity > 0)
             awardString = AppendGiftValue(awardString, soft.Quantity + premium);
 
         return awardString;
