@@ -471,6 +471,7 @@ public class Game : ZalnoviaSingleton<Game>
 	void OnServerLoginSuccess(IDictionary<string, object> response)
 	{
 		ParseResponseForUserAndServerTime(response);
+		EventRouter.Global.RouteEvent(HighwayEventCode.GetState);
 		ZalnoviaAnalytics.Get.SetCrashlyticUserDetails(ZalnoviaBackend.Get.UserId, string.Empty, string.Empty);
 	}
 

@@ -63,6 +63,21 @@ public class QuestManager : MonoBehaviour
 
 	public void Awake()
 	{
+		EventRouter.Global.Subscribe(GameEventCode.Network_ReceivedUserProfile, OnReceivedUserProfile).AddTo(this);
+	}
+
+	/// <summary>
+	/// The user profile that the server sends at sign-in (and with later answers) carries the quests issued to the
+	/// player and the masks of their states; a profile without quests leaves them as they are.
+	/// </summary>
+	private void OnReceivedUserProfile(Enum eventCode, object parameter)
+	{
+		Dictionary<string, object> userProfile = parameter as Dictionary<string, object>;
+		if (userProfile != null && userProfile.ContainsKey("quests"))
+		{
+			SyncQuestStates(userProfile);
+			SetListOfCurrentQuests(userProfile);
+		}
 	}
 
 	public void ApplyLatestABTestData()
