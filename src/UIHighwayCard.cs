@@ -43,11 +43,12 @@ public class UIHighwayCard : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Turns the card over on the prize the player picked.
+	/// Turns the card over on the prize the player picked; on a lost step the pick is the roadblock, and the prize it
+	/// would have been is among the cards not picked.
 	/// </summary>
 	public void FlipPrize(HighwayManager.HighwayPrize prize)
 	{
-		ShowFace(prize);
+		ShowFace(prize, Game.HighwayManager.CurrentState.currentStepIsRoadblock);
 		m_animator.SetTrigger("Flip");
 	}
 
@@ -56,17 +57,17 @@ public class UIHighwayCard : MonoBehaviour
 	/// </summary>
 	public void FlipNotPrize(HighwayManager.HighwayPrize prize)
 	{
-		ShowFace(prize);
+		ShowFace(prize, false);
 		m_animator.SetTrigger("FlipNotPrize");
 	}
 
-	private void ShowFace(HighwayManager.HighwayPrize prize)
+	private void ShowFace(HighwayManager.HighwayPrize prize, bool roadblock)
 	{
 		HighwayManager highway = Game.HighwayManager;
 		MakeInteractable(false);
 		m_icon.enabled = true;
 
-		if (prize.isRoadblock)
+		if (roadblock || prize.isRoadblock)
 		{
 			m_background.sprite = highway.failCardBG;
 			m_icon.sprite = highway.roadblockSprite;

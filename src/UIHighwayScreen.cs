@@ -207,7 +207,7 @@ public class UIHighwayScreen : ZalnoviaScreenBase
     void CloseRetryPopup()
     {
         // Close popup
-        EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ClosePopup, PopupNames.ConfirmPopup);
+        EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ClosePopup, PopupNames.HighwayRequestRetryPopup);
         return;
     }
 
