@@ -229,9 +229,9 @@ public class CollectionItem
         {
             int upgradeQuantity = 0;
             // With an empty list the upper bound is -1, so the index is -1 and the guard below
-            // still passes; any index read would throw.
+            // skips the read.
             int nextThresholdIndex = Mathf.Clamp(m_level, 0, m_upgradeThresholds.Count - 1);
-            if (nextThresholdIndex < m_upgradeThresholds.Count)
+            if (nextThresholdIndex >= 0 && nextThresholdIndex < m_upgradeThresholds.Count)
             {
                 upgradeQuantity = m_upgradeThresholds[nextThresholdIndex];
             }

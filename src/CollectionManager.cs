@@ -134,9 +134,9 @@ public class CollectionManager<C, T, V> : PlayerComponent where C : Collection<T
         int lastAwardedItem = m_awardedItems.Count;
         if(lastAwardedItem > 0)
         {
-            // Always fills the oldest pending box, even when a new one was just added, so a box
-            // left unopened gets refilled by the next roll.
-            V v = m_awardedItems[0];
+            // Fills the box just added (the latest pending one), so each box keeps its own items
+            // until it is opened.
+            V v = m_awardedItems[lastAwardedItem - 1];
 
             // Determine how many items to award
             int numItemsToAward = v.NumItems;
@@ -246,6 +246,10 @@ public class CollectionManager<C, T, V> : PlayerComponent where C : Collection<T
         return Color.white;
     }
 
+    /// <summary>
+    /// Items restore only their quantities, so the levels, locks and unlocked items are worked out
+    /// again from them.
+    /// </summary>
     public override void LoadFromPrefs()
     {
         for (int i = 0; i < m_collections.Count; ++i)
@@ -253,6 +257,8 @@ public class CollectionManager<C, T, V> : PlayerComponent where C : Collection<T
             C c = m_collections[i];
             c.LoadFromPrefs();
         }
+        InitialiseCollectionInfo();
+        UpdateUnlockedItems();
     }
 
     public override void ClearFromPrefs()

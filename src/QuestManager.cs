@@ -172,14 +172,14 @@ public class QuestManager : MonoBehaviour
 	{
 		int toReturn = 0;
 		
-		// The goal is looked up with the reward keys from the quest data, and it is 0 when none
+		// The goal is looked up with the metadata keys from the quest data, and it is 0 when none
 		// match.
-		foreach (KeyValuePair<string, object> rewardData in data.Reward)
+		foreach (string metadataKey in data.Metadata)
 		{
-			if (metadataObject.ContainsKey(rewardData.Key))
+			if (metadataObject.ContainsKey(metadataKey))
 			{
 				// Until we have a reliable value for precision we must parse as Int in order to handle integer values that come back without a trailing decimal.
-				toReturn = Convert.ToInt32(metadataObject[rewardData.Key]);
+				toReturn = Convert.ToInt32(metadataObject[metadataKey]);
 			}
 		}
 
