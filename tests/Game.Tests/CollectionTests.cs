@@ -4,20 +4,29 @@ using Xunit;
 
 public class CollectionTests : SceneTest
 {
+	static void Press(string control)
+	{
+		GUI.s_press = control;
+		Frames(1);
+	}
+
 	[Fact]
 	public void BoxesFilledFromTheUnlockedItemsLevelThemAndADerivedItemUnlocksItsTruck()
 	{
 		Boot.Start();
 		string[] sections = DebugPanelTests.Titles();
 		Make<DebugPanel>();
+		Frames(1);
 		DerivedCollectionManager collections = Game.Player.GetComponent<DerivedCollectionManager>();
 		DerivedCollection vehicles = collections.m_collections[0];
 		DerivedCollectionItem micro = vehicles.GetItemByName("Micro");
 		Assert.True(micro.IsLocked);
 
-		// The debug section's toggle unlocks an item; only unlocked items fill a box, whatever rarity is rolled.
-		micro.Unlock();
-		collections.UpdateUnlockedItems();
+		// The debug section opens the collection and its toggle unlocks the first item; only unlocked items fill a
+		// box, whatever rarity is rolled.
+		Press("Vehicles");
+		Press("  ");
+		Assert.False(micro.IsLocked);
 		Random.InitState(8);
 		collections.AwardItem(0);
 		collections.AwardItem(1);
@@ -31,16 +40,19 @@ public class CollectionTests : SceneTest
 		Assert.StartsWith("<color=#FFFFFFFF>Micro x" + (micro.Quantity - first) + " - Lvl" + micro.Level, collections.PreviousReward.ToString());
 		Assert.Equal(0, vehicles.GetItemByName("Buggy").Quantity);
 
-		// The debug section's +1 on a vehicle item unlocks the truck of its name; locking the item locks it again.
+		// A vehicle item raised to a level (as the section's +1 does) unlocks the truck of its name; locking the item
+		// locks the truck again.
 		DerivedCollectionItem buggy = vehicles.GetItemByID("VEHICLE_BUGGY");
 		buggy.Award(1);
 		Assert.True(Game.TruckLibrary.GetTruck("Buggy").IsUnlocked);
 		buggy.Lock();
 		Assert.False(Game.TruckLibrary.GetTruck("Buggy").IsUnlocked);
 
-		collections.m_collections.ForEach(c => c.ExpandDebug = true);
-		Frames(2);
-		Assert.Contains("Collections", DebugPanelTests.Titles());
+		// Its +10 stops at the last threshold, the most of an item that is kept.
+		Press("+10");
+		Assert.Equal(10, micro.Quantity);
+		Assert.True(micro.IsMaxLevel);
+		Press("Treasure");
 		foreach (string title in DebugPanelTests.Titles().Except(sections))
 		{
 			DebugPanel.UnregisterSection(title);
@@ -48,11 +60,10 @@ public class CollectionTests : SceneTest
 		Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 
 		// The next launch reads the quantities back, with their levels.
-		int quantity = micro.Quantity;
 		Boot.Restart();
 		micro = Game.Player.GetComponent<DerivedCollectionManager>().m_collections[0].GetItemByName("Micro");
-		Assert.Equal(quantity, micro.Quantity);
+		Assert.Equal(10, micro.Quantity);
 		Assert.False(micro.IsLocked);
-		Assert.Equal(micro.Quantity >= 10 ? 3 : micro.Quantity >= 5 ? 2 : 1, micro.Level);
+		Assert.Equal(3, micro.Level);
 	}
 }
