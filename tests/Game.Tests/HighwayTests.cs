@@ -282,8 +282,6 @@ public class HighwayTests : SceneTest
 	{
 		using (TestServer server = SignedIn(0, Run(6, Prize(), Prize(), false, true)))
 		{
-			string[] sections = DebugPanelTests.Titles();
-			Make<DebugPanel>();
 			GameObject go = new GameObject("HighwayButton");
 			go.SetActive(false);
 			UIHighwayButton button = go.AddComponent<UIHighwayButton>();
@@ -320,8 +318,13 @@ public class HighwayTests : SceneTest
 
 			Assert.Equal(ScreenNames.HighwayScreen, Game.ScreenManager.CurrentScreen.ScreenName);
 			Assert.Equal(1, Game.HighwayManager.CurrentState.currentStep);
-			Frames(2);
-			Assert.Contains("Highway to Wealth", DebugPanelTests.Titles());
+			Assert.True(ZalnoviaSaveManager<Save>.Current.m_hasSeenHtwFtue);
+			string[] sections = DebugPanelTests.Titles();
+			Make<DebugPanel>();
+			Frames(1);
+			GUI.s_press = "Make FTUE popup available";
+			Frames(1);
+			Assert.False(ZalnoviaSaveManager<Save>.Current.m_hasSeenHtwFtue);
 			foreach (string title in DebugPanelTests.Titles().Except(sections))
 			{
 				DebugPanel.UnregisterSection(title);
