@@ -28,6 +28,8 @@ namespace ElteRex
         {
 			foreach ( PromotionRequest request in RequestResponders ) 
             {
+				request.RequestComplete = true;
+				if ( !completedSuccessful ) request._SetResponseObject ( null );
 				request._SetState ( completedSuccessful ? PromotionRequestState.ReturnedSuccess : PromotionRequestState.ReturnedFailure );
 			}
         }
@@ -124,6 +126,12 @@ namespace ElteRex
                 onComplete(this);
                 GameObject.Destroy ( assetRequestObject );
 				ZalnoviaSingleton<ZalnoviaPromo>.Get.HPLog(GetType().Name, "Completed request for " + url);
+			});
+			// A video that cannot be prepared fails its requests, as a failed image download does.
+			ump.AddEncounteredErrorEvent ( () => {
+				NotifyRequestRespondersOfCompletion ( false );
+				onComplete(this);
+				GameObject.Destroy ( assetRequestObject );
 			});
 
 			try
@@ -369,11 +377,12 @@ namespace ElteRex
 
             Action<bool, GetPromotionResponse> promotionResponseReceivedHandler = (bool success, GetPromotionResponse result) => {
 
-				request.RequestComplete = true;
+				// A promotion completes the request only once its asset request has (AssetRequest notifies it).
+				request.RequestComplete = !success || result == null;
                 if ( success ) 
                 {
                     request._SetResponseObject ( result );
-                    request._SetState ( PromotionRequestState.ReturnedSuccess );
+                    request._SetState ( result != null ? PromotionRequestState.AwaitingResponse : PromotionRequestState.ReturnedSuccess );
 
                     if ( result != null ) {
                         Promotion promotion = result.promotion;
