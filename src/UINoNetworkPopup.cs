@@ -177,13 +177,12 @@ public class UINoNetworkPopup : ZalnoviaPopupBase<UINoNetworkPopup.Data>
 
     private IEnumerator WaitForInternet()
     {
-        // Counts down by fixedDeltaTime once per rendered frame, so at frame rates above the fixed
-        // rate the real wait is shorter than m_timeout; e.g. fixed step 0.02 at 60 fps makes 30
-        // feel about 10 seconds.
+        // Counts down the real time of each rendered frame, so the wait lasts m_timeout seconds
+        // whatever the frame rate, and also while the game is paused.
         float time = ( m_data == null ) ? Data.k_defaultTimeout : m_data.m_timeout;
         while (time > 0.0f)
         {
-            time -= Time.fixedDeltaTime;
+            time -= Time.unscaledDeltaTime;
             yield return null;
         }
 
