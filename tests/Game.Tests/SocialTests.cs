@@ -1,15 +1,103 @@
 using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
+using Zalnovia.Menus;
 using Social = ZalnoviaSocial;
 
 public class SocialTests : SceneTest
 {
+	const Social.ESocialProvider k_facebook = Social.ESocialProvider.k_eFacebook;
+
+	readonly List<string> m_associations = new List<string>();
+
 	public override void Dispose()
 	{
 		Social.LogInHandler = null;
 		Social.ScoresHandler = null;
 		Social.ReportScoreHandler = null;
+		ZalnoviaBackend.Handler = null;
+		ZalnoviaBackend.Connected = false;
 		base.Dispose();
+	}
+
+	/// <summary>Puts the server on line; it answers the account links in turn (null: linked, else the refusal).</summary>
+	void ServeAssociations(params string[] replies)
+	{
+		Queue<string> queue = new Queue<string>(replies);
+		ZalnoviaBackend.Handler = request =>
+		{
+			if (request.EndPoint != LoginManager.k_associateEndPoint)
+			{
+				request.Fail(404, "Not found");
+				return;
+			}
+			m_associations.Add(request.Payload["provider"] + " " + request.Payload["accessCode"]);
+			string reply = queue.Dequeue();
+			if (reply == null)
+			{
+				request.Succeed(new Dictionary<string, object>());
+			}
+			else
+			{
+				request.Fail(409, reply);
+			}
+		};
+		ZalnoviaBackend.Connected = true;
+	}
+
+	/// <summary>The first start offers the Facebook popup over the main screen; its closing is noted.</summary>
+	UIFacebookPopup BootToFacebookPopup(List<string> closed)
+	{
+		Boot.Start();
+		EventRouter.Global.Subscribe(UIMainMenu.Events.FacebookPopupClosed, () => closed.Add("closed"));
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Facebook_Popup));
+		return Game.ScreenManager.GetComponentInChildren<UIFacebookPopup>();
+	}
+
+	[Fact]
+	public void FacebookPopupLinksTheAccountThroughTheSignInAndOffersARetryOnFailure()
+	{
+		List<string> closed = new List<string>();
+		Social.LogInHandler = provider => new Social.User { m_sName = "Fb" };
+		UIFacebookPopup popup = BootToFacebookPopup(closed);
+		ServeAssociations("Failed", null);
+
+		ConnectionTests.Press(popup, "ConfirmButton");
+		Assert.True(popup.IsOpen);
+		Assert.False(Game.LoginManager.IsAssociated(k_facebook));
+		Assert.False(Object.FindObjectOfType<UILoadingOverlay>().IsOpen);
+		UIConfirmPopup retry = System.Array.Find(Game.ScreenManager.GetComponentsInChildren<UIConfirmPopup>(), p => !(p is UIFacebookPopup));
+		Assert.Equal(LocalisationKeys.BUTTON_RETRY, retry.transform.Find("ConfirmButton/Text").GetComponent<ZalnoviaText>().LocalisationKey);
+
+		ConnectionTests.Press(retry, "ConfirmButton");
+		Assert.Equal(new[] { "k_eFacebook ", "k_eFacebook " }, m_associations);
+		Assert.True(Game.LoginManager.IsAssociated(k_facebook));
+		Assert.False(popup.IsOpen);
+		Assert.Equal(new[] { "closed" }, closed);
+	}
+
+	[Fact]
+	public void FbTestUserSectionLinksTheChosenUserWhichConfirmsTheOpenFacebookPopup()
+	{
+		List<string> closed = new List<string>();
+		UIFacebookPopup popup = BootToFacebookPopup(closed);
+		ServeAssociations(new string[] { null });
+		Make<DebugPanel>();
+		DebugSwitchUser switchUser = Make<DebugSwitchUser>();
+		switchUser.m_users = new List<DebugSwitchUser.FbTestUser> { new DebugSwitchUser.FbTestUser { userName = "Tester", accessCode = "code1" } };
+		Frames(1);
+
+		GUI.s_press = "Tester";
+		Frames(1);
+		Assert.Equal(new[] { "k_eFacebook code1" }, m_associations);
+		Assert.Equal("Tester", ZalnoviaPlayerPrefs.GetString("FbTestUserName", null));
+		Assert.True(Game.LoginManager.IsAssociated(k_facebook));
+		Assert.False(popup.IsOpen);
+		Assert.Equal(new[] { "closed" }, closed);
+
+		GUI.s_press = "Clear";
+		Frames(1);
+		Assert.Equal(string.Empty, ZalnoviaPlayerPrefs.GetString("FbTestUserCode", null));
 	}
 
 	[Fact]
