@@ -121,9 +121,9 @@ public class PushNotificationManager : MonoBehaviour
 	{
 		bool submitting = true;
 		bool success = false;
+		ZalnoviaSingleton<ZalnoviaBackend>.Get.Execute("api/user/push/register", new System.Collections.Generic.Dictionary<string, object> { { "token", m_deviceToken } }, response => { success = true; submitting = false; }, (status, message) => { submitting = false; }, 3);
 
-		// Success and failure events fire only after this loop ends, never on the same frame as
-		// the request.
+		// Success and failure events fire once the backend has answered.
 		while (submitting) { yield return null; }
 
 		if (success)
@@ -141,6 +141,7 @@ public class PushNotificationManager : MonoBehaviour
 	{
 		bool submitting = true;
 		bool success = false;
+		ZalnoviaSingleton<ZalnoviaBackend>.Get.Execute("api/user/push/unregister", new System.Collections.Generic.Dictionary<string, object> { { "token", m_deviceToken } }, response => { success = true; submitting = false; }, (status, message) => { submitting = false; }, 3);
 
 		while (submitting) { yield return null; }
 
@@ -234,14 +235,19 @@ public class PushNotificationManager : MonoBehaviour
 		public static void Init(PushNotificationManager mgr)
 		{
 			// Static because the plugin events are static. Each Init call replaces the manager
-			// that callbacks are forwarded to, so the last caller wins.
+			// that callbacks are forwarded to, so the last caller wins; the handlers are added
+			// once however many times Init runs (again at each OnDestroy).
 			ms_mgr = mgr;
+            Prime31.GoogleCloudMessagingManager.registrationSucceededEvent -= OnRegistered;
             Prime31.GoogleCloudMessagingManager.registrationSucceededEvent += OnRegistered;
 
+            Prime31.GoogleCloudMessagingManager.registrationFailedEvent -= OnRegisterFailed;
             Prime31.GoogleCloudMessagingManager.registrationFailedEvent += OnRegisterFailed;
 
+            Prime31.GoogleCloudMessagingManager.unregistrationSucceededEvent -= OnUnregistered;
             Prime31.GoogleCloudMessagingManager.unregistrationSucceededEvent += OnUnregistered;
 
+            Prime31.GoogleCloudMessagingManager.unregistrationFailedEvent -= OnUnregisterFailed;
             Prime31.GoogleCloudMessagingManager.unregistrationFailedEvent += OnUnregisterFailed;
 
             // GCM check

@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using Prime31;
+using Xunit;
+
+public class PushTests : SceneTest
+{
+	readonly List<string> m_events = new List<string>();
+	readonly List<string> m_server = new List<string>();
+
+	public override void Dispose()
+	{
+		GoogleCloudMessaging.RegistrationId = null;
+		ZalnoviaBackend.Handler = null;
+		ZalnoviaBackend.Connected = false;
+		base.Dispose();
+	}
+
+	/// <summary>A second launch (the manager of the first one ends), signed in to a server that answers the push calls.</summary>
+	PushNotificationManager Launch(bool serverAccepts)
+	{
+		Boot.Start();
+		Boot.Restart();
+		ZalnoviaBackend.Handler = request =>
+		{
+			if (request.EndPoint == LoginManager.k_loginEndPoint)
+			{
+				request.Succeed(new Dictionary<string, object> { { "userId", "u1" } });
+				return;
+			}
+			m_server.Add(request.EndPoint + " " + request.Payload["token"]);
+			if (serverAccepts)
+			{
+				request.Succeed(new Dictionary<string, object>());
+			}
+			else
+			{
+				request.Fail(500, "Server error");
+			}
+		};
+		ZalnoviaBackend.Connected = true;
+		PushNotificationManager push = Game.PushNotificationManager;
+		push.DeviceRegistrationSucceeded += (token, bytes) => m_events.Add("device " + token);
+		push.DeviceRegistrationFailed += () => m_events.Add("device failed");
+		push.DeviceUnregistrationSucceeded += () => m_events.Add("device off");
+		push.BackendRegistrationSucceeded += () => m_events.Add("backend");
+		push.BackendRegistrationFailed += () => m_events.Add("backend failed");
+		push.BackendUnregistrationSucceeded += () => m_events.Add("backend off");
+		return push;
+	}
+
+	[Fact]
+	public void DeviceRegistersForPushThenWithTheBackendAndEachStepIsReportedOnce()
+	{
+		GoogleCloudMessaging.RegistrationId = "reg-1";
+		PushNotificationManager push = Launch(true);
+
+		push.RegisterDevice();
+		Assert.False(push.RegisterWithBackend());
+		Game.LoginManager.StartLogin();
+		Assert.True(push.RegisterWithBackend());
+		Frames(2);
+		Assert.True(push.UnregisterWithBackend());
+		Frames(2);
+		push.UnregisterDevice();
+
+		Assert.Equal(new[] { "device reg-1", "backend", "backend off", "device off" }, m_events);
+		Assert.Equal(new[] { "api/user/push/register reg-1", "api/user/push/unregister reg-1" }, m_server);
+	}
+
+	[Fact]
+	public void FailedRegistrationsAreReportedAndWithoutATokenTheBackendIsNotAsked()
+	{
+		PushNotificationManager push = Launch(false);
+		Game.LoginManager.StartLogin();
+
+		push.RegisterDevice();
+		Assert.False(push.RegisterWithBackend());
+		GoogleCloudMessaging.RegistrationId = "reg-2";
+		push.RegisterDevice();
+		Assert.True(push.RegisterWithBackend());
+		Frames(2);
+
+		Assert.Equal(new[] { "device failed", "device reg-2", "backend failed" }, m_events);
+		Assert.Equal(new[] { "api/user/push/register reg-2" }, m_server);
+	}
+}
