@@ -3,6 +3,8 @@ using System.IO;
 using ElteRex;
 using ElteRex.ElteRex_Private;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class CrossPromoTests : SceneTest
@@ -56,6 +58,69 @@ public class CrossPromoTests : SceneTest
 		string file = Path.Combine(m_folder, "promo.png");
 		File.WriteAllBytes(file, new Texture2D(4, 2).EncodeToPNG());
 		return new System.Uri(file).AbsoluteUri;
+	}
+
+	/// <summary>Boots with the promotion server on line; the boot's inbox request gets its campaign. Then the inbox popup opens.</summary>
+	UICrossPromoPopup BootAndOpenInbox(string assetUrl, string behaviour)
+	{
+		Serve(assetUrl, behaviour);
+		Game game = Boot.Start();
+		Assert.True(FramesUntil(() => game.InboxCrossPromotion != null && game.InboxCrossPromotion.HasCampaign, 10));
+		UICrossPromoPopup popup = Object.Instantiate(Resources.Load<GameObject>("UI/CrossPromoPopup"), Game.ScreenManager.transform).GetComponent<UICrossPromoPopup>();
+		popup.RefreshContent(null);
+		popup.Open();
+		return popup;
+	}
+
+	static void ClickPromotion(UICrossPromoPopup popup)
+	{
+		popup.GetComponentInChildren<ZalnoviaMediaPlayer>().OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	[Fact]
+	public void InboxPopupShowsTheImageReportsTheImpressionAndTheClickAndOpensTheStore()
+	{
+		UICrossPromoPopup popup = BootAndOpenInbox(ImageUrl(), "StaticImage");
+
+		Assert.Equal(4, popup.GetComponentInChildren<RawImage>().texture.width);
+		Assert.Equal("Get it", popup.GetComponentInChildren<ZalnoviaText>().text);
+		ClickPromotion(popup);
+
+		Assert.Equal(new[] { "GetVideoOrImagePromotion", "Viewed", "Clicked" }, m_calls);
+		Assert.Contains("Log: OpenURL market://details?id=racer", m_log);
+		Assert.Equal(PromotionRequestState.Consumed, ZalnoviaPromo.Get.GetDispatchedPromotionRequest(PromotionContext.Button, "InboxMessage").State);
+		Assert.False(popup.IsOpen);
+	}
+
+	[Fact]
+	public void VideoMutesTheGameUntilClosedAndCountsItsImpressionAfterItsSecondsOrWithAnEarlyClick()
+	{
+		string video = Path.Combine(m_folder, "promo.mp4");
+		File.WriteAllBytes(video, new byte[16]);
+		UICrossPromoPopup popup = BootAndOpenInbox(new System.Uri(video).AbsoluteUri, "Video");
+		Assert.Equal(0f, Game.Settings.MusicVolume);
+		Assert.True(popup.GetComponentInChildren<ZalnoviaMediaPlayer>().IsPlaying);
+		Frames(150);
+		Assert.Equal("Viewed", m_calls[m_calls.Count - 1]);
+		ConnectionTests.Press(popup, "CloseButton");
+		Assert.Equal(1f, Game.Settings.MusicVolume);
+
+		m_calls.Clear();
+		popup = Object.Instantiate(Resources.Load<GameObject>("UI/CrossPromoPopup"), Game.ScreenManager.transform).GetComponent<UICrossPromoPopup>();
+		popup.Open();
+		Frames(60);
+		ClickPromotion(popup);
+		Frames(120);
+		Assert.Equal(new[] { "ViewedAndClicked" }, m_calls);
+		Assert.Equal(1f, Game.Settings.SfxVolume);
+
+		File.Delete(video);
+		popup = Object.Instantiate(Resources.Load<GameObject>("UI/CrossPromoPopup"), Game.ScreenManager.transform).GetComponent<UICrossPromoPopup>();
+		popup.Open();
+		Frames(150);
+		Assert.False(popup.IsOpen);
+		Assert.Equal(new[] { "ViewedAndClicked" }, m_calls);
+		Assert.Equal(1f, Game.Settings.MusicVolume);
 	}
 
 	[Fact]
