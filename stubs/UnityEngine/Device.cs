@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Input, SystemInfo and QualitySettings (Unity engine): a screen of a fixed size, an input with no device pressed, the host's system figures, the quality settings as set.
+// Stand-in for UnityEngine.Screen, Input, SystemInfo and QualitySettings (Unity engine): a screen of a fixed size, an input with no device pressed (a test may move an axis), the host's system figures, the quality settings as set.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -16,9 +16,12 @@ namespace UnityEngine
 		public int tapCount { get; set; }
 	}
 
-	/// <summary>No keyboard, mouse, touch or pad is pressed: the axes are 0, no button is down, no touch is on the screen.</summary>
+	/// <summary>No keyboard, mouse, touch or pad is pressed: the axes are 0 (unless a test moves one), no button is down, no touch is on the screen.</summary>
 	public static class Input
 	{
+		/// <summary>The axes that a test moves, as a mouse or pad would (internal).</summary>
+		internal static readonly System.Collections.Generic.Dictionary<string, float> s_axes = new System.Collections.Generic.Dictionary<string, float>();
+
 		public static Vector3 mousePosition
 		{
 			get { return Vector3.zero; }
@@ -31,7 +34,8 @@ namespace UnityEngine
 
 		public static float GetAxis(string axisName)
 		{
-			return 0f;
+			float value;
+			return s_axes.TryGetValue(axisName, out value) ? value : 0f;
 		}
 
 		public static bool GetMouseButton(int button)
