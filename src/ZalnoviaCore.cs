@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Net.NetworkInformation;
 using UnityEngine;
 
 /// <summary>
@@ -103,7 +102,7 @@ public class ZalnoviaCore : ZalnoviaSingleton<ZalnoviaCore>
 
 	public static bool IsInternetAvailable()
 	{
-		return NetworkInterface.GetIsNetworkAvailable();
+		return Application.internetReachability != NetworkReachability.NotReachable;
 	}
 
 	public static bool IsDeviceTV()

@@ -34,8 +34,21 @@ namespace UnityEngine
 		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
 	}
 
+	public enum NetworkReachability
+	{
+		NotReachable,
+		ReachableViaCarrierDataNetwork,
+		ReachableViaLocalAreaNetwork
+	}
+
 	public static class Application
 	{
+		/// <summary>The device is on a local network; whether the services answer is theirs to say (their stand-ins are offline unless a test connects them).</summary>
+		public static NetworkReachability internetReachability
+		{
+			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
+		}
+
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 		static string s_persistentDataPath;
