@@ -27,6 +27,11 @@ public class PushTests : SceneTest
 				request.Succeed(new Dictionary<string, object> { { "userId", "u1" } });
 				return;
 			}
+			if (!request.EndPoint.StartsWith("api/user/push/"))
+			{
+				request.Fail(404, "Not found");
+				return;
+			}
 			m_server.Add(request.EndPoint + " " + request.Payload["token"]);
 			if (serverAccepts)
 			{
