@@ -17,8 +17,8 @@ public class StoreTests : SceneTest
 
 	/// <summary>
 	/// Boots the game with the server on line and signed in (the profile is user; the server's clock runs with the
-	/// frames from now on). The server validates each purchase
-	/// with the profile's Premium balance and accepts every other request, but those to the refused end points.
+	/// frames from now on). The server validates each purchase with the profile's Premium balance and accepts the
+	/// claims of offers, but refuses the requests to the refused end points; it knows no other request.
 	/// </summary>
 	internal static void StartOnline(List<string> requests, Dictionary<string, object> user = null, params string[] refused)
 	{
@@ -42,9 +42,13 @@ public class StoreTests : SceneTest
 			{
 				request.Succeed(new Dictionary<string, object> { { "user", new Dictionary<string, object> { { "hardCurrency1", 650 } } } });
 			}
-			else
+			else if (request.EndPoint == "api/game/claimoffer")
 			{
 				request.Succeed(new Dictionary<string, object>());
+			}
+			else
+			{
+				request.Fail(404, "Not found");
 			}
 		};
 		Boot.Start();
