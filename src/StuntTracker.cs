@@ -111,6 +111,7 @@ public class StuntTracker : MonoBehaviour {
 
 	void Awake() {
 		m_xp = ZalnoviaPlayerPrefs.GetFloat(kStuntLevelKey, 0, true);
+		EventRouter.Global.Subscribe(OnDebugPanelInitialized, BootCodes.BOOT_DebugPanelInitialized).AddTo(this);
 	}
 
 
@@ -413,7 +414,7 @@ public class StuntTracker : MonoBehaviour {
 
 	public int UnlockCost{
 		get{
-			int hours =  (UnlockTime.Value - System.DateTime.UtcNow).Hours;
+			int hours =  (int)(UnlockTime.Value - System.DateTime.UtcNow).TotalHours;
 
 			return Math.Min(m_unlockCost, m_unlockCostMin +  m_unlockCostDeclinePerHour *(hours+1));
 		}
