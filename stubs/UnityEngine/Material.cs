@@ -46,6 +46,11 @@ namespace UnityEngine
 			s_globals[PropertyToID(name)] = value;
 		}
 
+		public static float GetGlobalFloat(string name)
+		{
+			return s_globals.TryGetValue(PropertyToID(name), out object value) && value is float f ? f : 0f;
+		}
+
 		public static void EnableKeyword(string keyword)
 		{
 			s_keywords.Add(keyword);
