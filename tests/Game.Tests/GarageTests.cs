@@ -273,7 +273,7 @@ public class GarageTests : SceneTest
 	}
 
 	[Fact]
-	public void PaintJobIsPreviewedWithItsMultiplierBoughtWithWorkshopAndWornOnTheRace()
+	public void CustomisationWearsOwnedItemsPreviewsOthersWithTheirMultipliersAndBuysWithWorkshop()
 	{
 		Boot.Start();
 		var requests = Serve(new Dictionary<string, Dictionary<string, object>>
@@ -282,10 +282,21 @@ public class GarageTests : SceneTest
 			{ "api/game/customisations/equip", new Dictionary<string, object>() }
 		});
 		Truck micro = Named("Micro");
+		CustomisationManager customisation = Game.CustomisationManager;
+		customisation.UnlockItem(customisation.m_data.GetItem("micro-flames-hub"));
+		customisation.UnlockItem(customisation.m_data.GetItem("micro-flames-mascot"));
 		UIVehicleSelectScreen garage = OpenGarage();
 		Game.Currency.AddToBalance(new Currency.Amount("Workshop", 300));
 
-		// The paint jobs tab lists the truck's sets; picking a locked one previews it with its price and multiplier.
+		// Owned items are worn as soon as they are picked.
+		Click(garage, "Tabs/Hubs");
+		Click(garage.transform.Find("Details/Hubs/List/Content").GetChild(1), "Item");
+		Click(garage, "Tabs/Mascots");
+		Click(garage.transform.Find("Details/Mascots/List/Content").GetChild(1), "Item");
+		Assert.Equal("micro-flames-hub", micro.EquippedHubID);
+		Assert.Equal("micro-flames-mascot", micro.EquippedMascotID);
+
+		// A paint job not owned is only previewed, with its price, and its multiplier completes the set's.
 		Click(garage, "Tabs/Paints");
 		Transform rows = garage.transform.Find("Details/Paints/List/Content");
 		Assert.Equal(3, rows.childCount);
@@ -296,21 +307,30 @@ public class GarageTests : SceneTest
 		Assert.True(garage.transform.Find("LockedItemPanel").gameObject.activeSelf);
 		Assert.Equal("200", Find<Text>(garage, "LockedItemPanel/BuyButton/Price").text);
 		Assert.Equal("+2", Find<Text>(garage, "Multipliers/PaintJob").text);
-		Assert.Equal("x2", Find<Text>(garage, "Multipliers/Total").text);
+		Assert.Equal("+2", Find<Text>(garage, "Multipliers/Set").text);
+		Assert.Equal("x8", Find<Text>(garage, "Multipliers/Total").text);
+
+		// Back on the upgrades, the preview is dropped.
+		Click(garage, "Tabs/Upgrades");
+		Assert.Equal("Micro_Stock", paint.sharedMaterial.name);
+		Assert.Equal("x4", Find<Text>(garage, "Multipliers/Total").text);
 
 		// Bought through the server with Workshop currency, it is owned and worn.
+		Click(garage, "Tabs/Paints");
+		Click(rows.GetChild(1), "Item");
 		Click(garage, "LockedItemPanel/BuyButton");
 		Click(Popup<UIConfirmBuyPopup>(), "ConfirmButton");
 		Assert.Equal("micro-flames-paint", requests["api/game/customisations/buy"]["customisationId"]);
 		Assert.Equal(100, Game.Currency.GetBalance("Workshop"));
 		Assert.Equal("micro-flames-paint", micro.EquippedPaintJobID);
 		Assert.False(garage.transform.Find("LockedItemPanel").gameObject.activeSelf);
-		Assert.Contains("micro-flames-paint", PlayerPrefs.GetString(CustomisationManager.k_unlockedItemsKey));
+		Assert.Equal(8, customisation.GetHubMultiplier(micro, false, false) + customisation.GetMascotMultiplier(micro, false, false)
+			+ customisation.GetPaintJobMultiplier(micro, false, false) + customisation.GetSetCompletionMultiplier(micro, false));
 
 		// The race button sends what the truck wears first.
 		Click(garage, "RaceButton");
 		Assert.Equal("micro-flames-paint", ((Dictionary<string, object>)((List<object>)requests["api/game/customisations/equip"]["vehicles"])[0])["paintJobId"]);
-		Assert.False(Game.CustomisationManager.HasUnsentCustomisationChanges());
+		Assert.False(customisation.HasUnsentCustomisationChanges());
 		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
 	}
 }
