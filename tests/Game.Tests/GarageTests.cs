@@ -125,11 +125,15 @@ public class GarageTests : SceneTest
 		Assert.Equal(2, library.NumOwnedVehicles);
 		Assert.Null(library.GetPendingTruckUnlock());
 
-		// The "Trucks" debug section comes with the debug panel and draws a truck opened in it.
+		// The "Trucks" debug section comes with the debug panel: a truck opened in it can be locked again.
 		Make<DebugPanel>();
-		micro.ExpandDebug = true;
-		Frames(2);
+		Frames(1);
 		Assert.Contains("Trucks", DebugPanelTests.Titles());
+		GUI.s_press = "Buggy";
+		Frames(1);
+		GUI.s_press = "Lock";
+		Frames(1);
+		Assert.False(buggy.IsUnlocked);
 		Assert.DoesNotContain(m_log, line => line.StartsWith("Exception"));
 	}
 

@@ -217,9 +217,12 @@ public class TruckControllerTests : SceneTest
 		Assert.False(stunts.IsLocked);
 		Assert.InRange(stunts.XP, 0f, 0.1f);
 
-		// The "Stunts" debug section comes with the debug panel.
+		// The "Stunts" debug section comes with the debug panel; it can lock the bar.
 		Make<DebugPanel>();
 		Frames(1, k_step);
 		Assert.Contains("Stunts", DebugPanelTests.Titles());
+		GUI.s_press = "Lock now";
+		Frames(1, k_step);
+		Assert.True(stunts.IsLocked);
 	}
 }
