@@ -12,7 +12,7 @@ namespace UnityEngine
 		static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
 		static readonly HashSet<Type> s_core = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(GameObject), typeof(ScriptableObject) };
 
-		internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace)
+		internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace, bool awaken = true)
 		{
 			if (original == null)
 			{
@@ -42,7 +42,7 @@ namespace UnityEngine
 				copy.transform.position = position.Value;
 				copy.transform.rotation = rotation.Value;
 			}
-			if (parent == null || !parent.gameObject.m_inert)
+			if (awaken && (parent == null || !parent.gameObject.m_inert))
 			{
 				copy.Awaken();
 			}
