@@ -48,10 +48,6 @@ public class UIMultiplayerLeaderboardScrollerItem : ZalnoviaScrollerItem
         // overwrite the avatar of the new entry.
         m_fetchingFacebookProfilePicture = false;
 
-        // Indices from 15 up are left untouched and keep whatever the row last showed.
-        if(index >= 15)
-            return;
-        
         MultiplayerManager multiplayerManager = Game.MultiplayerManager;
         
         m_entry = multiplayerManager.GetLeaderboardEntry(index);

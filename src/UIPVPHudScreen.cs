@@ -26,9 +26,8 @@ public class UIPVPHudScreen : UIRaceScreen {
             int playerProgress = (int) opponentTruck.CourseDistance;
             int levelDistance = (int) lvl.GetLevelDistance();
             bool completedRace = playerProgress >= levelDistance;
-            // Once the opponent has finished, the shown time is the level's current race time,
-            // read again on every update rather than held at the moment they finished.
-            float raceTime = lvl.RaceTime;
+            // Once the opponent has finished, the shown time is the opponent's finish time.
+            float raceTime = Game.MultiplayerManager.OpponentTime;
             m_opponentProgressText.text = completedRace ? TimeAsString(raceTime) : playerProgress + Game.Player.GetDistanceCharacterString;
         }
         

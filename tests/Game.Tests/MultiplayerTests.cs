@@ -1,0 +1,481 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using P31;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>The PvP tournament: MultiplayerManager over the project's mock of the backend and over the server stand-in.</summary>
+public class MultiplayerTests : SceneTest
+{
+	const BindingFlags k_private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+	readonly List<RESTAPIRequest> m_requests = new List<RESTAPIRequest>();
+
+	public override void Dispose()
+	{
+		ZalnoviaBackend.Handler = null;
+		ZalnoviaBackend.Connected = false;
+		base.Dispose();
+	}
+
+	/// <summary>Boots on line, with the manager calling the mock (as it does in the editor).</summary>
+	static MultiplayerManager BootWithMock()
+	{
+		Boot.Start();
+		ZalnoviaBackend.Connected = true;
+		MultiplayerManager multiplayer = Game.MultiplayerManager;
+		object mock = Activator.CreateInstance(typeof(MultiplayerManager).Assembly.GetType("MockMPNetworkInterface"), true);
+		typeof(MultiplayerManager).GetField("m_networkInterface", k_private).SetValue(multiplayer, mock);
+		return multiplayer;
+	}
+
+	/// <summary>Boots signed in, the server answering each request with server(request); null fails it with 500.</summary>
+	MultiplayerManager BootWithServer(Func<RESTAPIRequest, IDictionary<string, object>> server)
+	{
+		ZalnoviaBackend.Handler = request =>
+		{
+			m_requests.Add(request);
+			IDictionary<string, object> answer = request.EndPoint == LoginManager.k_loginEndPoint ? new Dictionary<string, object> { { "userId", "u1" } } : server(request);
+			if (answer == null)
+			{
+				request.Fail(500, "Server error");
+			}
+			else
+			{
+				request.Succeed(answer);
+			}
+		};
+		Boot.Start();
+		ZalnoviaBackend.Connected = true;
+		Game.LoginManager.StartLogin();
+		return Game.MultiplayerManager;
+	}
+
+	static bool Run(Action<Action<bool>> call)
+	{
+		bool? result = null;
+		call(success => result = success);
+		Assert.True(FramesUntil(() => result.HasValue));
+		return result.Value;
+	}
+
+	static Dictionary<string, object> D(params object[] pairs)
+	{
+		Dictionary<string, object> dictionary = new Dictionary<string, object>();
+		for (int i = 0; i < pairs.Length; i += 2)
+		{
+			dictionary.Add((string)pairs[i], pairs[i + 1]);
+		}
+		return dictionary;
+	}
+
+	static Dictionary<string, object> Opponent(string name, string vehicle, int distance, float time)
+	{
+		return D("id", "", "name", name, "fbid", "", "opponentPerformance", D("vehicleName", vehicle, "distance", distance, "time", time, "ghostIndex", 0));
+	}
+
+	static List<object> Players(int count, int playerScore)
+	{
+		List<object> players = Enumerable.Range(1, count).Select(rank => (object)D("name", "Rival " + rank, "score", 1000 - rank)).ToList();
+		players.Add(D("name", "Me", "score", playerScore, "isPlayer", true));
+		return players;
+	}
+
+	static string Text(Component screen, string path)
+	{
+		return screen.transform.Find(path).GetComponent<ZalnoviaText>().text;
+	}
+
+	static void Click(Component screen, string path)
+	{
+		screen.transform.Find(path).GetComponent<ZalnoviaButton>().OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	/// <summary>The race button of the garage in the tournament: the challenge is set up, then the race is made ready and the PvP HUD opened.</summary>
+	static UIPVPHudScreen StartChallenge(MultiplayerManager multiplayer)
+	{
+		multiplayer.IsInMultiplayer = true;
+		Action onSuccess = null;
+		onSuccess = () =>
+		{
+			MultiplayerManager.OnSetupChallengeSuccess -= onSuccess;
+			multiplayer.IsInChallenge = true;
+			Game.Level.SetupRace();
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.HUDPvP);
+		};
+		MultiplayerManager.OnSetupChallengeSuccess += onSuccess;
+		Assert.True(Run(done => multiplayer.UpdateChallengeReplays(multiplayer.StageId, done)));
+		Frames(2);
+		UIPVPHudScreen hud = Assert.IsType<UIPVPHudScreen>(Game.ScreenManager.CurrentScreen);
+		hud.transform.Find("Gas").GetComponent<ZalnoviaRapidActionButton>().OnPointerDown(new PointerEventData(EventSystem.current));
+		Frames(2);
+		Assert.True(Game.Level.HasRaceStarted);
+		return hud;
+	}
+
+	static void MoveTo(Truck truck, float x)
+	{
+		Transform body = truck.TruckController.TransformNear;
+		body.position = new Vector3(x, body.position.y, body.position.z);
+		Frames(2);
+	}
+
+	[Fact]
+	public void SyncWithTheMockBringsStatusRoundOpponentCooldownsAndLeaderboard()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		UnityEngine.Random.InitState(1);
+		// The mock sends back each cooldown that the client holds, its prestige level as a string.
+		multiplayer.SetVehicleCooldown("Buggy", 1, TimeSpan.FromHours(2));
+
+		Assert.True(Run(multiplayer.Sync));
+
+		Assert.Equal(MultiplayerManager.League.Stone, multiplayer.PlayerLeague);
+		Assert.Equal(123, multiplayer.Score);
+		Assert.Equal(1, multiplayer.StageId);
+		Assert.Equal(100, multiplayer.RetryCost);
+		Assert.Equal(100, multiplayer.RefreshOpponentCost);
+		Assert.Equal("Test Data Opponent 1", multiplayer.OpponentAliasName);
+		Assert.Equal("Micro", multiplayer.OpponentVehicle);
+		Assert.Equal(45f, multiplayer.OpponentTime);
+		Assert.True(multiplayer.IsZalnoviaGhost);
+		Assert.InRange(multiplayer.GetCooldown("Buggy", 1).TotalMinutes, 119, 120);
+		Assert.False(multiplayer.HasCooldown("Buggy", 0));
+		// 14 opponents and the player, who is appended last with the lowest score.
+		Assert.Equal(15, multiplayer.NumLeaderboardEntries);
+		Assert.Equal(14, multiplayer.PlayerLeaderboardIndex);
+		Assert.Equal(5000, multiplayer.GetLeaderboardEntry(0).m_score);
+		// Still locked: the unlock stage is not completed.
+		Assert.False(multiplayer.IsEnabled);
+	}
+
+	[Fact]
+	public void SyncWithTheServerReadsEachNameOfItsAnswersAndReportsErrorsAsErrorCode()
+	{
+		bool serverDown = false;
+		MultiplayerManager multiplayer = BootWithServer(request =>
+		{
+			switch (request.EndPoint)
+			{
+				case "api/tournament/sync":
+					return serverDown ? null : D(
+						"playerMultiplayerStatus", D("league", 3, "score", "250", "goldMedals", 2, "winStreak", 1),
+						"roundStatus", D("stageId", 2, "retryCost", 40, "watchToEarnRetry", true, "refreshOpponentCost", 30),
+						"vehicleCooldowns", new List<object> { D("vehicleName", "Buggy", "prestigeLevel", "2", "cooldown", Game.ServerTime.AddHours(3).ToString(TimeUtils.JavaScriptISOTimeFormat)) },
+						"leaderboard", D("players", Players(3, 250), "rewards", new List<object>()),
+						"seasonId", "s1");
+				case "api/game/tournament/refreshopponent":
+					return D("opponent", D("name", "Kim", "opponentRefreshCost", 60, "opponentPerformance", D("vehicleName", "Buggy", "distance", 398, "time", 80.5f)));
+				case "api/game/tournament/startrace":
+					return D("nextRetryCost", 80, "watchToEarnRetryAvailable", false, "raceToken", "t1");
+				default:
+					return null;
+			}
+		});
+		bool? reported = null;
+		Action<bool> onStatus = success => reported = success;
+		MultiplayerManager.OnStatusUpdated += onStatus;
+		try
+		{
+			Assert.True(Run(multiplayer.Sync));
+			Assert.True(reported);
+			Assert.Equal(MultiplayerManager.League.Silver, multiplayer.PlayerLeague);
+			Assert.Equal(250, multiplayer.Score);
+			Assert.Equal(2, multiplayer.GetMedalCount(MultiplayerManager.Medals.Gold));
+			Assert.Equal(1, multiplayer.WinStreak);
+			Assert.Equal(2, multiplayer.StageId);
+			Assert.Equal(40, multiplayer.RetryCost);
+			Assert.True(multiplayer.HasWatchToEarnRetry);
+			Assert.Equal(30, multiplayer.RefreshOpponentCost);
+			Assert.InRange(multiplayer.GetCooldown("Buggy", 2).TotalMinutes, 179, 180);
+			Assert.Equal(3, multiplayer.PlayerLeaderboardIndex);
+
+			// The opponent's answer names the refresh cost otherwise.
+			Assert.True(Run(multiplayer.RefreshOpponent));
+			Assert.Equal("Kim", multiplayer.OpponentAliasName);
+			Assert.Equal(60, multiplayer.RefreshOpponentCost);
+			Assert.Equal(80.5f, multiplayer.OpponentTime);
+			Assert.Equal(2, (int)m_requests.Last().Payload["stageId"]);
+
+			// A race start answers the next retry's offer under its own name.
+			Assert.True(Run(done => multiplayer.UpdateChallengeReplays(2, done)));
+			Assert.Equal("Quarry", Game.Level.StageInfo.m_name);
+			Assert.Equal(80, multiplayer.RetryCost);
+			Assert.False(multiplayer.HasWatchToEarnRetry);
+
+			serverDown = true;
+			Assert.False(Run(multiplayer.Sync));
+			Assert.False(reported);
+			Assert.Contains("Error: Error syncing to server 500: Server error", m_log);
+		}
+		finally
+		{
+			MultiplayerManager.OnStatusUpdated -= onStatus;
+		}
+	}
+
+	[Fact]
+	public void PvpRaceFromAPaidOpponentToTheResultPostedAndChecked()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		Assert.True(Run(multiplayer.Sync));
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 500));
+
+		// Another opponent for the refresh cost: the stage ghost that stopped at 90 m.
+		UnityEngine.Random.InitState(0);
+		Assert.True(Run(multiplayer.RefreshOpponent));
+		Assert.Equal(400, Game.Currency.GetBalance("Premium"));
+		Assert.Equal("Test Data Opponent 2", multiplayer.OpponentAliasName);
+		Assert.Equal(90, multiplayer.OpponentDistance);
+
+		// The start puts the truck on its cooldown; the HUD shows how far the opponent is.
+		UIPVPHudScreen hud = StartChallenge(multiplayer);
+		Truck truck = Game.Player.LoadedTruck;
+		Assert.True(multiplayer.HasCooldown(truck.Type.ToString(), truck.SelectedPrestigeLevel));
+		MoveTo(Game.Level.OpponentTruck, 60.5f);
+		Assert.Equal("60m", Text(hud, "OpponentProgress"));
+
+		// Out of fuel at 120 m, past the opponent's 90: a win by 25 % of the distance.
+		MoveTo(truck, 120f);
+		truck.TruckController.TriggerOutOfFuelDeath();
+		Frames(2);
+		UIMultiplayerResultsScreen2 results = Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen);
+		Assert.Equal("RESULT_YOU_WIN", Text(results, "StatusText"));
+		Assert.Equal("120", Text(results, "Player/Time"));
+		Assert.Equal("90", Text(results, "Opponent/Time"));
+		Assert.Equal("25", Text(results, "Breakdown/BaseScore"));
+		Assert.Equal("0", Text(results, "Breakdown/CoinBonus"));
+		Assert.Equal("+0", Text(results, "Breakdown/WinStreakBonus"));
+		Assert.Equal("25", Text(results, "Breakdown/Total"));
+		Assert.Equal("400", Text(results, "PremiumBalance"));
+
+		// Continue posts the run; the backend's result matches the client's.
+		Frames(10);
+		Click(results, "ContinueButton");
+		Assert.True(FramesUntil(() => multiplayer.Score != 123));
+		Assert.Equal(123 + 25, multiplayer.Score);
+		Assert.Equal(25, multiplayer.RaceResultTotal);
+		Assert.DoesNotContain(m_log, line => line.Contains("don't match"));
+		Assert.False(multiplayer.IsInChallenge);
+	}
+
+	[Fact]
+	public void ServerResultThatDiffersFromTheClientsIsReported()
+	{
+		MultiplayerManager multiplayer = BootWithServer(request =>
+		{
+			switch (request.EndPoint)
+			{
+				case "api/tournament/sync":
+					return D("playerMultiplayerStatus", D("score", 100), "roundStatus", D("stageId", 1), "opponent", Opponent("Kim", "Buggy", 90, 0f));
+				case "api/game/tournament/startrace":
+					return D("raceToken", "t1", "vehicleCooldown", D("vehicleName", "Micro", "cooldown", Game.ServerTime.AddHours(1).ToString(TimeUtils.JavaScriptISOTimeFormat)));
+				case "api/game/tournament/endRace":
+					return D("result", D("score", 25, "coinBonus", 0, "winStreak", 1, "vehicleScoreModifier", 0, "baseModifier", 0, "total", 50), "score", 150);
+				default:
+					return null;
+			}
+		});
+		Assert.True(Run(multiplayer.Sync));
+		StartChallenge(multiplayer);
+		MoveTo(Game.Player.LoadedTruck, 120f);
+		Game.Player.LoadedTruck.TruckController.TriggerOutOfFuelDeath();
+		Frames(10);
+		UIMultiplayerResultsScreen2 results = Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen);
+		Click(results, "ContinueButton");
+		Frames(3);
+
+		RESTAPIRequest endRace = m_requests.Single(request => request.EndPoint == "api/game/tournament/endRace");
+		Assert.Equal("t1", endRace.Payload["raceToken"]);
+		Assert.Equal(120, endRace.Payload["distance"]);
+		Assert.Contains("\"total\":25", (string)endRace.Payload["clientResult"]);
+		Assert.Contains("Error: [UIMultiplayerResultsScreen] - Race totals don't match after calculation. Client = '25', Server = '50'.", m_log);
+		Assert.DoesNotContain(m_log, line => line.Contains("scores don't match"));
+		Assert.Equal(150, multiplayer.Score);
+	}
+
+	[Fact]
+	public void RewardOfAnEndedTournamentIsClaimed()
+	{
+		string season = "s1";
+		MultiplayerManager multiplayer = BootWithServer(request =>
+		{
+			switch (request.EndPoint)
+			{
+				case "api/tournament/sync":
+					return D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
+						"leaderboard", D("players", Players(1, 900), "rewards", new List<object> { D("premiumReward", 100), D("premiumReward", 50, "workshopReward", 20, "prestigeReward", 5) }));
+				case "api/game/tournament/claimReward":
+					return D();
+				default:
+					return null;
+			}
+		});
+		Assert.True(Run(multiplayer.Sync));
+		Assert.Null(multiplayer.PendingReward);
+
+		// A new season: the player finished second in Bronze and went up to Silver.
+		season = "s2";
+		Assert.True(Run(multiplayer.Sync));
+		MultiplayerManager.TournamentReward reward = multiplayer.PendingReward;
+		Assert.Equal("s1", reward.m_seasonId);
+		Assert.Equal(MultiplayerManager.Medals.Silver, reward.m_medal);
+		Assert.Equal(new[] { 50, 20, 5 }, new[] { reward.m_premiumCurrency, reward.m_workshopCurrency, reward.m_prestigeCurrency });
+		Assert.Equal(MultiplayerManager.League.Bronze, reward.m_previousLeague);
+		Assert.Equal(MultiplayerManager.League.Silver, reward.m_newLeague);
+		Assert.True(multiplayer.CheckTournamentHasEnded(null));
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.ConfirmPopup));
+
+		Assert.True(Run(multiplayer.ClaimReward));
+		Assert.Equal("s1", m_requests.Last().Payload["seasonId"]);
+		Assert.Null(multiplayer.PendingReward);
+	}
+
+	[Fact]
+	public void CooldownOfARacedTruckIsRemovedForPremiumOrStamina()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		Assert.True(Run(multiplayer.Sync));
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 2000));
+		Game.Currency.AddToBalance(new Currency.Amount("Stamina", 2));
+
+		// The mock cools a raced truck down for 120 hours: 10 Premium an hour.
+		Assert.True(Run(done => multiplayer.UpdateChallengeReplays(1, done)));
+		Assert.True(multiplayer.HasCooldown("Micro", 0));
+		Assert.Equal(1200, multiplayer.GetCooldownPremiumCost("Micro", 0));
+		bool? removed = null;
+		multiplayer.RemoveVehicleCooldown("Micro", 0, MultiplayerManager.RemoveCooldownType.Premium, (success, ended) => removed = success);
+		Assert.True(FramesUntil(() => removed.HasValue) && removed.Value);
+		Assert.False(multiplayer.HasCooldown("Micro", 0));
+		Assert.Equal(800, Game.Currency.GetBalance("Premium"));
+
+		multiplayer.SetVehicleCooldown("Buggy", 1, TimeSpan.FromMinutes(30));
+		removed = null;
+		multiplayer.RemoveVehicleCooldown("Buggy", 1, MultiplayerManager.RemoveCooldownType.Stamina, (success, ended) => removed = success);
+		Assert.True(FramesUntil(() => removed.HasValue) && removed.Value);
+		Assert.False(multiplayer.HasCooldown("Buggy", 1));
+		Assert.Equal(1, Game.Currency.GetBalance("Stamina"));
+		Assert.Equal(800, Game.Currency.GetBalance("Premium"));
+	}
+
+	[Fact]
+	public void FreeStaminaReportedBySyncIsOfferedInItsPopupAndClaimed()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		Assert.True(Run(multiplayer.Sync));
+		// The mock grants a stamina with the first posted race and reports it free at the next sync.
+		Assert.True(Run(done => multiplayer.StartCoroutine(multiplayer.PostResultToServer(done))));
+		UILoadingOverlay.Hide();
+		Assert.Equal(1, Game.Currency.GetBalance("Stamina"));
+
+		Assert.True(Run(multiplayer.Sync));
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.MultiplayerFreeStaminaPopup));
+		UIMultiplayerFreeStaminaPopup popup = Game.ScreenManager.GetComponentInChildren<UIMultiplayerFreeStaminaPopup>();
+		Assert.Equal("x1", Text(popup, "StaminaCount"));
+		Frames(10);
+		Click(popup, "ConfirmButton");
+		Assert.True(FramesUntil(() => Game.Currency.GetBalance("Stamina") == 2));
+
+		Assert.True(Run(multiplayer.Sync));
+		Frames(2);
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.MultiplayerFreeStaminaPopup));
+	}
+
+	static UIMultiplayerLeaderboardScrollerItem[] ShowLeaderboard()
+	{
+		GameObject canvas = new GameObject("Pvp", typeof(Canvas));
+		UIMultiplayerLeaderboard leaderboard = UnityEngine.Object.Instantiate(Resources.Load<UIMultiplayerLeaderboard>("UI/MultiplayerLeaderboard"), canvas.transform);
+		leaderboard.RefreshEntries();
+		return leaderboard.GetComponentsInChildren<UIMultiplayerLeaderboardScrollerItem>();
+	}
+
+	static bool Shown(Component row, string path)
+	{
+		return row.transform.Find(path).gameObject.activeSelf;
+	}
+
+	[Fact]
+	public void LeaderboardRowsShowNameOrYouMedalsPromotionDemotionAndRewards()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		Assert.True(Run(multiplayer.Sync));
+		UIMultiplayerLeaderboardScrollerItem[] rows = ShowLeaderboard();
+		Assert.Equal(15, rows.Length);
+
+		UIMultiplayerLeaderboardScrollerItem top = rows[0];
+		Assert.Equal("Test Opponent 1", Text(top, "Name"));
+		Assert.Equal("5000", Text(top, "Score"));
+		Assert.True(Shown(top, "Medal") && Shown(top, "Promotion") && !Shown(top, "Demotion"));
+		Assert.Same(multiplayer.GetMedalSprite(MultiplayerManager.Medals.Gold), top.transform.Find("Medal/Image").GetComponent<ZalnoviaImage>().sprite);
+		Assert.Equal(new[] { "x10000", "x2500", "x1000" }, new[] { "Premium", "Workshop", "Prestige" }.Select(currency => Text(top, "Rewards/" + currency + "/Text")));
+
+		Assert.Same(multiplayer.GetMedalSprite(MultiplayerManager.Medals.Bronze), rows[2].transform.Find("Medal/Image").GetComponent<ZalnoviaImage>().sprite);
+		UIMultiplayerLeaderboardScrollerItem middle = rows[5];
+		Assert.False(Shown(middle, "Medal") || Shown(middle, "Promotion") || Shown(middle, "Demotion"));
+		Assert.False(middle.transform.Find("Highlight").GetComponent<ZalnoviaImage>().enabled);
+
+		// The player is last: "You", highlighted, demoted, the 15th reward.
+		UIMultiplayerLeaderboardScrollerItem player = rows[14];
+		Assert.Equal("You", Text(player, "Name"));
+		Assert.Equal("123", Text(player, "Score"));
+		Assert.True(player.transform.Find("Highlight").GetComponent<ZalnoviaImage>().enabled);
+		Assert.True(Shown(player, "Demotion") && !Shown(player, "Promotion"));
+		Assert.Equal("x666", Text(player, "Rewards/Premium/Text"));
+	}
+
+	[Fact]
+	public void LeaderboardRowsPastTheFifteenthShowTheirEntry()
+	{
+		MultiplayerManager multiplayer = BootWithServer(request => request.EndPoint == "api/tournament/sync" ? D("leaderboard", D("players", Players(19, 0), "rewards", new List<object>())) : null);
+		Assert.True(Run(multiplayer.Sync));
+		UIMultiplayerLeaderboardScrollerItem[] rows = ShowLeaderboard();
+		Assert.Equal(20, rows.Length);
+		Assert.Equal("Rival 18", Text(rows[17], "Name"));
+		Assert.True(Shown(rows[17], "Demotion"));
+		Assert.Equal("You", Text(rows[19], "Name"));
+	}
+
+	[Fact]
+	public void RetryFromTheResultsStartsANewAttemptAndLetsGoOfItsHandlers()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		Assert.True(Run(multiplayer.Sync));
+		UnityEngine.Random.InitState(0);
+		Assert.True(Run(multiplayer.RefreshOpponent));
+		StartChallenge(multiplayer);
+		// Out at 10 m behind the opponent's 90: lost, so a retry is offered.
+		MoveTo(Game.Player.LoadedTruck, 10f);
+		Game.Player.LoadedTruck.TruckController.TriggerOutOfFuelDeath();
+		Frames(10);
+		UIMultiplayerResultsScreen2 results = Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen);
+		Assert.Equal("RESULT_YOU_LOSE", Text(results, "StatusText"));
+		Assert.Equal("100", Text(results, "RetryButton/Cost"));
+
+		Click(results, "RetryButton");
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIPVPHudScreen));
+		Assert.False(Game.Level.HasRaceStarted);
+		foreach (string name in new[] { "OnRestartComplete", "OnSetupChallengeSuccess", "OnSetupChallengeFailed" })
+		{
+			Delegate handlers = (Delegate)typeof(MultiplayerManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.True(handlers == null || handlers.GetInvocationList().All(handler => handler.Target != results), name);
+		}
+	}
+
+	[Fact]
+	public void HudShowsTheOpponentsFinishTimeOnceItHasFinished()
+	{
+		MultiplayerManager multiplayer = BootWithMock();
+		// The stage ghost that finished in 45 s.
+		UnityEngine.Random.InitState(1);
+		Assert.True(Run(multiplayer.Sync));
+		UIPVPHudScreen hud = StartChallenge(multiplayer);
+
+		MoveTo(Game.Level.OpponentTruck, 160f);
+		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+		Frames(60);
+		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+	}
+}
