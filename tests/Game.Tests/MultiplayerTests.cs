@@ -22,9 +22,9 @@ public class MultiplayerTests : SceneTest
 	}
 
 	/// <summary>Boots on line, with the manager calling the mock (as it does in the editor).</summary>
-	static MultiplayerManager BootWithMock()
+	static MultiplayerManager BootWithMock(params string[] commandLine)
 	{
-		Boot.Start();
+		Boot.Start(commandLine);
 		ZalnoviaBackend.Connected = true;
 		MultiplayerManager multiplayer = Game.MultiplayerManager;
 		object mock = Activator.CreateInstance(typeof(MultiplayerManager).Assembly.GetType("MockMPNetworkInterface"), true);
@@ -94,22 +94,16 @@ public class MultiplayerTests : SceneTest
 		screen.transform.Find(path).GetComponent<ZalnoviaButton>().OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
-	/// <summary>The race button of the garage in the tournament: the challenge is set up, then the race is made ready and the PvP HUD opened.</summary>
+	/// <summary>In the tournament (as its screen sets it), the garage's race button sets up the challenge and opens the PvP HUD; the first pedal starts the race.</summary>
 	static UIPVPHudScreen StartChallenge(MultiplayerManager multiplayer)
 	{
 		multiplayer.IsInMultiplayer = true;
-		Action onSuccess = null;
-		onSuccess = () =>
-		{
-			MultiplayerManager.OnSetupChallengeSuccess -= onSuccess;
-			multiplayer.IsInChallenge = true;
-			Game.Level.SetupRace();
-			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.HUDPvP);
-		};
-		MultiplayerManager.OnSetupChallengeSuccess += onSuccess;
-		Assert.True(Run(done => multiplayer.UpdateChallengeReplays(multiplayer.StageId, done)));
-		Frames(2);
-		UIPVPHudScreen hud = Assert.IsType<UIPVPHudScreen>(Game.ScreenManager.CurrentScreen);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Frames(10);
+		Click(Game.ScreenManager.CurrentScreen, "RaceButton");
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIPVPHudScreen));
+		Assert.True(multiplayer.IsInChallenge);
+		UIPVPHudScreen hud = (UIPVPHudScreen)Game.ScreenManager.CurrentScreen;
 		hud.transform.Find("Gas").GetComponent<ZalnoviaRapidActionButton>().OnPointerDown(new PointerEventData(EventSystem.current));
 		Frames(2);
 		Assert.True(Game.Level.HasRaceStarted);
@@ -335,30 +329,36 @@ public class MultiplayerTests : SceneTest
 	}
 
 	[Fact]
-	public void CooldownOfARacedTruckIsRemovedForPremiumOrStamina()
+	public void GarageRemovesTheCooldownOfARacedTruckForPremiumOrStamina()
 	{
-		MultiplayerManager multiplayer = BootWithMock();
+		// Every truck owned (no truck unlock pending for the garage to show), the unlock stage completed.
+		MultiplayerManager multiplayer = BootWithMock("-unlockAll");
+		Game.SetLibrary.FindStageById(2).DebugSetCompleted(true);
 		Assert.True(Run(multiplayer.Sync));
+		Assert.True(multiplayer.IsEnabled);
 		Game.Currency.AddToBalance(new Currency.Amount("Premium", 2000));
 		Game.Currency.AddToBalance(new Currency.Amount("Stamina", 2));
+		multiplayer.IsInMultiplayer = true;
+		UIVehicleSelectScreen garage = null;
 
 		// The mock cools a raced truck down for 120 hours: 10 Premium an hour.
-		Assert.True(Run(done => multiplayer.UpdateChallengeReplays(1, done)));
-		Assert.True(multiplayer.HasCooldown("Micro", 0));
-		Assert.Equal(1200, multiplayer.GetCooldownPremiumCost("Micro", 0));
-		bool? removed = null;
-		multiplayer.RemoveVehicleCooldown("Micro", 0, MultiplayerManager.RemoveCooldownType.Premium, (success, ended) => removed = success);
-		Assert.True(FramesUntil(() => removed.HasValue) && removed.Value);
-		Assert.False(multiplayer.HasCooldown("Micro", 0));
-		Assert.Equal(800, Game.Currency.GetBalance("Premium"));
+		foreach (string button in new[] { "CooldownPanel/PremiumButton", "CooldownPanel/StaminaButton" })
+		{
+			Assert.True(Run(done => multiplayer.UpdateChallengeReplays(1, done)));
+			Assert.Equal(1200, multiplayer.GetCooldownPremiumCost("Micro", 0));
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+			Frames(10);
+			garage = Assert.IsType<UIVehicleSelectScreen>(Game.ScreenManager.CurrentScreen);
+			Assert.True(garage.transform.Find("CooldownPanel").gameObject.activeSelf);
+			Assert.StartsWith("04:23:59:", Text(garage, "CooldownPanel/Timer"));
 
-		multiplayer.SetVehicleCooldown("Buggy", 1, TimeSpan.FromMinutes(30));
-		removed = null;
-		multiplayer.RemoveVehicleCooldown("Buggy", 1, MultiplayerManager.RemoveCooldownType.Stamina, (success, ended) => removed = success);
-		Assert.True(FramesUntil(() => removed.HasValue) && removed.Value);
-		Assert.False(multiplayer.HasCooldown("Buggy", 1));
-		Assert.Equal(1, Game.Currency.GetBalance("Stamina"));
+			Click(garage, button);
+			Assert.True(FramesUntil(() => !multiplayer.HasCooldown("Micro", 0)));
+			Frames(2);
+			Assert.False(garage.transform.Find("CooldownPanel").gameObject.activeSelf);
+		}
 		Assert.Equal(800, Game.Currency.GetBalance("Premium"));
+		Assert.Equal(1, Game.Currency.GetBalance("Stamina"));
 	}
 
 	[Fact]
