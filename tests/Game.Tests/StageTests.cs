@@ -116,7 +116,7 @@ public class StageTests : SceneTest
 			? new Dictionary<string, object> { { "leaderboard", new List<object> { Friend("Bob", 60, null), Friend("Ann", 152, 4000) } } }
 			: null);
 		UIResultsSP results = Race.CrashAt(hud, 100f);
-		Assert.Equal(new[] { "Ann", "Ace", "MP_YOU", "Dusty", "Bob" }, names());
+		Assert.Equal(new[] { "Ann", "Ace", "You", "Dusty", "Bob" }, names());
 		Assert.Equal(2, board.NumFriends);
 		Assert.False(board.PlayerBeatsAllFriends);
 
@@ -130,7 +130,7 @@ public class StageTests : SceneTest
 		Race.SignOut();
 		Boot.Restart();
 		board = Game.Level.StageInfo.Leaderboard;
-		Assert.Equal(new[] { "Ann", "Ace", "MP_YOU", "Dusty", "Bob" }, names());
+		Assert.Equal(new[] { "Ann", "Ace", "You", "Dusty", "Bob" }, names());
 		Assert.Equal(2, board.PlayerIndex);
 		Assert.Equal(100, board.PlayerEntry.m_distance);
 		Assert.Equal(0, Leaderboard.CompareResults(null, null));
