@@ -135,4 +135,26 @@ public class StageTests : SceneTest
 		Assert.Equal(100, board.PlayerEntry.m_distance);
 		Assert.Equal(0, Leaderboard.CompareResults(null, null));
 	}
+
+	[Fact]
+	public void EachUnlockPopupTellsOnlyTheStageOrTruckItIsOpenedFor()
+	{
+		Boot.Start();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect && !GestureController.WaitingForScreens));
+		StageInfo quarry = Game.SetLibrary.Stages[1];
+		ZalnoviaScreenManager.OpenPopup(PopupNames.UnlockPopUp, quarry);
+		UIUnlockPopup forStage = Race.Popup<UIUnlockPopup>();
+		Assert.Equal(quarry.LocalisedName, forStage.transform.Find("Anim/Body").GetComponent<ZalnoviaText>().LocalisationParameter);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Frames(2);
+
+		// The truck's popup is a popup of its own: no stage of the one before is left in it.
+		Truck buggy = Game.TruckLibrary.GetTruck("Buggy");
+		ZalnoviaScreenManager.OpenPopup(PopupNames.UnlockPopUp, buggy);
+		UIUnlockPopup forTruck = Race.Popup<UIUnlockPopup>();
+		Assert.True(forStage == null);
+		Assert.Equal(buggy.LocalisedName, forTruck.transform.Find("Anim/Body").GetComponent<ZalnoviaText>().LocalisationParameter);
+	}
 }
