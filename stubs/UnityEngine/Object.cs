@@ -26,7 +26,24 @@ namespace UnityEngine
 		readonly int m_instanceId = s_nextInstanceId++;
 		internal bool m_destroyed;
 
-		public string name { get; set; } = "";
+		string m_name = "";
+
+		/// <summary>A component's name is its game object's name, as in Unity.</summary>
+		public string name
+		{
+			get { return this is Component c && c.m_gameObject != null ? c.m_gameObject.name : m_name; }
+			set
+			{
+				if (this is Component c && c.m_gameObject != null)
+				{
+					c.m_gameObject.name = value;
+				}
+				else
+				{
+					m_name = value;
+				}
+			}
+		}
 		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID()

@@ -30,7 +30,7 @@ public class GarageTests : SceneTest
 
 	static T Find<T>(Component root, string path) where T : Component
 	{
-		return root.transform.Find(path).GetComponent<T>();
+		return (path == null ? root.transform : root.transform.Find(path)).GetComponent<T>();
 	}
 
 	/// <summary>A tap on the button, once the press gate lets one through.</summary>
@@ -294,9 +294,9 @@ public class GarageTests : SceneTest
 
 		// Owned items are worn as soon as they are picked.
 		Click(garage, "Tabs/Hubs");
-		Click(garage.transform.Find("Details/Hubs/List/Content").GetChild(1), "Item");
+		Click(garage.transform.Find("Details/Hubs/List/Content").GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
 		Click(garage, "Tabs/Mascots");
-		Click(garage.transform.Find("Details/Mascots/List/Content").GetChild(1), "Item");
+		Click(garage.transform.Find("Details/Mascots/List/Content").GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
 		Assert.Equal("micro-flames-hub", micro.EquippedHubID);
 		Assert.Equal("micro-flames-mascot", micro.EquippedMascotID);
 
@@ -304,7 +304,7 @@ public class GarageTests : SceneTest
 		Click(garage, "Tabs/Paints");
 		Transform rows = garage.transform.Find("Details/Paints/List/Content");
 		Assert.Equal(3, rows.childCount);
-		Click(rows.GetChild(1), "Item");
+		Click(rows.GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
 		Renderer paint = Game.RenderTextureArea.VehicleTruckController.transform.Find("Near/Body").GetComponent<Renderer>();
 		Assert.Equal("Micro_Flames", paint.sharedMaterial.name);
 		Assert.Equal("Default", micro.EquippedPaintJobID);
@@ -321,7 +321,7 @@ public class GarageTests : SceneTest
 
 		// Bought through the server with Workshop currency, it is owned and worn.
 		Click(garage, "Tabs/Paints");
-		Click(rows.GetChild(1), "Item");
+		Click(rows.GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
 		Click(garage, "LockedItemPanel/BuyButton");
 		Click(Popup<UIConfirmBuyPopup>(), "ConfirmButton");
 		Assert.Equal("micro-flames-paint", requests["api/game/customisations/buy"]["customisationId"]);
