@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UniRx;
 using UnityEngine;
 
 /// <summary>
@@ -49,22 +48,17 @@ public class Currency : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The payload of Event.BalanceChanged: the currency, its new balance, the change, and whether the player is to be
-	/// shown a notification of it.
+	/// The payload of Event.BalanceChanged: the currency and the change.
 	/// </summary>
 	public class CurrencyChangeEventData
 	{
 		public string currencyName;
-		public int balance;
 		public int change;
-		public bool displayNotification;
 
-		public CurrencyChangeEventData(string name, int newBalance, int delta, bool notify)
+		public CurrencyChangeEventData(string name, int delta)
 		{
 			currencyName = name;
-			balance = newBalance;
 			change = delta;
-			displayNotification = notify;
 		}
 	}
 
@@ -113,20 +107,21 @@ public class Currency : MonoBehaviour
 
 	public void SetBalance(Amount amount)
 	{
-		ChangeBalance(amount.Name, amount.Quantity, false);
+		ChangeBalance(amount.Name, amount.Quantity);
 	}
 
 	public void ResetBalance(string currencyName)
 	{
-		ChangeBalance(currencyName, 0, false);
+		ChangeBalance(currencyName, 0);
 	}
 
 	/// <summary>
-	/// Adds the amount. displayNotification asks the listeners to show the player the gain; logAnalytics logs it.
+	/// Adds the amount; logAnalytics logs it. No script shows a notification of the gain, so displayNotification is
+	/// not passed on.
 	/// </summary>
 	public void AddToBalance(Amount amount, bool displayNotification = false, bool logAnalytics = true)
 	{
-		int balance = ChangeBalance(amount.Name, GetBalance(amount.Name) + amount.Quantity, displayNotification);
+		int balance = ChangeBalance(amount.Name, GetBalance(amount.Name) + amount.Quantity);
 		if (logAnalytics)
 		{
 			var parameters = new Dictionary<string, string>(3);
@@ -143,7 +138,7 @@ public class Currency : MonoBehaviour
 	public void RemoveFromBalance(Amount amount, PurchaseType purchaseType, string itemName)
 	{
 		int spent = Mathf.Min(amount.Quantity, GetBalance(amount.Name));
-		ChangeBalance(amount.Name, GetBalance(amount.Name) - spent, false);
+		ChangeBalance(amount.Name, GetBalance(amount.Name) - spent);
 		string name = amount.Name;
 		ZalnoviaSingleton<AnalyticsCollector>.Get.CurrencySpent(purchaseType, itemName,
 			name == "Premium" || name == "Workshop" || name == "Prestige" ? null : name,
@@ -200,11 +195,11 @@ public class Currency : MonoBehaviour
 	/// <summary>
 	/// Sets the balance, keeps it in the profile, routes the change and tells it to the store; answers the new balance.
 	/// </summary>
-	private int ChangeBalance(string currencyName, int balance, bool displayNotification)
+	private int ChangeBalance(string currencyName, int balance)
 	{
 		int change = balance - GetBalance(currencyName);
 		ZalnoviaPlayerPrefs.SetInt(k_prefsPrefix + currencyName, balance);
-		EventRouter.Global.RouteEvent(Event.BalanceChanged, new CurrencyChangeEventData(currencyName, balance, change, displayNotification));
+		EventRouter.Global.RouteEvent(Event.BalanceChanged, new CurrencyChangeEventData(currencyName, change));
 		ZalnoviaSingleton<ZalnoviaStore>.Get.ChangeCurrencyBalance(currencyName, balance, change);
 		return balance;
 	}
@@ -224,7 +219,7 @@ public class Currency : MonoBehaviour
 				int balance = Convert.ToInt32(value);
 				if (balance != GetBalance(k_hardCurrencies[i]))
 				{
-					ChangeBalance(k_hardCurrencies[i], balance, false);
+					ChangeBalance(k_hardCurrencies[i], balance);
 				}
 			}
 		}

@@ -1641,14 +1641,6 @@ public class Game : ZalnoviaSingleton<Game>
 	}
 
 	/// <summary>
-	/// The height of the loaded level's ground along x, made by CalculateEqualiseCurves.
-	/// </summary>
-	public static AnimationCurve EqualiseCurve
-	{
-		get { return Get.m_equaliseCurve; }
-	}
-
-	/// <summary>
 	/// Replaces the lighting with the environment's ("<environment>Lighting", else its fallbacks).
 	/// </summary>
 	public static void SetupLighting(Level.EnvironmentType environmentType)

@@ -387,11 +387,6 @@ public partial class Level : MonoBehaviour
 		get { return m_playerRaceRecorder; }
 	}
 
-	public RaceRecorder OpponentRaceRecorder
-	{
-		get { return m_opponentRaceRecorder; }
-	}
-
 	/// <summary>
 	/// Marks the run as not counting for records, after a debug tool moved the player's truck.
 	/// </summary>

@@ -248,11 +248,6 @@ public class LevelSection : MonoBehaviour
 		get { return m_waterStartX; }
 	}
 
-	public float WaterEndX
-	{
-		get { return m_waterEndX; }
-	}
-
 	/// <summary>
 	/// The world height of the ground at x, read from the hill curve; x is clamped to the section.
 	/// </summary>

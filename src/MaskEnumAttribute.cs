@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Shows an enum field as a mask of the enum's values in the inspector.
+/// Shows an enum field as a mask of the enum's values in the inspector. The inspector's drawer is a tool of the
+/// editor; no script reads the type or the format.
 /// </summary>
 public class MaskEnumAttribute : PropertyAttribute
 {
@@ -11,22 +12,7 @@ public class MaskEnumAttribute : PropertyAttribute
 		ShowAsBoolList
 	}
 
-	private readonly Type m_enumType;
-	private readonly DisplayFormat m_format;
-
 	public MaskEnumAttribute(Type enumType, DisplayFormat format)
 	{
-		m_enumType = enumType;
-		m_format = format;
-	}
-
-	public Type EnumType
-	{
-		get { return m_enumType; }
-	}
-
-	public DisplayFormat Format
-	{
-		get { return m_format; }
 	}
 }

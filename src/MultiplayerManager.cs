@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Newtonsoft.Json;
-using UniRx;
 using UnityEngine;
 using Zalnovia.HillDash2.Tournaments;
 
@@ -378,14 +377,6 @@ public class MultiplayerManager : MonoBehaviour
 	public bool IsZalnoviaGhost
 	{
 		get { return m_opponentGhostIndex >= 0; }
-	}
-
-	/// <summary>
-	/// The stage ghost the opponent races as, or -1.
-	/// </summary>
-	public int OpponentGhostIndex
-	{
-		get { return m_opponentGhostIndex; }
 	}
 
 	/// <summary>

@@ -112,11 +112,6 @@ public class RaceRecorder : MonoBehaviour
 		get { return m_data.m_time; }
 	}
 
-	public RaceData Data
-	{
-		get { return m_data; }
-	}
-
 	/// <summary>
 	/// Starts over from time 0: a recording starts empty, a playback from its first sample.
 	/// </summary>

@@ -120,19 +120,6 @@ public class ReplayManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Forgets every kept run and deletes the saved ones.
-	/// </summary>
-	public void Clear()
-	{
-		m_replays.Clear();
-		string folder = Game.DataPath + k_replayFolder;
-		if (Directory.Exists(folder))
-		{
-			Directory.Delete(folder, true);
-		}
-	}
-
 	private Dictionary<int, ReplayDescription> GetReplays(ReplayType replayType)
 	{
 		Dictionary<int, ReplayDescription> replays;

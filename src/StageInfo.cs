@@ -123,14 +123,6 @@ public class StageInfo : MonoBehaviour
 	/// </summary>
 	public bool ExpandDebug { get; set; }
 
-	/// <summary>
-	/// The items that completing this stage unlocks.
-	/// </summary>
-	public List<IUnlockable> Goals
-	{
-		get { return m_goals; }
-	}
-
 	public void AddGoal(IUnlockable goal)
 	{
 		if (!m_goals.Contains(goal))

@@ -126,8 +126,6 @@ public class TruckController : MonoBehaviour
 
 	private int m_prestigeLevel;
 	private string m_environmentType = string.Empty;
-	private string m_mascotID = k_defaultItemID;
-	private string m_hubID = k_defaultItemID;
 	private string m_paintJobVehicle = string.Empty;
 	private string m_paintJobID = k_defaultItemID;
 
@@ -877,7 +875,6 @@ public class TruckController : MonoBehaviour
 	public void SetMascot(string mascotID)
 	{
 		string assetID = AssetForItem(mascotID);
-		m_mascotID = string.IsNullOrEmpty(mascotID) ? k_defaultItemID : mascotID;
 
 		if (m_mascotInstance)
 		{
@@ -913,7 +910,6 @@ public class TruckController : MonoBehaviour
 	public void SetHubs(string hubID)
 	{
 		string assetID = AssetForItem(hubID);
-		m_hubID = string.IsNullOrEmpty(hubID) ? k_defaultItemID : hubID;
 
 		foreach (GameObject hub in m_hubInstances)
 		{
