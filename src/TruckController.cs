@@ -1010,9 +1010,6 @@ public class TruckController : MonoBehaviour
 		return item != null && !string.IsNullOrEmpty(item.m_assetID) ? item.m_assetID : null;
 	}
 
-
-
-
 	#endregion
 
 	#region Properties
@@ -1028,7 +1025,6 @@ public class TruckController : MonoBehaviour
 		get { return m_leftInput; }
 		set { m_leftInput = value && !m_isDead && !m_hasFinished; }
 	}
-
 
 	/// <summary>0 (empty) to 1 (full).</summary>
 	public float FuelLevel
@@ -1136,7 +1132,6 @@ public class TruckController : MonoBehaviour
 		get { return m_areShellsGrounded; }
 	}
 
-
 	/// <summary>The water box the truck is in: x its left edge, y its right edge, z its surface.</summary>
 	private Vector3 WaterBounds
 	{
@@ -1167,9 +1162,6 @@ public class TruckController : MonoBehaviour
 	{
 		get { return m_bodyNear ? m_bodyNear.transform : transform; }
 	}
-
-
-
 
 	/// <summary>Moves the chassis' centre of mass from its built-in place.</summary>
 	public Vector2 CentreOfMassOffset
