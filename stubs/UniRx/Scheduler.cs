@@ -24,8 +24,6 @@ namespace UniRx
 			}
 		}
 
-		public static readonly IScheduler MainThread = new MainThreadScheduler(false);
-
 		public static readonly IScheduler MainThreadIgnoreTimeScale = new MainThreadScheduler(true);
 	}
 }

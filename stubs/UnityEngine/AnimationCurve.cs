@@ -102,25 +102,6 @@ namespace UnityEngine
 			set { SetKeys(value); }
 		}
 
-		public int length
-		{
-			get { return m_keys.Count; }
-		}
-
-		/// <summary>What the curve does before its first key.</summary>
-		public WrapMode preWrapMode
-		{
-			get { return m_preWrapMode; }
-			set { m_preWrapMode = value; }
-		}
-
-		/// <summary>What the curve does after its last key.</summary>
-		public WrapMode postWrapMode
-		{
-			get { return m_postWrapMode; }
-			set { m_postWrapMode = value; }
-		}
-
 		/// <summary>The curve's value at time.</summary>
 		public float Evaluate(float time)
 		{
@@ -182,31 +163,6 @@ namespace UnityEngine
 			int index = InsertionIndex(key.time);
 			m_keys.Insert(index, key);
 			return index;
-		}
-
-		/// <summary>
-		/// Replaces the key at index with key and returns the key's new index. When another key already sits at
-		/// key.time, the replaced key's old time is kept instead.
-		/// </summary>
-		public int MoveKey(int index, Keyframe key)
-		{
-			if (index < 0 || index >= m_keys.Count)
-			{
-				throw new ArgumentException("Index out of bounds.");
-			}
-			float oldTime = m_keys[index].time;
-			m_keys.RemoveAt(index);
-			for (int i = 0; i < m_keys.Count; i++)
-			{
-				if (m_keys[i].time == key.time)
-				{
-					key.time = oldTime;
-					break;
-				}
-			}
-			int newIndex = InsertionIndex(key.time);
-			m_keys.Insert(newIndex, key);
-			return newIndex;
 		}
 
 		void SetKeys(Keyframe[] keys)

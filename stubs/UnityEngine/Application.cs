@@ -81,32 +81,12 @@ namespace UnityEngine
 			}
 		}
 
-		public static string temporaryCachePath
-		{
-			get { return persistentDataPath; }
-		}
-
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory; }
-		}
-
-		public static string streamingAssetsPath
-		{
-			get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
-		}
-
 		public static bool isPlaying
 		{
 			get { return true; }
 		}
 
 		public static bool isEditor
-		{
-			get { return false; }
-		}
-
-		public static bool isMobilePlatform
 		{
 			get { return false; }
 		}
@@ -122,11 +102,7 @@ namespace UnityEngine
 		}
 
 		public static string version { get; } = "1.0";
-		public static string identifier { get; } = "com.game";
-		public static string productName { get; } = "Game";
-		public static string unityVersion { get; } = "stand-in";
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 
 		public static void OpenURL(string url)

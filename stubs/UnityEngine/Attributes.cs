@@ -24,24 +24,6 @@ namespace UnityEngine
 		{
 			m_Type0 = requiredComponent;
 		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class DisallowMultipleComponent : Attribute
-	{
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -52,10 +34,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		public AddComponentMenu(string menuName)
-		{
-		}
-
 		public AddComponentMenu(string menuName, int order)
 		{
 		}
@@ -80,7 +58,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	public sealed class RangeAttribute : PropertyAttribute
@@ -112,39 +89,6 @@ namespace UnityEngine
 		public TooltipAttribute(string tooltip)
 		{
 			this.tooltip = tooltip;
-		}
-	}
-
-	public sealed class SpaceAttribute : PropertyAttribute
-	{
-		public SpaceAttribute()
-		{
-		}
-
-		public SpaceAttribute(float height)
-		{
-		}
-	}
-
-	public sealed class TextAreaAttribute : PropertyAttribute
-	{
-		public TextAreaAttribute()
-		{
-		}
-
-		public TextAreaAttribute(int minLines, int maxLines)
-		{
-		}
-	}
-
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public MultilineAttribute()
-		{
-		}
-
-		public MultilineAttribute(int lines)
-		{
 		}
 	}
 }

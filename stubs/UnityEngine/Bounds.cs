@@ -18,26 +18,6 @@ namespace UnityEngine
 			m_Extents = size * 0.5f;
 		}
 
-		public Vector3 center
-		{
-			get { return m_Center; }
-			set { m_Center = value; }
-		}
-
-		/// <summary>The full size: twice the extents.</summary>
-		public Vector3 size
-		{
-			get { return m_Extents * 2f; }
-			set { m_Extents = value * 0.5f; }
-		}
-
-		/// <summary>Half the size.</summary>
-		public Vector3 extents
-		{
-			get { return m_Extents; }
-			set { m_Extents = value; }
-		}
-
 		/// <summary>The smallest corner: center - extents; setting it keeps max.</summary>
 		public Vector3 min
 		{
@@ -56,14 +36,6 @@ namespace UnityEngine
 		{
 			m_Extents = (max - min) * 0.5f;
 			m_Center = min + m_Extents;
-		}
-
-		/// <summary>True when the point is inside the box or on its surface.</summary>
-		public bool Contains(Vector3 point)
-		{
-			Vector3 low = min;
-			Vector3 high = max;
-			return point.x >= low.x && point.x <= high.x && point.y >= low.y && point.y <= high.y && point.z >= low.z && point.z <= high.z;
 		}
 
 		public static bool operator ==(Bounds lhs, Bounds rhs)

@@ -21,15 +21,6 @@ namespace UnityEngine
 			this.a = a;
 		}
 
-		/// <summary>Opaque: a is 1.</summary>
-		public Color(float r, float g, float b)
-		{
-			this.r = r;
-			this.g = g;
-			this.b = b;
-			a = 1f;
-		}
-
 		public static Color red
 		{
 			get { return new Color(1f, 0f, 0f, 1f); }
@@ -38,11 +29,6 @@ namespace UnityEngine
 		public static Color green
 		{
 			get { return new Color(0f, 1f, 0f, 1f); }
-		}
-
-		public static Color blue
-		{
-			get { return new Color(0f, 0f, 1f, 1f); }
 		}
 
 		public static Color white
@@ -55,12 +41,6 @@ namespace UnityEngine
 			get { return new Color(0f, 0f, 0f, 1f); }
 		}
 
-		/// <summary>Black with no alpha.</summary>
-		public static Color clear
-		{
-			get { return new Color(0f, 0f, 0f, 0f); }
-		}
-
 		/// <summary>Linear interpolation of every channel from a to b; t is clamped to [0, 1].</summary>
 		public static Color Lerp(Color a, Color b, float t)
 		{
@@ -68,37 +48,10 @@ namespace UnityEngine
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
 
-		public static Color operator +(Color a, Color b)
-		{
-			return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-		}
-
-		public static Color operator -(Color a, Color b)
-		{
-			return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-		}
-
-		/// <summary>Channel by channel.</summary>
-		public static Color operator *(Color a, Color b)
-		{
-			return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-		}
-
-		/// <summary>Every channel, alpha included, times b.</summary>
-		public static Color operator *(Color a, float b)
-		{
-			return new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-		}
-
 		/// <summary>Every channel, alpha included, times b.</summary>
 		public static Color operator *(float b, Color a)
 		{
 			return new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-		}
-
-		public static Color operator /(Color a, float b)
-		{
-			return new Color(a.r / b, a.g / b, a.b / b, a.a / b);
 		}
 
 		/// <summary>Approximate, as for the Vector4 of the channels.</summary>
@@ -116,12 +69,6 @@ namespace UnityEngine
 		public static implicit operator Vector4(Color c)
 		{
 			return new Vector4(c.r, c.g, c.b, c.a);
-		}
-
-		/// <summary>(x, y, z, w) as (r, g, b, a).</summary>
-		public static implicit operator Color(Vector4 v)
-		{
-			return new Color(v.x, v.y, v.z, v.w);
 		}
 
 		public bool Equals(Color other)

@@ -38,12 +38,6 @@ namespace UnityEngine
 			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
 		}
 
-		/// <summary>Each channel divided by 255.</summary>
-		public static implicit operator Color(Color32 c)
-		{
-			return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		}
-
 		public bool Equals(Color32 other)
 		{
 			return r == other.r && g == other.g && b == other.b && a == other.a;

@@ -39,29 +39,9 @@ namespace UnityEngine
 			return m_gameObject.GetComponent(type);
 		}
 
-		public Component GetComponent(string type)
-		{
-			return m_gameObject.GetComponent(type);
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			return m_gameObject.TryGetComponent(out component);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return m_gameObject.GetComponents<T>();
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			return m_gameObject.GetComponents(type);
-		}
-
-		public void GetComponents<T>(List<T> results)
-		{
-			m_gameObject.GetComponents(results);
 		}
 
 		public T GetComponentInChildren<T>()
@@ -74,11 +54,6 @@ namespace UnityEngine
 			return m_gameObject.GetComponentInChildren<T>(includeInactive);
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			return m_gameObject.GetComponentInChildren(type);
-		}
-
 		public T[] GetComponentsInChildren<T>()
 		{
 			return m_gameObject.GetComponentsInChildren<T>();
@@ -89,24 +64,9 @@ namespace UnityEngine
 			return m_gameObject.GetComponentsInChildren<T>(includeInactive);
 		}
 
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			return m_gameObject.GetComponentsInChildren(type, includeInactive);
-		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-		{
-			m_gameObject.GetComponentsInChildren(includeInactive, result);
-		}
-
 		public T GetComponentInParent<T>()
 		{
 			return m_gameObject.GetComponentInParent<T>();
-		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			return m_gameObject.GetComponentInParent(type);
 		}
 
 		public T[] GetComponentsInParent<T>(bool includeInactive = false)
@@ -122,26 +82,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value)
 		{
 			m_gameObject.SendMessage(methodName, value);
-		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			m_gameObject.SendMessage(methodName, value, options);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			m_gameObject.SendMessage(methodName, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_gameObject.BroadcastMessage(methodName, parameter, options);
-		}
-
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_gameObject.SendMessageUpwards(methodName, value, options);
 		}
 
 		internal override void DestroyNow()

@@ -159,10 +159,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -212,21 +208,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_predicate = predicate;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return m_predicate(); }
-		}
-	}
-
 	public enum ThreadPriority
 	{
 		Low,
@@ -258,24 +239,7 @@ namespace UnityEngine
 			get { return m_done ? 1f : (Time.frameCount >= m_doneFrame ? 0.9f : 0f); }
 		}
 
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (m_done)
-				{
-					value(this);
-				}
-				else
-				{
-					m_completed += value;
-				}
-			}
-			remove { m_completed -= value; }
-		}
 
 		/// <summary>Called by the engine each frame: once due, does the operation's own work and tells its listeners; answers whether it is done.</summary>
 		internal bool Update()

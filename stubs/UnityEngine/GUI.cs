@@ -46,11 +46,6 @@ namespace UnityEngine
 			fixedHeight = other.fixedHeight;
 		}
 
-		public static GUIStyle none
-		{
-			get { return new GUIStyle { name = "none" }; }
-		}
-
 		public string name { get; set; } = "";
 		public int fontSize { get; set; }
 		public FontStyle fontStyle { get; set; }
@@ -62,36 +57,11 @@ namespace UnityEngine
 		public float fixedHeight { get; set; }
 	}
 
-	public class GUIContent
-	{
-		public GUIContent()
-		{
-		}
-
-		public GUIContent(string text)
-		{
-			this.text = text;
-		}
-
-		public GUIContent(string text, Texture image)
-		{
-			this.text = text;
-			this.image = image;
-		}
-
-		public string text { get; set; } = "";
-		public Texture image { get; set; }
-		public string tooltip { get; set; } = "";
-	}
-
 	public sealed class GUISkin : ScriptableObject
 	{
 		public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
 		public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
 		public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
-		public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
-		public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
-		public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
 	}
 
 	public class GUI
@@ -113,37 +83,11 @@ namespace UnityEngine
 			s_press = null;
 			return true;
 		}
-		public static Color color { get; set; } = Color.white;
-		public static Color backgroundColor { get; set; } = Color.white;
-		public static int depth { get; set; }
-		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
 		public static GUISkin skin
 		{
 			get { return s_skin ?? (s_skin = ScriptableObject.CreateInstance<GUISkin>()); }
 			set { s_skin = value; }
-		}
-
-		public static void Label(Rect position, string text)
-		{
-		}
-
-		public static void Label(Rect position, string text, GUIStyle style)
-		{
-		}
-
-		public static void Box(Rect position, string text)
-		{
-		}
-
-		public static bool Button(Rect position, string text)
-		{
-			return Pressed(text);
-		}
-
-		public static bool Button(Rect position, string text, GUIStyle style)
-		{
-			return Pressed(text);
 		}
 	}
 
@@ -164,16 +108,7 @@ namespace UnityEngine
 			return new GUILayoutOption("ExpandWidth", expand);
 		}
 
-		public static GUILayoutOption ExpandHeight(bool expand)
-		{
-			return new GUILayoutOption("ExpandHeight", expand);
-		}
-
 		public static void BeginHorizontal(params GUILayoutOption[] options)
-		{
-		}
-
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
 		{
 		}
 
@@ -248,11 +183,6 @@ namespace UnityEngine
 				}
 			}
 			return selected;
-		}
-
-		public static string TextField(string text, params GUILayoutOption[] options)
-		{
-			return text;
 		}
 	}
 }

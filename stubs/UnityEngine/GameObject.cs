@@ -58,12 +58,6 @@ namespace UnityEngine
 
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
-
-		public SceneManagement.Scene scene
-		{
-			get { return SceneManagement.SceneManager.GetActiveScene(); }
-		}
 
 		public bool CompareTag(string tag)
 		{
@@ -421,11 +415,6 @@ namespace UnityEngine
 			{
 				go.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
 			}
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			BroadcastMessage(methodName, null, options);
 		}
 
 		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)

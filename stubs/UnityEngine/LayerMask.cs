@@ -16,12 +16,6 @@ namespace UnityEngine
 
 		int m_Mask;
 
-		public int value
-		{
-			get { return m_Mask; }
-			set { m_Mask = value; }
-		}
-
 		public static implicit operator int(LayerMask mask)
 		{
 			return mask.m_Mask;

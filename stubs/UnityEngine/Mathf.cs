@@ -9,8 +9,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public static readonly float Epsilon = float.Epsilon;
 
 		static readonly int[] s_perlinPermutation = BuildPerlinPermutation();
@@ -33,11 +31,6 @@ namespace UnityEngine
 		public static float Abs(float f)
 		{
 			return Math.Abs(f);
-		}
-
-		public static int Abs(int value)
-		{
-			return Math.Abs(value);
 		}
 
 		public static float Min(float a, float b)

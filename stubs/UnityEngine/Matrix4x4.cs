@@ -202,17 +202,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		/// <summary>The point transformed by this matrix, with the perspective divide.</summary>
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			float px = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			float py = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			float pz = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float pw = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			float invW = 1f / pw;
-			return new Vector3(px * invW, py * invW, pz * invW);
-		}
-
 		/// <summary>The point transformed by this matrix taken as an affine transform (the bottom row is ignored).</summary>
 		public Vector3 MultiplyPoint3x4(Vector3 point)
 		{
@@ -246,15 +235,6 @@ namespace UnityEngine
 				}
 			}
 			return result;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-		{
-			return new Vector4(
-				lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-				lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-				lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-				lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
 		}
 
 		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)

@@ -11,13 +11,6 @@ namespace UnityEngine
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 		internal readonly List<Engine.Invocation> m_invocations = new List<Engine.Invocation>();
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		internal override void OnAwake()
 		{
 			Engine.Register(this);
@@ -124,40 +117,6 @@ namespace UnityEngine
 			{
 				c.Stop();
 			}
-		}
-
-		#endregion
-
-		#region Invoke
-
-		public void Invoke(string methodName, float time)
-		{
-			m_invocations.Add(new Engine.Invocation(methodName, Time.time + time, -1f));
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			m_invocations.Add(new Engine.Invocation(methodName, Time.time + time, repeatRate));
-		}
-
-		public void CancelInvoke()
-		{
-			m_invocations.Clear();
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			m_invocations.RemoveAll(i => i.m_methodName == methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return m_invocations.Count > 0;
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return m_invocations.Exists(i => i.m_methodName == methodName);
 		}
 
 		#endregion

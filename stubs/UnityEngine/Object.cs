@@ -46,11 +46,6 @@ namespace UnityEngine
 		}
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID()
-		{
-			return m_instanceId;
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().FullName + ")";
@@ -139,33 +134,9 @@ namespace UnityEngine
 			}
 		}
 
-		#endregion
-
-		#region Instantiate
-
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Clone(original, null, null, null, false);
-		}
-
 		public static Object Instantiate(Object original, Transform parent)
 		{
 			return Cloner.Clone(original, parent, null, null, false);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, null, null, instantiateInWorldSpace);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Clone(original, null, position, rotation, true);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Clone(original, parent, position, rotation, true);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -210,11 +181,6 @@ namespace UnityEngine
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return Engine.FindObjects(type, false).ToArray();
 		}
 
 		#endregion

@@ -21,7 +21,6 @@ namespace UnityEngine
 	public class PhysicsMaterial2D : Object
 	{
 		public float friction { get; set; } = 0.4f;
-		public float bounciness { get; set; }
 	}
 
 	public sealed class Rigidbody2D : Component
@@ -39,7 +38,6 @@ namespace UnityEngine
 		public float angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float inertia { get; set; } = 1f;
-		public float gravityScale { get; set; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
 		public bool simulated { get; set; } = true;
@@ -212,11 +210,6 @@ namespace UnityEngine
 			set { m_Points = (Vector2[])value.Clone(); }
 		}
 
-		public int pointCount
-		{
-			get { return m_Points.Length; }
-		}
-
 		internal override IEnumerable<Vector2> LocalPoints()
 		{
 			return m_Points;
@@ -240,16 +233,6 @@ namespace UnityEngine
 		{
 			get { return m_Normal; }
 		}
-
-		public Collider2D collider
-		{
-			get { return m_Collider; }
-		}
-
-		public Collider2D otherCollider
-		{
-			get { return m_OtherCollider; }
-		}
 	}
 
 	/// <summary>A collision as the physics reports it to OnCollisionEnter2D/Stay2D/Exit2D: the other collider, the relative velocity, the contacts.</summary>
@@ -265,24 +248,9 @@ namespace UnityEngine
 			get { return m_Collider; }
 		}
 
-		public Collider2D otherCollider
-		{
-			get { return m_OtherCollider; }
-		}
-
 		public Rigidbody2D rigidbody
 		{
 			get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
-		}
-
-		public GameObject gameObject
-		{
-			get { return m_Collider != null ? m_Collider.gameObject : null; }
-		}
-
-		public Transform transform
-		{
-			get { return m_Collider != null ? m_Collider.transform : null; }
 		}
 
 		public Vector2 relativeVelocity
@@ -299,30 +267,22 @@ namespace UnityEngine
 	[Serializable]
 	public struct JointAngleLimits2D
 	{
-		public float min { get; set; }
 		public float max { get; set; }
 	}
 
 	[Serializable]
 	public struct JointTranslationLimits2D
 	{
-		public float min { get; set; }
-		public float max { get; set; }
 	}
 
 	[Serializable]
 	public struct JointMotor2D
 	{
-		public float motorSpeed { get; set; }
-		public float maxMotorTorque { get; set; }
 	}
 
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody { get; set; }
-		public bool enableCollision { get; set; }
-		public float breakForce { get; set; } = float.PositiveInfinity;
-		public float breakTorque { get; set; } = float.PositiveInfinity;
 
 		/// <summary>The force that the joint applies to hold its body: against the force that the last physics step applied to the body.</summary>
 		public Vector2 GetReactionForce(float timeStep)
@@ -330,25 +290,16 @@ namespace UnityEngine
 			Rigidbody2D body = GetComponent<Rigidbody2D>();
 			return body != null ? -body.m_lastForce : Vector2.zero;
 		}
-
-		public float GetReactionTorque(float timeStep)
-		{
-			return 0f;
-		}
 	}
 
 	public class AnchoredJoint2D : Joint2D
 	{
 		public Vector2 anchor { get; set; }
 		public Vector2 connectedAnchor { get; set; }
-		public bool autoConfigureConnectedAnchor { get; set; } = true;
 	}
 
 	public sealed class HingeJoint2D : AnchoredJoint2D
 	{
-		public bool useMotor { get; set; }
-		public bool useLimits { get; set; }
-		public JointMotor2D motor { get; set; }
 		public JointAngleLimits2D limits { get; set; }
 	}
 
@@ -362,11 +313,6 @@ namespace UnityEngine
 
 	public sealed class SliderJoint2D : AnchoredJoint2D
 	{
-		public float angle { get; set; }
-		public bool useMotor { get; set; }
-		public bool useLimits { get; set; }
-		public JointMotor2D motor { get; set; }
-		public JointTranslationLimits2D limits { get; set; }
 	}
 
 	public enum EffectorSelection2D
@@ -391,9 +337,7 @@ namespace UnityEngine
 	public class AreaEffector2D : Effector2D
 	{
 		public float forceAngle { get; set; }
-		public bool useGlobalAngle { get; set; }
 		public float forceMagnitude { get; set; }
-		public float forceVariation { get; set; }
 		public float drag { get; set; }
 		public float angularDrag { get; set; }
 		public EffectorSelection2D forceTarget { get; set; }
@@ -402,10 +346,6 @@ namespace UnityEngine
 	public class PointEffector2D : Effector2D
 	{
 		public float forceMagnitude { get; set; }
-		public float forceVariation { get; set; }
-		public float distanceScale { get; set; } = 1f;
-		public float drag { get; set; }
-		public float angularDrag { get; set; }
 		public EffectorSelection2D forceSource { get; set; }
 		public EffectorSelection2D forceTarget { get; set; }
 		public EffectorForceMode2D forceMode { get; set; }

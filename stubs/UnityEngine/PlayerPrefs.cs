@@ -36,16 +36,6 @@ namespace UnityEngine
 			return Values.TryGetValue(key, out object value) && value is long l ? (int)l : defaultValue;
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			Values[key] = (double)value;
-		}
-
-		public static float GetFloat(string key, float defaultValue = 0f)
-		{
-			return Values.TryGetValue(key, out object value) && value is double d ? (float)d : defaultValue;
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Values[key] = value;
@@ -59,11 +49,6 @@ namespace UnityEngine
 		public static bool HasKey(string key)
 		{
 			return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
 		}
 
 		public static void DeleteAll()

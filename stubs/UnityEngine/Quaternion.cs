@@ -178,12 +178,6 @@ namespace UnityEngine
 				a.w + (b.w - a.w) * t).normalized;
 		}
 
-		/// <summary>Spherical interpolation from a to b at constant angular speed along the shorter way; t is clamped to [0, 1].</summary>
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
 		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
 			a = a.normalized;
@@ -214,17 +208,6 @@ namespace UnityEngine
 				(float)(wa * a.y + wb * b.y),
 				(float)(wa * a.z + wb * b.z),
 				(float)(wa * a.w + wb * b.w)).normalized;
-		}
-
-		/// <summary>Turns from towards to by at most maxDegreesDelta degrees.</summary>
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f)
-			{
-				return to;
-			}
-			return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
 		}
 
 		/// <summary>Rotation rhs followed by rotation lhs.</summary>

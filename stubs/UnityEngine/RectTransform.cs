@@ -9,14 +9,6 @@ namespace UnityEngine
 			Vertical
 		}
 
-		public enum Edge
-		{
-			Left,
-			Right,
-			Top,
-			Bottom
-		}
-
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
@@ -26,12 +18,6 @@ namespace UnityEngine
 		{
 			get { return localPosition; }
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		}
-
-		public Vector3 anchoredPosition3D
-		{
-			get { return localPosition; }
-			set { localPosition = value; }
 		}
 
 		/// <summary>The lower left corner relative to the lower left anchor.</summary>
@@ -73,21 +59,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect current = rect;
-			Vector2 delta = sizeDelta;
-			if (axis == Axis.Horizontal)
-			{
-				delta.x += size - current.width;
-			}
-			else
-			{
-				delta.y += size - current.height;
-			}
-			sizeDelta = delta;
-		}
-
 		public void GetWorldCorners(Vector3[] fourCornersArray)
 		{
 			Rect r = rect;
@@ -95,15 +66,6 @@ namespace UnityEngine
 			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
 			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
 			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-		}
-
-		public void GetLocalCorners(Vector3[] fourCornersArray)
-		{
-			Rect r = rect;
-			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
 		}
 	}
 }

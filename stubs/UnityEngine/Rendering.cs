@@ -326,12 +326,6 @@ namespace UnityEngine
 		[SerializeField]
 		Bounds m_bounds;
 
-		public Bounds bounds
-		{
-			get { return m_bounds; }
-			set { m_bounds = value; }
-		}
-
 		/// <summary>The box around the vertices.</summary>
 		public void RecalculateBounds()
 		{

@@ -12,10 +12,6 @@ namespace UnityEngine
 	{
 		readonly byte[] m_bytes;
 
-		public TextAsset() : this("")
-		{
-		}
-
 		public TextAsset(string text)
 		{
 			m_bytes = Encoding.UTF8.GetBytes(text ?? "");
@@ -133,21 +129,9 @@ namespace UnityEngine
 			return new ResourceRequest(path, typeof(Object));
 		}
 
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			return new ResourceRequest(path, type);
-		}
-
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object
 		{
 			return new ResourceRequest(path, typeof(T));
-		}
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			Index();
-			string folder = k_prefix + path.Trim('/') + "/";
-			return s_index.Keys.Where(k => k.StartsWith(folder)).Select(k => Load(Path.ChangeExtension(k.Substring(k_prefix.Length), null), typeof(T)) as T).Where(a => a != null).ToArray();
 		}
 
 		public static void UnloadAsset(Object assetToUnload)
@@ -237,12 +221,6 @@ namespace UnityEngine
 		{
 			byte[] bytes = ReadBytes(path, extension);
 			return bytes == null ? null : Encoding.UTF8.GetString(bytes);
-		}
-
-		internal static string ReadText(string path)
-		{
-			Index();
-			return Read(path, ".json");
 		}
 	}
 }

@@ -16,33 +16,13 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime
-		{
-			get { return s_fixedTime; }
-		}
-		public static float fixedUnscaledDeltaTime
-		{
-			get { return fixedDeltaTime; }
-		}
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
-		public static float smoothDeltaTime
-		{
-			get { return s_deltaTime; }
-		}
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup
 		{
 			get { return unscaledTime; }
 		}
-		public static float timeSinceLevelLoad
-		{
-			get { return time - s_levelLoadTime; }
-		}
 		static float s_levelLoadTime;
-		public static bool inFixedTimeStep
-		{
-			get { return s_inFixedTimeStep; }
-		}
 
 		public static float timeScale
 		{

@@ -127,11 +127,6 @@ namespace UnityEngine
 			return localToWorldMatrix.MultiplyPoint3x4(position);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
 			return worldToLocalMatrix.MultiplyPoint3x4(position);
@@ -142,32 +137,6 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			return localToWorldMatrix.MultiplyVector(vector);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			return worldToLocalMatrix.MultiplyVector(vector);
-		}
-
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-		{
-			this.position = position;
-			this.rotation = rotation;
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
 		public void Translate(Vector3 translation, Space relativeTo)
 		{
 			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
@@ -176,11 +145,6 @@ namespace UnityEngine
 		public void Translate(float x, float y, float z)
 		{
 			Translate(new Vector3(x, y, z), Space.Self);
-		}
-
-		public void Rotate(Vector3 eulers)
-		{
-			Rotate(eulers, Space.Self);
 		}
 
 		public void Rotate(Vector3 eulers, Space relativeTo)
@@ -194,16 +158,6 @@ namespace UnityEngine
 			{
 				rotation = q * rotation;
 			}
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 		}
 
 		public void Rotate(Vector3 axis, float angle)
@@ -222,11 +176,6 @@ namespace UnityEngine
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
 			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
 		}
 
 		public void LookAt(Vector3 worldPosition)
@@ -334,11 +283,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		public Transform FindChild(string n)
-		{
-			return Find(n);
-		}
-
 		public bool IsChildOf(Transform parent)
 		{
 			for (Transform t = this; t != null; t = t.m_parent)
@@ -351,11 +295,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public int GetSiblingIndex()
-		{
-			return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent == null)
@@ -364,24 +303,6 @@ namespace UnityEngine
 			}
 			m_parent.m_children.Remove(this);
 			m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToList())
-			{
-				child.SetParent(null, true);
-			}
 		}
 
 		public IEnumerator GetEnumerator()

@@ -40,14 +40,6 @@ public class UniversalMediaPlayer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The playback time in milliseconds: 0, nothing is decoded.
-	/// </summary>
-	public long Time
-	{
-		get { return 0; }
-	}
-
-	/// <summary>
 	/// The resolution and format that a video of a hosting site is picked in.
 	/// </summary>
 	public VideoCompabilityStruct CompatibilityTarget { get; private set; }
@@ -109,15 +101,9 @@ public class UniversalMediaPlayer : MonoBehaviour
 	}
 
 	public void AddPathPreparedEvent(UnityAction<string> action) { m_pathPrepared += action; }
-	public void RemovePathPreparedEvent(UnityAction<string> action) { m_pathPrepared -= action; }
-	public void AddPlayingEvent(UnityAction action) { m_playing += action; }
-	public void RemovePlayingEvent(UnityAction action) { m_playing -= action; }
 	public void AddPausedEvent(UnityAction action) { m_paused += action; }
-	public void RemovePausedEvent(UnityAction action) { m_paused -= action; }
 	public void AddStoppedEvent(UnityAction action) { m_stopped += action; }
-	public void RemoveStoppedEvent(UnityAction action) { m_stopped -= action; }
 	public void AddEndReachedEvent(UnityAction action) { m_endReached += action; }
-	public void RemoveEndReachedEvent(UnityAction action) { m_endReached -= action; }
 	public void AddTimeChangedEvent(UnityAction<long> action) { m_timeChanged += action; }
 	public void RemoveTimeChangedEvent(UnityAction<long> action) { m_timeChanged -= action; }
 	public void AddEncounteredErrorEvent(UnityAction action) { m_encounteredError += action; }

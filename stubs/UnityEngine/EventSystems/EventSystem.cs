@@ -15,15 +15,7 @@ namespace UnityEngine.EventSystems
 		{
 		}
 
-		protected virtual void Start()
-		{
-		}
-
 		protected virtual void OnDisable()
-		{
-		}
-
-		protected virtual void OnDestroy()
 		{
 		}
 
@@ -80,31 +72,6 @@ namespace UnityEngine.EventSystems
 		public GameObject currentSelectedGameObject
 		{
 			get { return m_selected; }
-		}
-
-		/// <summary>Moves the selection: OnDeselect to the old object's handlers, OnSelect to the new one's.</summary>
-		public void SetSelectedGameObject(GameObject selected)
-		{
-			if (selected == m_selected)
-			{
-				return;
-			}
-			BaseEventData data = new BaseEventData(this);
-			if (m_selected != null)
-			{
-				foreach (IDeselectHandler handler in m_selected.GetComponents<IDeselectHandler>())
-				{
-					handler.OnDeselect(data);
-				}
-			}
-			m_selected = selected;
-			if (m_selected != null)
-			{
-				foreach (ISelectHandler handler in m_selected.GetComponents<ISelectHandler>())
-				{
-					handler.OnSelect(data);
-				}
-			}
 		}
 
 		/// <summary>Asks the raycasters of the scene; the stand-in has none, so the list ends empty.</summary>

@@ -13,16 +13,6 @@ namespace UnityEngine.SceneManagement
 	{
 		public string name { get; internal set; }
 		public int buildIndex { get; internal set; }
-
-		public bool IsValid()
-		{
-			return name != null;
-		}
-
-		public bool isLoaded
-		{
-			get { return name != null; }
-		}
 	}
 
 	public static class SceneManager
@@ -50,11 +40,6 @@ namespace UnityEngine.SceneManagement
 				Time.LevelLoaded();
 			}
 			sceneLoaded?.Invoke(new Scene { name = sceneName }, mode);
-		}
-
-		public static void LoadScene(int sceneBuildIndex)
-		{
-			LoadScene("Scene" + sceneBuildIndex, LoadSceneMode.Single);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName)

@@ -56,14 +56,7 @@ namespace UnityEngine.UI
 
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
-		public bool inertia { get; set; } = true;
 		public Vector2 velocity { get; set; }
-
-		public ScrollRectEvent onValueChanged
-		{
-			get { return m_OnValueChanged; }
-			set { m_OnValueChanged = value; }
-		}
 
 		public Vector2 normalizedPosition
 		{
@@ -76,12 +69,6 @@ namespace UnityEngine.UI
 					m_OnValueChanged.Invoke(value);
 				}
 			}
-		}
-
-		public float horizontalNormalizedPosition
-		{
-			get { return m_NormalizedPosition.x; }
-			set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
 		}
 
 		public float verticalNormalizedPosition

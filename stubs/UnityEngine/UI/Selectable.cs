@@ -122,8 +122,6 @@ namespace UnityEngine.UI
 	{
 		internal readonly List<Toggle> m_Toggles = new List<Toggle>();
 
-		public bool allowSwitchOff { get; set; }
-
 		internal void NotifyToggleOn(Toggle toggle)
 		{
 			foreach (Toggle other in m_Toggles.ToArray())
