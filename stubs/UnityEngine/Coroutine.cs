@@ -210,8 +210,7 @@ namespace UnityEngine
 
 	public enum ThreadPriority
 	{
-		Low,
-		BelowNormal,
+		BelowNormal = 1,
 		Normal,
 		High = 4
 	}

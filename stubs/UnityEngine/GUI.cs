@@ -16,9 +16,7 @@ namespace UnityEngine
 	public enum FontStyle
 	{
 		Normal,
-		Bold,
-		Italic,
-		BoldAndItalic
+		Bold
 	}
 
 	public class GUIStyleState

@@ -13,10 +13,8 @@ namespace UnityEngine
 
 	public enum ParticleSystemCurveMode
 	{
-		Constant,
-		Curve,
-		TwoCurves,
-		TwoConstants
+		Constant = 0,
+		TwoConstants = 3
 	}
 
 	public class ParticleSystemRenderer : Renderer

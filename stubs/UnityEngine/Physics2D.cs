@@ -14,8 +14,7 @@ namespace UnityEngine
 
 	public enum ForceMode2D
 	{
-		Force,
-		Impulse
+		Force
 	}
 
 	public class PhysicsMaterial2D : Object
@@ -323,9 +322,7 @@ namespace UnityEngine
 
 	public enum EffectorForceMode2D
 	{
-		Constant,
-		InverseLinear,
-		InverseSquared
+		InverseSquared = 2
 	}
 
 	public class Effector2D : Behaviour

@@ -5,8 +5,7 @@ namespace UnityEngine
 	{
 		public enum Axis
 		{
-			Horizontal,
-			Vertical
+			Horizontal
 		}
 
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);

@@ -8,9 +8,7 @@ namespace UnityEngine
 {
 	public enum FilterMode
 	{
-		Point,
-		Bilinear,
-		Trilinear
+		Bilinear = 1
 	}
 
 	public enum TextureFormat

@@ -8,8 +8,7 @@ namespace UnityEngine
 {
 	public enum Space
 	{
-		World,
-		Self
+		Self = 1
 	}
 
 	public class Transform : Component, IEnumerable

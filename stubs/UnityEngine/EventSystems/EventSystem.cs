@@ -118,23 +118,8 @@ namespace UnityEngine.EventSystems
 
 	public enum EventTriggerType
 	{
-		PointerEnter,
-		PointerExit,
-		PointerDown,
-		PointerUp,
-		PointerClick,
-		Drag,
-		Drop,
-		Scroll,
-		UpdateSelected,
-		Select,
-		Deselect,
-		Move,
-		InitializePotentialDrag,
-		BeginDrag,
-		EndDrag,
-		Submit,
-		Cancel
+		PointerClick = 4,
+		Select = 9
 	}
 
 	/// <summary>Calls the callbacks of its entries for the clicks that reach it.</summary>

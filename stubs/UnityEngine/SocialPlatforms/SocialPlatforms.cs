@@ -9,8 +9,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public enum TimeScope
 	{
-		Today,
-		Week,
-		AllTime
+		AllTime = 2
 	}
 }
