@@ -1,26 +1,9 @@
-// Stand-in for UnityEngine.AnimationCurve, Keyframe and WrapMode (Unity engine): real Hermite evaluation, the members that the game calls.
+// Stand-in for UnityEngine.AnimationCurve and Keyframe (Unity engine): real Hermite evaluation, holding the end values outside the keys; the members that the game calls.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	/// <summary>What a curve does before its first key and after its last one.</summary>
-	public enum WrapMode
-	{
-		/// <summary>Takes the curve's own setting; for a curve it holds the end value.</summary>
-		Default = 0,
-		/// <summary>Holds the end value.</summary>
-		Once = 1,
-		/// <summary>Holds the end value.</summary>
-		Clamp = 1,
-		/// <summary>Repeats the curve.</summary>
-		Loop = 2,
-		/// <summary>Plays the curve forwards, then backwards, and so on.</summary>
-		PingPong = 4,
-		/// <summary>Holds the end value.</summary>
-		ClampForever = 8
-	}
-
 	/// <summary>One key of an AnimationCurve: a time, a value, and the slopes of the curve as it comes in and goes out.</summary>
 	[Serializable]
 	public struct Keyframe
@@ -76,14 +59,13 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A curve through keys sorted by time. Between two keys it is the cubic Hermite spline set by their values and
-	/// tangents; an infinite tangent makes the segment a step that holds the left key's value.
+	/// tangents; an infinite tangent makes the segment a step that holds the left key's value. Before the first key and
+	/// after the last one it holds their values.
 	/// </summary>
 	[Serializable]
 	public class AnimationCurve
 	{
 		List<Keyframe> m_keys = new List<Keyframe>();
-		WrapMode m_preWrapMode = WrapMode.ClampForever;
-		WrapMode m_postWrapMode = WrapMode.ClampForever;
 
 		/// <summary>A curve with no keys; it evaluates to 0.</summary>
 		public AnimationCurve()
@@ -116,20 +98,13 @@ namespace UnityEngine
 			}
 			Keyframe first = m_keys[0];
 			Keyframe last = m_keys[count - 1];
-			float span = last.time - first.time;
 			if (time < first.time)
 			{
-				if (!TryWrap(m_preWrapMode, first.time, span, ref time))
-				{
-					return first.value;
-				}
+				return first.value;
 			}
-			else if (time > last.time)
+			if (time > last.time)
 			{
-				if (!TryWrap(m_postWrapMode, first.time, span, ref time))
-				{
-					return last.value;
-				}
+				return last.value;
 			}
 			int index = FindSegment(time);
 			return EvaluateSegment(m_keys[index], m_keys[index + 1], time);
@@ -207,26 +182,6 @@ namespace UnityEngine
 				return 0f;
 			}
 			return (m_keys[next].value - m_keys[previous].value) / dt;
-		}
-
-		/// <summary>Maps a time outside the keys back inside them for Loop and PingPong; false for the modes that hold the end value.</summary>
-		static bool TryWrap(WrapMode mode, float start, float span, ref float time)
-		{
-			if (span <= 0f)
-			{
-				return false;
-			}
-			if (mode == WrapMode.Loop)
-			{
-				time = start + Mathf.Repeat(time - start, span);
-				return true;
-			}
-			if (mode == WrapMode.PingPong)
-			{
-				time = start + Mathf.PingPong(time - start, span);
-				return true;
-			}
-			return false;
 		}
 
 		/// <summary>The index i of the segment with keys[i].time &lt;= time &lt;= keys[i + 1].time (time lies within the keys).</summary>

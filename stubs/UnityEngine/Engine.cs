@@ -13,20 +13,6 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		internal sealed class Invocation
-		{
-			internal readonly string m_methodName;
-			internal float m_at;
-			internal readonly float m_repeat;
-
-			internal Invocation(string methodName, float at, float repeat)
-			{
-				m_methodName = methodName;
-				m_at = at;
-				m_repeat = repeat;
-			}
-		}
-
 		static readonly List<GameObject> s_objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
@@ -35,7 +21,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 		static float s_fixedAccumulator;
 
-		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, invokes, coroutines, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
+		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, coroutines, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
 		public static void Step(float deltaTime = 1f / 60f)
 		{
 			Time.Advance(deltaTime);
@@ -52,7 +38,6 @@ namespace UnityEngine
 				Time.s_inFixedTimeStep = false;
 			}
 			Broadcast("Update");
-			RunInvocations();
 			foreach (AsyncOperation operation in s_operations.ToList())
 			{
 				if (operation.Update())
@@ -86,36 +71,6 @@ namespace UnityEngine
 				if (mb.m_started && mb.m_live && !mb.m_destroyed && FindMethod(mb.GetType(), message) != null)
 				{
 					SendMessage(mb, message, null);
-				}
-			}
-		}
-
-		static void RunInvocations()
-		{
-			foreach (MonoBehaviour mb in s_behaviours.ToList())
-			{
-				if (mb.m_destroyed || mb.m_invocations.Count == 0)
-				{
-					continue;
-				}
-				foreach (Invocation invocation in mb.m_invocations.ToList())
-				{
-					if (Time.time < invocation.m_at || !mb.m_invocations.Contains(invocation))
-					{
-						continue;
-					}
-					if (invocation.m_repeat > 0f)
-					{
-						invocation.m_at += invocation.m_repeat;
-					}
-					else
-					{
-						mb.m_invocations.Remove(invocation);
-					}
-					if (mb.isActiveAndEnabled || invocation.m_repeat <= 0f)
-					{
-						SendMessage(mb, invocation.m_methodName, null);
-					}
 				}
 			}
 		}

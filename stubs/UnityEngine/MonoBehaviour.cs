@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour (Unity engine): a script; the engine calls its messages (Awake, OnEnable, Start, Update, ...) and runs its coroutines and invokes.
+// Stand-in for UnityEngine.MonoBehaviour (Unity engine): a script; the engine calls its messages (Awake, OnEnable, Start, Update, ...) and runs its coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		internal bool m_started;
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
-		internal readonly List<Engine.Invocation> m_invocations = new List<Engine.Invocation>();
 
 		internal override void OnAwake()
 		{
@@ -35,7 +34,6 @@ namespace UnityEngine
 		internal override void DestroyComponent()
 		{
 			StopAllCoroutines();
-			m_invocations.Clear();
 			if (m_awoken)
 			{
 				Engine.SendMessage(this, "OnDestroy", null);

@@ -129,6 +129,10 @@ namespace UnityEngine
 			}
 		}
 
+		#endregion
+
+		#region Instantiate
+
 		public static Object Instantiate(Object original, Transform parent)
 		{
 			return Cloner.Clone(original, parent, null, null, false);
