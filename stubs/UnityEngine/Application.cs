@@ -6,11 +6,10 @@ namespace UnityEngine
 {
 	public enum LogType
 	{
-		Error,
-		Assert,
-		Warning,
-		Log,
-		Exception
+		Error = 0,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
 	}
 
 	public enum RuntimePlatform

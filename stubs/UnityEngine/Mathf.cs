@@ -151,13 +151,6 @@ namespace UnityEngine
 			return Clamp(t - Floor(t / length) * length, 0f, length);
 		}
 
-		/// <summary>Moves t back and forth between 0 and length.</summary>
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
-		}
-
 		/// <summary>Smooth 2D gradient noise: a value in [0, 1] that changes smoothly with x and y; the same point always gives the same value.</summary>
 		public static float PerlinNoise(float x, float y)
 		{

@@ -269,16 +269,6 @@ namespace UnityEngine
 		public float max { get; set; }
 	}
 
-	[Serializable]
-	public struct JointTranslationLimits2D
-	{
-	}
-
-	[Serializable]
-	public struct JointMotor2D
-	{
-	}
-
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody { get; set; }

@@ -178,38 +178,6 @@ namespace UnityEngine
 				a.w + (b.w - a.w) * t).normalized;
 		}
 
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-		{
-			a = a.normalized;
-			b = b.normalized;
-			double dot = Dot(a, b);
-			if (dot < 0.0)
-			{
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-				dot = -dot;
-			}
-			double wa;
-			double wb;
-			if (dot > 0.9995)
-			{
-				// Nearly the same rotation: plain interpolation is exact enough and avoids dividing by sin(0).
-				wa = 1.0 - t;
-				wb = t;
-			}
-			else
-			{
-				double theta = Math.Acos(dot);
-				double sinTheta = Math.Sin(theta);
-				wa = Math.Sin((1.0 - t) * theta) / sinTheta;
-				wb = Math.Sin(t * theta) / sinTheta;
-			}
-			return new Quaternion(
-				(float)(wa * a.x + wb * b.x),
-				(float)(wa * a.y + wb * b.y),
-				(float)(wa * a.z + wb * b.z),
-				(float)(wa * a.w + wb * b.w)).normalized;
-		}
-
 		/// <summary>Rotation rhs followed by rotation lhs.</summary>
 		public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
 		{

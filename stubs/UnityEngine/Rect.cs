@@ -83,12 +83,6 @@ namespace UnityEngine
 			set { m_Height = value - m_YMin; }
 		}
 
-		/// <summary>True when the point lies inside: the minimum edges count as inside, the maximum ones do not.</summary>
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
 		public static bool operator ==(Rect lhs, Rect rhs)
 		{
 			return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height;

@@ -3,11 +3,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Axis
-		{
-			Horizontal
-		}
-
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);

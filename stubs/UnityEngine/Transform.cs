@@ -294,16 +294,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public void SetSiblingIndex(int index)
-		{
-			if (m_parent == null)
-			{
-				return;
-			}
-			m_parent.m_children.Remove(this);
-			m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return m_children.ToList().GetEnumerator();

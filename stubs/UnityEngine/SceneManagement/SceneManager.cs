@@ -21,11 +21,6 @@ namespace UnityEngine.SceneManagement
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-		public static Scene GetActiveScene()
-		{
-			return s_active;
-		}
-
 		public static void LoadScene(string sceneName)
 		{
 			LoadScene(sceneName, LoadSceneMode.Single);
