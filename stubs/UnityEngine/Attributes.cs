@@ -62,33 +62,22 @@ namespace UnityEngine
 
 	public sealed class RangeAttribute : PropertyAttribute
 	{
-		public readonly float min;
-		public readonly float max;
-
 		public RangeAttribute(float min, float max)
 		{
-			this.min = min;
-			this.max = max;
 		}
 	}
 
 	public sealed class HeaderAttribute : PropertyAttribute
 	{
-		public readonly string header;
-
 		public HeaderAttribute(string header)
 		{
-			this.header = header;
 		}
 	}
 
 	public sealed class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-
 		public TooltipAttribute(string tooltip)
 		{
-			this.tooltip = tooltip;
 		}
 	}
 }

@@ -141,13 +141,9 @@ namespace UnityEngine.Audio
 
 	public class AudioMixerSnapshot : Object
 	{
-		/// <summary>The snapshot last transitioned to.</summary>
-		internal static AudioMixerSnapshot s_current;
-
-		/// <summary>Makes this the mixer's snapshot; the transition's time is not played out.</summary>
+		/// <summary>Nothing is heard, so a transition to a snapshot changes nothing.</summary>
 		public void TransitionTo(float timeToReach)
 		{
-			s_current = this;
 		}
 	}
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
 			while (s_fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
 			{
 				s_fixedAccumulator -= Time.fixedDeltaTime;
-				Time.s_fixedTime += Time.fixedDeltaTime;
 				Time.s_inFixedTimeStep = true;
 				Broadcast("FixedUpdate");
 				Rigidbody2D.Step(Time.fixedDeltaTime);

@@ -3,13 +3,8 @@ namespace UnityEngine
 {
 	public sealed class GUILayoutOption
 	{
-		internal readonly string m_kind;
-		internal readonly object m_value;
-
-		internal GUILayoutOption(string kind, object value)
+		internal GUILayoutOption()
 		{
-			m_kind = kind;
-			m_value = value;
 		}
 	}
 
@@ -93,17 +88,17 @@ namespace UnityEngine
 	{
 		public static GUILayoutOption Width(float width)
 		{
-			return new GUILayoutOption("Width", width);
+			return new GUILayoutOption();
 		}
 
 		public static GUILayoutOption Height(float height)
 		{
-			return new GUILayoutOption("Height", height);
+			return new GUILayoutOption();
 		}
 
 		public static GUILayoutOption ExpandWidth(bool expand)
 		{
-			return new GUILayoutOption("ExpandWidth", expand);
+			return new GUILayoutOption();
 		}
 
 		public static void BeginHorizontal(params GUILayoutOption[] options)

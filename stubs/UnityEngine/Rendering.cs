@@ -323,25 +323,9 @@ namespace UnityEngine
 			get { return m_blendShapes.Count; }
 		}
 
-		[SerializeField]
-		Bounds m_bounds;
-
-		/// <summary>The box around the vertices.</summary>
+		/// <summary>Nothing is drawn or culled here, so no bounds are kept.</summary>
 		public void RecalculateBounds()
 		{
-			if (m_vertices.Length == 0)
-			{
-				m_bounds = new Bounds(Vector3.zero, Vector3.zero);
-				return;
-			}
-			Vector3 min = m_vertices[0];
-			Vector3 max = m_vertices[0];
-			foreach (Vector3 v in m_vertices)
-			{
-				min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
-				max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
-			}
-			m_bounds = new Bounds((min + max) * 0.5f, max - min);
 		}
 
 		/// <summary>Adds a frame to the named blend shape (a new shape for a new name); the vertex offsets are not kept.</summary>

@@ -4,7 +4,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		static float s_timeScale = 1f;
-		internal static float s_fixedTime;
 		internal static bool s_inFixedTimeStep;
 
 		public static float time { get; private set; }
@@ -22,7 +21,6 @@ namespace UnityEngine
 		{
 			get { return unscaledTime; }
 		}
-		static float s_levelLoadTime;
 
 		public static float timeScale
 		{
@@ -37,11 +35,6 @@ namespace UnityEngine
 			s_deltaTime = Mathf.Min(realSeconds, maximumDeltaTime) * s_timeScale;
 			time += s_deltaTime;
 			++frameCount;
-		}
-
-		internal static void LevelLoaded()
-		{
-			s_levelLoadTime = time;
 		}
 	}
 }

@@ -93,11 +93,8 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData
 	{
-		readonly EventSystem m_EventSystem;
-
 		public BaseEventData(EventSystem eventSystem)
 		{
-			m_EventSystem = eventSystem;
 		}
 	}
 

@@ -11,14 +11,10 @@ namespace UnityEngine.SceneManagement
 
 	public struct Scene
 	{
-		public string name { get; internal set; }
-		public int buildIndex { get; internal set; }
 	}
 
 	public static class SceneManager
 	{
-		static Scene s_active = new Scene { name = "Boot", buildIndex = 0 };
-
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
 		public static void LoadScene(string sceneName)
@@ -31,10 +27,8 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 			{
 				Engine.UnloadScene();
-				s_active = new Scene { name = sceneName };
-				Time.LevelLoaded();
 			}
-			sceneLoaded?.Invoke(new Scene { name = sceneName }, mode);
+			sceneLoaded?.Invoke(new Scene(), mode);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName)

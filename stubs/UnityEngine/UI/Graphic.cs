@@ -24,7 +24,6 @@ namespace UnityEngine.UI
 		protected Material m_Material;
 		[SerializeField]
 		Color m_Color = Color.white;
-		internal bool m_verticesDirty = true;
 
 		public virtual Color color
 		{
@@ -53,10 +52,9 @@ namespace UnityEngine.UI
 			get { return GetComponentInParent<Canvas>(); }
 		}
 
-		/// <summary>Marks the mesh for a rebuild; the stand-in draws nothing, so the mark is only kept.</summary>
+		/// <summary>Marks the mesh for a rebuild; the stand-in draws nothing, so nothing is rebuilt.</summary>
 		public virtual void SetVerticesDirty()
 		{
-			m_verticesDirty = true;
 		}
 	}
 
