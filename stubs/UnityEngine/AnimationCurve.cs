@@ -33,13 +33,11 @@ namespace UnityEngine
 		public float time
 		{
 			get { return m_Time; }
-			set { m_Time = value; }
 		}
 
 		public float value
 		{
 			get { return m_Value; }
-			set { m_Value = value; }
 		}
 
 		/// <summary>Slope (value per unit of time) of the curve arriving at this key.</summary>
@@ -77,11 +75,10 @@ namespace UnityEngine
 			SetKeys(keys);
 		}
 
-		/// <summary>A copy of the keys, sorted by time; setting it replaces them all.</summary>
+		/// <summary>A copy of the keys, sorted by time.</summary>
 		public Keyframe[] keys
 		{
 			get { return m_keys.ToArray(); }
-			set { SetKeys(value); }
 		}
 
 		/// <summary>The curve's value at time.</summary>

@@ -18,18 +18,16 @@ namespace UnityEngine
 			m_Extents = size * 0.5f;
 		}
 
-		/// <summary>The smallest corner: center - extents; setting it keeps max.</summary>
+		/// <summary>The smallest corner: center - extents.</summary>
 		public Vector3 min
 		{
 			get { return m_Center - m_Extents; }
-			set { SetMinMax(value, max); }
 		}
 
-		/// <summary>The largest corner: center + extents; setting it keeps min.</summary>
+		/// <summary>The largest corner: center + extents.</summary>
 		public Vector3 max
 		{
 			get { return m_Center + m_Extents; }
-			set { SetMinMax(min, value); }
 		}
 
 		public void SetMinMax(Vector3 min, Vector3 max)

@@ -46,11 +46,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The rotation as Euler angles in degrees, each in [0, 360); setting it sets the rotation from Euler angles.</summary>
+		/// <summary>The rotation as Euler angles in degrees, each in [0, 360).</summary>
 		public Vector3 eulerAngles
 		{
 			get { return ToEulerDegrees(this); }
-			set { this = Euler(value); }
 		}
 
 		public static float Dot(Quaternion a, Quaternion b)

@@ -24,63 +24,45 @@ namespace UnityEngine
 		public float x
 		{
 			get { return m_XMin; }
-			set { m_XMin = value; }
 		}
 
 		public float y
 		{
 			get { return m_YMin; }
-			set { m_YMin = value; }
 		}
 
 		public float width
 		{
 			get { return m_Width; }
-			set { m_Width = value; }
 		}
 
 		public float height
 		{
 			get { return m_Height; }
-			set { m_Height = value; }
 		}
 
-		/// <summary>The left edge; setting it keeps the right edge where it is.</summary>
+		/// <summary>The left edge.</summary>
 		public float xMin
 		{
 			get { return m_XMin; }
-			set
-			{
-				float right = xMax;
-				m_XMin = value;
-				m_Width = right - m_XMin;
-			}
 		}
 
-		/// <summary>The bottom edge; setting it keeps the top edge where it is.</summary>
+		/// <summary>The bottom edge.</summary>
 		public float yMin
 		{
 			get { return m_YMin; }
-			set
-			{
-				float top = yMax;
-				m_YMin = value;
-				m_Height = top - m_YMin;
-			}
 		}
 
-		/// <summary>The right edge; setting it changes the width.</summary>
+		/// <summary>The right edge.</summary>
 		public float xMax
 		{
 			get { return m_XMin + m_Width; }
-			set { m_Width = value - m_XMin; }
 		}
 
-		/// <summary>The top edge; setting it changes the height.</summary>
+		/// <summary>The top edge.</summary>
 		public float yMax
 		{
 			get { return m_YMin + m_Height; }
-			set { m_Height = value - m_YMin; }
 		}
 
 		public static bool operator ==(Rect lhs, Rect rhs)

@@ -184,11 +184,6 @@ namespace UnityEngine
 				Instance();
 				return sharedMaterial;
 			}
-			set
-			{
-				sharedMaterial = value;
-				m_instanced = true;
-			}
 		}
 
 		void Instance()
@@ -268,11 +263,6 @@ namespace UnityEngine
 					m_Mesh = m_Mesh == null ? new Mesh() : Object.Instantiate(m_Mesh);
 				}
 				return m_Mesh;
-			}
-			set
-			{
-				m_Mesh = value;
-				m_instanced = true;
 			}
 		}
 	}

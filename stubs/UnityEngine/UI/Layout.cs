@@ -74,7 +74,6 @@ namespace UnityEngine.UI
 		public float verticalNormalizedPosition
 		{
 			get { return m_NormalizedPosition.y; }
-			set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
 		}
 
 		public virtual void StopMovement()

@@ -95,12 +95,6 @@ namespace UnityEngine.UI
 		public ToggleGroup group
 		{
 			get { return m_Group; }
-			set
-			{
-				m_Group?.m_Toggles.Remove(this);
-				m_Group = value;
-				m_Group?.m_Toggles.Add(this);
-			}
 		}
 
 		protected override void Awake()
