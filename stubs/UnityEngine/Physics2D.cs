@@ -12,11 +12,6 @@ namespace UnityEngine
 		Static
 	}
 
-	public enum ForceMode2D
-	{
-		Force
-	}
-
 	public class PhysicsMaterial2D : Object
 	{
 		public float friction { get; set; } = 0.4f;
@@ -28,8 +23,6 @@ namespace UnityEngine
 		static readonly HashSet<Rigidbody2D> s_lastPushed = new HashSet<Rigidbody2D>();
 		[NonSerialized]
 		Vector2 m_force;
-		[NonSerialized]
-		Vector2 m_impulse;
 		[NonSerialized]
 		float m_torque;
 
@@ -68,30 +61,23 @@ namespace UnityEngine
 			get { return transform.TransformPoint(centerOfMass); }
 		}
 
-		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+		public void AddForce(Vector2 force)
 		{
-			if (mode == ForceMode2D.Force)
-			{
-				m_force += force;
-			}
-			else
-			{
-				m_impulse += force;
-			}
+			m_force += force;
 			s_pushed.Add(this);
 		}
 
 		/// <summary>A force at a point: the force on the body, and the turn that it gives about the centre of mass.</summary>
-		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+		public void AddForceAtPosition(Vector2 force, Vector2 position)
 		{
-			AddForce(force, mode);
+			AddForce(force);
 			Vector2 arm = position - worldCenterOfMass;
-			AddTorque(arm.x * force.y - arm.y * force.x, mode);
+			AddTorque(arm.x * force.y - arm.y * force.x);
 		}
 
-		public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
+		public void AddTorque(float torque)
 		{
-			m_torque += mode == ForceMode2D.Force ? torque : torque / Time.fixedDeltaTime;
+			m_torque += torque;
 			s_pushed.Add(this);
 		}
 
@@ -118,13 +104,13 @@ namespace UnityEngine
 			s_lastPushed.UnionWith(s_pushed);
 			foreach (Rigidbody2D body in s_pushed.ToList())
 			{
-				body.m_lastForce = dt > 0f ? body.m_force + body.m_impulse / dt : body.m_force;
+				body.m_lastForce = body.m_force;
 				if (body && body.simulated && body.bodyType == RigidbodyType2D.Dynamic && body.mass > 0f)
 				{
-					body.velocity += (body.m_force * dt + body.m_impulse) / body.mass;
+					body.velocity += body.m_force * dt / body.mass;
 					body.angularVelocity += body.m_torque * dt / body.inertia * Mathf.Rad2Deg;
 				}
-				body.m_force = body.m_impulse = Vector2.zero;
+				body.m_force = Vector2.zero;
 				body.m_torque = 0f;
 			}
 			s_pushed.Clear();

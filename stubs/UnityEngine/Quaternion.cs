@@ -140,11 +140,6 @@ namespace UnityEngine
 			return FromAxes(xAxis, yAxis, zAxis);
 		}
 
-		public static Quaternion LookRotation(Vector3 forward)
-		{
-			return LookRotation(forward, Vector3.up);
-		}
-
 		public static Quaternion Inverse(Quaternion rotation)
 		{
 			float lengthSquared = Dot(rotation, rotation);

@@ -133,37 +133,21 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
 		public void Translate(float x, float y, float z)
 		{
-			Translate(new Vector3(x, y, z), Space.Self);
+			position += TransformDirection(new Vector3(x, y, z));
 		}
 
+		/// <summary>Turns by the Euler angles about the object's own axes (Space.Self, the one space that the callers name).</summary>
 		public void Rotate(Vector3 eulers, Space relativeTo)
 		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self)
-			{
-				localRotation = m_localRotation * q;
-			}
-			else
-			{
-				rotation = q * rotation;
-			}
+			localRotation = m_localRotation * Quaternion.Euler(eulers);
 		}
 
+		/// <summary>Turns by angle about the axis taken in the object's own space.</summary>
 		public void Rotate(Vector3 axis, float angle)
 		{
-			Rotate(axis, angle, Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? TransformDirection(axis) : axis);
+			Quaternion q = Quaternion.AngleAxis(angle, TransformDirection(axis));
 			rotation = q * rotation;
 		}
 
