@@ -1,6 +1,4 @@
 // Stand-in for the ARKit plug-in's data types (Unity's ARKit plug-in: UnityARCamera, ARPoint, ARHitTestResultType, ARHitTestResult, UnityARMatrixOps): what the hit test and the frame event carry.
-using UnityEngine;
-
 namespace UnityEngine.XR.iOS
 {
 	/// <summary>

@@ -1,6 +1,4 @@
 // Stand-in for UnityARCameraManager (Unity's ARKit plug-in): while enabled it runs the AR session with its camera, one session frame a game frame.
-using UnityEngine;
-
 namespace UnityEngine.XR.iOS
 {
 	/// <summary>

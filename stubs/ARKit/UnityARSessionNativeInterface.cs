@@ -1,6 +1,5 @@
 // Stand-in for UnityARSessionNativeInterface (Unity's ARKit plug-in: the AR session): the device has no camera, so no frame comes and a hit test misses, unless a test sets the plane that the camera sees; then frames come and a hit test answers where the ray meets that plane.
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace UnityEngine.XR.iOS
 {

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Component and UnityEngine.Behaviour (Unity engine): the part of a game object, its enabled state and the life-cycle calls that follow it.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Object (Unity engine): names, destruction, the null test of a destroyed object, Instantiate as a copy, the finds.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Random (Unity engine): random numbers from System.Random, the members that the game calls.
-using System;
-
 namespace UnityEngine
 {
 	/// <summary>Unity's static random numbers, drawn from one System.Random.</summary>

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Transform (Unity engine): the hierarchy, local and world position, rotation and scale with real maths.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
