@@ -206,8 +206,6 @@ namespace UnityEngine
 	{
 		Vector2 m_Point;
 		Vector2 m_Normal;
-		Collider2D m_Collider;
-		Collider2D m_OtherCollider;
 
 		public Vector2 point
 		{
@@ -224,7 +222,6 @@ namespace UnityEngine
 	public class Collision2D
 	{
 		Collider2D m_Collider;
-		Collider2D m_OtherCollider;
 		Vector2 m_RelativeVelocity;
 		ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
 
