@@ -219,7 +219,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		readonly int m_doneFrame;
-		Action<AsyncOperation> m_completed;
 		bool m_done;
 
 		internal AsyncOperation()
@@ -238,18 +237,15 @@ namespace UnityEngine
 			get { return m_done ? 1f : (Time.frameCount >= m_doneFrame ? 0.9f : 0f); }
 		}
 
-		public bool allowSceneActivation { get; set; } = true;
-
-		/// <summary>Called by the engine each frame: once due, does the operation's own work and tells its listeners; answers whether it is done.</summary>
+		/// <summary>Called by the engine each frame: once due, does the operation's own work; answers whether it is done.</summary>
 		internal bool Update()
 		{
-			if (m_done || Time.frameCount < m_doneFrame || !allowSceneActivation)
+			if (m_done || Time.frameCount < m_doneFrame)
 			{
 				return m_done;
 			}
 			m_done = true;
 			Complete();
-			m_completed?.Invoke(this);
 			return true;
 		}
 

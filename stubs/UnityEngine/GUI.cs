@@ -1,4 +1,4 @@
-// Stand-in for Unity's IMGUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin; Unity engine): draws nothing; a control is pressed only when a test names it (GUI.s_press, internal); other controls hand back the value passed in.
+// Stand-in for Unity's IMGUI (GUI, GUILayout, GUIStyle, GUISkin; Unity engine): draws nothing; a control is pressed only when a test names it (GUI.s_press, internal); other controls hand back the value passed in.
 namespace UnityEngine
 {
 	public sealed class GUILayoutOption

@@ -1,4 +1,4 @@
-// Stand-in for UniversalMediaPlayer (the Universal Media Player plug-in): it keeps what is set and reports prepared, playing, paused, stopped and errors through its events; it decodes nothing, so only a file on this device prepares (a file:// address or a path) and any other address reports an error, as an off-line device does.
+// Stand-in for UniversalMediaPlayer (the Universal Media Player plug-in): it keeps what is set and reports prepared, paused, stopped and errors through its events; it decodes nothing, so only a file on this device prepares (a file:// address or a path) and any other address reports an error, as an off-line device does.
 using System;
 using System.IO;
 using UnityEngine;
@@ -11,7 +11,6 @@ using UnityEngine.Events;
 public class UniversalMediaPlayer : MonoBehaviour
 {
 	private UnityAction<string> m_pathPrepared;
-	private UnityAction m_playing;
 	private UnityAction m_paused;
 	private UnityAction m_stopped;
 	private UnityAction m_endReached;
@@ -77,7 +76,6 @@ public class UniversalMediaPlayer : MonoBehaviour
 			}
 		}
 		IsPlaying = true;
-		Raise(m_playing);
 	}
 
 	public void Pause()

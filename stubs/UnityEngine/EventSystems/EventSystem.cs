@@ -61,7 +61,6 @@ namespace UnityEngine.EventSystems
 	public class EventSystem : UIBehaviour
 	{
 		static readonly List<EventSystem> s_systems = new List<EventSystem>();
-		GameObject m_selected;
 
 		/// <summary>The first enabled event system.</summary>
 		public static EventSystem current
@@ -69,9 +68,10 @@ namespace UnityEngine.EventSystems
 			get { return s_systems.Count > 0 ? s_systems[0] : null; }
 		}
 
+		/// <summary>Nothing selects an object here (no pointer or navigation input), so there is none.</summary>
 		public GameObject currentSelectedGameObject
 		{
-			get { return m_selected; }
+			get { return null; }
 		}
 
 		/// <summary>Asks the raycasters of the scene; the stand-in has none, so the list ends empty.</summary>
