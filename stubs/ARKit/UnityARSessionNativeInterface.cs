@@ -29,9 +29,6 @@ namespace UnityEngine.XR.iOS
 		/// </summary>
 		internal Camera m_camera;
 
-		public float NearClipPlane { get; private set; }
-		public float FarClipPlane { get; private set; }
-
 		public static UnityARSessionNativeInterface GetARSessionNativeInterface()
 		{
 			if (s_session == null)
@@ -41,10 +38,11 @@ namespace UnityEngine.XR.iOS
 			return s_session;
 		}
 
+		/// <summary>
+		/// The session draws no camera image, so its clip planes change nothing here.
+		/// </summary>
 		public void SetCameraClipPlanes(float nearZ, float farZ)
 		{
-			NearClipPlane = nearZ;
-			FarClipPlane = farZ;
 		}
 
 		/// <summary>

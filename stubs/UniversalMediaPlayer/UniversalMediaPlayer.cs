@@ -39,13 +39,11 @@ public class UniversalMediaPlayer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The resolution and format that a video of a hosting site is picked in.
+	/// The resolution and format that a video of a hosting site is picked in; nothing is fetched from a
+	/// hosting site here, so it picks nothing.
 	/// </summary>
-	public VideoCompabilityStruct CompatibilityTarget { get; private set; }
-
 	public void SetCompatibilityTarget(VideoCompabilityStruct target)
 	{
-		CompatibilityTarget = target;
 	}
 
 	/// <summary>

@@ -12,11 +12,10 @@ public class RESTAPIRequest
 	private readonly Action<int, string> m_onFailure;
 
 	public RESTAPIRequest(string endPoint, IDictionary<string, object> payload,
-		Action<IDictionary<string, object>> onSuccess, Action<int, string> onFailure, int maxRetries)
+		Action<IDictionary<string, object>> onSuccess, Action<int, string> onFailure)
 	{
 		EndPoint = endPoint;
 		Payload = payload;
-		MaxRetries = maxRetries;
 		m_onSuccess = onSuccess;
 		m_onFailure = onFailure;
 	}
@@ -27,8 +26,6 @@ public class RESTAPIRequest
 	/// The data sent with the request; null for a request without a body.
 	/// </summary>
 	public IDictionary<string, object> Payload { get; private set; }
-
-	public int MaxRetries { get; private set; }
 
 	/// <summary>
 	/// The server's answer: the response dictionary goes to the caller's success action.

@@ -78,7 +78,7 @@ public class ZalnoviaBackend : ZalnoviaService<ZalnoviaBackend>
 	public void Execute(string endPoint, IDictionary<string, object> payload,
 		Action<IDictionary<string, object>> onSuccess, Action<int, string> onFailure, int maxRetries)
 	{
-		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure, maxRetries);
+		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure);
 		if (!s_connected || Handler == null)
 		{
 			request.Fail(k_notConnectedStatus, k_notConnectedMessage);

@@ -67,7 +67,7 @@ public class ZalnoviaPromo : ZalnoviaService<ZalnoviaPromo>
 	internal void Send(string endPoint, IDictionary<string, object> payload,
 		Action<IDictionary<string, object>> onSuccess, Action<int, string> onFailure)
 	{
-		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure, 0);
+		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure);
 		if (Handler == null)
 		{
 			request.Fail(ZalnoviaBackend.k_notConnectedStatus, ZalnoviaBackend.k_notConnectedMessage);
