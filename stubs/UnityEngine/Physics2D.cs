@@ -295,6 +295,7 @@ namespace UnityEngine
 
 	public enum EffectorForceMode2D
 	{
+		Constant = 0,
 		InverseSquared = 2
 	}
 
