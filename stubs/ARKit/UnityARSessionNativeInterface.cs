@@ -1,6 +1,5 @@
 // Stand-in for UnityARSessionNativeInterface (Unity's ARKit plug-in: the AR session): the device has no camera, so no frame comes and a hit test misses, unless a test sets the plane that the camera sees; then frames come and a hit test answers where the ray meets that plane.
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace UnityEngine.XR.iOS
 {
@@ -30,9 +29,6 @@ namespace UnityEngine.XR.iOS
 		/// </summary>
 		internal Camera m_camera;
 
-		public float NearClipPlane { get; private set; }
-		public float FarClipPlane { get; private set; }
-
 		public static UnityARSessionNativeInterface GetARSessionNativeInterface()
 		{
 			if (s_session == null)
@@ -42,10 +38,11 @@ namespace UnityEngine.XR.iOS
 			return s_session;
 		}
 
+		/// <summary>
+		/// The session draws no camera image, so its clip planes change nothing here.
+		/// </summary>
 		public void SetCameraClipPlanes(float nearZ, float farZ)
 		{
-			NearClipPlane = nearZ;
-			FarClipPlane = farZ;
 		}
 
 		/// <summary>

@@ -6,39 +6,29 @@ namespace UnityEngine
 {
 	public enum LogType
 	{
-		Error,
-		Assert,
-		Warning,
-		Log,
-		Exception
+		Error = 0,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
 	}
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11,
 		LinuxPlayer = 13,
-		LinuxEditor = 16,
 		tvOS = 31
 	}
 
 	public enum SystemLanguage
 	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
-		French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
-		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
-		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+		English = 10,
+		ChineseSimplified = 40,
+		ChineseTraditional = 41
 	}
 
 	public enum NetworkReachability
 	{
-		NotReachable,
-		ReachableViaCarrierDataNetwork,
-		ReachableViaLocalAreaNetwork
+		NotReachable = 0,
+		ReachableViaLocalAreaNetwork = 2
 	}
 
 	public static class Application
@@ -81,32 +71,12 @@ namespace UnityEngine
 			}
 		}
 
-		public static string temporaryCachePath
-		{
-			get { return persistentDataPath; }
-		}
-
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory; }
-		}
-
-		public static string streamingAssetsPath
-		{
-			get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
-		}
-
 		public static bool isPlaying
 		{
 			get { return true; }
 		}
 
 		public static bool isEditor
-		{
-			get { return false; }
-		}
-
-		public static bool isMobilePlatform
 		{
 			get { return false; }
 		}
@@ -122,11 +92,7 @@ namespace UnityEngine
 		}
 
 		public static string version { get; } = "1.0";
-		public static string identifier { get; } = "com.game";
-		public static string productName { get; } = "Game";
-		public static string unityVersion { get; } = "stand-in";
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 
 		public static void OpenURL(string url)

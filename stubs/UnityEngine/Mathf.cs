@@ -9,8 +9,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public static readonly float Epsilon = float.Epsilon;
 
 		static readonly int[] s_perlinPermutation = BuildPerlinPermutation();
@@ -33,11 +31,6 @@ namespace UnityEngine
 		public static float Abs(float f)
 		{
 			return Math.Abs(f);
-		}
-
-		public static int Abs(int value)
-		{
-			return Math.Abs(value);
 		}
 
 		public static float Min(float a, float b)
@@ -156,13 +149,6 @@ namespace UnityEngine
 		public static float Repeat(float t, float length)
 		{
 			return Clamp(t - Floor(t / length) * length, 0f, length);
-		}
-
-		/// <summary>Moves t back and forth between 0 and length.</summary>
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
 		}
 
 		/// <summary>Smooth 2D gradient noise: a value in [0, 1] that changes smoothly with x and y; the same point always gives the same value.</summary>

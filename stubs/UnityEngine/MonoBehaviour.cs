@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour (Unity engine): a script; the engine calls its messages (Awake, OnEnable, Start, Update, ...) and runs its coroutines and invokes.
+// Stand-in for UnityEngine.MonoBehaviour (Unity engine): a script; the engine calls its messages (Awake, OnEnable, Start, Update, ...) and runs its coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,14 +9,6 @@ namespace UnityEngine
 	{
 		internal bool m_started;
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
-		internal readonly List<Engine.Invocation> m_invocations = new List<Engine.Invocation>();
-
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 
 		internal override void OnAwake()
 		{
@@ -42,7 +34,6 @@ namespace UnityEngine
 		internal override void DestroyComponent()
 		{
 			StopAllCoroutines();
-			m_invocations.Clear();
 			if (m_awoken)
 			{
 				Engine.SendMessage(this, "OnDestroy", null);
@@ -124,40 +115,6 @@ namespace UnityEngine
 			{
 				c.Stop();
 			}
-		}
-
-		#endregion
-
-		#region Invoke
-
-		public void Invoke(string methodName, float time)
-		{
-			m_invocations.Add(new Engine.Invocation(methodName, Time.time + time, -1f));
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			m_invocations.Add(new Engine.Invocation(methodName, Time.time + time, repeatRate));
-		}
-
-		public void CancelInvoke()
-		{
-			m_invocations.Clear();
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			m_invocations.RemoveAll(i => i.m_methodName == methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return m_invocations.Count > 0;
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return m_invocations.Exists(i => i.m_methodName == methodName);
 		}
 
 		#endregion

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Object (Unity engine): names, destruction, the null test of a destroyed object, Instantiate as a copy, the finds.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -10,11 +9,6 @@ namespace UnityEngine
 	{
 		None = 0,
 		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
 		DontSave = 52,
 		HideAndDontSave = 61
 	}
@@ -45,11 +39,6 @@ namespace UnityEngine
 			}
 		}
 		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID()
-		{
-			return m_instanceId;
-		}
 
 		public override string ToString()
 		{
@@ -143,29 +132,9 @@ namespace UnityEngine
 
 		#region Instantiate
 
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Clone(original, null, null, null, false);
-		}
-
 		public static Object Instantiate(Object original, Transform parent)
 		{
 			return Cloner.Clone(original, parent, null, null, false);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, null, null, instantiateInWorldSpace);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Clone(original, null, position, rotation, true);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Clone(original, parent, position, rotation, true);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -210,11 +179,6 @@ namespace UnityEngine
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return Engine.FindObjects(type, false).ToArray();
 		}
 
 		#endregion

@@ -12,16 +12,9 @@ namespace UnityEngine
 		Static
 	}
 
-	public enum ForceMode2D
-	{
-		Force,
-		Impulse
-	}
-
 	public class PhysicsMaterial2D : Object
 	{
 		public float friction { get; set; } = 0.4f;
-		public float bounciness { get; set; }
 	}
 
 	public sealed class Rigidbody2D : Component
@@ -31,15 +24,12 @@ namespace UnityEngine
 		[NonSerialized]
 		Vector2 m_force;
 		[NonSerialized]
-		Vector2 m_impulse;
-		[NonSerialized]
 		float m_torque;
 
 		public Vector2 velocity { get; set; }
 		public float angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float inertia { get; set; } = 1f;
-		public float gravityScale { get; set; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
 		public bool simulated { get; set; } = true;
@@ -71,30 +61,23 @@ namespace UnityEngine
 			get { return transform.TransformPoint(centerOfMass); }
 		}
 
-		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+		public void AddForce(Vector2 force)
 		{
-			if (mode == ForceMode2D.Force)
-			{
-				m_force += force;
-			}
-			else
-			{
-				m_impulse += force;
-			}
+			m_force += force;
 			s_pushed.Add(this);
 		}
 
 		/// <summary>A force at a point: the force on the body, and the turn that it gives about the centre of mass.</summary>
-		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+		public void AddForceAtPosition(Vector2 force, Vector2 position)
 		{
-			AddForce(force, mode);
+			AddForce(force);
 			Vector2 arm = position - worldCenterOfMass;
-			AddTorque(arm.x * force.y - arm.y * force.x, mode);
+			AddTorque(arm.x * force.y - arm.y * force.x);
 		}
 
-		public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
+		public void AddTorque(float torque)
 		{
-			m_torque += mode == ForceMode2D.Force ? torque : torque / Time.fixedDeltaTime;
+			m_torque += torque;
 			s_pushed.Add(this);
 		}
 
@@ -121,13 +104,13 @@ namespace UnityEngine
 			s_lastPushed.UnionWith(s_pushed);
 			foreach (Rigidbody2D body in s_pushed.ToList())
 			{
-				body.m_lastForce = dt > 0f ? body.m_force + body.m_impulse / dt : body.m_force;
+				body.m_lastForce = body.m_force;
 				if (body && body.simulated && body.bodyType == RigidbodyType2D.Dynamic && body.mass > 0f)
 				{
-					body.velocity += (body.m_force * dt + body.m_impulse) / body.mass;
+					body.velocity += body.m_force * dt / body.mass;
 					body.angularVelocity += body.m_torque * dt / body.inertia * Mathf.Rad2Deg;
 				}
-				body.m_force = body.m_impulse = Vector2.zero;
+				body.m_force = Vector2.zero;
 				body.m_torque = 0f;
 			}
 			s_pushed.Clear();
@@ -212,11 +195,6 @@ namespace UnityEngine
 			set { m_Points = (Vector2[])value.Clone(); }
 		}
 
-		public int pointCount
-		{
-			get { return m_Points.Length; }
-		}
-
 		internal override IEnumerable<Vector2> LocalPoints()
 		{
 			return m_Points;
@@ -228,8 +206,6 @@ namespace UnityEngine
 	{
 		Vector2 m_Point;
 		Vector2 m_Normal;
-		Collider2D m_Collider;
-		Collider2D m_OtherCollider;
 
 		public Vector2 point
 		{
@@ -240,23 +216,12 @@ namespace UnityEngine
 		{
 			get { return m_Normal; }
 		}
-
-		public Collider2D collider
-		{
-			get { return m_Collider; }
-		}
-
-		public Collider2D otherCollider
-		{
-			get { return m_OtherCollider; }
-		}
 	}
 
 	/// <summary>A collision as the physics reports it to OnCollisionEnter2D/Stay2D/Exit2D: the other collider, the relative velocity, the contacts.</summary>
 	public class Collision2D
 	{
 		Collider2D m_Collider;
-		Collider2D m_OtherCollider;
 		Vector2 m_RelativeVelocity;
 		ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
 
@@ -265,24 +230,9 @@ namespace UnityEngine
 			get { return m_Collider; }
 		}
 
-		public Collider2D otherCollider
-		{
-			get { return m_OtherCollider; }
-		}
-
 		public Rigidbody2D rigidbody
 		{
 			get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
-		}
-
-		public GameObject gameObject
-		{
-			get { return m_Collider != null ? m_Collider.gameObject : null; }
-		}
-
-		public Transform transform
-		{
-			get { return m_Collider != null ? m_Collider.transform : null; }
 		}
 
 		public Vector2 relativeVelocity
@@ -299,30 +249,12 @@ namespace UnityEngine
 	[Serializable]
 	public struct JointAngleLimits2D
 	{
-		public float min { get; set; }
 		public float max { get; set; }
-	}
-
-	[Serializable]
-	public struct JointTranslationLimits2D
-	{
-		public float min { get; set; }
-		public float max { get; set; }
-	}
-
-	[Serializable]
-	public struct JointMotor2D
-	{
-		public float motorSpeed { get; set; }
-		public float maxMotorTorque { get; set; }
 	}
 
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody { get; set; }
-		public bool enableCollision { get; set; }
-		public float breakForce { get; set; } = float.PositiveInfinity;
-		public float breakTorque { get; set; } = float.PositiveInfinity;
 
 		/// <summary>The force that the joint applies to hold its body: against the force that the last physics step applied to the body.</summary>
 		public Vector2 GetReactionForce(float timeStep)
@@ -330,25 +262,16 @@ namespace UnityEngine
 			Rigidbody2D body = GetComponent<Rigidbody2D>();
 			return body != null ? -body.m_lastForce : Vector2.zero;
 		}
-
-		public float GetReactionTorque(float timeStep)
-		{
-			return 0f;
-		}
 	}
 
 	public class AnchoredJoint2D : Joint2D
 	{
 		public Vector2 anchor { get; set; }
 		public Vector2 connectedAnchor { get; set; }
-		public bool autoConfigureConnectedAnchor { get; set; } = true;
 	}
 
 	public sealed class HingeJoint2D : AnchoredJoint2D
 	{
-		public bool useMotor { get; set; }
-		public bool useLimits { get; set; }
-		public JointMotor2D motor { get; set; }
 		public JointAngleLimits2D limits { get; set; }
 	}
 
@@ -362,11 +285,6 @@ namespace UnityEngine
 
 	public sealed class SliderJoint2D : AnchoredJoint2D
 	{
-		public float angle { get; set; }
-		public bool useMotor { get; set; }
-		public bool useLimits { get; set; }
-		public JointMotor2D motor { get; set; }
-		public JointTranslationLimits2D limits { get; set; }
 	}
 
 	public enum EffectorSelection2D
@@ -377,9 +295,8 @@ namespace UnityEngine
 
 	public enum EffectorForceMode2D
 	{
-		Constant,
-		InverseLinear,
-		InverseSquared
+		Constant = 0,
+		InverseSquared = 2
 	}
 
 	public class Effector2D : Behaviour
@@ -391,9 +308,7 @@ namespace UnityEngine
 	public class AreaEffector2D : Effector2D
 	{
 		public float forceAngle { get; set; }
-		public bool useGlobalAngle { get; set; }
 		public float forceMagnitude { get; set; }
-		public float forceVariation { get; set; }
 		public float drag { get; set; }
 		public float angularDrag { get; set; }
 		public EffectorSelection2D forceTarget { get; set; }
@@ -402,10 +317,6 @@ namespace UnityEngine
 	public class PointEffector2D : Effector2D
 	{
 		public float forceMagnitude { get; set; }
-		public float forceVariation { get; set; }
-		public float distanceScale { get; set; } = 1f;
-		public float drag { get; set; }
-		public float angularDrag { get; set; }
 		public EffectorSelection2D forceSource { get; set; }
 		public EffectorSelection2D forceTarget { get; set; }
 		public EffectorForceMode2D forceMode { get; set; }

@@ -46,11 +46,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The rotation as Euler angles in degrees, each in [0, 360); setting it sets the rotation from Euler angles.</summary>
+		/// <summary>The rotation as Euler angles in degrees, each in [0, 360).</summary>
 		public Vector3 eulerAngles
 		{
 			get { return ToEulerDegrees(this); }
-			set { this = Euler(value); }
 		}
 
 		public static float Dot(Quaternion a, Quaternion b)
@@ -141,11 +140,6 @@ namespace UnityEngine
 			return FromAxes(xAxis, yAxis, zAxis);
 		}
 
-		public static Quaternion LookRotation(Vector3 forward)
-		{
-			return LookRotation(forward, Vector3.up);
-		}
-
 		public static Quaternion Inverse(Quaternion rotation)
 		{
 			float lengthSquared = Dot(rotation, rotation);
@@ -176,55 +170,6 @@ namespace UnityEngine
 				a.y + (b.y - a.y) * t,
 				a.z + (b.z - a.z) * t,
 				a.w + (b.w - a.w) * t).normalized;
-		}
-
-		/// <summary>Spherical interpolation from a to b at constant angular speed along the shorter way; t is clamped to [0, 1].</summary>
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-		{
-			a = a.normalized;
-			b = b.normalized;
-			double dot = Dot(a, b);
-			if (dot < 0.0)
-			{
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-				dot = -dot;
-			}
-			double wa;
-			double wb;
-			if (dot > 0.9995)
-			{
-				// Nearly the same rotation: plain interpolation is exact enough and avoids dividing by sin(0).
-				wa = 1.0 - t;
-				wb = t;
-			}
-			else
-			{
-				double theta = Math.Acos(dot);
-				double sinTheta = Math.Sin(theta);
-				wa = Math.Sin((1.0 - t) * theta) / sinTheta;
-				wb = Math.Sin(t * theta) / sinTheta;
-			}
-			return new Quaternion(
-				(float)(wa * a.x + wb * b.x),
-				(float)(wa * a.y + wb * b.y),
-				(float)(wa * a.z + wb * b.z),
-				(float)(wa * a.w + wb * b.w)).normalized;
-		}
-
-		/// <summary>Turns from towards to by at most maxDegreesDelta degrees.</summary>
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f)
-			{
-				return to;
-			}
-			return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
 		}
 
 		/// <summary>Rotation rhs followed by rotation lhs.</summary>

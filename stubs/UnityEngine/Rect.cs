@@ -21,116 +21,48 @@ namespace UnityEngine
 			m_Height = height;
 		}
 
-		public Rect(Vector2 position, Vector2 size)
-		{
-			m_XMin = position.x;
-			m_YMin = position.y;
-			m_Width = size.x;
-			m_Height = size.y;
-		}
-
-		public static Rect zero
-		{
-			get { return new Rect(0f, 0f, 0f, 0f); }
-		}
-
 		public float x
 		{
 			get { return m_XMin; }
-			set { m_XMin = value; }
 		}
 
 		public float y
 		{
 			get { return m_YMin; }
-			set { m_YMin = value; }
 		}
 
 		public float width
 		{
 			get { return m_Width; }
-			set { m_Width = value; }
 		}
 
 		public float height
 		{
 			get { return m_Height; }
-			set { m_Height = value; }
 		}
 
-		public Vector2 position
-		{
-			get { return new Vector2(m_XMin, m_YMin); }
-			set
-			{
-				m_XMin = value.x;
-				m_YMin = value.y;
-			}
-		}
-
-		public Vector2 size
-		{
-			get { return new Vector2(m_Width, m_Height); }
-			set
-			{
-				m_Width = value.x;
-				m_Height = value.y;
-			}
-		}
-
-		public Vector2 center
-		{
-			get { return new Vector2(m_XMin + m_Width * 0.5f, m_YMin + m_Height * 0.5f); }
-		}
-
-		/// <summary>The left edge; setting it keeps the right edge where it is.</summary>
+		/// <summary>The left edge.</summary>
 		public float xMin
 		{
 			get { return m_XMin; }
-			set
-			{
-				float right = xMax;
-				m_XMin = value;
-				m_Width = right - m_XMin;
-			}
 		}
 
-		/// <summary>The bottom edge; setting it keeps the top edge where it is.</summary>
+		/// <summary>The bottom edge.</summary>
 		public float yMin
 		{
 			get { return m_YMin; }
-			set
-			{
-				float top = yMax;
-				m_YMin = value;
-				m_Height = top - m_YMin;
-			}
 		}
 
-		/// <summary>The right edge; setting it changes the width.</summary>
+		/// <summary>The right edge.</summary>
 		public float xMax
 		{
 			get { return m_XMin + m_Width; }
-			set { m_Width = value - m_XMin; }
 		}
 
-		/// <summary>The top edge; setting it changes the height.</summary>
+		/// <summary>The top edge.</summary>
 		public float yMax
 		{
 			get { return m_YMin + m_Height; }
-			set { m_Height = value - m_YMin; }
-		}
-
-		/// <summary>True when the point lies inside: the minimum edges count as inside, the maximum ones do not.</summary>
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		/// <summary>As Contains of (x, y); z is ignored.</summary>
-		public bool Contains(Vector3 point)
-		{
-			return Contains(new Vector2(point.x, point.y));
 		}
 
 		public static bool operator ==(Rect lhs, Rect rhs)

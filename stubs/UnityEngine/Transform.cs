@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Transform (Unity engine): the hierarchy, local and world position, rotation and scale with real maths.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,8 +7,7 @@ namespace UnityEngine
 {
 	public enum Space
 	{
-		World,
-		Self
+		Self = 1
 	}
 
 	public class Transform : Component, IEnumerable
@@ -93,19 +91,16 @@ namespace UnityEngine
 		public Vector3 right
 		{
 			get { return rotation * Vector3.right; }
-			set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
 		}
 
 		public Vector3 up
 		{
 			get { return rotation * Vector3.up; }
-			set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
 		}
 
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
 		}
 
 		public Matrix4x4 localToWorldMatrix
@@ -127,11 +122,6 @@ namespace UnityEngine
 			return localToWorldMatrix.MultiplyPoint3x4(position);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
 			return worldToLocalMatrix.MultiplyPoint3x4(position);
@@ -142,78 +132,21 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			return localToWorldMatrix.MultiplyVector(vector);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			return worldToLocalMatrix.MultiplyVector(vector);
-		}
-
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-		{
-			this.position = position;
-			this.rotation = rotation;
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
 		public void Translate(float x, float y, float z)
 		{
-			Translate(new Vector3(x, y, z), Space.Self);
+			position += TransformDirection(new Vector3(x, y, z));
 		}
 
-		public void Rotate(Vector3 eulers)
-		{
-			Rotate(eulers, Space.Self);
-		}
-
+		/// <summary>Turns by the Euler angles about the object's own axes (Space.Self, the one space that the callers name).</summary>
 		public void Rotate(Vector3 eulers, Space relativeTo)
 		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self)
-			{
-				localRotation = m_localRotation * q;
-			}
-			else
-			{
-				rotation = q * rotation;
-			}
+			localRotation = m_localRotation * Quaternion.Euler(eulers);
 		}
 
-		public void Rotate(float xAngle, float yAngle, float zAngle)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-		}
-
+		/// <summary>Turns by angle about the axis taken in the object's own space.</summary>
 		public void Rotate(Vector3 axis, float angle)
 		{
-			Rotate(axis, angle, Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? TransformDirection(axis) : axis);
+			Quaternion q = Quaternion.AngleAxis(angle, TransformDirection(axis));
 			rotation = q * rotation;
 		}
 
@@ -222,11 +155,6 @@ namespace UnityEngine
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
 			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
 		}
 
 		public void LookAt(Vector3 worldPosition)
@@ -334,11 +262,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		public Transform FindChild(string n)
-		{
-			return Find(n);
-		}
-
 		public bool IsChildOf(Transform parent)
 		{
 			for (Transform t = this; t != null; t = t.m_parent)
@@ -349,39 +272,6 @@ namespace UnityEngine
 				}
 			}
 			return false;
-		}
-
-		public int GetSiblingIndex()
-		{
-			return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if (m_parent == null)
-			{
-				return;
-			}
-			m_parent.m_children.Remove(this);
-			m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToList())
-			{
-				child.SetParent(null, true);
-			}
 		}
 
 		public IEnumerator GetEnumerator()

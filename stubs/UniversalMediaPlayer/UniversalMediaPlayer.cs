@@ -1,4 +1,4 @@
-// Stand-in for UniversalMediaPlayer (the Universal Media Player plug-in): it keeps what is set and reports prepared, playing, paused, stopped and errors through its events; it decodes nothing, so only a file on this device prepares (a file:// address or a path) and any other address reports an error, as an off-line device does.
+// Stand-in for UniversalMediaPlayer (the Universal Media Player plug-in): it keeps what is set and reports prepared, paused, stopped and errors through its events; it decodes nothing, so only a file on this device prepares (a file:// address or a path) and any other address reports an error, as an off-line device does.
 using System;
 using System.IO;
 using UnityEngine;
@@ -11,7 +11,6 @@ using UnityEngine.Events;
 public class UniversalMediaPlayer : MonoBehaviour
 {
 	private UnityAction<string> m_pathPrepared;
-	private UnityAction m_playing;
 	private UnityAction m_paused;
 	private UnityAction m_stopped;
 	private UnityAction m_endReached;
@@ -40,21 +39,11 @@ public class UniversalMediaPlayer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The playback time in milliseconds: 0, nothing is decoded.
+	/// The resolution and format that a video of a hosting site is picked in; nothing is fetched from a
+	/// hosting site here, so it picks nothing.
 	/// </summary>
-	public long Time
-	{
-		get { return 0; }
-	}
-
-	/// <summary>
-	/// The resolution and format that a video of a hosting site is picked in.
-	/// </summary>
-	public VideoCompabilityStruct CompatibilityTarget { get; private set; }
-
 	public void SetCompatibilityTarget(VideoCompabilityStruct target)
 	{
-		CompatibilityTarget = target;
 	}
 
 	/// <summary>
@@ -85,7 +74,6 @@ public class UniversalMediaPlayer : MonoBehaviour
 			}
 		}
 		IsPlaying = true;
-		Raise(m_playing);
 	}
 
 	public void Pause()
@@ -109,15 +97,9 @@ public class UniversalMediaPlayer : MonoBehaviour
 	}
 
 	public void AddPathPreparedEvent(UnityAction<string> action) { m_pathPrepared += action; }
-	public void RemovePathPreparedEvent(UnityAction<string> action) { m_pathPrepared -= action; }
-	public void AddPlayingEvent(UnityAction action) { m_playing += action; }
-	public void RemovePlayingEvent(UnityAction action) { m_playing -= action; }
 	public void AddPausedEvent(UnityAction action) { m_paused += action; }
-	public void RemovePausedEvent(UnityAction action) { m_paused -= action; }
 	public void AddStoppedEvent(UnityAction action) { m_stopped += action; }
-	public void RemoveStoppedEvent(UnityAction action) { m_stopped -= action; }
 	public void AddEndReachedEvent(UnityAction action) { m_endReached += action; }
-	public void RemoveEndReachedEvent(UnityAction action) { m_endReached -= action; }
 	public void AddTimeChangedEvent(UnityAction<long> action) { m_timeChanged += action; }
 	public void RemoveTimeChangedEvent(UnityAction<long> action) { m_timeChanged -= action; }
 	public void AddEncounteredErrorEvent(UnityAction action) { m_encounteredError += action; }

@@ -15,15 +15,7 @@ namespace UnityEngine.EventSystems
 		{
 		}
 
-		protected virtual void Start()
-		{
-		}
-
 		protected virtual void OnDisable()
-		{
-		}
-
-		protected virtual void OnDestroy()
 		{
 		}
 
@@ -69,7 +61,6 @@ namespace UnityEngine.EventSystems
 	public class EventSystem : UIBehaviour
 	{
 		static readonly List<EventSystem> s_systems = new List<EventSystem>();
-		GameObject m_selected;
 
 		/// <summary>The first enabled event system.</summary>
 		public static EventSystem current
@@ -77,34 +68,10 @@ namespace UnityEngine.EventSystems
 			get { return s_systems.Count > 0 ? s_systems[0] : null; }
 		}
 
+		/// <summary>Nothing selects an object here (no pointer or navigation input), so there is none.</summary>
 		public GameObject currentSelectedGameObject
 		{
-			get { return m_selected; }
-		}
-
-		/// <summary>Moves the selection: OnDeselect to the old object's handlers, OnSelect to the new one's.</summary>
-		public void SetSelectedGameObject(GameObject selected)
-		{
-			if (selected == m_selected)
-			{
-				return;
-			}
-			BaseEventData data = new BaseEventData(this);
-			if (m_selected != null)
-			{
-				foreach (IDeselectHandler handler in m_selected.GetComponents<IDeselectHandler>())
-				{
-					handler.OnDeselect(data);
-				}
-			}
-			m_selected = selected;
-			if (m_selected != null)
-			{
-				foreach (ISelectHandler handler in m_selected.GetComponents<ISelectHandler>())
-				{
-					handler.OnSelect(data);
-				}
-			}
+			get { return null; }
 		}
 
 		/// <summary>Asks the raycasters of the scene; the stand-in has none, so the list ends empty.</summary>
@@ -126,11 +93,8 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData
 	{
-		readonly EventSystem m_EventSystem;
-
 		public BaseEventData(EventSystem eventSystem)
 		{
-			m_EventSystem = eventSystem;
 		}
 	}
 
@@ -151,23 +115,8 @@ namespace UnityEngine.EventSystems
 
 	public enum EventTriggerType
 	{
-		PointerEnter,
-		PointerExit,
-		PointerDown,
-		PointerUp,
-		PointerClick,
-		Drag,
-		Drop,
-		Scroll,
-		UpdateSelected,
-		Select,
-		Deselect,
-		Move,
-		InitializePotentialDrag,
-		BeginDrag,
-		EndDrag,
-		Submit,
-		Cancel
+		PointerClick = 4,
+		Select = 9
 	}
 
 	/// <summary>Calls the callbacks of its entries for the clicks that reach it.</summary>

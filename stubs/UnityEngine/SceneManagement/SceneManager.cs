@@ -11,30 +11,11 @@ namespace UnityEngine.SceneManagement
 
 	public struct Scene
 	{
-		public string name { get; internal set; }
-		public int buildIndex { get; internal set; }
-
-		public bool IsValid()
-		{
-			return name != null;
-		}
-
-		public bool isLoaded
-		{
-			get { return name != null; }
-		}
 	}
 
 	public static class SceneManager
 	{
-		static Scene s_active = new Scene { name = "Boot", buildIndex = 0 };
-
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-		public static Scene GetActiveScene()
-		{
-			return s_active;
-		}
 
 		public static void LoadScene(string sceneName)
 		{
@@ -46,15 +27,8 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 			{
 				Engine.UnloadScene();
-				s_active = new Scene { name = sceneName };
-				Time.LevelLoaded();
 			}
-			sceneLoaded?.Invoke(new Scene { name = sceneName }, mode);
-		}
-
-		public static void LoadScene(int sceneBuildIndex)
-		{
-			LoadScene("Scene" + sceneBuildIndex, LoadSceneMode.Single);
+			sceneLoaded?.Invoke(new Scene(), mode);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName)

@@ -95,12 +95,6 @@ namespace UnityEngine.UI
 		public ToggleGroup group
 		{
 			get { return m_Group; }
-			set
-			{
-				m_Group?.m_Toggles.Remove(this);
-				m_Group = value;
-				m_Group?.m_Toggles.Add(this);
-			}
 		}
 
 		protected override void Awake()
@@ -121,8 +115,6 @@ namespace UnityEngine.UI
 	public class ToggleGroup : UIBehaviour
 	{
 		internal readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-		public bool allowSwitchOff { get; set; }
 
 		internal void NotifyToggleOn(Toggle toggle)
 		{
