@@ -256,7 +256,6 @@ public partial class Level : MonoBehaviour
 	private readonly Dictionary<CoinObject, LevelSection.Coin> m_coinAssignments = new Dictionary<CoinObject, LevelSection.Coin>();
 	private readonly Dictionary<FuelObject, LevelSection.Fuel> m_fuelAssignments = new Dictionary<FuelObject, LevelSection.Fuel>();
 	private readonly Dictionary<PropObject, bool> m_propActive = new Dictionary<PropObject, bool>();
-	private RouterSubscription m_resetSubscription;
 
 	#endregion
 
@@ -418,15 +417,13 @@ public partial class Level : MonoBehaviour
 		m_opponentRaceRecorder = recorders.Length > 1 ? recorders[1] : gameObject.AddComponent<RaceRecorder>();
 		m_playerRaceRecorder.enabled = false;
 		m_opponentRaceRecorder.enabled = false;
-
-		m_resetSubscription = EventRouter.Global.Subscribe(GameEventCode.Level_Reset, OnLevelReset);
 	}
 
 	/// <summary>
 	/// After a reset (a new race or a respawn) the streamed pieces are placed again from the
 	/// player's section and the props' states are read afresh, since a reset shows them all.
 	/// </summary>
-	private void OnLevelReset()
+	private void ResetStreamedSections()
 	{
 		m_propActive.Clear();
 		m_previousRavineSection = -1;
@@ -459,10 +456,6 @@ public partial class Level : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if (m_resetSubscription != null)
-		{
-			m_resetSubscription.Dispose();
-		}
 		if (m_opponentTruck != null)
 		{
 			m_opponentTruck.DestroyController();

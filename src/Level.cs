@@ -221,6 +221,7 @@ public partial class Level : MonoBehaviour
         m_previousFlipFlapSection = -1;
 
 		m_previousCheckpointSection = -1;
+		ResetStreamedSections();
 
 		// Listeners receive Level_Reset only after all positions and objects above have been
 		// restored.
