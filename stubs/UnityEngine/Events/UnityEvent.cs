@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events (Unity engine): UnityEvent and UnityAction; Invoke calls the persistent (serialized) calls, then the listeners added at run time.
+// Stand-in for UnityEngine.Events (Unity engine): UnityEvent and UnityAction; Invoke calls the persistent (serialized) calls, each with its own argument where it has one, then the listeners added at run time.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -8,12 +8,31 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	/// <summary>A call set in the inspector (in a data file: { "m_Target": "@path#Type", "m_MethodName": "Name" }).</summary>
+	/// <summary>Where a persistent call takes its argument from (Unity's numbers): the event's own, or the call's m_Arguments.</summary>
+	internal enum PersistentListenerMode
+	{
+		EventDefined = 0,
+		Int = 3,
+	}
+
+	/// <summary>The argument that a persistent call carries.</summary>
+	[Serializable]
+	internal class ArgumentCache
+	{
+		public int m_IntArgument;
+	}
+
+	/// <summary>
+	/// A call set in the inspector (in a data file: { "m_Target": "@path#Type", "m_MethodName": "Name" }, and for a
+	/// method that takes a number: "m_Mode": "Int", "m_Arguments": { "m_IntArgument": 1 }).
+	/// </summary>
 	[Serializable]
 	internal class PersistentCall
 	{
 		public Object m_Target;
 		public string m_MethodName;
+		public PersistentListenerMode m_Mode;
+		public ArgumentCache m_Arguments = new ArgumentCache();
 	}
 
 	[Serializable]
@@ -39,7 +58,10 @@ namespace UnityEngine.Events
 
 		public abstract void RemoveAllListeners();
 
-		/// <summary>Calls each persistent call's method on its target, with the event's argument where the method takes one.</summary>
+		/// <summary>
+		/// Calls each persistent call's method on its target: with the call's own number in the Int mode, else with the
+		/// event's argument where the method takes one.
+		/// </summary>
 		internal void InvokePersistent(object[] args)
 		{
 			foreach (PersistentCall call in m_PersistentCalls.ToArray())
@@ -48,16 +70,17 @@ namespace UnityEngine.Events
 				{
 					continue;
 				}
+				object[] callArgs = call.m_Mode == PersistentListenerMode.Int ? new object[] { call.m_Arguments.m_IntArgument } : args;
 				foreach (MethodInfo method in call.m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
 				{
 					if (method.Name != call.m_MethodName)
 					{
 						continue;
 					}
-					int count = method.GetParameters().Length;
-					if (count == 0 || count == args.Length)
+					ParameterInfo[] parameters = method.GetParameters();
+					if (call.m_Mode == PersistentListenerMode.Int ? parameters.Length == 1 && parameters[0].ParameterType == typeof(int) : parameters.Length == 0 || parameters.Length == args.Length)
 					{
-						method.Invoke(call.m_Target, count == 0 ? null : args);
+						method.Invoke(call.m_Target, parameters.Length == 0 ? null : callArgs);
 						break;
 					}
 				}
