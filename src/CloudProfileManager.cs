@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
 /// Keeps the player's profile prefs (the ZalnoviaPlayerPrefs values kept inside the profile) in a prefs file that is
-/// copied to the server: after each change it is sent (api/user/profile), at most once every m_syncInterval seconds and
-/// never while SyncPaused is set (a race). A device whose profile is still empty takes the server's copy ("profile" in
-/// the user profile that the server sends).
+/// copied to the server: after each change it is sent (api/user/profile) once the player is signed in, at most once every
+/// m_syncInterval seconds and never while SyncPaused is set (a race). A device whose profile holds nothing of the
+/// player's yet (no number but 0: the boot writes zero balances) takes the server's copy ("profile" in the user profile
+/// that the server sends).
 /// </summary>
 public class CloudProfileManager : MonoBehaviour, ICloudPrefs
 {
@@ -56,7 +58,7 @@ public class CloudProfileManager : MonoBehaviour, ICloudPrefs
 
 	void Update()
 	{
-		if (m_syncPaused || m_isSyncing || m_prefs == null || Time.unscaledTime < m_nextSyncTime)
+		if (m_syncPaused || m_isSyncing || m_prefs == null || Time.unscaledTime < m_nextSyncTime || !ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn)
 		{
 			return;
 		}
@@ -90,7 +92,8 @@ public class CloudProfileManager : MonoBehaviour, ICloudPrefs
 	{
 		var user = parameter as IDictionary<string, object>;
 		object profile;
-		if (user == null || !user.TryGetValue("profile", out profile) || !(profile is IDictionary<string, object>) || CloudPrefs.Count > 0)
+		if (user == null || !user.TryGetValue("profile", out profile) || !(profile is IDictionary<string, object>)
+			|| CloudPrefs.Any(pair => !(pair.Value is string) && Convert.ToSingle(pair.Value) != 0.0f))
 		{
 			return;
 		}

@@ -10,6 +10,7 @@ public enum PopupNames
 	PausePopup,
 	Store,
 	Popup_NoNetwork,
+	ConflictPopup,
 	Facebook_Popup,
 	UnlockPopUp,
 	VehicleSignPostPopup,

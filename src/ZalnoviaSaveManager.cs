@@ -170,10 +170,18 @@ public class ZalnoviaSaveManager<T> where T : ZalnoviaSave, new()
 			m_serverSave = JsonConvert.DeserializeObject<T>(conflict.GetString("save"), s_settings);
 			m_serverRevision = conflict.GetInt("revision");
 			ZalnoviaCore.LogWarning("ZalnoviaSaveManager: the server holds another save (revision " + m_serverRevision + ")");
+			OnConflict(m_current, m_serverSave);
 			return;
 		}
 		m_revision = answer.GetInt("revision", m_revision);
 		SaveLocal();
+	}
+
+	/// <summary>
+	/// Called when the server answers a save with its own: the local and the server's save, kept until ResolveConflict.
+	/// </summary>
+	protected virtual void OnConflict(T local, T server)
+	{
 	}
 
 	void OnServerSaveFailed(int status, string message)

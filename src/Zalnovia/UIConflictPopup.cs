@@ -78,6 +78,9 @@ namespace Zalnovia
         public void OnUseCloud()
         {
             ZalnoviaSaveManager<Save>.ResolveConflict(ZalnoviaSaveManager<Save>.ConflictResolution.TakeServer);
+            // The trucks and stages are bound to the records of the save they were given; they take the server's.
+            Game.TruckLibrary.Reset();
+            Game.SetLibrary.Init();
             // Taking the server save can change what the top bar shows, so the top bar is told to
             // refresh. Keeping the local save leaves the shown values as they are.
             EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RefreshContent, new object[] { OverlayNames.TopBar, null });

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Newtonsoft.Json;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,71 +7,105 @@ using Zalnovia;
 
 public class SaveConflictTests : SceneTest
 {
-	public override void Dispose()
-	{
-		ZalnoviaBackend.Handler = null;
-		ZalnoviaBackend.Connected = false;
-		base.Dispose();
-	}
+	readonly List<JObject> m_sent = new List<JObject>();
 
 	static string Text(Component popup, string path)
 	{
 		return popup.transform.Find(path).GetComponent<ZalnoviaText>().text;
 	}
 
-	/// <summary>Opens the conflict popup over the screens, as the screen manager makes a popup.</summary>
-	static UIConflictPopup OpenPopup(Save local, Save cloud)
+	/// <summary>
+	/// A new install signed in to an account whose server save (revision 7) has 5000 metres, the Buggy and the second
+	/// stage: the boot's first save is answered with that save as a conflict, and the conflict popup shows both.
+	/// </summary>
+	UIConflictPopup BootIntoConflict(TestServer server)
 	{
-		UIConflictPopup popup = Object.Instantiate(Resources.Load<GameObject>("UI/ConflictPopup"), Game.ScreenManager.transform).GetComponent<UIConflictPopup>();
-		popup.RefreshContent(new UIConflictPopup.Data(local, cloud));
-		popup.Open();
+		server.m_answers["api/user/save"] = request =>
+		{
+			JObject save = JObject.Parse((string)request.Payload["save"]);
+			m_sent.Add(new JObject { { "revision", (int)request.Payload["revision"] }, { "save", save } });
+			if ((int)request.Payload["revision"] == 7)
+			{
+				return new Dictionary<string, object> { { "revision", 8 } };
+			}
+			JObject cloud = (JObject)save.DeepClone();
+			cloud["m_metresTravelled"] = 5000;
+			cloud["m_trucks"]["Buggy"]["m_isUnlocked"] = true;
+			cloud["m_stages"]["2"]["m_isUnlocked"] = true;
+			return new Dictionary<string, object> { { "conflict", new Dictionary<string, object> { { "save", cloud.ToString() }, { "revision", 7 } } } };
+		};
+		Boot.Start();
+		Assert.True(FramesUntil(() => Game.ScreenManager.IsPopupOpen(PopupNames.ConflictPopup)));
+		UIConflictPopup popup = Game.ScreenManager.GetComponentInChildren<UIConflictPopup>();
+		Frames(20);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(new[] { "0", "1", "1" }, new[] { Text(popup, "Local/Metres"), Text(popup, "Local/Levels"), Text(popup, "Local/Vehicles") });
+		Assert.Equal(new[] { "5000", "2", "2" }, new[] { Text(popup, "Cloud/Metres"), Text(popup, "Cloud/Levels"), Text(popup, "Cloud/Vehicles") });
 		return popup;
 	}
 
 	[Fact]
-	public void ConflictPopupComparesTheSavesAndUseCloudOrUseLocalResolvesTheConflict()
+	public void UseCloudTakesTheServersSaveIntoTheGarageAndStages()
+	{
+		using (TestServer server = new TestServer(new Dictionary<string, object>()))
+		{
+			UIConflictPopup popup = BootIntoConflict(server);
+			TestServer.Click(popup.transform.Find("UseCloudButton"));
+			Frames();
+
+			Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.ConflictPopup));
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Equal(5000, ZalnoviaSaveManager<Save>.Current.m_metresTravelled);
+			Assert.True(Game.SetLibrary.FindStageById(2).IsUnlocked);
+			Assert.True(Game.TruckLibrary.GetTruck("Buggy").IsUnlocked);
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+			Frames();
+			Component garage = Game.ScreenManager.CurrentScreen;
+			TestServer.Click(garage.transform.Find("NextButton"));
+			Assert.Equal("Buggy", Game.Player.LastPreviewedTruck.Name);
+			Assert.False(garage.transform.Find("LockedPanel").gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void UseLocalKeepsTheDevicesProgressAndSendsItOverTheServersRevision()
+	{
+		using (TestServer server = new TestServer(new Dictionary<string, object>()))
+		{
+			UIConflictPopup popup = BootIntoConflict(server);
+			ZalnoviaSaveManager<Save>.Current.m_metresTravelled = 120;
+			TestServer.Click(popup.transform.Find("UseLocalButton"));
+			Frames();
+
+			Assert.Equal(120, ZalnoviaSaveManager<Save>.Current.m_metresTravelled);
+			Assert.False(Game.TruckLibrary.GetTruck("Buggy").IsUnlocked);
+			Assert.Equal(7, (int)m_sent.Last()["revision"]);
+			Assert.Equal(120, (int)m_sent.Last()["save"]["m_metresTravelled"]);
+		}
+	}
+
+	[Fact]
+	public void ANewInstallSignedInTakesTheStoredProfileAndAPlayedOneKeepsItsOwn()
+	{
+		Dictionary<string, object> profile = new Dictionary<string, object> { { "Currency_MicroCoins", 500L } };
+		using (TestServer server = new TestServer(new Dictionary<string, object> { { "profile", profile } }))
+		{
+			Boot.Start();
+			Assert.True(FramesUntil(() => Game.LoginManager.HasSynced));
+			Assert.Equal(500, Game.Currency.GetBalance("MicroCoins"));
+
+			Game.Currency.SetBalance(new Currency.Amount("MicroCoins", 20));
+			Game.LoginManager.SyncServer();
+			Frames();
+			Assert.Equal(20, Game.Currency.GetBalance("MicroCoins"));
+		}
+	}
+
+	[Fact]
+	public void AnOfflineBootAsksNothingOfTheServerUntilSignedIn()
 	{
 		Boot.Start();
-		List<JObject> sent = new List<JObject>();
-		JObject cloudSave = null;
-		ZalnoviaBackend.Handler = request =>
-		{
-			JObject save = JObject.Parse((string)request.Payload["save"]);
-			sent.Add(new JObject { { "revision", (int)request.Payload["revision"] }, { "metres", save["m_metresTravelled"] } });
-			save["m_metresTravelled"] = 5000;
-			save["m_stages"] = new JObject { { "1", new JObject { { "m_isUnlocked", true } } }, { "2", new JObject { { "m_isUnlocked", true } } } };
-			cloudSave = save;
-			request.Succeed(new Dictionary<string, object> { { "conflict", new Dictionary<string, object> { { "save", save.ToString() }, { "revision", 7 } } } });
-		};
-		ZalnoviaBackend.Connected = true;
-		Save local = ZalnoviaSaveManager<Save>.Current;
-		local.m_metresTravelled = 120;
-		ZalnoviaSaveManager<Save>.SaveServer();
-
-		UIConflictPopup popup = OpenPopup(local, cloudSave.ToObject<Save>());
-		Assert.Equal(0f, Time.timeScale);
-		Assert.Equal("120", Text(popup, "Local/Metres"));
-		Assert.Equal("5000", Text(popup, "Cloud/Metres"));
-		Assert.Equal("2", Text(popup, "Cloud/Levels"));
-		Assert.Equal(local.CountNumTrucksUnlocked().ToString(), Text(popup, "Local/Vehicles"));
-
-		ConnectionTests.Press(popup, "UseCloudButton");
-		Assert.False(popup.IsOpen);
-		Assert.Equal(1f, Time.timeScale);
-		Assert.Equal(5000, ZalnoviaSaveManager<Save>.Current.m_metresTravelled);
-		Assert.Equal(2, ZalnoviaSaveManager<Save>.Current.CountNumLevelsUnlocked());
-
-		ZalnoviaSaveManager<Save>.Current.m_metresTravelled = 6000;
-		ZalnoviaSaveManager<Save>.SaveServer();
-		popup = OpenPopup(ZalnoviaSaveManager<Save>.Current, cloudSave.ToObject<Save>());
-		ZalnoviaBackend.Handler = request =>
-		{
-			sent.Add(new JObject { { "revision", (int)request.Payload["revision"] }, { "metres", JObject.Parse((string)request.Payload["save"])["m_metresTravelled"] } });
-			request.Succeed(new Dictionary<string, object> { { "revision", 8 } });
-		};
-		ConnectionTests.Press(popup, "UseLocalButton");
-
-		Assert.Equal(6000, ZalnoviaSaveManager<Save>.Current.m_metresTravelled);
-		Assert.Equal("[{\"revision\":0,\"metres\":120},{\"revision\":7,\"metres\":6000},{\"revision\":7,\"metres\":6000}]", JsonConvert.SerializeObject(sent));
+		Frames(700);
+		Assert.DoesNotContain(m_log, line => line.Contains("NetworkRequest"));
 	}
 }
