@@ -38,6 +38,11 @@ public class UIResultsSP : ZalnoviaScreenBase
 	[SerializeField] private Sprite m_tropicalLogo;
 	
 	#endregion // Serialized Variables
+
+	/// <summary>
+	/// The leaderboard of the tab last clicked, which the leaderboard's rows show.
+	/// </summary>
+	public Leaderboard ShownLeaderboard { get; private set; }
 	
 	#region Overrides
 
@@ -340,6 +345,7 @@ public class UIResultsSP : ZalnoviaScreenBase
 		StageInfo stage = Game.Player.SelectedStage;
 		
 		Leaderboard leaderboard = index == 0 ? stage.Leaderboard : stage.RosterLeaderboard;
+		ShownLeaderboard = leaderboard;
 		m_leaderboardScrollRect.ItemCount = leaderboard.NumEntries;
 		m_leaderboardScrollRect.RefreshContent();
 	}

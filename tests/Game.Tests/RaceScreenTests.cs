@@ -206,11 +206,15 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal("40", Text(results, "PersonalBest"));
 		Assert.Equal("m", Text(results, "PersonalBest/Fraction"));
 		Assert.True(results.transform.Find("NewRecord").gameObject.activeSelf);
-		// The stage's board (two ghosts and the player), then the player's trucks.
+		// The stage's board (two ghosts and the player, marked), then the player's trucks.
 		ZalnoviaScrollRect board = results.transform.Find("Leaderboard").GetComponent<ZalnoviaScrollRect>();
+		System.Func<string> rows = () => string.Join(", ", System.Linq.Enumerable.Select(board.content.GetComponentsInChildren<UILeaderboardScrollerItem>(),
+			r => Text(r, "Rank") + " " + Text(r, "Name") + " " + Text(r, "Score") + (r.transform.Find("Highlight").GetComponent<Image>().enabled ? " *" : "")));
+		Assert.Equal("1 Ace 0:45.00, 2 Dusty 90m, 3 You 40m *", rows());
+		ScreenTests.Click(results.transform.Find("TrucksTab"));
+		Assert.Equal("1 VEHICLES_MICRO 40m", rows());
+		ScreenTests.Click(results.transform.Find("FriendsTab"));
 		Assert.Equal(3, board.content.GetComponentsInChildren<ZalnoviaScrollerItem>().Length);
-		results.OnLeaderboardTabClicked(1);
-		Assert.Single(board.content.GetComponentsInChildren<ZalnoviaScrollerItem>());
 		Race.Click(results, "Continue");
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));
 
