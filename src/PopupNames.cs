@@ -12,6 +12,7 @@ public enum PopupNames
 	Popup_NoNetwork,
 	Facebook_Popup,
 	UnlockPopUp,
+	LevelUnlockPopup,
 	VehicleSignPostPopup,
 	PrestigePopupNew,
 	TutorialGasPopup,

@@ -1,0 +1,76 @@
+using System.Linq;
+using Xunit;
+
+/// <summary>The level select as the results' Continue and the garage's levels tab open it: its stages, the unlock of the next one and a tap on a stage.</summary>
+public class LevelSelectTests : SceneTest
+{
+	static UILevelSelectScrollerItem[] Rows(UILevelSelectScreen screen)
+	{
+		return screen.GetComponentsInChildren<UILevelSelectScrollerItem>();
+	}
+
+	[Fact]
+	public void ContinueAfterAFinishUnlocksTheNextStageWithItsPopupAndATapOnItRacesThere()
+	{
+		UIRaceScreen hud = Race.Open();
+		StageInfo quarry = Game.SetLibrary.Stages[1];
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Race.DriveTo(153f);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIResultsSP));
+		Race.Click(Game.ScreenManager.CurrentScreen, "Continue");
+
+		UILevelSelectScreen screen = Assert.IsType<UILevelSelectScreen>(Game.ScreenManager.CurrentScreen);
+		Assert.True(quarry.IsUnlocked);
+		Assert.Null(Game.SetLibrary.GetPendingStageUnlock());
+		UILevelUnlockPopup popup = Race.Popup<UILevelUnlockPopup>();
+		Assert.Equal("2", StoreTests.Text(popup, "Panel/LevelNumber"));
+		UILevelSelectScrollerItem[] rows = Rows(screen);
+		Assert.Equal(new[] { "Countryside", "Quarry" }, rows.Select(r => StoreTests.Text(r, "Name")));
+		Assert.False(rows[1].transform.Find("Locked").gameObject.activeSelf);
+		Assert.True(rows[1].IsSelected && !rows[0].IsSelected);
+		Race.Click(popup, "CloseButton");
+
+		// The tapped stage loads behind the loading overlay, then the main screen's race is on it.
+		ScreenTests.Click(rows[1]);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIMainMenu));
+		Assert.Same(quarry, Game.Level.StageInfo);
+		Assert.Same(quarry, Game.Player.StageToLoad);
+		Assert.Same(quarry, Game.Player.LastLoadedStage);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+		Assert.True(FramesUntil(() => hud.IsOpen && !GestureController.WaitingForScreens));
+		Race.Hold(hud, "Gas");
+		Frames(1);
+		Assert.True(Game.Level.HasRaceStarted);
+		Assert.Equal(398f, Game.Level.GetLevelDistance());
+	}
+
+	[Fact]
+	public void ALockedStageTellsItsRuleAndLoadsNothingAndBackReturnsToTheGarage()
+	{
+		Boot.Start();
+		StageInfo countryside = Game.SetLibrary.Stages[0], quarry = Game.SetLibrary.Stages[1];
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		// The top bar's levels tab, which the garage answers.
+		EventRouter.Global.RouteEvent(UIEventCode.TopBar_SwitchTabClicked, ScreenNames.LevelSelect);
+		UILevelSelectScreen screen = Assert.IsType<UILevelSelectScreen>(Game.ScreenManager.CurrentScreen);
+		UILevelSelectScrollerItem[] rows = Rows(screen);
+		Assert.Equal(new[] { "1", "2" }, rows.Select(r => StoreTests.Text(r, "Number")));
+		Assert.True(rows[0].IsSelected);
+		Assert.True(rows[1].transform.Find("Locked").gameObject.activeSelf);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<UILevelUnlockPopup>());
+
+		ScreenTests.Click(rows[1]);
+		Frames(30);
+		Assert.Same(countryside, Game.Level.StageInfo);
+		Assert.Null(Game.Player.StageToLoad);
+		Assert.Same(screen, Game.ScreenManager.CurrentScreen);
+		Assert.Equal("UNLOCK_COMPLETE_STAGE", StoreTests.Text(screen, "UnlockRule"));
+
+		// The stage of the payload (the garage's GoToLevelButton) is the one selected.
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RefreshContent, ScreenNames.LevelSelect, quarry);
+		Assert.True(rows[1].IsSelected && !rows[0].IsSelected);
+		Race.Click(screen, "BackButton");
+		Assert.IsType<UIVehicleSelectScreen>(Game.ScreenManager.CurrentScreen);
+	}
+}
