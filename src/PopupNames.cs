@@ -13,6 +13,7 @@ public enum PopupNames
 	ConflictPopup,
 	Facebook_Popup,
 	UnlockPopUp,
+	LevelUnlockPopup,
 	VehicleSignPostPopup,
 	PrestigePopupNew,
 	TutorialGasPopup,
