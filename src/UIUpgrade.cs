@@ -54,11 +54,11 @@ public class UIUpgrade : MonoBehaviour
 		set { ZalnoviaPlayerPrefs.SetInt(k_dontShowPromptKey, value ? 1 : 0); }
 	}
 
-	/// <summary>The part can be earned by watching an ad: the truck is owned, the part not maxed and its next level not affordable.</summary>
+	/// <summary>The part can be earned by watching an ad: its bar is shown, the truck is owned, the part not maxed and its next level not affordable.</summary>
 	public bool IsEligibleForWatchToEarn()
 	{
 		Truck truck = Game.Player.LastPreviewedTruck;
-		if (truck == null || !truck.IsUnlocked || truck.IsMaxUpgraded(m_upgradePart))
+		if (truck == null || !gameObject.activeSelf || !truck.IsUnlocked || truck.IsMaxUpgraded(m_upgradePart))
 		{
 			return false;
 		}
@@ -84,7 +84,7 @@ public class UIUpgrade : MonoBehaviour
 		}
 	}
 
-	/// <summary>Buys the next level of the part with the truck's coins when they cover it; either way the bar is redrawn.</summary>
+	/// <summary>Buys the next level of the part with the truck's coins when they cover it, else shows the coins missing; either way the bar is redrawn.</summary>
 	public void CheckCanAfford()
 	{
 		Truck truck = Game.Player.LastPreviewedTruck;
@@ -95,6 +95,10 @@ public class UIUpgrade : MonoBehaviour
 			{
 				Game.Currency.SpendOfflineCurrency(cost, Currency.PurchaseType.Upgrade, m_upgradePart.ToString());
 				Upgrade(truck);
+			}
+			else
+			{
+				ZalnoviaScreenManager.OpenPopup(PopupNames.NotEnoughPopup, new UINotEnoughPopup.Data(LocalisationKeys.POPUP_YOU_NEED, LocalisationKeys.None, false, cost.Quantity - Game.Currency.GetBalance(truck.CurrencyName)));
 			}
 		}
 

@@ -161,10 +161,15 @@ public class GarageTests : SceneTest
 		Assert.Equal("10000", micro.UpgradeString);
 		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.UpgradePopup));
 
-		// Too few coins buy nothing; a maxed part costs nothing and its button is off.
+		// Too few coins buy nothing and the not-enough popup shows the coins missing; a maxed part costs nothing and its
+		// button is off.
 		Click(garage, "Details/Upgrades/Speed/Button");
 		Click(Popup<UIUpgradePopup>(), "ConfirmButton");
 		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
+		UINotEnoughPopup missing = Popup<UINotEnoughPopup>();
+		Assert.Equal("80", Find<Text>(missing, "Amount").text);
+		Assert.True(missing.transform.Find("CoinIcon").gameObject.activeSelf);
+		Click(missing, "CancelButton");
 		micro.DebugSetUpgradeLevel(Truck.UpgradePart.Grip, 20);
 		Frames(1);
 		Assert.True(micro.IsMaxUpgraded(Truck.UpgradePart.Grip));
@@ -179,6 +184,21 @@ public class GarageTests : SceneTest
 		Assert.Equal(new[] { 1, 10, 13, 0, 9 }, Truck.ParseUpgradeString("1AD09"));
 		micro.ApplyUpgrades(Truck.ParseUpgradeString("00000"));
 		Assert.Equal(1000.0f, micro.TruckController.m_forwardSpeed);
+	}
+
+	[Fact]
+	public void WatchToEarnMarksTheHighestUnaffordableBarOfThoseShown()
+	{
+		Boot.Start();
+		Truck micro = Named("Micro");
+		micro.DebugSetUpgradeLevel(Truck.UpgradePart.Speed, 1);
+		micro.DebugSetUpgradeLevel(Truck.UpgradePart.Boost, 2);
+		UIVehicleSelectScreen garage = OpenGarage();
+
+		// The Boost bar, hidden on a truck without a turbo, is passed over.
+		Assert.False(garage.transform.Find("Details/Upgrades/Boost").gameObject.activeSelf);
+		Assert.False(Find<UIUpgrade>(garage, "Details/Upgrades/Boost").WatchToEarnActive);
+		Assert.True(Find<UIUpgrade>(garage, "Details/Upgrades/Speed").WatchToEarnActive);
 	}
 
 	[Fact]
