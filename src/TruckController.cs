@@ -59,11 +59,9 @@ public class TruckController : MonoBehaviour
 	[SerializeField] private ParticleSystem m_coinParticles;
 	[SerializeField] private ParticleSystem m_fuelParticles;
 
-	[Header("Fuel and boost")]
+	[Header("Fuel")]
 	/// <summary>Share of a full tank burnt per second while a pedal is held: 0.025 empties the tank in 40 seconds.</summary>
 	[SerializeField] private float m_fuelBurnRate = 0.025f;
-	/// <summary>The push along the chassis while boosting.</summary>
-	[SerializeField] private float m_boostForce = 40.0f;
 
 	#endregion
 
@@ -624,7 +622,7 @@ public class TruckController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// While boosting the chassis is pushed along its forward axis with m_boostForce; when the time runs out the race
+	/// While boosting the chassis is pushed along its forward axis with the stunt tracker's BoostForce; when the time runs out the race
 	/// screen hears "BoostUsed".
 	/// </summary>
 	private void UpdateBoost(float deltaTime)
@@ -636,7 +634,7 @@ public class TruckController : MonoBehaviour
 
 		if (m_bodyNear && !m_isDead)
 		{
-			m_bodyNear.AddForce((Vector2)TransformNear.right * m_boostForce);
+			m_bodyNear.AddForce((Vector2)TransformNear.right * Game.Player.StuntTracker.BoostForce);
 		}
 
 		m_boostTimer -= deltaTime;

@@ -38,10 +38,13 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal(Race.Truck.FuelLevel, fuel.fillAmount);
 		Assert.True(fuel.fillAmount < 1f);
 
-		// One boost a prestige level: the button is off while it runs and after the last one.
+		// One boost a prestige level, pushing with the stunt tracker's force times the truck's scale: the button is off
+		// while it runs and after the last one.
+		Game.Player.LoadedTruck.BoostForceScale = 2f;
 		Race.Hold(hud, "Turbo");
 		Frames(1);
 		Assert.True(Race.Truck.IsBoosting);
+		Assert.Equal(20f, Vector2.Dot(Race.Truck.RigidBodyNear.m_lastForce, Race.Truck.TransformNear.right), 3);
 		Assert.Equal(1, Game.Level.NumBoostsUsed);
 		Assert.False(turbo.interactable);
 		Assert.True(FramesUntil(() => !Race.Truck.IsBoosting));

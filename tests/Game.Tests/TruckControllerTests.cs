@@ -64,15 +64,12 @@ public class TruckControllerTests : SceneTest
 	}
 
 	[Fact]
-	public void GasSpinsTheWheelsAndLiftsTheNoseInTheAirBurnsFuelAndBoostPushesUntilItIsUsed()
+	public void GasSpinsTheWheelsAndLiftsTheNoseInTheAirAndBurnsFuel()
 	{
 		TruckController truck = Spawn(0f, 5f);
 		truck.m_throttleTime = 0.1f;
-		truck.m_boostTime = 0.2f;
 		Set(truck, "m_fuelBurnRate", 1f);
 		Rigidbody2D rear = Part(truck, "RearWheel");
-		bool boostUsed = false;
-		EventRouter.Global.Subscribe((name, parameter) => boostUsed = true, "BoostUsed").AddTo(truck);
 
 		// Gas: the wheels turn forward (clockwise) and, with nothing touching the ground, the chassis turns nose up.
 		truck.RightInput = true;
@@ -81,20 +78,8 @@ public class TruckControllerTests : SceneTest
 		Assert.True(truck.RigidBodyNear.angularVelocity > 0f);
 		Assert.Equal(0.8f, truck.FuelLevel, 3);
 
-		// A boost pushes the chassis along for its time, then tells the race screen it is used.
-		float speed = truck.RigidBodyNear.velocity.x;
-		truck.Boost();
-		Assert.Equal(1f, truck.BoostLevel);
-		Frames(5, k_step);
-		Assert.Equal(0.5f, truck.BoostLevel, 3);
-		Assert.True(truck.RigidBodyNear.velocity.x > speed);
-		Assert.False(boostUsed);
-		Frames(6, k_step);
-		Assert.False(truck.IsBoosting);
-		Assert.True(boostUsed);
-
 		// An empty tank stops the gas pulling; running out ends the run, until the truck is reset.
-		Frames(30, k_step);
+		Frames(45, k_step);
 		Assert.Equal(0f, truck.FuelLevel);
 		Frames(5, k_step);
 		float spin = rear.angularVelocity;
@@ -105,8 +90,6 @@ public class TruckControllerTests : SceneTest
 		Assert.True(truck.IsDead);
 		Assert.Equal(Player.CauseOfDeath.NoFuel, truck.CauseOfDeath);
 		Assert.False(truck.RightInput);
-		truck.Boost();
-		Assert.False(truck.IsBoosting);
 		truck.ResetPosition(new Vector2(0f, 5f));
 		Assert.False(truck.IsDead);
 		Assert.Equal(1f, truck.FuelLevel);
