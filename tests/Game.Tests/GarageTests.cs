@@ -312,9 +312,13 @@ public class GarageTests : SceneTest
 		UIVehicleSelectScreen garage = OpenGarage();
 		Game.Currency.AddToBalance(new Currency.Amount("Workshop", 300));
 
-		// Owned items are worn as soon as they are picked.
+		// Owned items are worn as soon as they are picked; a category's rows are one choice, so one tap picks any row.
 		Click(garage, "Tabs/Hubs");
-		Click(garage.transform.Find("Details/Hubs/List/Content").GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
+		UICustomisationButton[] hubs = garage.transform.Find("Details/Hubs/List/Content").GetComponentsInChildren<UICustomisationButton>();
+		Click(hubs[1], null);
+		Click(hubs[0], null);
+		Assert.False(hubs[1].Toggle.isOn);
+		Click(hubs[1], null);
 		Click(garage, "Tabs/Mascots");
 		Click(garage.transform.Find("Details/Mascots/List/Content").GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
 		Assert.Equal("micro-flames-hub", micro.EquippedHubID);

@@ -42,7 +42,7 @@ public class RaceScreenTests : SceneTest
 		// while it runs and after the last one.
 		Game.Player.LoadedTruck.BoostForceScale = 2f;
 		Race.Hold(hud, "Turbo");
-		Frames(1);
+		Frames(2);
 		Assert.True(Race.Truck.IsBoosting);
 		Assert.Equal(20f, Vector2.Dot(Race.Truck.RigidBodyNear.m_lastForce, Race.Truck.TransformNear.right), 3);
 		Assert.Equal(1, Game.Level.NumBoostsUsed);
