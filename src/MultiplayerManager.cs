@@ -616,7 +616,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.sync(response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			ParseSync(response);
@@ -792,6 +792,15 @@ public class MultiplayerManager : MonoBehaviour
 	private static bool HasError(IDictionary<string, object> response)
 	{
 		return response.ContainsKey("errorCode");
+	}
+
+	/// <summary>
+	/// An answer that carries nothing was never sent (the REST backend sends nothing while the player
+	/// is not logged in), which is no success where the backend always answers something.
+	/// </summary>
+	private static bool IsAnswered(IDictionary<string, object> response)
+	{
+		return response.Count > 0 && !HasError(response);
 	}
 
 	#endregion
@@ -986,7 +995,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.startRace(args, response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			ResponseHelper data = new ResponseHelper(response);
@@ -1141,7 +1150,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.endRace(args, response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			ResponseHelper data = new ResponseHelper(response);
