@@ -32,7 +32,7 @@ public static class Boot
 
 	/// <summary>
 	/// A launch is a new process: the objects of the run before end and the router starts without its events and
-	/// subscriptions (a persistent event lasts for one run; subscribe after the start). The command line is the
+	/// subscriptions (a persistent event lasts for one run; subscribe after the start) and input let through. The command line is the
 	/// process's, where ZalnoviaCore reads it, for the time of the boot.
 	/// </summary>
 	private static Game Launch(bool newInstall, string[] commandLine)
@@ -42,6 +42,7 @@ public static class Boot
 			UnityEngine.Object.DestroyImmediate(go);
 		}
 		typeof(EventRouter).GetField("s_global", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		GestureController.EnableInput(true);
 		if (newInstall)
 		{
 			PlayerPrefs.DeleteAll();

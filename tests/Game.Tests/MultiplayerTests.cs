@@ -94,13 +94,19 @@ public class MultiplayerTests : SceneTest
 		screen.transform.Find(path).GetComponent<ZalnoviaButton>().OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
-	/// <summary>In the tournament (as its screen sets it), the garage's race button sets up the challenge and opens the PvP HUD; the first pedal starts the race.</summary>
-	static UIPVPHudScreen StartChallenge(MultiplayerManager multiplayer)
+	/// <summary>In the tournament (set as its screen sets it, or from that screen's race button), the garage's race button sets up the challenge and opens the PvP HUD; the first pedal starts the race.</summary>
+	static UIPVPHudScreen StartChallenge(MultiplayerManager multiplayer, UIPvpScreen pvp = null)
 	{
-		multiplayer.IsInMultiplayer = true;
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
-		Frames(10);
-		Click(Game.ScreenManager.CurrentScreen, "RaceButton");
+		if (pvp == null)
+		{
+			multiplayer.IsInMultiplayer = true;
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		}
+		else
+		{
+			Race.Click(pvp, "RaceButton");
+		}
+		Race.Click(Game.ScreenManager.CurrentScreen, "RaceButton");
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIPVPHudScreen));
 		Assert.True(multiplayer.IsInChallenge);
 		UIPVPHudScreen hud = (UIPVPHudScreen)Game.ScreenManager.CurrentScreen;
@@ -259,16 +265,17 @@ public class MultiplayerTests : SceneTest
 	[Fact]
 	public void ServerResultThatDiffersFromTheClientsIsReported()
 	{
+		int score = 100;
 		MultiplayerManager multiplayer = BootWithServer(request =>
 		{
 			switch (request.EndPoint)
 			{
 				case "api/tournament/sync":
-					return D("playerMultiplayerStatus", D("score", 100), "roundStatus", D("stageId", 1), "opponent", Opponent("Kim", "Buggy", 90, 0f));
+					return D("playerMultiplayerStatus", D("score", score), "roundStatus", D("stageId", 1), "opponent", Opponent("Kim", "Buggy", 90, 0f));
 				case "api/game/tournament/startrace":
 					return D("raceToken", "t1", "vehicleCooldown", D("vehicleName", "Micro", "cooldown", Game.ServerTime.AddHours(1).ToString(TimeUtils.JavaScriptISOTimeFormat)));
 				case "api/game/tournament/endRace":
-					return D("result", D("score", 25, "coinBonus", 0, "winStreak", 1, "vehicleScoreModifier", 0, "baseModifier", 0, "total", 50), "score", 150);
+					return D("result", D("score", 25, "coinBonus", 0, "winStreak", 1, "vehicleScoreModifier", 0, "baseModifier", 0, "total", 50), "score", score = 150);
 				default:
 					return null;
 			}
@@ -477,5 +484,146 @@ public class MultiplayerTests : SceneTest
 		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
 		Frames(60);
 		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+	}
+
+	/// <summary>Opens the PvP screen as the top bar's PvP button does (or takes the one a flow went to) once its sync has ended.</summary>
+	static UIPvpScreen OpenPvp(bool route = true)
+	{
+		if (route)
+		{
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.Pvp);
+			Assert.True(UnityEngine.Object.FindObjectOfType<UILoadingOverlay>().IsOpen);
+		}
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIPvpScreen && !UnityEngine.Object.FindObjectOfType<UILoadingOverlay>().IsOpen));
+		return (UIPvpScreen)Game.ScreenManager.CurrentScreen;
+	}
+
+	/// <summary>The open confirm popup (not the start's Facebook popup, which is one too).</summary>
+	static UIConfirmPopup ConfirmPopup()
+	{
+		UIConfirmPopup popup = null;
+		Assert.True(FramesUntil(() => (popup = UnityEngine.Object.FindObjectsOfType<UIConfirmPopup>().FirstOrDefault(p => p.GetType() == typeof(UIConfirmPopup) && p.IsOpen)) != null));
+		return popup;
+	}
+
+	[Fact]
+	public void PvpScreenSyncsAndShowsTheTournamentAndItsChallengeReturnsThereWithTheNewScore()
+	{
+		int score = 250;
+		MultiplayerManager multiplayer = BootWithServer(request =>
+		{
+			switch (request.EndPoint)
+			{
+				case "api/tournament/sync":
+					return D("playerMultiplayerStatus", D("league", 3, "score", score, "goldMedals", 2), "roundStatus", D("stageId", 1), "opponent", Opponent("Kim", "Buggy", 90, 0f),
+						"leaderboard", D("players", Players(3, score), "rewards", new List<object>()));
+				case "api/game/tournament/startrace":
+					return D("raceToken", "t1");
+				case "api/game/tournament/endRace":
+					return D("result", D("score", 25, "total", 25), "score", score += 25);
+				default:
+					return null;
+			}
+		});
+		UIPvpScreen pvp = OpenPvp();
+		Assert.True(multiplayer.IsInMultiplayer);
+		Assert.Equal(new[] { "PVP_LEAGUE_SILVER", "250", "2", "Kim", "90m", "VEHICLES_BUGGY" }, new[] { "League", "Score", "Medals/Gold", "Opponent/Name", "Opponent/Result", "Opponent/Vehicle" }.Select(path => Text(pvp, path)));
+		Assert.Equal(4, pvp.GetComponentsInChildren<UIMultiplayerLeaderboardScrollerItem>().Length);
+
+		// Race, then the garage's race: the challenge on the PvP HUD, whose pause button pauses it.
+		UIPVPHudScreen hud = StartChallenge(multiplayer, pvp);
+		Race.Click(hud, "Pause");
+		Race.Click(Race.Popup<UIPausePopup>(), "Resume");
+		Truck truck = Game.Player.LoadedTruck;
+		MoveTo(truck, 120f);
+		truck.TruckController.TriggerOutOfFuelDeath();
+		Frames(10);
+		Race.Click(Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen), "ContinueButton");
+		Assert.Equal("275", Text(OpenPvp(false), "Score"));
+	}
+
+	[Fact]
+	public void PvpScreenRefreshesTheOpponentShowsTheCooldownAndIsWhereTheGarageGoesBackTo()
+	{
+		MultiplayerManager multiplayer = BootWithServer(request =>
+		{
+			switch (request.EndPoint)
+			{
+				case "api/tournament/sync":
+					return D("roundStatus", D("stageId", 1, "refreshOpponentCost", 30), "opponent", Opponent("Kim", "Micro", 152, 45f),
+						"vehicleCooldowns", new List<object> { D("vehicleName", "Micro", "prestigeLevel", "0", "cooldown", Game.ServerTime.AddHours(3).ToString(TimeUtils.JavaScriptISOTimeFormat)) });
+				case "api/game/tournament/refreshopponent":
+					return D("opponent", Opponent("Lee", "Buggy", 90, 0f));
+				default:
+					return null;
+			}
+		});
+		UIPvpScreen pvp = OpenPvp();
+		Assert.Equal("0:45.00", Text(pvp, "Opponent/Result"));
+		Assert.StartsWith("02:59:", Text(pvp, "Cooldown/Timer"));
+		Assert.Equal("30", Text(pvp, "RefreshButton/Cost"));
+		Race.Click(pvp, "RefreshButton");
+		Assert.True(FramesUntil(() => Text(pvp, "Opponent/Name") == "Lee"));
+		Assert.Equal("90m", Text(pvp, "Opponent/Result"));
+
+		// The garage's back (once the start's Facebook popup is closed) returns to the PvP screen, whose back leaves the tournament.
+		Race.Click(pvp, "RaceButton");
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIVehicleSelectScreen));
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Frames(20);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Assert.Same(pvp, OpenPvp(false));
+		Race.Click(pvp, "BackButton");
+		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+		Assert.False(multiplayer.IsInMultiplayer);
+	}
+
+	[Fact]
+	public void PvpScreenOpensTheFreeStaminaPopupThatTheSyncOffers()
+	{
+		BootWithServer(request => request.EndPoint == "api/tournament/sync" ? D("playerMultiplayerStatus", D("freeStamina", true)) : request.EndPoint.Contains("tournament") ? D() : null);
+		OpenPvp();
+		Race.Click(Race.Popup<UIMultiplayerFreeStaminaPopup>(), "ConfirmButton");
+		Assert.True(FramesUntil(() => m_requests.Any(request => request.EndPoint == "api/game/tournament/claimFreeStamina")));
+	}
+
+	[Fact]
+	public void PvpScreenClaimsTheRewardOfAnEndedSeasonOnceAndShowsIt()
+	{
+		string season = "s1";
+		BootWithServer(request => !request.EndPoint.Contains("tournament") ? null : request.EndPoint != "api/tournament/sync" ? D() : D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
+			"leaderboard", D("players", Players(1, 900), "rewards", new List<object> { D("premiumReward", 100), D("premiumReward", 50, "workshopReward", 20, "prestigeReward", 5) })));
+		Race.Click(OpenPvp(), "BackButton");
+		season = "s2";
+		OpenPvp();
+		UIConfirmPopup ended = ConfirmPopup();
+		Assert.Equal("The tournament has ended. Your reward: 50 Premium, 20 Workshop, 5 Prestige. Your league: PVP_LEAGUE_SILVER.", Text(ended, "Body"));
+		Race.Click(ended, "ConfirmButton");
+		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+
+		OpenPvp();
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.ConfirmPopup));
+		Assert.Equal("s1", m_requests.Single(request => request.EndPoint == "api/game/tournament/claimReward").Payload["seasonId"]);
+	}
+
+	[Fact]
+	public void PvpScreenOffLineOrSignedOutShowsTheFailureAndPvpStaysOff()
+	{
+		Boot.Start();
+		Game.SetLibrary.FindStageById(2).DebugSetCompleted(true);
+		MultiplayerManager multiplayer = Game.MultiplayerManager;
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.Pvp);
+		Race.Click(Race.Popup<UINoNetworkPopup>(), "CancelButton");
+		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+		Assert.False(multiplayer.IsInMultiplayer);
+
+		// On line but signed out nothing is sent: no sync, race start or posted result.
+		ZalnoviaBackend.Connected = true;
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.Pvp);
+		Assert.Equal("CONNECTION_ERROR_TITLE", Text(ConfirmPopup(), "Title"));
+		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+		Assert.False(multiplayer.IsInMultiplayer || multiplayer.IsEnabled);
+		Assert.False(Run(done => multiplayer.UpdateChallengeReplays(1, done)));
+		Assert.False(Run(done => multiplayer.StartCoroutine(multiplayer.PostResultToServer(done))));
 	}
 }
