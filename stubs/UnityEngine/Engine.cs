@@ -21,7 +21,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 		static float s_fixedAccumulator;
 
-		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, coroutines, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
+		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, coroutines, the animators, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
 		public static void Step(float deltaTime = 1f / 60f)
 		{
 			Time.Advance(deltaTime);
@@ -45,6 +45,7 @@ namespace UnityEngine
 				}
 			}
 			RunCoroutines(false);
+			Animator.StepAll();
 			Broadcast("LateUpdate");
 			Broadcast("OnGUI");
 			RunCoroutines(true);
