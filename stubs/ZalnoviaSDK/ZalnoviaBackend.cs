@@ -1,5 +1,6 @@
-// Stand-in for ZalnoviaBackend (the maker's SDK: the game's server): it keeps no data; each request goes to the handler that a test sets, and fails at once as not connected while offline (the default) or with no handler.
+// Stand-in for ZalnoviaBackend (the maker's SDK: the game's server): it keeps no data; each request goes to the handler that a test sets, and fails as not connected on the next frame while offline (the default) or with no handler; a handler may answer later.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -27,7 +28,7 @@ public class ZalnoviaBackend : ZalnoviaService<ZalnoviaBackend>
 	private static bool s_connected;
 
 	/// <summary>
-	/// The server: it receives each request and answers it. Null: no server answers.
+	/// The server: it receives each request and answers it, at once or later. Null: no server answers.
 	/// </summary>
 	public static Action<RESTAPIRequest> Handler;
 
@@ -81,10 +82,19 @@ public class ZalnoviaBackend : ZalnoviaService<ZalnoviaBackend>
 		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure);
 		if (!s_connected || Handler == null)
 		{
-			request.Fail(k_notConnectedStatus, k_notConnectedMessage);
+			StartCoroutine(FailLater(request));
 			return;
 		}
 		Handler(request);
+	}
+
+	/// <summary>
+	/// A request that reaches no server fails on the next frame, never inside the call, as a network request does.
+	/// </summary>
+	private IEnumerator FailLater(RESTAPIRequest request)
+	{
+		yield return null;
+		request.Fail(k_notConnectedStatus, k_notConnectedMessage);
 	}
 
 	/// <summary>

@@ -60,6 +60,7 @@ public class SaveTests : SceneTest
 		ZalnoviaSaveManager<TestSave>.ResetLocal("test");
 		ZalnoviaSaveManager<TestSave>.Current.m_coins = 5;
 		ZalnoviaSaveManager<TestSave>.SaveServer();
+		Frames();
 		Assert.Contains(m_log, line => line.Contains("save not sent to the server (0): Not connected"));
 
 		ZalnoviaBackend.Connected = true;
