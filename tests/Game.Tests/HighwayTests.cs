@@ -125,8 +125,6 @@ public class HighwayTests : SceneTest
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.HighwayScreen);
 		UIHighwayScreen screen = (UIHighwayScreen)Game.ScreenManager.CurrentScreen;
 		TestServer.Click(Popup<UIHighwayHelpPopup>().transform.Find("ConfirmButton"));
-		// The cards' intro ends: its animation event lets them be tapped.
-		screen.transform.Find("Cards").SendMessage("MakeCardsInteractable");
 		return screen;
 	}
 
@@ -135,12 +133,12 @@ public class HighwayTests : SceneTest
 		return (T)Game.ScreenManager.GetComponentsInChildren<ZalnoviaScreenBase>().Single(p => p.GetType() == typeof(T) && p.IsOpen);
 	}
 
-	/// <summary>A tap on a card: its button calls the screen and the cards' animation handler with its slot.</summary>
+	/// <summary>A tap on a card, once the end of the hand's intro has let the cards be tapped.</summary>
 	static void Pick(UIHighwayScreen screen, int slot)
 	{
-		Assert.True(Card(screen, slot).GetComponent<Button>().interactable);
-		screen.OnCardSelected(slot);
-		screen.transform.Find("Cards").GetComponent<HighwayCardAnimHandler>().OnCardSelected(slot);
+		Button card = Card(screen, slot).GetComponent<Button>();
+		Assert.True(FramesUntil(() => card.interactable));
+		card.OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
 	static Transform Card(UIHighwayScreen screen, int slot)
@@ -185,15 +183,13 @@ public class HighwayTests : SceneTest
 			TestServer.Click(screen.transform.Find("ContinueButton"));
 			// The cards leave: the answer waits for the end of their outro.
 			Assert.False(screen.transform.Find("Prizes/Premium").gameObject.activeSelf);
-			screen.transform.Find("Cards").SendMessage("EndOutro");
-			Frames(10);
+			Frames(60);
 
 			Assert.Equal("28", Text(screen, "SuperJackpot/Label"));
 			Assert.Equal("1", Text(screen, "Miles/Mile0/Number"));
 			Assert.Equal("10", Text(screen, "Prizes/Premium/Amount"));
 			Assert.False(screen.transform.Find("Prizes/Workshop").gameObject.activeSelf);
 			Assert.Equal(3, ActiveCards(screen));
-			screen.transform.Find("Cards").SendMessage("MakeCardsInteractable");
 			Pick(screen, 0);
 			Assert.Equal("Workshop 3", Face(screen, -1));
 			Assert.Equal(new[] { "Premium 20", "roadblock" }, new[] { Face(screen, 1), Face(screen, 2) }.OrderBy(f => f));
@@ -255,7 +251,6 @@ public class HighwayTests : SceneTest
 			Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_HTW_Bomb));
 			Assert.Equal(60, Game.Currency.GetBalance("Premium"));
 			Assert.Equal(3, ActiveCards(screen));
-			screen.transform.Find("Cards").SendMessage("MakeCardsInteractable");
 			Pick(screen, 0);
 			Assert.Equal("Premium 50", Face(screen, -1));
 
@@ -263,9 +258,6 @@ public class HighwayTests : SceneTest
 			server.m_answers["api/game/highwaytowealth/continue"] = r => Run(4, Prize(premium: 80), Prize(premium: 60), true, false, Prize(stamina: 3));
 			server.m_answers["api/game/highwaytowealth/abandon"] = r => Run(4, Prize(), Prize(), false, true);
 			TestServer.Click(screen.transform.Find("ContinueButton"));
-			screen.transform.Find("Cards").SendMessage("EndOutro");
-			Frames(10);
-			screen.transform.Find("Cards").SendMessage("MakeCardsInteractable");
 			Pick(screen, 1);
 			TestServer.Click(screen.transform.Find("ContinueButton"));
 			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
