@@ -178,6 +178,10 @@ public class HighwayTests : SceneTest
 			Assert.Equal("Premium 10", Face(screen, -1));
 			Assert.Equal(new[] { "Prestige 2", "Stamina 5", "Workshop 4" }, new[] { Face(screen, 0), Face(screen, 2), Face(screen, 3) });
 			Assert.True(screen.transform.Find("ClaimButton").GetComponent<Button>().interactable);
+			// The pick moves away: the tapped card leaves the hand.
+			Frames(40);
+			Assert.False(Card(screen, 1).gameObject.activeSelf);
+			Assert.Equal(3, ActiveCards(screen));
 
 			server.m_answers["api/game/highwaytowealth/continue"] = r => Run(2, Prize(workshop: 3), Prize(premium: 10), false, false, Prize(premium: 20));
 			TestServer.Click(screen.transform.Find("ContinueButton"));
