@@ -29,6 +29,8 @@ public class UIHighwayScreen : ZalnoviaScreenBase
     UIHighwayCard[] m_notSelectedCards = new UIHighwayCard[4];
     [SerializeField]
     UIHighwayCard[] m_selectedCards = new UIHighwayCard[4];
+    /// <summary> Set from the back action until the stage has loaded again. </summary>
+    bool m_isExiting;
 
     protected override void Awake()
     {
@@ -171,6 +173,12 @@ public class UIHighwayScreen : ZalnoviaScreenBase
 
     public override void OnBackButton()
     {
+        // One exit at a time: off line, the state query below fails, and a failed request leads back here.
+        if (m_isExiting)
+        {
+            return;
+        }
+        m_isExiting = true;
         UILoadingOverlay.Show();
         // The state is reset before the stage reload begins.
         Game.HighwayManager.ResetAndGetState();
@@ -223,6 +231,7 @@ public class UIHighwayScreen : ZalnoviaScreenBase
     void OnMainLevelLoaded(bool levelChanged)
     {
         Game.OnLevelLoaded -= OnMainLevelLoaded;
+        m_isExiting = false;
         UILoadingOverlay.Hide();
         // The base back action runs only after the stage has loaded and the overlay is hidden.
         base.OnBackButton();

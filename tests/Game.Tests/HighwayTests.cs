@@ -329,6 +329,20 @@ public class HighwayTests : SceneTest
 		}
 	}
 
+	[Fact]
+	public void LeavingTheHighwayOffLineReturnsToTheMainScreenOnce()
+	{
+		using (SignedIn(0, Run(1, Prize(premium: 10), Prize(), false, false, Prize(stamina: 5))))
+		{
+			Enter();
+			ZalnoviaBackend.Connected = false;
+			TestServer.Click(Popup<UINoNetworkPopup>().transform.Find("CancelButton"));
+			Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.MainScreen));
+			// The state query of the exit failed once; its failure started no second exit.
+			Assert.Single(m_log, l => l == "Error: error 0");
+		}
+	}
+
 	/// <summary>The answer to a paid retry, with the player's Premium after the price.</summary>
 	static Dictionary<string, object> Paid(Dictionary<string, object> answer)
 	{
