@@ -5,8 +5,8 @@ using UnityEngine;
 /// <summary>
 /// Drives one truck: the stats that Truck.ApplyUpgrades pushes in, gas and brake turned into wheel spin and air
 /// rotation, fuel, boost, death and finish, the grounded state read from its GroundDetectors each physics step,
-/// spawning and resetting, collision layers, cosmetics and the camera hookup. The same prefab serves the player,
-/// the opponent ghost and the garage preview.
+/// spawning and resetting, collision layers, cosmetics, the engine sound and the camera hookup. The same prefab
+/// serves the player, the opponent ghost and the garage preview.
 /// </summary>
 public class TruckController : MonoBehaviour
 {
@@ -64,6 +64,14 @@ public class TruckController : MonoBehaviour
 	[SerializeField] private float m_fuelBurnRate = 0.025f;
 	/// <summary>The push along the chassis while boosting.</summary>
 	[SerializeField] private float m_boostForce = 40.0f;
+
+	[Header("Engine sound")]
+	/// <summary>The engine's loop, whose volume and pitch follow the curve playing.</summary>
+	[SerializeField] private AudioSource m_engineAudio;
+	/// <summary>Played while no pedal is down.</summary>
+	[SerializeField] private TruckAudioCurve m_engineIdle;
+	/// <summary>Played while a pedal is down.</summary>
+	[SerializeField] private TruckAudioCurve m_engineRev;
 
 	#endregion
 
@@ -140,6 +148,8 @@ public class TruckController : MonoBehaviour
 	private readonly List<GameObject> m_hubInstances = new List<GameObject>();
 	private readonly List<GameObject> m_wheelSlipInstances = new List<GameObject>();
 	private GameCamera m_gameCamera;
+
+	private readonly TruckAudioCurvePlayer m_engineCurves = new TruckAudioCurvePlayer();
 
 	private Transform[] m_restTransforms = new Transform[0];
 	private Vector3[] m_restPositions = new Vector3[0];
@@ -273,6 +283,11 @@ public class TruckController : MonoBehaviour
 			RightInput = false;
 			LeftInput = false;
 		}
+	}
+
+	void Update()
+	{
+		UpdateEngineSound();
 	}
 
 	void OnDestroy()
@@ -702,6 +717,44 @@ public class TruckController : MonoBehaviour
 		if (m_mascotAnimator)
 		{
 			m_mascotAnimator.SetTrigger("Fuel");
+		}
+	}
+
+	#endregion
+
+	#region Engine sound
+
+	/// <summary>
+	/// The player's engine revs up while a pedal is down, entering the rev curve at the pitch it has, and fades back
+	/// to idle once the pedals are let go; the engine loop takes the curves' volume and pitch.
+	/// </summary>
+	private void UpdateEngineSound()
+	{
+		if (!m_engineAudio || m_isInPreviewMode || !m_isPlayer)
+		{
+			return;
+		}
+
+		bool revving = m_rightInput || m_leftInput;
+		TruckAudioCurve curve = revving ? m_engineRev : m_engineIdle;
+		if (m_engineCurves.MainCurve != curve)
+		{
+			if (revving)
+			{
+				m_engineCurves.PlayFromClosestPitch(curve);
+			}
+			else
+			{
+				m_engineCurves.CrossFade(curve);
+			}
+		}
+
+		m_engineCurves.Update();
+		m_engineAudio.volume = m_engineCurves.Volume;
+		m_engineAudio.pitch = m_engineCurves.Pitch;
+		if (!m_engineAudio.isPlaying)
+		{
+			m_engineAudio.Play();
 		}
 	}
 

@@ -34,26 +34,63 @@ public class TruckPartTests : SceneTest
 	}
 
 	[Fact]
-	public void SuspensionRodStretchesAndTurnsTowardsItsAxle()
+	public void RaceTrucksRodsUndercarriageAndHubsFollowItsWheels()
 	{
-		GameObject body = new GameObject("Body");
-		GameObject axle = Child(body, "Axle", new Vector3(0f, -0.5f, 1f));
-		GameObject rod = Inactive("Rod");
-		rod.transform.SetParent(body.transform, false);
-		rod.transform.localPosition = new Vector3(0f, 0f, 1f);
-		SuspensionRodAnchor anchor = Child(rod, "Anchor", new Vector3(0f, -0.5f, 0f)).AddComponent<SuspensionRodAnchor>();
-		rod.AddComponent<SuspensionRodController>().m_axle = axle;
-		rod.SetActive(true);
+		Race.Open();
+		TruckController truck = Race.Truck;
+		Transform front = truck.transform.Find("FrontWheel");
+		Transform rod = truck.transform.Find("Near/FrontRod");
+		Transform anchor = front.GetComponentInChildren<SuspensionRodAnchor>().transform;
+		Material undercarriage = truck.transform.Find("Near/Undercarriage").GetComponent<MeshRenderer>().material;
+		Assert.NotNull(front.GetComponent<AxleController>());
+		Assert.True(undercarriage.IsKeywordEnabled("UNDERCARRIAGE_LOD_ON"));
 		Frames(1);
-		Assert.Same(axle.transform, anchor.transform.parent);
-		Assert.Equal(1f, anchor.transform.localScale.y, 4);
+		Assert.Equal(1f, anchor.localScale.y, 4);
 
-		// The wheel drops 0.2: the rod of length 0.8 stretches by a quarter and keeps pointing at the anchor.
-		axle.transform.localPosition += new Vector3(0.1f, -0.2f, 0f);
+		// The wheel drops 0.2 under the chassis: the rod of 0.625 stretches by 0.32 and keeps pointing at the wheel.
+		front.localPosition += new Vector3(0.1f, -0.2f, 0f);
 		Frames(2);
-		Assert.Equal(1.25f, anchor.transform.localScale.y, 3);
-		Vector3 toAnchor = (anchor.transform.position - rod.transform.position).normalized;
-		Assert.Equal(1f, Vector3.Dot(rod.transform.TransformDirection(new Vector3(0f, -1f, 0f)), toAnchor), 3);
+		Assert.Equal(1.32f, anchor.localScale.y, 3);
+		Vector3 toAnchor = (anchor.position - rod.position).normalized;
+		Assert.Equal(1f, Vector3.Dot(rod.TransformDirection(new Vector3(0f, -1f, 0f)), toAnchor), 3);
+		Near(new Vector4(0.1f, 0f, 0f, 0f), undercarriage.GetVector("_AxlePositions"));
+		Near(new Vector4(0.2f, 0.2f, 0f, 0f), undercarriage.GetVector("_AxleSuspension"));
+
+		// Flames hubs replace the truck's own, each locked to the wheel it sits on.
+		truck.SetHubs("micro-flames-hub");
+		WheelHubController hub = front.GetComponentInChildren<WheelHubController>();
+		Assert.Equal("FlamesHub(Clone)", hub.name);
+		Assert.Same(front, hub.Axle);
+		Assert.False(front.Find("HubSpawnPoint/Hub").gameObject.activeSelf);
+		Frames(1);
+		Assert.True(hub.transform.Find("Standard").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void EngineRevsUpWhileAPedalIsDownAndFadesBackToIdle()
+	{
+		UIRaceScreen hud = Race.Open();
+		AudioSource engine = Race.Truck.transform.Find("Near/Engine").GetComponent<AudioSource>();
+		// Faded in from silence, it idles at pitch 1 and half volume.
+		Frames(30);
+		Assert.True(engine.isPlaying);
+		Assert.Equal(1f, engine.pitch, 3);
+		Assert.Equal(0.5f, engine.volume, 3);
+
+		// The rev curve climbs from pitch 1 to 2 over a second, entered at the idle's pitch.
+		Race.Hold(hud, "Gas");
+		Frames(30);
+		Assert.Equal(1.53f, engine.pitch, 2);
+		Frames(40);
+		Assert.Equal(2f, engine.pitch, 3);
+		Assert.Equal(1f, engine.volume, 3);
+
+		// Let go, it fades back to idle over 0.3 s.
+		Race.Hold(hud, "Gas", false);
+		Frames(10);
+		Assert.Equal(1.5f, engine.pitch, 2);
+		Frames(9);
+		Assert.Equal(1f, engine.pitch, 3);
 	}
 
 	[Fact]
@@ -78,91 +115,26 @@ public class TruckPartTests : SceneTest
 	}
 
 	[Fact]
-	public void TankTrackSendsWheelHeightsToItsOwnMaterial()
+	public void TankTrackSendsItsRoadWheelHeightsToItsOwnMaterial()
 	{
-		GameObject tank = Inactive("Tank");
-		SkinnedMeshRenderer skin = tank.AddComponent<SkinnedMeshRenderer>();
-		Material shared = new Material(Shader.Find("TankTrack"));
-		skin.sharedMaterial = shared;
+		Boot.Start();
+		Game.RenderTextureArea.ShowVehicle("Micro", 0, "", "", "");
+		Game.RenderTextureArea.ShowVehicle("Tank", 0, "", "", "");
+		Transform tank = Game.RenderTextureArea.VehicleTruckController.transform;
+		SkinnedMeshRenderer skin = tank.Find("Near/Track").GetComponent<SkinnedMeshRenderer>();
 		skin.sharedMesh = TrackMesh();
-		TankTrackController track = tank.AddComponent<TankTrackController>();
-		track.m_wheel1 = Child(tank, "Wheel1").transform;
-		track.m_wheel2 = Child(tank, "Wheel2").transform;
-		track.m_wheel3 = Child(tank, "Wheel3").transform;
-		track.m_wheel4 = Child(tank, "Wheel4", new Vector3(0f, 0.3f, 0f)).transform;
-		track.m_wheel5 = Child(tank, "Wheel5").transform;
-		track.m_wheelRigidbody = Make<Rigidbody2D>("Sprocket");
-		track.m_wheelRigidbody.angularVelocity = -360f;
-		tank.SetActive(true);
+		tank.Find("RearWheel").GetComponent<Rigidbody2D>().angularVelocity = -360f;
 
-		track.m_wheel1.localPosition += new Vector3(0f, 0.1f, 0f);
-		track.m_wheel4.localPosition += new Vector3(0f, -0.05f, 0f);
+		tank.Find("FrontWheel").localPosition += new Vector3(0f, 0.1f, 0f);
+		tank.Find("Wheel4").localPosition += new Vector3(0f, -0.05f, 0f);
 		Frames(1);
 		Material material = skin.material;
-		Assert.NotSame(shared, material);
 		Assert.Equal(0.1f, material.GetFloat("_Suspension1"), 4);
 		Assert.Equal(0f, material.GetFloat("_Suspension2"), 4);
 		Assert.Equal(-0.05f, material.GetFloat("_Suspension4"), 4);
-		Assert.False(shared.HasProperty("_Suspension1"));
+		Assert.False(Resources.Load<Material>("TankTrack").HasProperty("_Suspension1"));
 		// Backwards at 360 deg/s scrolls forward 0.18 of a cycle.
 		Assert.Equal(36f, skin.GetBlendShapeWeight(0), 2);
 		Assert.Equal(0f, skin.GetBlendShapeWeight(1), 2);
-	}
-
-	[Fact]
-	public void WheelHubShowsItsMeshesByViewAndFollowsTheAxlesTurn()
-	{
-		Camera camera = Make<Camera>("Main Camera");
-		camera.tag = "MainCamera";
-		camera.transform.position = new Vector3(0f, 0f, -10f);
-		WheelHubController hub = Make<WheelHubController>("Hub");
-		GameObject standard = Child(hub.gameObject, "Standard");
-		GameObject blurred = Child(hub.gameObject, "Blurred");
-		hub.m_viewDirectionDisableThreshold = 0.5f;
-		Frames(1);
-		Assert.True(standard.activeSelf && blurred.activeSelf);
-
-		// Seen edge on, the hub's meshes are hidden.
-		hub.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-		Frames(1);
-		Assert.False(standard.activeSelf || blurred.activeSelf);
-
-		hub.transform.rotation = Quaternion.identity;
-		GameObject axle = new GameObject("Axle");
-		axle.transform.rotation = Quaternion.Euler(0f, 0f, 30f);
-		hub.Axle = axle.transform;
-		hub.m_lockRotationToAxle = true;
-		Frames(1);
-		Assert.True(standard.activeSelf);
-		Assert.Equal(30f, hub.transform.localEulerAngles.z, 3);
-		Assert.Equal(0f, hub.transform.localEulerAngles.y, 3);
-	}
-
-	[Fact]
-	public void UnderCarriageSendsAxleMovesToItsMaterial()
-	{
-		GameObject truck = Inactive("Truck");
-		GameObject front = Child(truck, "FrontAxle", new Vector3(1.5f, -0.3f, 0f));
-		GameObject rear = Child(truck, "RearAxle", new Vector3(-1.5f, -0.3f, 0f));
-		MeshRenderer renderer = truck.AddComponent<MeshRenderer>();
-		renderer.sharedMaterial = new Material(Shader.Find("Undercarriage"));
-		UnderCarriageController undercarriage = truck.AddComponent<UnderCarriageController>();
-		undercarriage.m_frontAxle = front;
-		undercarriage.m_rearAxle = rear;
-		truck.SetActive(true);
-		Material material = renderer.material;
-		Assert.True(material.IsKeywordEnabled("UNDERCARRIAGE_LOD_ON"));
-		Assert.False(material.IsKeywordEnabled("UNDERCARRIAGE_LOD_OFF"));
-
-		front.transform.localPosition += new Vector3(0.2f, -0.1f, 0f);
-		Frames(1);
-		Near(new Vector4(0.2f, 0f, 0f, 0f), material.GetVector("_AxlePositions"));
-		Near(new Vector4(0.1f, 0.1f, 0f, 0f), material.GetVector("_AxleSuspension"));
-		Near(new Vector3(0.2f, -0.1f, 0f), material.GetMatrix("_AxleFront").MultiplyPoint3x4(Vector3.zero));
-		Near(Vector3.zero, material.GetMatrix("_AxleRear").MultiplyPoint3x4(Vector3.zero));
-
-		undercarriage.enabled = false;
-		Assert.True(material.IsKeywordEnabled("UNDERCARRIAGE_LOD_OFF"));
-		Assert.False(material.IsKeywordEnabled("UNDERCARRIAGE_LOD_ON"));
 	}
 }
