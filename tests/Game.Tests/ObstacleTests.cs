@@ -188,21 +188,15 @@ public class ObstacleTests : SceneTest
 	}
 
 	[Fact]
-	public void SpringMineFlashesDeploysAfterItsDelayAndRearms()
+	public void QuarrysMineFlashesThrowsTheTruckAfterItsDelayAndRearms()
 	{
-		GameObject mine = new GameObject("Mine");
-		mine.SetActive(false);
-		mine.AddComponent<CircleCollider2D>().isTrigger = true;
-		GameObject plate = new GameObject("Plate");
-		plate.transform.SetParent(mine.transform, false);
-		SpringJoint2D spring = plate.AddComponent<SpringJoint2D>();
-		ParticleSystem light = plate.AddComponent<ParticleSystem>();
-		SpringMineController controller = mine.AddComponent<SpringMineController>();
-		controller.m_flashingLights = new[] { light };
-		mine.SetActive(true);
+		Race.Open(1);
+		SpringMineController mine = Object.FindObjectOfType<SpringMineController>();
+		SpringJoint2D spring = mine.GetComponentInChildren<SpringJoint2D>();
+		ParticleSystem light = mine.m_flashingLights[0];
 		Assert.False(spring.enabled);
 
-		BoxCollider2D truck = Truck();
+		Collider2D truck = Race.Truck.TransformNear.GetComponent<Collider2D>();
 		mine.SendMessage("OnTriggerEnter2D", truck);
 		Frames(1);
 		Assert.True(light.emission.enabled);
@@ -263,12 +257,11 @@ public class ObstacleTests : SceneTest
 	}
 
 	[Fact]
-	public void EnableOnTriggerShowsItsObjectsAndPutsThemBackHiddenOnReset()
+	public void BoulderShowsWhenATruckReachesItsTriggerAndIsPutBackHiddenOnReset()
 	{
-		EnableOnTrigger trigger = Make<BoxCollider2D>("Trigger").gameObject.AddComponent<EnableOnTrigger>();
-		Rigidbody2D rock = Make<Rigidbody2D>("Rock");
-		rock.position = new Vector2(3f, 4f);
-		trigger.m_objectsToEnable = new[] { rock.gameObject };
+		GameObject bash = Load("TropicalBoulderBash");
+		EnableOnTrigger trigger = bash.GetComponentInChildren<EnableOnTrigger>();
+		Rigidbody2D rock = bash.transform.Find("Boulder").GetComponent<Rigidbody2D>();
 		Frames(1);
 		Assert.False(rock.gameObject.activeSelf);
 
@@ -278,7 +271,7 @@ public class ObstacleTests : SceneTest
 		rock.velocity = Vector2.one;
 
 		EventRouter.Global.RouteEvent(GameEventCode.Level_Reset);
-		Assert.Equal(new Vector2(3f, 4f), rock.position);
+		Assert.Equal(new Vector2(5f, 6f), rock.position);
 		Assert.Equal(Vector2.zero, rock.velocity);
 		// Others' reset handlers still find it shown for a frame.
 		Frames(1);

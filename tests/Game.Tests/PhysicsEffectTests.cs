@@ -24,15 +24,12 @@ public class PhysicsEffectTests : SceneTest
 	}
 
 	[Fact]
-	public void CoinAttractorPullsItsParticlesToTheTargetAndEndsThem()
+	public void CoinPickupParticlesFlyToTheCounterAndEndThere()
 	{
 		Camera camera = Make<Camera>("Main Camera");
 		camera.tag = "MainCamera";
 		camera.transform.position = new Vector3(0f, 0f, -10f);
-		ParticleSystem coins = Make<ParticleSystem>("Coins");
-		CoinAttractor attractor = coins.gameObject.AddComponent<CoinAttractor>();
-		attractor.m_xOffsetMultiplier = 0.9f;
-		attractor.m_yOffsetMultiplier = 0.9f;
+		ParticleSystem coins = Object.Instantiate(Resources.Load<ParticleSystem>("CoinPickupEffect"));
 		coins.Play();
 		coins.Emit(3);
 

@@ -74,21 +74,17 @@ public class PropTests : SceneTest
 	}
 
 	[Fact]
-	public void ImpactPlaysForAHitHarderThanTheThreshold()
+	public void FlipFlapSoundsForAHitHarderThanItsThreshold()
 	{
-		GameObject crate = Inactive("Crate");
-		AudioSource source = crate.AddComponent<AudioSource>();
-		ImpactAudio impact = crate.AddComponent<ImpactAudio>();
-		Set(impact, "m_clip", AudioClip.Create("Thud", 22050, 1, 44100, false));
-		Set(impact, "m_threshold", 5f);
-		Set(impact, "m_volumeScale", 0.1f);
-		crate.SetActive(true);
+		GameObject flap = Object.Instantiate(Resources.Load<GameObject>("TropicalFlipFlaps")).transform.Find("Flap").gameObject;
+		AudioSource source = flap.GetComponent<AudioSource>();
 
-		crate.SendMessage("OnCollisionEnter2D", Hit(null, new Vector2(0f, 4f), Vector2.up));
+		// A hit of 2 is under its threshold of 3, one of 8 over it; the blank clip ends at once.
+		flap.SendMessage("OnCollisionEnter2D", Hit(null, new Vector2(0f, 2f), Vector2.up));
 		Assert.False(source.isPlaying);
-		crate.SendMessage("OnCollisionEnter2D", Hit(null, new Vector2(0f, 8f), Vector2.up));
+		flap.SendMessage("OnCollisionEnter2D", Hit(null, new Vector2(0f, 8f), Vector2.up));
 		Assert.True(source.isPlaying);
-		Frames(40);
+		Frames(1);
 		Assert.False(source.isPlaying);
 	}
 
