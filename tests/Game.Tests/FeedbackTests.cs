@@ -4,14 +4,16 @@ using Xunit;
 public class FeedbackTests : SceneTest
 {
 	[Fact]
-	public void FeedbackEventTriggersItsHapticType()
+	public void GarageTapAndFeedbackEventsTriggerTheirHapticTypes()
 	{
-		FeedbackManager feedback = Make<FeedbackManager>();
+		Boot.Start();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Race.Click(Game.ScreenManager.CurrentScreen, "NextButton");
 		EventRouter.Global.RouteEvent(FeedbackEventCode.CoinPickup);
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.HapticFeedback, (int)HapticFeedbackType.Warning);
-		feedback.enabled = false;
+		Object.FindObjectOfType<FeedbackManager>().enabled = false;
 		EventRouter.Global.RouteEvent(FeedbackEventCode.PipeExplode);
 
-		Assert.Equal(new[] { "Log: iOSHapticFeedback: ImpactLight", "Log: iOSHapticFeedback: Warning" }, m_log.FindAll(line => line.Contains("iOSHapticFeedback")));
+		Assert.Equal(new[] { "Log: iOSHapticFeedback: SelectionChange", "Log: iOSHapticFeedback: ImpactLight", "Log: iOSHapticFeedback: Warning" }, m_log.FindAll(line => line.Contains("iOSHapticFeedback")));
 	}
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -12,21 +11,17 @@ public class LocalisationTests : SceneTest
 	}
 
 	[Fact]
-	public void TextIsLocalisedInTheLanguageSwitchedTo()
+	public void PausePopupsFixedTextsAreLocalisedInTheLanguageSwitchedTo()
 	{
 		Assert.Equal(new[] { "EN", "FR" }, Language.GetLanguages());
-		Assert.Equal("Cancel", ZalnoviaCore.Localise("BUTTON_CANCEL"));
-
+		UIRaceScreen hud = Race.Open();
 		Language.SwitchLanguage("fr");
-		GameObject go = new GameObject("Label");
-		go.SetActive(false);
-		Text text = go.AddComponent<Text>();
-		text.text = "BUTTON_CANCEL";
-		LocaliseTextOnCreate localise = go.AddComponent<LocaliseTextOnCreate>();
-		typeof(LocaliseTextOnCreate).GetField("textToLocalise", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(localise, text);
-		go.SetActive(true);
+		Race.Hold(hud, "Gas");
+		Race.Click(hud, "Pause");
+		UIPausePopup pause = Race.Popup<UIPausePopup>();
 
-		Assert.Equal("Annuler", text.text);
+		Assert.Equal("Reprendre", pause.transform.Find("Resume/Text").GetComponent<Text>().text);
+		Assert.Equal("Pause", pause.transform.Find("Title").GetComponent<Text>().text);
 		Assert.Equal("Cancel", ZalnoviaCore.Localise("BUTTON_CANCEL", "en"));
 	}
 

@@ -32,6 +32,14 @@ public class ShowroomTests : SceneTest
 		Assert.Equal(2.5f, showroom.CameraRoot.localPosition.y);
 		Assert.True(Faces(showroom.CameraRoot, -40f));
 
+		// The camera blurs what lies past the truck it looks at, a light of the background drawn as an out-of-focus disc.
+		showroom.ShowBackground("Tropical");
+		Frames(1);
+		Assert.True(camera.GetComponent<BlurZalnovia>().enabled);
+		Assert.Equal(8f, Shader.GetGlobalFloat("_BlurStart"), 3);
+		Assert.Equal(13f, Shader.GetGlobalFloat("_BlurEnd"), 3);
+		Assert.True(Object.FindObjectOfType<BokehController>().BokehObject.activeSelf);
+
 		// A one-off render into the opponent's texture leaves the Buggy on show and the camera on the player's texture.
 		showroom.ShowVehicle("Micro", 0, "", "", "", true, RenderTextureArea.RenderTarget.Opponent);
 		Assert.Same(buggy, showroom.VehicleTruckController);
