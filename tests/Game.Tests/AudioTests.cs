@@ -1,16 +1,9 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The audio players of the game and the front end: routed audio events play their sources; the streamed music ducks and fades.</summary>
 public class AudioTests : SceneTest
 {
-	/// <summary>Sets a field as Unity's serializer does from the prefab.</summary>
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-	}
-
 	static AudioSource Source(GameObject owner, string name)
 	{
 		AudioSource source = new GameObject(name).AddComponent<AudioSource>();
@@ -23,15 +16,11 @@ public class AudioTests : SceneTest
 	[Fact]
 	public void RoutedAudioEventPlaysItsSource()
 	{
-		GameObject level = new GameObject("InGameAudio");
-		level.SetActive(false);
-		InGameAudio inGame = level.AddComponent<InGameAudio>();
-		AudioSource hawk = Source(level, "hawk");
-		AudioSource fuel = Source(level, "fuel");
-		Set(inGame, "m_hawkCry", hawk);
-		Set(inGame, "m_fuelPickup", fuel);
-		level.SetActive(true);
-		FrontEndAudio frontEnd = Make<FrontEndAudio>();
+		Boot.Start();
+		GameObject level = Object.FindObjectOfType<InGameAudio>().gameObject;
+		AudioSource hawk = level.transform.Find("HawkCry").GetComponent<AudioSource>();
+		AudioSource fuel = level.transform.Find("FuelPickup").GetComponent<AudioSource>();
+		FrontEndAudio frontEnd = Object.FindObjectOfType<FrontEndAudio>();
 		frontEnd.raceWon = Source(frontEnd.gameObject, "won");
 		frontEnd.collectCoins = Source(frontEnd.gameObject, "coins");
 		AnimAudioEventRouter animation = Make<AnimAudioEventRouter>();
@@ -76,28 +65,27 @@ public class AudioTests : SceneTest
 	[Fact]
 	public void StreamedMusicDucksRestoresAndFadesInAfterPause()
 	{
-		StreamedMusicFixer music = Make<StreamedMusicFixer>();
+		Boot.Start();
+		StreamedMusicFixer music = Object.FindObjectOfType<StreamedMusicFixer>();
 		AudioSource source = music.GetComponent<AudioSource>();
-		source.volume = 0.8f;
-		Frames(1);
 
 		EventRouter.Global.RouteEvent(AudioEventCode.SetMusicVolumeMultiplier, 0.25f);
-		Frames(6, 0.05f);
-		Assert.Equal(0.2f, source.volume, 3);
+		Frames(8, 0.05f);
+		Assert.Equal(0.25f, source.volume, 3);
 		// Multiplier and duck rate: back up at 4 a second.
 		EventRouter.Global.RouteEvent(AudioEventCode.SetMusicVolumeMultiplier, 1f, 4f);
 		Frames(1, 0.1f);
-		Assert.Equal(0.6f, source.volume, 3);
+		Assert.Equal(0.65f, source.volume, 3);
 		Frames(1, 0.1f);
-		Assert.Equal(0.8f, source.volume, 3);
+		Assert.Equal(1f, source.volume, 3);
 
 		// Back from a pause: silent for half a second, then faded in over half a second.
 		music.SendMessage("OnApplicationPause", false);
 		Frames(4, 0.1f);
 		Assert.Equal(0f, source.volume);
 		Frames(1, 0.35f);
-		Assert.Equal(0.4f, source.volume, 3);
+		Assert.Equal(0.5f, source.volume, 3);
 		Frames(3, 0.1f);
-		Assert.Equal(0.8f, source.volume, 3);
+		Assert.Equal(1f, source.volume, 3);
 	}
 }

@@ -7,11 +7,11 @@ public class SceneObjectTests : SceneTest
 	[Fact]
 	public void EmergencyListenerStandsInUntilACameraHasOne()
 	{
-		EmergencyAudioListener emergency = Make<EmergencyAudioListener>();
-		Frames(1);
+		Boot.Start();
+		EmergencyAudioListener emergency = Object.FindObjectOfType<EmergencyAudioListener>();
 		Assert.NotNull(emergency.GetComponent<AudioListener>());
 
-		Make<Camera>("Camera").gameObject.AddComponent<AudioListener>();
+		Camera.main.gameObject.AddComponent<AudioListener>();
 		Frames(1);
 		Assert.Null(emergency.GetComponent<AudioListener>());
 	}

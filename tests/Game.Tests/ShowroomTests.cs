@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The garage's showroom, which renders the trucks for the screens, and the blur of the cameras.</summary>
@@ -59,6 +60,15 @@ public class ShowroomTests : SceneTest
 		showroom.Hide();
 		Assert.False(buggy.gameObject.activeSelf);
 		Assert.False(showroom.BackgroundCamera.enabled);
+
+		// In the garage, the coins of the watch-to-earn reward take the truck's colour each time they show.
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		GameObject reward = Game.ScreenManager.CurrentScreen.transform.Find("W2EButton/Reward").gameObject;
+		Material coins = reward.GetComponentInChildren<Image>().material;
+		coins.SetColor("_Color", Color.white);
+		reward.SetActive(false);
+		reward.SetActive(true);
+		Assert.Equal(Game.Player.LoadedTruck.Colour, coins.GetColor("_Color"));
 	}
 
 	[Fact]
