@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The garage's showroom, which renders the trucks for the screens, and the blur of the cameras.</summary>
@@ -32,6 +33,14 @@ public class ShowroomTests : SceneTest
 		Assert.Equal(2.5f, showroom.CameraRoot.localPosition.y);
 		Assert.True(Faces(showroom.CameraRoot, -40f));
 
+		// The camera blurs what lies past the truck it looks at, a light of the background drawn as an out-of-focus disc.
+		showroom.ShowBackground("Tropical");
+		Frames(1);
+		Assert.True(camera.GetComponent<BlurZalnovia>().enabled);
+		Assert.Equal(8f, Shader.GetGlobalFloat("_BlurStart"), 3);
+		Assert.Equal(13f, Shader.GetGlobalFloat("_BlurEnd"), 3);
+		Assert.True(Object.FindObjectOfType<BokehController>().BokehObject.activeSelf);
+
 		// A one-off render into the opponent's texture leaves the Buggy on show and the camera on the player's texture.
 		showroom.ShowVehicle("Micro", 0, "", "", "", true, RenderTextureArea.RenderTarget.Opponent);
 		Assert.Same(buggy, showroom.VehicleTruckController);
@@ -51,6 +60,15 @@ public class ShowroomTests : SceneTest
 		showroom.Hide();
 		Assert.False(buggy.gameObject.activeSelf);
 		Assert.False(showroom.BackgroundCamera.enabled);
+
+		// In the garage, the coins of the watch-to-earn reward take the truck's colour each time they show.
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		GameObject reward = Game.ScreenManager.CurrentScreen.transform.Find("W2EButton/Reward").gameObject;
+		Material coins = reward.GetComponentInChildren<Image>().material;
+		coins.SetColor("_Color", Color.white);
+		reward.SetActive(false);
+		reward.SetActive(true);
+		Assert.Equal(Game.Player.LoadedTruck.Colour, coins.GetColor("_Color"));
 	}
 
 	[Fact]
