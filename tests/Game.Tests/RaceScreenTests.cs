@@ -209,7 +209,7 @@ public class RaceScreenTests : SceneTest
 		// The stage's board (two ghosts and the player), then the player's trucks.
 		ZalnoviaScrollRect board = results.transform.Find("Leaderboard").GetComponent<ZalnoviaScrollRect>();
 		Assert.Equal(3, board.content.GetComponentsInChildren<ZalnoviaScrollerItem>().Length);
-		results.OnLeaderboardTabClicked(1);
+		Race.Click(results, "TrucksTab");
 		Assert.Single(board.content.GetComponentsInChildren<ZalnoviaScrollerItem>());
 		Race.Click(results, "Continue");
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));

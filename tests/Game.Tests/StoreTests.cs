@@ -181,7 +181,7 @@ public class StoreTests : SceneTest
 		Assert.True(store.transform.Find("Tabs/Premium").gameObject.activeSelf);
 		Assert.False(store.transform.Find("Tabs/Offers").gameObject.activeSelf);
 
-		store.OnTabSelected(2);
+		Click(store.transform.Find("TabRoot/Offers"));
 		Assert.True(store.transform.Find("Tabs/Offers").gameObject.activeSelf);
 		Assert.False(store.transform.Find("Tabs/Premium").gameObject.activeSelf);
 		Assert.False(store.transform.Find("TabRoot/Offers").GetComponent<ZalnoviaButton>().interactable);
