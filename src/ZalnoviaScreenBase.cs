@@ -118,7 +118,8 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IScreenTr
 	}
 
 	/// <summary>
-	/// A popup or an overlay closes; a screen whose entry says so returns to the screen shown before.
+	/// A popup closes; an overlay (a top bar's back button) does what the device's back key does; a screen whose
+	/// entry says so returns to the screen shown before.
 	/// </summary>
 	public virtual void OnBackButton()
 	{
@@ -126,9 +127,13 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IScreenTr
 		{
 			return;
 		}
-		if (m_resource.m_kind != ScreenResource.Kind.Screen)
+		if (m_resource.m_kind == ScreenResource.Kind.Popup)
 		{
 			Close();
+		}
+		else if (m_resource.m_kind == ScreenResource.Kind.Overlay)
+		{
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
 		}
 		else if (m_resource.m_backReturnsToPrevious)
 		{
@@ -136,12 +141,17 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IScreenTr
 		}
 	}
 
+	/// <summary>
+	/// A popup closes on confirm and on cancel.
+	/// </summary>
 	public virtual void Confirm(GameObject source = null)
 	{
+		ClosePopup();
 	}
 
 	public virtual void Cancel(GameObject source = null)
 	{
+		ClosePopup();
 	}
 
 	public virtual void Prev(GameObject source = null)
@@ -247,6 +257,14 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IScreenTr
 	#endregion
 
 	#region Private
+	private void ClosePopup()
+	{
+		if (m_resource != null && m_resource.m_kind == ScreenResource.Kind.Popup)
+		{
+			Close();
+		}
+	}
+
 	private void PlayTransition(string trigger, Action onFinished)
 	{
 		ZalnoviaAnimatedUI animatedUI = GetComponent<ZalnoviaAnimatedUI>();

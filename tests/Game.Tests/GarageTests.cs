@@ -83,6 +83,7 @@ public class GarageTests : SceneTest
 		ZalnoviaScreenManager.OpenPopup(PopupNames.VehicleSignPostPopup, buggy);
 		Click(Popup<UIVehicleSignpostPopup>(), "ConfirmButton");
 		Assert.Same(buggy, Game.Player.LastValidSelectedTruck);
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.VehicleSignPostPopup));
 		StageInfo quarry = Game.SetLibrary.Stages[1];
 		Game.Player.StageToLoad = quarry;
 		Click(garage, "RaceButton");
@@ -122,6 +123,8 @@ public class GarageTests : SceneTest
 		Assert.Same(buggy, Game.Player.LastPreviewedTruck);
 		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
 		Assert.Equal(buggy.LocalisedName, Popup<UIUnlockPopup>().transform.Find("Anim/Body").GetComponent<ZalnoviaText>().LocalisationParameter);
+		Click(Popup<UIUnlockPopup>(), "ConfirmButton");
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
 		Assert.Equal(2, library.NumOwnedVehicles);
 		Assert.Null(library.GetPendingTruckUnlock());
 
