@@ -26,5 +26,7 @@ public enum PopupNames
 	PopupHtWUnlockCriteria,
 	MultiplayerFreeStaminaPopup,
 	UpgradePopup,
-	RespawnPopup
+	RespawnPopup,
+	CrossPromoPopup,
+	QuestPopup
 }

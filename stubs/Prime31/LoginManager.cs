@@ -18,6 +18,7 @@ public class LoginManager : MonoBehaviour
 	public event Action<ZalnoviaSocial.ESocialProvider, ZalnoviaBackend.AssociationError> AssociateFail;
 
 	private ZalnoviaSocial.ESocialProvider m_associated;
+	private bool m_syncing;
 
 	/// <summary>
 	/// True once a login has been accepted.
@@ -40,10 +41,16 @@ public class LoginManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Logs in to the server with this device and syncs the player's data from its answer.
+	/// Logs in to the server with this device and syncs the player's data from its answer. A sync asked for while
+	/// one is under way (until its answer has been handled) is not sent again.
 	/// </summary>
 	public void SyncServer()
 	{
+		if (m_syncing)
+		{
+			return;
+		}
+		m_syncing = true;
 		Dictionary<string, object> payload = new Dictionary<string, object> { { "deviceId", SystemInfo.deviceUniqueIdentifier } };
 		ZalnoviaBackend.Get.Execute(k_loginEndPoint, payload, OnLoginSuccess, OnLoginFailure, 0);
 	}
@@ -121,6 +128,7 @@ public class LoginManager : MonoBehaviour
 		{
 			ServerLoginSuccess(response);
 		}
+		m_syncing = false;
 	}
 
 	private void OnLoginFailure(int statusCode, string message)
@@ -130,5 +138,6 @@ public class LoginManager : MonoBehaviour
 		{
 			ServerLoginFail();
 		}
+		m_syncing = false;
 	}
 }

@@ -60,16 +60,15 @@ public class CrossPromoTests : SceneTest
 		return new System.Uri(file).AbsoluteUri;
 	}
 
-	/// <summary>Boots with the promotion server on line; the boot's inbox request gets its campaign. Then the inbox popup opens.</summary>
+	/// <summary>Boots with the promotion server on line; the boot's inbox request gets its campaign, which shows the main screen's inbox button. Its tap opens the inbox popup.</summary>
 	UICrossPromoPopup BootAndOpenInbox(string assetUrl, string behaviour)
 	{
 		Serve(assetUrl, behaviour);
-		Game game = Boot.Start();
-		Assert.True(FramesUntil(() => game.InboxCrossPromotion != null && game.InboxCrossPromotion.HasCampaign, 10));
-		UICrossPromoPopup popup = Object.Instantiate(Resources.Load<GameObject>("UI/CrossPromoPopup"), Game.ScreenManager.transform).GetComponent<UICrossPromoPopup>();
-		popup.RefreshContent(null);
-		popup.Open();
-		return popup;
+		Boot.Start();
+		UIMainMenu main = FrontEndTests.Shown<UIMainMenu>();
+		Assert.True(FramesUntil(() => main.transform.Find("InboxButton").gameObject.activeSelf, 10));
+		FrontEndTests.Tap(main, "InboxButton");
+		return FrontEndTests.Shown<UICrossPromoPopup>();
 	}
 
 	static void ClickPromotion(UICrossPromoPopup popup)

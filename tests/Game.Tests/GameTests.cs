@@ -34,14 +34,14 @@ public class GameTests : SceneTest
 			}
 		};
 		Boot.Start();
-		ZalnoviaBackend.Connected = true;
 
 		bool succeeded = false;
 		Assert.False(Game.NetworkRequest("api/test", null, response => succeeded = true));
 		Assert.DoesNotContain("api/test", requests);
 		Assert.Contains("Error: Game:NetworkRequest - User is not currently logged in!", m_log);
 
-		Game.LoginManager.StartLogin();
+		// Coming on line, the top bar signs in.
+		ZalnoviaBackend.Connected = true;
 		Assert.True(Game.NetworkRequest("api/test", null, response => succeeded = true));
 		Assert.True(succeeded);
 		TimeSpan offset = Game.ServerTime - new DateTime(2030, 1, 2, 3, 4, 5);

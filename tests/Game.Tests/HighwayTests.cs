@@ -85,7 +85,7 @@ public class HighwayTests : SceneTest
 {
 	static readonly DateTime s_now = new DateTime(2024, 5, 1, 12, 0, 0);
 
-	static Dictionary<string, object> Prize(long premium = 0, long workshop = 0, long prestige = 0, long stamina = 0, string item = null)
+	internal static Dictionary<string, object> Prize(long premium = 0, long workshop = 0, long prestige = 0, long stamina = 0, string item = null)
 	{
 		return new Dictionary<string, object>
 		{
@@ -95,7 +95,7 @@ public class HighwayTests : SceneTest
 	}
 
 	/// <summary>The server's answer with the run: started an hour ago, two hours of cooldown once ended.</summary>
-	static Dictionary<string, object> Run(int step, Dictionary<string, object> current, Dictionary<string, object> banked, bool lost = false, bool ended = false, params Dictionary<string, object>[] lostPrizes)
+	internal static Dictionary<string, object> Run(int step, Dictionary<string, object> current, Dictionary<string, object> banked, bool lost = false, bool ended = false, params Dictionary<string, object>[] lostPrizes)
 	{
 		Dictionary<string, object> state = new Dictionary<string, object>
 		{
@@ -114,6 +114,7 @@ public class HighwayTests : SceneTest
 	{
 		TestServer server = new TestServer(new Dictionary<string, object> { { "hardCurrency1", premium }, { "flags", 0L } });
 		server.m_answers["api/game/highwaytowealth"] = r => run;
+		server.m_answers["api/tournament/tournamentStatus"] = r => new Dictionary<string, object>();
 		Boot.Start();
 		Game.SetLibrary.FindStageById(2).DebugSetCompleted(true);
 		return server;
@@ -139,8 +140,7 @@ public class HighwayTests : SceneTest
 	static void Pick(UIHighwayScreen screen, int slot)
 	{
 		Assert.True(Card(screen, slot).GetComponent<Button>().interactable);
-		screen.OnCardSelected(slot);
-		screen.transform.Find("Cards").GetComponent<HighwayCardAnimHandler>().OnCardSelected(slot);
+		Card(screen, slot).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
 	static Transform Card(UIHighwayScreen screen, int slot)

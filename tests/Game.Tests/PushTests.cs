@@ -20,6 +20,7 @@ public class PushTests : SceneTest
 	{
 		Boot.Start();
 		Boot.Restart();
+		ZalnoviaBackend.Connected = true;
 		ZalnoviaBackend.Handler = request =>
 		{
 			if (request.EndPoint == LoginManager.k_loginEndPoint)
@@ -42,7 +43,6 @@ public class PushTests : SceneTest
 				request.Fail(500, "Server error");
 			}
 		};
-		ZalnoviaBackend.Connected = true;
 		PushNotificationManager push = Game.PushNotificationManager;
 		push.DeviceRegistrationSucceeded += (token, bytes) => m_events.Add("device " + token);
 		push.DeviceRegistrationFailed += () => m_events.Add("device failed");

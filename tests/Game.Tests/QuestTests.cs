@@ -44,9 +44,8 @@ public class QuestTests : SceneTest
 			Assert.Equal(QuestManager.QuestState.Active, quests.GetQuestState(win));
 			Assert.True(quests.IsAnyQuestClaimable);
 
-			UIQuestPopup popup = Object.Instantiate(Resources.Load<GameObject>("UI/QuestPopup"), Game.ScreenManager.transform).GetComponent<UIQuestPopup>();
-			popup.RefreshContent(null);
-			popup.Open();
+			FrontEndTests.Tap(FrontEndTests.Shown<UIMainMenu>(), "QuestsButton");
+			UIQuestPopup popup = FrontEndTests.Shown<UIQuestPopup>();
 			Animator store = popup.transform.Find("Panels/Quest1").GetComponent<Animator>();
 			Assert.True(store.GetBool("Complete"));
 			Assert.True(popup.transform.Find("Panels/Quest0").GetComponent<Animator>().GetBool("Active"));

@@ -34,6 +34,7 @@ public class SaveConflictTests : SceneTest
 		Boot.Start();
 		List<JObject> sent = new List<JObject>();
 		JObject cloudSave = null;
+		ZalnoviaBackend.Connected = true;
 		ZalnoviaBackend.Handler = request =>
 		{
 			JObject save = JObject.Parse((string)request.Payload["save"]);
@@ -43,7 +44,6 @@ public class SaveConflictTests : SceneTest
 			cloudSave = save;
 			request.Succeed(new Dictionary<string, object> { { "conflict", new Dictionary<string, object> { { "save", save.ToString() }, { "revision", 7 } } } });
 		};
-		ZalnoviaBackend.Connected = true;
 		Save local = ZalnoviaSaveManager<Save>.Current;
 		local.m_metresTravelled = 120;
 		ZalnoviaSaveManager<Save>.SaveServer();

@@ -1,0 +1,145 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>The front end as the booted game shows it: the main screen, the top bar over it and the garage, tapped.</summary>
+public class FrontEndTests : SceneTest
+{
+	public override void Dispose()
+	{
+		ZalnoviaBackend.Handler = null;
+		ZalnoviaBackend.Connected = false;
+		base.Dispose();
+	}
+
+	/// <summary>A tap on the object once the press gate lets one through: each click handler on it hears it, as Unity's event system sends it.</summary>
+	internal static void Tap(Component root, string path)
+	{
+		Frames(20);
+		foreach (IPointerClickHandler handler in root.transform.Find(path).GetComponents<IPointerClickHandler>())
+		{
+			handler.OnPointerClick(new PointerEventData(EventSystem.current));
+		}
+	}
+
+	/// <summary>The screen, overlay or popup of that class that is open.</summary>
+	internal static T Shown<T>() where T : ZalnoviaScreenBase
+	{
+		return Game.ScreenManager.GetComponentsInChildren<T>().Single(s => s.IsOpen);
+	}
+
+	static ScreenNames Current()
+	{
+		return Game.ScreenManager.CurrentScreen.ScreenName;
+	}
+
+	void AssertNoMissingName()
+	{
+		Assert.DoesNotContain(m_log, l => l.StartsWith("Error: ZalnoviaScreenManager: no "));
+	}
+
+	[Fact]
+	public void TopBarTabsLeadToTheGarageAndBackWhoseRaceButtonReturnsToTheMainScreenWhoseRaceButtonOpensTheHud()
+	{
+		Boot.Start();
+		Tap(Shown<UIConfirmPopup>(), "CloseButton");
+		UIMainMenu main = Shown<UIMainMenu>();
+		Assert.False(main.transform.Find("InboxButton").gameObject.activeSelf);
+		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar));
+
+		Tap(Shown<UITopBar>(), "VehiclesButton");
+		Assert.Equal(ScreenNames.VehicleSelect, Current());
+		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar3));
+		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar));
+
+		// The multiplayer garage's bar: its back button does what the back key does.
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenOverlay, OverlayNames.TopBarBack);
+		Tap(Game.ScreenManager.transform.Find("TopBarBack(Clone)"), "BackButton");
+		Assert.Equal(ScreenNames.MainScreen, Current());
+
+		Tap(Shown<UITopBar>(), "VehiclesButton");
+		StageInfo quarry = Game.SetLibrary.Stages[1];
+		Game.Player.StageToLoad = quarry;
+		Tap(Game.ScreenManager.CurrentScreen, "RaceButton");
+		Assert.True(FramesUntil(() => Current() == ScreenNames.MainScreen && Game.Level.StageInfo == quarry));
+
+		Tap(main, "RaceButton");
+		Assert.Equal(ScreenNames.RaceScreen, Current());
+		AssertNoMissingName();
+	}
+
+	[Fact]
+	public void TopBarShopOpensTheStoreOnLineAndItsBadgeShowsTheOfferThatItPutsForward()
+	{
+		StoreTests.StartOnline(new List<string>());
+		UITopBar bar = Shown<UITopBar>();
+		Assert.False(bar.transform.Find("ShopButton/Badge").gameObject.activeSelf);
+
+		Tap(bar, "ShopButton");
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Store));
+		Assert.True(bar.transform.Find("ShopButton/Badge").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void HighwayButtonsTellWhyTheyAreOffAndOpenTheHighwayOnceItIsUnlockedOnLine()
+	{
+		Boot.Start();
+		UIMainMenu main = Shown<UIMainMenu>();
+		Tap(main, "HighwayButton");
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Popup_NoNetwork));
+
+		// Coming on line, the top bar signs in.
+		using (TestServer server = new TestServer(new Dictionary<string, object>()))
+		{
+			server.m_answers["api/game/highwaytowealth"] = r => HighwayTests.Run(1, HighwayTests.Prize(premium: 10), HighwayTests.Prize());
+			server.m_answers["api/tournament/tournamentStatus"] = r => new Dictionary<string, object>();
+			Assert.True(Game.LoginManager.HasSynced);
+			Tap(main, "HighwayButton");
+			Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.PopupHtWUnlockCriteria));
+
+			Game.SetLibrary.FindStageById(2).DebugSetCompleted(true);
+			Frames(40);
+			server.m_holdAnswers = true;
+			Tap(Shown<UITopBar>(), "HighwayButton");
+			server.LetAnswersGo();
+			Assert.Equal(ScreenNames.HighwayScreen, Current());
+		}
+		AssertNoMissingName();
+	}
+
+	[Fact]
+	public void TheFirstRaceShowsTheHudHintAndTheGasTipWhichClosesOnConfirm()
+	{
+		Boot.Start();
+		ZalnoviaSaveManager<Save>.Current.m_onboardingStep = OnBoardingStep.Pedals1;
+		Tap(Shown<UIMainMenu>(), "RaceButton");
+
+		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.HudFtueOverlay));
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.TutorialGasPopup));
+		Tap(Game.ScreenManager.transform.Find("TutorialGasPopup(Clone)"), "ConfirmButton");
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.TutorialGasPopup));
+		AssertNoMissingName();
+	}
+
+	[Fact]
+	public void DebugPanelOfTheBootObjectDrawsTheGamesSectionsAndItsOwn()
+	{
+		Boot.Start();
+		try
+		{
+			ZalnoviaSingleton<Game>.Get.transform.Find("DebugPanel").gameObject.SetActive(true);
+			Frames(2);
+			Assert.Subset(new HashSet<string>(DebugPanelTests.Titles()), new HashSet<string> { "Trucks", "Stages", "Highway to Wealth", "Daily Quests", "A/B Testing", "Memory Info", "Language", "FB Test User" });
+			Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
+		}
+		finally
+		{
+			foreach (string title in DebugPanelTests.Titles())
+			{
+				DebugPanel.UnregisterSection(title);
+			}
+		}
+	}
+}
