@@ -28,5 +28,7 @@ public enum PopupNames
 	PopupHtWUnlockCriteria,
 	MultiplayerFreeStaminaPopup,
 	UpgradePopup,
-	RespawnPopup
+	RespawnPopup,
+	CrossPromoPopup,
+	QuestPopup
 }

@@ -18,6 +18,7 @@ public class LoginManager : MonoBehaviour
 	public event Action<ZalnoviaSocial.ESocialProvider, ZalnoviaBackend.AssociationError> AssociateFail;
 
 	private ZalnoviaSocial.ESocialProvider m_associated;
+	private bool m_syncing;
 
 	/// <summary>
 	/// True once a login has been accepted.
@@ -40,10 +41,16 @@ public class LoginManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Logs in to the server with this device and syncs the player's data from its answer.
+	/// Logs in to the server with this device and syncs the player's data from its answer. A sync asked for while
+	/// one is under way (until its answer has come) is not sent again.
 	/// </summary>
 	public void SyncServer()
 	{
+		if (m_syncing)
+		{
+			return;
+		}
+		m_syncing = true;
 		Dictionary<string, object> payload = new Dictionary<string, object> { { "deviceId", SystemInfo.deviceUniqueIdentifier } };
 		ZalnoviaBackend.Get.Execute(k_loginEndPoint, payload, OnLoginSuccess, OnLoginFailure, 0);
 	}
@@ -117,6 +124,7 @@ public class LoginManager : MonoBehaviour
 		LoginSucceeded = true;
 		LoginFailed = false;
 		HasSynced = true;
+		m_syncing = false;
 		if (ServerLoginSuccess != null)
 		{
 			ServerLoginSuccess(response);
@@ -126,6 +134,7 @@ public class LoginManager : MonoBehaviour
 	private void OnLoginFailure(int statusCode, string message)
 	{
 		LoginFailed = true;
+		m_syncing = false;
 		if (ServerLoginFail != null)
 		{
 			ServerLoginFail();

@@ -11,6 +11,13 @@ public class RESTAPIRequest
 	private readonly Action<IDictionary<string, object>> m_onSuccess;
 	private readonly Action<int, string> m_onFailure;
 
+	/// <summary>
+	/// Set by ZalnoviaBackend.Execute while the server handles the request; a refusal given then is held here and
+	/// told on a later frame, never inside the call.
+	/// </summary>
+	internal bool m_inCall;
+	internal Action m_heldFailure;
+
 	public RESTAPIRequest(string endPoint, IDictionary<string, object> payload,
 		Action<IDictionary<string, object>> onSuccess, Action<int, string> onFailure)
 	{
@@ -43,6 +50,11 @@ public class RESTAPIRequest
 	/// </summary>
 	public void Fail(int statusCode, string message)
 	{
+		if (m_inCall)
+		{
+			m_heldFailure = () => Fail(statusCode, message);
+			return;
+		}
 		if (m_onFailure != null)
 		{
 			m_onFailure(statusCode, message);

@@ -1,4 +1,4 @@
-// Stand-in for ZalnoviaBackend (the maker's SDK: the game's server): it keeps no data; each request goes to the handler that a test sets, and fails as not connected on the next frame while offline (the default) or with no handler; a handler may answer later.
+// Stand-in for ZalnoviaBackend (the maker's SDK: the game's server): it keeps no data; each request goes to the handler that a test sets, and fails as not connected on the next frame while offline (the default) or with no handler; a handler may answer later, and its refusal is told on a later frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,19 +82,26 @@ public class ZalnoviaBackend : ZalnoviaService<ZalnoviaBackend>
 		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure);
 		if (!s_connected || Handler == null)
 		{
-			StartCoroutine(FailLater(request));
+			StartCoroutine(FailLater(() => request.Fail(k_notConnectedStatus, k_notConnectedMessage)));
 			return;
 		}
+		request.m_inCall = true;
 		Handler(request);
+		request.m_inCall = false;
+		if (request.m_heldFailure != null)
+		{
+			StartCoroutine(FailLater(request.m_heldFailure));
+		}
 	}
 
 	/// <summary>
-	/// A request that reaches no server fails on the next frame, never inside the call, as a network request does.
+	/// A request that reaches no server, or that the server refuses at once, fails on the next frame, never inside
+	/// the call, as a network request does.
 	/// </summary>
-	private IEnumerator FailLater(RESTAPIRequest request)
+	private IEnumerator FailLater(Action fail)
 	{
 		yield return null;
-		request.Fail(k_notConnectedStatus, k_notConnectedMessage);
+		fail();
 	}
 
 	/// <summary>

@@ -87,6 +87,7 @@ public class OfferTests : SceneTest
 		OffersTab(store);
 		StoreTests.Click(panel.transform.Find("BuyButton"));
 		ZalnoviaStore.CompletePurchase("offer.buggy");
+		Frames(1);
 		Assert.Equal(1, failed);
 		Assert.Contains("api/game/claimoffer", m_requests);
 		Assert.False(StoreTests.Loading);

@@ -20,6 +20,7 @@ public class PushTests : SceneTest
 	{
 		Boot.Start();
 		Boot.Restart();
+		ZalnoviaBackend.Connected = true;
 		ZalnoviaBackend.Handler = request =>
 		{
 			if (request.EndPoint == LoginManager.k_loginEndPoint)
@@ -42,7 +43,6 @@ public class PushTests : SceneTest
 				request.Fail(500, "Server error");
 			}
 		};
-		ZalnoviaBackend.Connected = true;
 		PushNotificationManager push = Game.PushNotificationManager;
 		push.DeviceRegistrationSucceeded += (token, bytes) => m_events.Add("device " + token);
 		push.DeviceRegistrationFailed += () => m_events.Add("device failed");
@@ -62,6 +62,7 @@ public class PushTests : SceneTest
 		push.RegisterDevice();
 		Assert.False(push.RegisterWithBackend());
 		Game.LoginManager.StartLogin();
+		Assert.True(FramesUntil(() => ZalnoviaBackend.Get.IsLoggedIn));
 		Assert.True(push.RegisterWithBackend());
 		Frames(2);
 		Assert.True(push.UnregisterWithBackend());
@@ -77,6 +78,7 @@ public class PushTests : SceneTest
 	{
 		PushNotificationManager push = Launch(false);
 		Game.LoginManager.StartLogin();
+		Assert.True(FramesUntil(() => ZalnoviaBackend.Get.IsLoggedIn));
 
 		push.RegisterDevice();
 		Assert.False(push.RegisterWithBackend());

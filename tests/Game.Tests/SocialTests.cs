@@ -68,6 +68,7 @@ public class SocialTests : SceneTest
 		ServeAssociations("Failed", null);
 
 		ConnectionTests.Press(popup, "ConfirmButton");
+		Frames(1);
 		Assert.True(popup.IsOpen);
 		Assert.False(Game.LoginManager.IsAssociated(k_facebook));
 		Assert.False(Object.FindObjectOfType<UILoadingOverlay>().IsOpen);

@@ -145,6 +145,7 @@ public class StoreTests : SceneTest
 
 		Click(ProductRows(OpenStore())[2]);
 		ZalnoviaStore.CompletePurchase("premium.tier3");
+		Frames(1);
 
 		Assert.Equal(new object[] { "premium.tier3", "Refused" }, refused);
 		Assert.Equal(0, Game.Currency.GetBalance("Premium"));
@@ -181,7 +182,7 @@ public class StoreTests : SceneTest
 		Assert.True(store.transform.Find("Tabs/Premium").gameObject.activeSelf);
 		Assert.False(store.transform.Find("Tabs/Offers").gameObject.activeSelf);
 
-		store.OnTabSelected(2);
+		Click(store.transform.Find("TabRoot/Offers"));
 		Assert.True(store.transform.Find("Tabs/Offers").gameObject.activeSelf);
 		Assert.False(store.transform.Find("Tabs/Premium").gameObject.activeSelf);
 		Assert.False(store.transform.Find("TabRoot/Offers").GetComponent<ZalnoviaButton>().interactable);
