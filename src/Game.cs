@@ -473,6 +473,12 @@ public class Game : ZalnoviaSingleton<Game>
 		ParseResponseForUserAndServerTime(response);
 		EventRouter.Global.RouteEvent(HighwayEventCode.GetState);
 		ZalnoviaAnalytics.Get.SetCrashlyticUserDetails(ZalnoviaBackend.Get.UserId, string.Empty, string.Empty);
+		EventRouter.Global.RouteEvent(GameEventCode.Network_BootSyncComplete);
+	}
+
+	void OnServerLoginFail()
+	{
+		EventRouter.Global.RouteEvent(GameEventCode.Network_BootSyncFailed);
 	}
 
 	public static bool NetworkRequest(string endPoint, IDictionary<string, object> payload,
@@ -587,6 +593,7 @@ public class Game : ZalnoviaSingleton<Game>
 		LoginManager.AssociateSuccess += OnAssociateSuccess;
 
 		LoginManager.ServerLoginSuccess += OnServerLoginSuccess;
+		LoginManager.ServerLoginFail += OnServerLoginFail;
 
 		if (!Application.isEditor)
 		{

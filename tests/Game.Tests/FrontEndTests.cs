@@ -110,6 +110,19 @@ public class FrontEndTests : SceneTest
 	}
 
 	[Fact]
+	public void ASignInWithTheHighwayUnlockedAndItsIntroUnseenOpensItsUnlockPopup()
+	{
+		Boot.Start();
+		Tap(Shown<UIConfirmPopup>(), "CloseButton");
+		Game.SetLibrary.FindStageById(2).DebugSetCompleted(true);
+		using (TestServer server = new TestServer(new Dictionary<string, object>()))
+		{
+			server.m_answers["api/game/highwaytowealth"] = r => HighwayTests.Run(1, HighwayTests.Prize(premium: 10), HighwayTests.Prize());
+			Assert.True(FramesUntil(() => Game.ScreenManager.IsPopupOpen(PopupNames.HighwayUnlockPopup)));
+		}
+	}
+
+	[Fact]
 	public void TheFirstRaceShowsTheHudHintAndTheGasTipWhichClosesOnConfirm()
 	{
 		Boot.Start();
