@@ -131,6 +131,13 @@ public class FrontEndTests : SceneTest
 
 		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.HudFtueOverlay));
 		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.TutorialGasPopup));
+		// The hint's input blocker dims the screen around the gas pedal.
+		Frames(30);
+		RectTransform blocker = (RectTransform)Game.ScreenManager.transform.Find("HudFtueOverlay(Clone)/Blocker");
+		Vector3[] gas = new Vector3[4];
+		((RectTransform)Game.ScreenManager.CurrentScreen.transform.Find("Gas")).GetWorldCorners(gas);
+		Assert.Equal(new Vector2(gas[0].x / Screen.width, gas[0].y / Screen.height), blocker.anchorMin);
+		Assert.Equal(0.5f, blocker.Find("Top").GetComponent<ZalnoviaImage>().color.a, 2);
 		Tap(Game.ScreenManager.transform.Find("TutorialGasPopup(Clone)"), "ConfirmButton");
 		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.TutorialGasPopup));
 		AssertNoMissingName();
