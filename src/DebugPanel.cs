@@ -6,7 +6,7 @@ using UnityEngine;
 /// The debug panel: draws the sections that scripts register, by ascending order (sections of the same order in the
 /// order they were registered), each under its title, from OnGUI. Sections may be registered before the panel
 /// exists. Once the panel is up it routes BOOT_DebugPanelInitialized, persistently, so that scripts register their
-/// sections.
+/// sections. Its "Debug" toggle shows and hides the sections; a panel that starts closed draws none until it is opened.
 /// </summary>
 public class DebugPanel : ZalnoviaSingleton<DebugPanel>
 {
@@ -18,6 +18,8 @@ public class DebugPanel : ZalnoviaSingleton<DebugPanel>
 	}
 
 	static readonly List<Section> s_sections = new List<Section>();
+
+	[SerializeField] bool m_isOpen = true;
 
 	static GUIStyle s_openButtonStyle;
 	static GUIStyle s_closeButtonStyle;
@@ -94,6 +96,11 @@ public class DebugPanel : ZalnoviaSingleton<DebugPanel>
 
 	void OnGUI()
 	{
+		m_isOpen = GUILayout.Toggle(m_isOpen, "Debug");
+		if (!m_isOpen)
+		{
+			return;
+		}
 		GUILayout.BeginVertical();
 		foreach (Section section in s_sections.ToArray())
 		{

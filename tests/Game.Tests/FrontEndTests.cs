@@ -149,8 +149,16 @@ public class FrontEndTests : SceneTest
 		Boot.Start();
 		try
 		{
-			ZalnoviaSingleton<Game>.Get.transform.Find("DebugPanel").gameObject.SetActive(true);
-			Frames(2);
+			// Closed, the panel draws no section; its toggle opens it.
+			StageInfo quarry = Game.SetLibrary.Stages[1];
+			GUI.s_press = "Unlock all";
+			Frames(1);
+			Assert.False(quarry.IsUnlocked);
+			GUI.s_press = "Debug";
+			Frames(1);
+			GUI.s_press = "Unlock all";
+			Frames(1);
+			Assert.True(quarry.IsUnlocked);
 			Assert.Subset(new HashSet<string>(DebugPanelTests.Titles()), new HashSet<string> { "Trucks", "Stages", "Highway to Wealth", "Daily Quests", "A/B Testing", "Memory Info", "Language", "FB Test User" });
 			Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 		}

@@ -35,6 +35,9 @@ public abstract class SceneTest : IDisposable
 		}
 		PlayerPrefs.DeleteAll();
 		Time.timeScale = 1f;
+		GUI.s_press = null;
+		// The debug panel's sections are static, as a process's are: the sections of the objects destroyed go with them.
+		((System.Collections.IList)typeof(DebugPanel).GetField("s_sections", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 	}
 
 	protected static void Frames(int count = 1, float deltaTime = 1f / 60f)

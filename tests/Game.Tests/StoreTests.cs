@@ -194,7 +194,7 @@ public class StoreTests : SceneTest
 	{
 		List<string> before = new List<string>(DebugPanelTests.Titles());
 		Boot.Start();
-		DebugPanel.Get.gameObject.SetActive(true);
+		GUI.s_press = "Debug";
 		Frames(1);
 		string[] sections = DebugPanelTests.Titles();
 		try
