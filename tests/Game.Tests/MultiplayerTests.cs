@@ -521,11 +521,18 @@ public class MultiplayerTests : SceneTest
 					return D("raceToken", "t1");
 				case "api/game/tournament/endRace":
 					return D("result", D("score", 25, "total", 25), "score", score += 25);
+				case "api/tournament/tournamentStatus":
+					return D("status", "active");
 				default:
 					return null;
 			}
 		});
-		UIPvpScreen pvp = OpenPvp();
+		// Once the tournament is unlocked and its status known, the top bar's PvP button leads there.
+		Game.SetLibrary.FindStageById(2).DebugSetCompleted(true);
+		UITopBar bar = FrontEndTests.Shown<UITopBar>();
+		Assert.True(FramesUntil(() => bar.transform.Find("PvpButton").GetComponent<ZalnoviaButton>().IsInteractable()));
+		FrontEndTests.Tap(bar, "PvpButton");
+		UIPvpScreen pvp = OpenPvp(false);
 		Assert.True(multiplayer.IsInMultiplayer);
 		Assert.Equal(new[] { "PVP_LEAGUE_SILVER", "250", "2", "Kim", "90m", "VEHICLES_BUGGY" }, new[] { "League", "Score", "Medals/Gold", "Opponent/Name", "Opponent/Result", "Opponent/Vehicle" }.Select(path => Text(pvp, path)));
 		Assert.Equal(4, pvp.GetComponentsInChildren<UIMultiplayerLeaderboardScrollerItem>().Length);
