@@ -37,7 +37,7 @@ public class LevelSelectTests : SceneTest
 		Assert.Same(quarry, Game.Level.StageInfo);
 		Assert.Same(quarry, Game.Player.StageToLoad);
 		Assert.Same(quarry, Game.Player.LastLoadedStage);
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
+		Race.Click(Game.ScreenManager.CurrentScreen, "RaceButton");
 		Assert.True(FramesUntil(() => hud.IsOpen && !GestureController.WaitingForScreens));
 		Race.Hold(hud, "Gas");
 		Frames(1);
@@ -50,9 +50,9 @@ public class LevelSelectTests : SceneTest
 	{
 		Boot.Start();
 		StageInfo countryside = Game.SetLibrary.Stages[0], quarry = Game.SetLibrary.Stages[1];
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
-		// The top bar's levels tab, which the garage answers.
-		EventRouter.Global.RouteEvent(UIEventCode.TopBar_SwitchTabClicked, ScreenNames.LevelSelect);
+		// The top bar's vehicles tab, then its levels tab, which the garage answers.
+		FrontEndTests.Tap(FrontEndTests.Shown<UITopBar>(), "VehiclesButton");
+		FrontEndTests.Tap(FrontEndTests.Shown<UITopBar>(), "LevelsButton");
 		UILevelSelectScreen screen = Assert.IsType<UILevelSelectScreen>(Game.ScreenManager.CurrentScreen);
 		UILevelSelectScrollerItem[] rows = Rows(screen);
 		Assert.Equal(new[] { "1", "2" }, rows.Select(r => StoreTests.Text(r, "Number")));

@@ -64,6 +64,8 @@ public class SaveConflictTests : SceneTest
 			TestServer.Click(garage.transform.Find("NextButton"));
 			Assert.Equal("Buggy", Game.Player.LastPreviewedTruck.Name);
 			Assert.False(garage.transform.Find("LockedPanel").gameObject.activeSelf);
+			TestServer.Click(Game.ScreenManager.GetComponentInChildren<UITopBar>().transform.Find("LevelsButton"));
+			Assert.False(Game.ScreenManager.CurrentScreen.GetComponentsInChildren<UILevelSelectScrollerItem>()[1].transform.Find("Locked").gameObject.activeSelf);
 		}
 	}
 
