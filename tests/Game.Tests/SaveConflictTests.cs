@@ -90,11 +90,12 @@ public class SaveConflictTests : SceneTest
 	public void ANewInstallSignedInTakesTheStoredProfileAndAPlayedOneKeepsItsOwn()
 	{
 		Dictionary<string, object> profile = new Dictionary<string, object> { { "Currency_MicroCoins", 500L } };
-		using (TestServer server = new TestServer(new Dictionary<string, object> { { "profile", profile } }))
+		using (TestServer server = new TestServer(new Dictionary<string, object> { { "profile", profile }, { "hardCurrency1", 50 } }))
 		{
 			Boot.Start();
 			Assert.True(FramesUntil(() => Game.LoginManager.HasSynced));
 			Assert.Equal(500, Game.Currency.GetBalance("MicroCoins"));
+			Assert.Equal(50, Game.Currency.GetBalance("Premium"));
 
 			Game.Currency.SetBalance(new Currency.Amount("MicroCoins", 20));
 			Game.LoginManager.SyncServer();
