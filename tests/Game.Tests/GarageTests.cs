@@ -322,6 +322,9 @@ public class GarageTests : SceneTest
 		Click(hubs[0], null);
 		Assert.False(hubs[1].Toggle.isOn);
 		Click(hubs[1], null);
+		// A tap on the row picked keeps it picked.
+		Click(hubs[1], null);
+		Assert.True(hubs[1].Toggle.isOn);
 		Click(garage, "Tabs/Mascots");
 		Click(garage.transform.Find("Details/Mascots/List/Content").GetChild(1).GetComponentInChildren<UICustomisationButton>(), null);
 		Assert.Equal("micro-flames-hub", micro.EquippedHubID);

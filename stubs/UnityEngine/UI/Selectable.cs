@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Selectable, Button, Toggle and ToggleGroup (Unity UI): interactable state, the events that a click or a change of value raises, one toggle on in a group.
+// Stand-in for UnityEngine.UI.Selectable, Button, Toggle and ToggleGroup (Unity UI): interactable state, the events that a click or a change of value raises, one toggle on in a group, which keeps it on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -74,12 +74,19 @@ namespace UnityEngine.UI
 		ToggleGroup m_Group;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
-		/// <summary>Setting a new value raises onValueChanged; turning on turns the others of the group off.</summary>
+		/// <summary>
+		/// Setting a new value raises onValueChanged; turning on turns the others of the group off. The group's one toggle
+		/// on stays on (a group allows no switch off, as Unity's by default), but while the group turns them all off.
+		/// </summary>
 		public bool isOn
 		{
 			get { return m_IsOn; }
 			set
 			{
+				if (!value && m_Group != null && m_Group.isActiveAndEnabled && IsActive() && !m_Group.m_switchingAllOff && !m_Group.AnyOtherOn(this))
+				{
+					value = true;
+				}
 				if (m_IsOn != value)
 				{
 					m_IsOn = value;
@@ -115,6 +122,12 @@ namespace UnityEngine.UI
 	public class ToggleGroup : UIBehaviour
 	{
 		internal readonly List<Toggle> m_Toggles = new List<Toggle>();
+		internal bool m_switchingAllOff;
+
+		internal bool AnyOtherOn(Toggle toggle)
+		{
+			return m_Toggles.Exists(other => other != toggle && other.isOn);
+		}
 
 		internal void NotifyToggleOn(Toggle toggle)
 		{
@@ -129,10 +142,12 @@ namespace UnityEngine.UI
 
 		public void SetAllTogglesOff()
 		{
+			m_switchingAllOff = true;
 			foreach (Toggle toggle in m_Toggles.ToArray())
 			{
 				toggle.isOn = false;
 			}
+			m_switchingAllOff = false;
 		}
 	}
 }
