@@ -54,9 +54,7 @@ public class FrontEndTests : SceneTest
 		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar3));
 		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar));
 
-		// The multiplayer garage's bar: its back button does what the back key does.
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenOverlay, OverlayNames.TopBarBack);
-		Tap(Game.ScreenManager.transform.Find("TopBarBack(Clone)"), "BackButton");
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
 		Assert.Equal(ScreenNames.MainScreen, Current());
 
 		Tap(Shown<UITopBar>(), "VehiclesButton");

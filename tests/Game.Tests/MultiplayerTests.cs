@@ -573,12 +573,14 @@ public class MultiplayerTests : SceneTest
 		Assert.True(FramesUntil(() => Text(pvp, "Opponent/Name") == "Lee"));
 		Assert.Equal("90m", Text(pvp, "Opponent/Result"));
 
-		// The garage's back (once the start's Facebook popup is closed) returns to the PvP screen, whose back leaves the tournament.
+		// The garage's bar in the tournament has no tab that leaves it; its back (once the start's Facebook popup is
+		// closed) returns to the PvP screen, whose back leaves the tournament.
 		Race.Click(pvp, "RaceButton");
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIVehicleSelectScreen));
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
-		Frames(20);
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		UITopBar bar = FrontEndTests.Shown<UITopBar>();
+		Assert.Null(bar.transform.Find("LevelsButton"));
+		FrontEndTests.Tap(bar, "BackButton");
 		Assert.Same(pvp, OpenPvp(false));
 		Race.Click(pvp, "BackButton");
 		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
