@@ -130,7 +130,7 @@ public class UIPvpScreen : ZalnoviaScreenBase
 		}
 
 		MultiplayerManager multiplayerManager = Game.MultiplayerManager;
-		string body = ZalnoviaText.Localise(LocalisationKeys.PVP_POPUP_TOURNAMENT_ENDED_BODY, reward.m_premiumCurrency, reward.m_workshopCurrency, reward.m_prestigeCurrency, ZalnoviaText.Localise(LeagueKey(reward.m_newLeague)));
+		string body = ZalnoviaText.Localise(LocalisationKeys.PVP_TOURNAMENT_ENDED, reward.m_premiumCurrency, reward.m_workshopCurrency, reward.m_prestigeCurrency, ZalnoviaText.Localise(LeagueKey(reward.m_newLeague)));
 		UIConfirmPopup.Data data = new UIConfirmPopup.Data(LocalisationKeys.PVP_POPUP_TOURNAMENT_ENDED_TITLE, body, () => multiplayerManager.ReturnToMainScreen(true));
 		data.SetOneButton(true);
 		OpenPopup(PopupNames.ConfirmPopup, data);
