@@ -205,14 +205,16 @@ public class ZalnoviaScreenManager : MonoBehaviour
 			return;
 		}
 		m_usedOverlays.Add(overlay);
+		// An overlay is given the name of the screen it opens over (the top bar turns that screen's tab off).
+		object screenName = m_currentScreen != null ? (object)m_currentScreen.ScreenName : null;
 		if (!overlay.IsOpen)
 		{
-			overlay.RefreshContent(null);
+			overlay.RefreshContent(screenName);
 			overlay.Open();
 		}
 		else if (refreshContent)
 		{
-			overlay.RefreshContent(null);
+			overlay.RefreshContent(screenName);
 		}
 	}
 

@@ -52,6 +52,8 @@ public class FrontEndTests : SceneTest
 		Tap(Shown<UITopBar>(), "VehiclesButton");
 		Assert.Equal(ScreenNames.VehicleSelect, Current());
 		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar3));
+		// The tab of the screen shown is off.
+		Assert.False(Shown<UITopBar>().transform.Find("VehiclesButton").GetComponent<ZalnoviaButton>().interactable);
 		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar));
 
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
