@@ -49,7 +49,7 @@ public class LevelSelectTests : SceneTest
 	public void ALockedStageTellsItsRuleAndLoadsNothingAndBackReturnsToTheGarage()
 	{
 		Boot.Start();
-		StageInfo countryside = Game.SetLibrary.Stages[0], quarry = Game.SetLibrary.Stages[1];
+		StageInfo countryside = Game.SetLibrary.Stages[0];
 		// The top bar's vehicles tab, then its levels tab, which the garage answers.
 		FrontEndTests.Tap(FrontEndTests.Shown<UITopBar>(), "VehiclesButton");
 		FrontEndTests.Tap(FrontEndTests.Shown<UITopBar>(), "LevelsButton");
@@ -67,10 +67,14 @@ public class LevelSelectTests : SceneTest
 		Assert.Same(screen, Game.ScreenManager.CurrentScreen);
 		Assert.Equal("UNLOCK_COMPLETE_STAGE", StoreTests.Text(screen, "UnlockRule"));
 
-		// The stage of the payload (the garage's GoToLevelButton) is the one selected.
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RefreshContent, ScreenNames.LevelSelect, quarry);
-		Assert.True(rows[1].IsSelected && !rows[0].IsSelected);
 		Race.Click(screen, "BackButton");
-		Assert.IsType<UIVehicleSelectScreen>(Game.ScreenManager.CurrentScreen);
+		UIVehicleSelectScreen garage = Assert.IsType<UIVehicleSelectScreen>(Game.ScreenManager.CurrentScreen);
+
+		// A locked truck's GoToLevelButton shows the stage that unlocks it selected.
+		Race.Click(garage, "NextButton");
+		Race.Click(garage, "NextButton");
+		Race.Click(garage, "LockedPanel/GoToLevelButton");
+		Assert.Same(screen, Game.ScreenManager.CurrentScreen);
+		Assert.True(rows[1].IsSelected && !rows[0].IsSelected);
 	}
 }
