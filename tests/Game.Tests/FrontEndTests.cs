@@ -144,6 +144,33 @@ public class FrontEndTests : SceneTest
 	}
 
 	[Fact]
+	public void TheGaragesUpgradeTutorialsPointAtTheSpeedUpgradeAndRemindBeforeARace()
+	{
+		Boot.Start();
+		Tap(Shown<UIConfirmPopup>(), "CloseButton");
+		Save save = ZalnoviaSaveManager<Save>.Current;
+		save.m_onboardingStep = OnBoardingStep.Upgrade;
+		Tap(Shown<UITopBar>(), "VehiclesButton");
+		UIVehicleSelectScreen garage = Shown<UIVehicleSelectScreen>();
+		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_TryUpgradeSpeed));
+		Frames(30);
+		Vector3[] speed = new Vector3[4];
+		((RectTransform)garage.transform.Find("Details/Upgrades/Speed/Button")).GetWorldCorners(speed);
+		Assert.Equal(new Vector2(speed[2].x / Screen.width, speed[2].y / Screen.height), ((RectTransform)Game.ScreenManager.transform.Find("FtueTryUpgradeSpeedOverlay(Clone)/Blocker")).anchorMax);
+
+		// After three races without an upgrade, the first tap of the race button reminds; the next races.
+		save.m_onboardingStep = OnBoardingStep.Complete;
+		save.m_racesWithoutUpgrading = 3;
+		Game.Currency.AddToBalance(new Currency.Amount(Game.Player.LastPreviewedTruck.CurrencyName, 5000));
+		Tap(garage, "RaceButton");
+		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_TryUpgrading));
+		Assert.Equal(ScreenNames.VehicleSelect, Current());
+		Tap(garage, "RaceButton");
+		Assert.True(FramesUntil(() => Current() == ScreenNames.MainScreen));
+		AssertNoMissingName();
+	}
+
+	[Fact]
 	public void DebugPanelOfTheBootObjectDrawsTheGamesSectionsAndItsOwn()
 	{
 		Boot.Start();
