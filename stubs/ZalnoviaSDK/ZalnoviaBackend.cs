@@ -80,13 +80,15 @@ public class ZalnoviaBackend : ZalnoviaService<ZalnoviaBackend>
 		Action<IDictionary<string, object>> onSuccess, Action<int, string> onFailure, int maxRetries)
 	{
 		RESTAPIRequest request = new RESTAPIRequest(endPoint, payload, onSuccess, onFailure);
+		request.m_inCall = true;
 		if (!s_connected || Handler == null)
 		{
-			StartCoroutine(FailLater(() => request.Fail(k_notConnectedStatus, k_notConnectedMessage)));
-			return;
+			request.Fail(k_notConnectedStatus, k_notConnectedMessage);
 		}
-		request.m_inCall = true;
-		Handler(request);
+		else
+		{
+			Handler(request);
+		}
 		request.m_inCall = false;
 		if (request.m_heldFailure != null)
 		{
