@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +13,6 @@ public class CollectionTests : SceneTest
 	public void BoxesFilledFromTheUnlockedItemsLevelThemAndADerivedItemUnlocksItsTruck()
 	{
 		Boot.Start();
-		string[] sections = DebugPanelTests.Titles();
 		Make<DebugPanel>();
 		Frames(1);
 		DerivedCollectionManager collections = Game.Player.GetComponent<DerivedCollectionManager>();
@@ -53,10 +51,6 @@ public class CollectionTests : SceneTest
 		Assert.Equal(10, micro.Quantity);
 		Assert.True(micro.IsMaxLevel);
 		Press("Treasure");
-		foreach (string title in DebugPanelTests.Titles().Except(sections))
-		{
-			DebugPanel.UnregisterSection(title);
-		}
 		Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 
 		// The next launch reads the quantities back, with their levels.

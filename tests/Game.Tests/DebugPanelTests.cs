@@ -8,11 +8,16 @@ using Xunit;
 
 public class DebugPanelTests : SceneTest
 {
+	/// <summary>The registered sections, in the order the panel draws them.</summary>
+	internal static IList Sections()
+	{
+		return (IList)typeof(DebugPanel).GetField("s_sections", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+	}
+
 	/// <summary>The titles of the registered sections, in the order the panel draws them.</summary>
 	internal static string[] Titles()
 	{
-		IList sections = (IList)typeof(DebugPanel).GetField("s_sections", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		return sections.Cast<object>().Select(s => (string)s.GetType().GetField("m_title").GetValue(s)).ToArray();
+		return Sections().Cast<object>().Select(s => (string)s.GetType().GetField("m_title").GetValue(s)).ToArray();
 	}
 
 	[Fact]

@@ -174,27 +174,17 @@ public class FrontEndTests : SceneTest
 	public void DebugPanelOfTheBootObjectDrawsTheGamesSectionsAndItsOwn()
 	{
 		Boot.Start();
-		try
-		{
-			// Closed, the panel draws no section; its toggle opens it.
-			StageInfo quarry = Game.SetLibrary.Stages[1];
-			GUI.s_press = "Unlock all";
-			Frames(1);
-			Assert.False(quarry.IsUnlocked);
-			GUI.s_press = "Debug";
-			Frames(1);
-			GUI.s_press = "Unlock all";
-			Frames(1);
-			Assert.True(quarry.IsUnlocked);
-			Assert.Subset(new HashSet<string>(DebugPanelTests.Titles()), new HashSet<string> { "Trucks", "Stages", "Highway to Wealth", "Daily Quests", "A/B Testing", "Memory Info", "Language", "FB Test User" });
-			Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
-		}
-		finally
-		{
-			foreach (string title in DebugPanelTests.Titles())
-			{
-				DebugPanel.UnregisterSection(title);
-			}
-		}
+		// Closed, the panel draws no section; its toggle opens it.
+		StageInfo quarry = Game.SetLibrary.Stages[1];
+		GUI.s_press = "Unlock all";
+		Frames(1);
+		Assert.False(quarry.IsUnlocked);
+		GUI.s_press = "Debug";
+		Frames(1);
+		GUI.s_press = "Unlock all";
+		Frames(1);
+		Assert.True(quarry.IsUnlocked);
+		Assert.Subset(new HashSet<string>(DebugPanelTests.Titles()), new HashSet<string> { "Trucks", "Stages", "Highway to Wealth", "Daily Quests", "A/B Testing", "Memory Info", "Language", "FB Test User" });
+		Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 	}
 }

@@ -14,10 +14,6 @@ public class GarageTests : SceneTest
 		ZalnoviaBackend.Handler = null;
 		ZalnoviaBackend.Connected = false;
 		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object>());
-		foreach (string title in DebugPanelTests.Titles())
-		{
-			DebugPanel.UnregisterSection(title);
-		}
 		base.Dispose();
 	}
 

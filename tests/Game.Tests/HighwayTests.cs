@@ -316,16 +316,11 @@ public class HighwayTests : SceneTest
 			Assert.Equal(ScreenNames.HighwayScreen, Game.ScreenManager.CurrentScreen.ScreenName);
 			Assert.Equal(1, Game.HighwayManager.CurrentState.currentStep);
 			Assert.True(ZalnoviaSaveManager<Save>.Current.m_hasSeenHtwFtue);
-			string[] sections = DebugPanelTests.Titles();
 			Make<DebugPanel>();
 			Frames(1);
 			GUI.s_press = "Make FTUE popup available";
 			Frames(1);
 			Assert.False(ZalnoviaSaveManager<Save>.Current.m_hasSeenHtwFtue);
-			foreach (string title in DebugPanelTests.Titles().Except(sections))
-			{
-				DebugPanel.UnregisterSection(title);
-			}
 			Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 		}
 	}

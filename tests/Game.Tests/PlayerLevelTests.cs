@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -30,7 +29,6 @@ public class PlayerLevelTests : SceneTest
 		Assert.Equal(7, player.Level);
 		Assert.Equal(100, player.XP);
 
-		string[] sections = DebugPanelTests.Titles();
 		Make<DebugPanel>();
 		Frames(1);
 		Press("+1");
@@ -47,10 +45,6 @@ public class PlayerLevelTests : SceneTest
 		Press("-100");
 		Assert.Equal(5, player.Level);
 		Assert.Equal(0, player.XP);
-		foreach (string title in DebugPanelTests.Titles().Except(sections))
-		{
-			DebugPanel.UnregisterSection(title);
-		}
 		Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 	}
 }

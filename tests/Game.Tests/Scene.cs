@@ -37,7 +37,7 @@ public abstract class SceneTest : IDisposable
 		Time.timeScale = 1f;
 		GUI.s_press = null;
 		// The debug panel's sections are static, as a process's are: the sections of the objects destroyed go with them.
-		((System.Collections.IList)typeof(DebugPanel).GetField("s_sections", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
+		DebugPanelTests.Sections().Clear();
 	}
 
 	protected static void Frames(int count = 1, float deltaTime = 1f / 60f)

@@ -17,11 +17,6 @@ public class SocialTests : SceneTest
 		Social.ReportScoreHandler = null;
 		ZalnoviaBackend.Handler = null;
 		ZalnoviaBackend.Connected = false;
-		// The panel made on a booted game drew the game's sections too: none stays for the next test.
-		foreach (string title in DebugPanelTests.Titles())
-		{
-			DebugPanel.UnregisterSection(title);
-		}
 		base.Dispose();
 	}
 

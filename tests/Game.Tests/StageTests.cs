@@ -73,10 +73,6 @@ public class StageTests : SceneTest
 		Frames(2);
 		Assert.Contains("Stages", DebugPanelTests.Titles());
 		Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
-		foreach (string section in new[] { "Trucks", "Stages", "Highway to Wealth", "Daily Quests" })
-		{
-			DebugPanel.UnregisterSection(section);
-		}
 	}
 
 	[Fact]

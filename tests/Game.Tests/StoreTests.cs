@@ -192,33 +192,17 @@ public class StoreTests : SceneTest
 	[Fact]
 	public void IAPDebugSectionCountsThePurchasesMade()
 	{
-		List<string> before = new List<string>(DebugPanelTests.Titles());
 		Boot.Start();
 		GUI.s_press = "Debug";
 		Frames(1);
-		string[] sections = DebugPanelTests.Titles();
-		try
-		{
-			Assert.Contains("IAP", sections);
-			GUI.s_press = "+";
-			Frames(1);
-			GUI.s_press = "+";
-			Frames(1);
-			GUI.s_press = "-";
-			Frames(1);
-			Assert.Equal(1, Game.IAPManager.NumProductsPurchased);
-			Assert.True(Game.IAPManager.IsPayingCustomer);
-		}
-		finally
-		{
-			// The sections of the booted managers outlive this scene: later tests draw their own.
-			foreach (string title in sections)
-			{
-				if (!before.Contains(title))
-				{
-					DebugPanel.UnregisterSection(title);
-				}
-			}
-		}
+		Assert.Contains("IAP", DebugPanelTests.Titles());
+		GUI.s_press = "+";
+		Frames(1);
+		GUI.s_press = "+";
+		Frames(1);
+		GUI.s_press = "-";
+		Frames(1);
+		Assert.Equal(1, Game.IAPManager.NumProductsPurchased);
+		Assert.True(Game.IAPManager.IsPayingCustomer);
 	}
 }

@@ -11,10 +11,6 @@ public class TruckControllerTests : SceneTest
 	public override void Dispose()
 	{
 		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object>());
-		foreach (string title in DebugPanelTests.Titles())
-		{
-			DebugPanel.UnregisterSection(title);
-		}
 		base.Dispose();
 	}
 
