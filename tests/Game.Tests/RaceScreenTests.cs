@@ -66,13 +66,37 @@ public class RaceScreenTests : SceneTest
 	public void PausePopupStopsTimeSetsTheSoundAndResumesRestartsOrQuits()
 	{
 		UIRaceScreen hud = Race.Open();
+		// The race plays its stage's ambient loop (Countryside is tropical: the beach); a coin plays on the sound effects.
+		Transform audio = Object.FindObjectOfType<ZalnoviaAudioManager>().transform;
+		AudioSource sfx = audio.Find("SoundEffects").GetComponent<AudioSource>();
+		AudioSource ambient = audio.Find("Ambient").GetComponent<AudioSource>();
+		AudioSource musicSource = Object.FindObjectOfType<StreamedMusicFixer>().GetComponent<AudioSource>();
+		Assert.True(ambient.isPlaying);
+		Assert.Equal("AtmosphereBeach", ambient.clip.name);
 		Race.Hold(hud, "Gas");
+		Assert.False(sfx.isPlaying);
+		Object.FindObjectOfType<CoinObject>().SendMessage("OnTriggerEnter2D", Race.Truck.TransformNear.GetComponent<Collider2D>());
+		Assert.True(sfx.isPlaying);
 		Race.DriveTo(40f);
 		Frames(10);
 		Race.Hold(hud, "Gas", false);
 
+		// Muted for an ad, as the respawn popup does around one: both volumes to 0, and back.
+		Game.Settings.MuteAllSounds(true);
+		Frames(30);
+		Assert.Equal(0f, sfx.volume);
+		Assert.Equal(0f, ambient.volume);
+		Assert.Equal(0f, musicSource.volume);
+		Game.Settings.MuteAllSounds(false);
+		Frames(30);
+		Assert.Equal(1f, sfx.volume);
+		Assert.Equal(1f, musicSource.volume);
+
+		// The pause popup's music toggle, on, plays the front-end music on the music source, on into the garage after Quit.
+		Assert.False(musicSource.isPlaying);
 		Race.Click(hud, "Pause");
 		UIPausePopup pause = Race.Popup<UIPausePopup>();
+		Assert.Equal("FrontendMusic", musicSource.clip.name);
 		Assert.Equal(0f, Time.timeScale);
 		float time = Game.Level.RaceTime;
 		Frames(30);
@@ -111,6 +135,8 @@ public class RaceScreenTests : SceneTest
 		Race.Click(Race.Popup<UIPausePopup>(), "Quit");
 		Assert.True(quit);
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));
+		Assert.False(ambient.isPlaying);
+		Assert.True(musicSource.isPlaying);
 		Assert.False(Game.Level.HasRaceStarted);
 		Assert.Equal(0, Game.Level.StageInfo.Runs);
 		Assert.False(Game.CloudProfileManager.SyncPaused);
