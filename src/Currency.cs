@@ -133,12 +133,14 @@ public class Currency : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes the amount off its balance (not below zero) and logs what it was spent on.
+	/// Takes the amount off its balance (not below zero), routes FeedbackEventCode.CurrencySpend and logs what it was
+	/// spent on.
 	/// </summary>
 	public void RemoveFromBalance(Amount amount, PurchaseType purchaseType, string itemName)
 	{
 		int spent = Mathf.Min(amount.Quantity, GetBalance(amount.Name));
 		ChangeBalance(amount.Name, GetBalance(amount.Name) - spent);
+		EventRouter.Global.RouteEvent(FeedbackEventCode.CurrencySpend);
 		string name = amount.Name;
 		ZalnoviaSingleton<AnalyticsCollector>.Get.CurrencySpent(purchaseType, itemName,
 			name == "Premium" || name == "Workshop" || name == "Prestige" ? null : name,

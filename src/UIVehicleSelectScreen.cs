@@ -139,6 +139,7 @@ public class UIVehicleSelectScreen : ZalnoviaScreenBase
 			&& !Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_TryUpgrading))
 		{
 			OpenOverlay(OverlayNames.FTUE_Customisation, false);
+			ZalnoviaSaveManager<Save>.Current.m_hasSeenCustomisationFtue = true;
 		}
 
 		m_timerCoroutine = StartCoroutine(UpdateTimers());

@@ -16,6 +16,7 @@ public class ZalnoviaScrollRect : ScrollRect
 	private readonly List<ZalnoviaScrollerItem> m_rows = new List<ZalnoviaScrollerItem>();
 	private int m_itemCount;
 	private int m_selectedIndex = -1;
+	private int m_itemViewIndex;
 
 	private bool m_isAutoScrolling;
 	private float m_autoScrollStart;
@@ -50,12 +51,17 @@ public class ZalnoviaScrollRect : ScrollRect
 	}
 
 	/// <summary>
-	/// The item at the start of the view; setting it jumps there.
+	/// Which of the caller's lists the rows show (the results' leaderboard or trucks tab); setting it starts the view
+	/// at the list's first row.
 	/// </summary>
 	public int ItemViewIndex
 	{
-		get { return Mathf.RoundToInt(ScrollOffset / RowStep) * ItemsPerRow; }
-		set { Snap(value); }
+		get { return m_itemViewIndex; }
+		set
+		{
+			m_itemViewIndex = value;
+			Snap(0);
+		}
 	}
 
 	private int ItemsPerRow

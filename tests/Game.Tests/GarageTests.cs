@@ -153,6 +153,7 @@ public class GarageTests : SceneTest
 
 		// Level 1 of Speed: its row of the Speed table, added to the A/B test's top speed, reaches the controller.
 		Assert.Equal(70, Game.Currency.GetBalance(micro.CurrencyName));
+		Assert.Single(m_log, "Log: iOSHapticFeedback: Success");
 		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
 		Assert.Equal(1060.0f, micro.TruckController.m_forwardSpeed);
 		Assert.Equal(840.0f, micro.TruckController.m_maxTorque);
@@ -308,8 +309,10 @@ public class GarageTests : SceneTest
 		CustomisationManager customisation = Game.CustomisationManager;
 		customisation.UnlockItem(customisation.m_data.GetItem("micro-flames-hub"));
 		customisation.UnlockItem(customisation.m_data.GetItem("micro-flames-mascot"));
-		UIVehicleSelectScreen garage = OpenGarage();
 		Game.Currency.AddToBalance(new Currency.Amount("Workshop", 300));
+		UIVehicleSelectScreen garage = OpenGarage();
+		// With Workshop currency the customisation hint opens, once.
+		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_Customisation));
 
 		// Owned items are worn as soon as they are picked; a category's rows are one choice, so one tap picks any row.
 		Click(garage, "Tabs/Hubs");
@@ -362,5 +365,7 @@ public class GarageTests : SceneTest
 		Assert.Equal("micro-flames-paint", ((Dictionary<string, object>)((List<object>)requests["api/game/customisations/equip"]["vehicles"])[0])["paintJobId"]);
 		Assert.False(customisation.HasUnsentCustomisationChanges());
 		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+		OpenGarage();
+		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_Customisation));
 	}
 }

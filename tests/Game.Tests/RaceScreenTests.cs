@@ -216,6 +216,7 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal("1 Ace 0:45.00, 2 Dusty 90m, 3 You 40m *", rows());
 		ScreenTests.Click(results.transform.Find("TrucksTab"));
 		Assert.Equal("1 VEHICLES_MICRO 40m", rows());
+		Assert.Equal(1, board.ItemViewIndex);
 		ScreenTests.Click(results.transform.Find("FriendsTab"));
 		Assert.Equal(3, board.content.GetComponentsInChildren<ZalnoviaScrollerItem>().Length);
 		Race.Click(results, "Continue");

@@ -78,8 +78,10 @@ public class WidgetTests : SceneTest
 		scrollRect.ItemCount = 8;
 		scrollRect.Snap(6);
 		Assert.Equal(100f, scrollRect.content.anchoredPosition.y);
-		Assert.Equal(4, scrollRect.ItemViewIndex);
 		Assert.Equal(0f, scrollRect.verticalNormalizedPosition);
+		// Another of the caller's lists starts at its first row.
+		scrollRect.ItemViewIndex = 3;
+		Assert.Equal(0f, scrollRect.content.anchoredPosition.y);
 	}
 
 	[Fact]
