@@ -118,8 +118,8 @@ public class DebugMemoryInfo : MonoBehaviour
     }
 
     /// <summary>
-    /// Static value shown as boot time; this class never writes it, so it stays 0 unless set
-    /// elsewhere.
+    /// Static value shown as boot time: the seconds since launch, which Game writes when the boot
+    /// ends.
     /// </summary>
     public static float m_bootTime;
 }

@@ -581,6 +581,7 @@ public class Game : ZalnoviaSingleton<Game>
 
 	private void OnGameStarted()
 	{
+		DebugMemoryInfo.m_bootTime = Time.realtimeSinceStartup;
 	}
 
 	void Awake()

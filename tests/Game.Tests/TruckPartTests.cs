@@ -122,7 +122,6 @@ public class TruckPartTests : SceneTest
 		Game.RenderTextureArea.ShowVehicle("Tank", 0, "", "", "");
 		Transform tank = Game.RenderTextureArea.VehicleTruckController.transform;
 		SkinnedMeshRenderer skin = tank.Find("Near/Track").GetComponent<SkinnedMeshRenderer>();
-		skin.sharedMesh = TrackMesh();
 		tank.Find("RearWheel").GetComponent<Rigidbody2D>().angularVelocity = -360f;
 
 		tank.Find("FrontWheel").localPosition += new Vector3(0f, 0.1f, 0f);
