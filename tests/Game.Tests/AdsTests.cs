@@ -48,9 +48,16 @@ public class AdsTests : SceneTest
 		Assert.Equal("10", button.Find("Reward").GetComponent<Text>().text);
 		Assert.True(button.GetComponent<ZalnoviaButton>().interactable);
 
-		// What the garage does once its ad has been shown.
-		Game.AdsManager.PostAdShownToServer();
+		// Off line the button offers the no-network popup and no ad.
+		ZalnoviaBackend.Connected = false;
+		StoreTests.Click(button);
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Popup_NoNetwork));
+		ZalnoviaBackend.Connected = true;
+		Frames(5);
+		Assert.Empty(m_rewards);
+		Assert.True(Game.AdsManager.IsW2EAvailable);
 
+		StoreTests.Click(button);
 		Assert.Equal(new object[] { 10 }, m_rewards);
 		Assert.Equal(10, Game.Currency.GetBalance("Premium"));
 		Assert.Equal("15", button.Find("Reward").GetComponent<Text>().text);
@@ -59,32 +66,5 @@ public class AdsTests : SceneTest
 		Assert.True(button.Find("Timer").gameObject.activeSelf);
 		Assert.StartsWith("00:59:", button.Find("Timer").GetComponent<Text>().text);
 		Assert.False(button.GetComponent<ZalnoviaButton>().interactable);
-	}
-
-	[Fact]
-	public void NoAdIsShownSoTheGarageGrantsNothingAndThePvPRetryFails()
-	{
-		UIVehicleSelectScreen garage = StartInTheGarage();
-		List<float> volumes = new List<float>();
-		EventRouter.Global.Subscribe(ZalnoviaAudioEventCode.SetMusicVolume, (code, volume) => volumes.Add((float)volume));
-
-		StoreTests.Click(garage.transform.Find("W2EButton"));
-		Assert.Empty(m_rewards);
-		Assert.Empty(volumes);
-		Assert.True(Game.AdsManager.IsW2EAvailable);
-		Assert.True(garage.transform.Find("W2EButton").GetComponent<ZalnoviaButton>().interactable);
-
-		bool? restarted = null;
-		Action<bool> onRestart = success => restarted = success;
-		MultiplayerManager.OnRestartComplete += onRestart;
-		try
-		{
-			Game.MultiplayerManager.WatchToEarnRetry();
-		}
-		finally
-		{
-			MultiplayerManager.OnRestartComplete -= onRestart;
-		}
-		Assert.False(restarted);
 	}
 }

@@ -31,8 +31,9 @@ public static class Boot
 	}
 
 	/// <summary>
-	/// A launch is a new process: the objects of the run before end and the router starts without its events and
-	/// subscriptions (a persistent event lasts for one run; subscribe after the start) and input let through. The command line is the
+	/// A launch is a new process: the objects of the run before end, the router starts without its events and
+	/// subscriptions (a persistent event lasts for one run; subscribe after the start), the ad services' events without
+	/// their listeners, and input let through. The command line is the
 	/// process's, where ZalnoviaCore reads it, for the time of the boot.
 	/// </summary>
 	private static Game Launch(bool newInstall, string[] commandLine)
@@ -42,6 +43,10 @@ public static class Boot
 			UnityEngine.Object.DestroyImmediate(go);
 		}
 		typeof(EventRouter).GetField("s_global", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (FieldInfo listeners in typeof(ZalnoviaAds).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Concat(typeof(FuseSDK).GetFields(BindingFlags.NonPublic | BindingFlags.Static)))
+		{
+			listeners.SetValue(null, null);
+		}
 		GestureController.EnableInput(true);
 		if (newInstall)
 		{

@@ -469,6 +469,18 @@ public class MultiplayerTests : SceneTest
 			Delegate handlers = (Delegate)typeof(MultiplayerManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			Assert.True(handlers == null || handlers.GetInvocationList().All(handler => handler.Target != results), name);
 		}
+
+		// Paused in it, the free retry for an ad (a button that the popup keeps hidden) starts the challenge again once the ad has closed.
+		UIPVPHudScreen hud = (UIPVPHudScreen)Game.ScreenManager.CurrentScreen;
+		Race.Hold(hud, "Gas");
+		Frames(2);
+		Assert.True(Game.Level.HasRaceStarted);
+		Race.Click(hud, "Pause");
+		Race.Popup<UIPausePopup>().OnWatchToEarnRetry();
+		Frames(1);
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.PausePopup));
+		Assert.True(FramesUntil(() => !Game.ScreenManager.IsPopupOpen(PopupNames.PausePopup) && !Game.Level.HasRaceStarted));
+		Assert.Same(hud, Game.ScreenManager.CurrentScreen);
 	}
 
 	[Fact]

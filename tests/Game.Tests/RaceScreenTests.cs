@@ -6,6 +6,12 @@ using Xunit;
 /// <summary>The screens of a race: the HUD, the pause popup, the input record and playback tool, the respawn popup and the results.</summary>
 public class RaceScreenTests : SceneTest
 {
+	public override void Dispose()
+	{
+		ZalnoviaAnalytics.ReceiveABTestData(new System.Collections.Generic.Dictionary<string, object>());
+		base.Dispose();
+	}
+
 	static string Text(Component screen, string path)
 	{
 		return screen.transform.Find(path).GetComponent<Text>().text;
@@ -191,13 +197,24 @@ public class RaceScreenTests : SceneTest
 		Frames(2);
 		Race.Hold(hud, "Gas", false);
 		Race.Explode();
-		Assert.Equal("20", Text(Race.Popup<UIRespawn>(), "BuyRespawn/Cost"));
+		respawn = Race.Popup<UIRespawn>();
+		Assert.Equal("20", Text(respawn, "BuyRespawn/Cost"));
+
+		// Or for an ad: the game waits, paused, until it has closed, and the Premium is kept.
+		Race.Click(respawn, "AdRespawn");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(Race.Truck.IsDead);
+		Assert.True(FramesUntil(() => !Race.Truck.IsDead, 5));
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(20, Game.Currency.GetBalance("Premium"));
+		Assert.True(FramesUntil(() => !Game.ScreenManager.IsAnyPopupOpen()));
 	}
 
 	[Fact]
 	public void ResultsShowTheRunThePersonalBestAndTheLeaderboardsAndContinue()
 	{
-		UIRaceScreen hud = Race.Open();
+		// Interstitials are due from the first session: the first continue fetches one, the next shows it.
+		UIRaceScreen hud = Race.Open(0, () => ZalnoviaAnalytics.ReceiveABTestData(new System.Collections.Generic.Dictionary<string, object> { { "SessionsBeforeFirstAd", 1 } }));
 		UIResultsSP results = Race.CrashAt(hud, 40f);
 
 		// A crash at 40 of 152: the first run is a record, shown as a distance.
@@ -242,5 +259,10 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal("0:" + Game.Level.RaceTime.ToString("00.00", System.Globalization.CultureInfo.InvariantCulture), Text(results, "PersonalBest") + Text(results, "PersonalBest/Fraction"));
 		Assert.StartsWith(".", Text(results, "PersonalBest/Fraction"));
 		Assert.True(results.transform.Find("NewRecord").gameObject.activeSelf);
+
+		Race.Click(results, "Continue");
+		Frames(1);
+		Assert.Same(results, Game.ScreenManager.CurrentScreen);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen != results, 5));
 	}
 }
