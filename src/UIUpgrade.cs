@@ -9,6 +9,7 @@ using UnityEngine.UI;
 public class UIUpgrade : MonoBehaviour
 {
 	private const string k_dontShowPromptKey = "DontShowUpgradePrompt";
+	private const double k_watchToEarnCooldownMinutes = 60.0;
 
 	public Truck.UpgradePart m_upgradePart;
 
@@ -105,13 +106,14 @@ public class UIUpgrade : MonoBehaviour
 		UpdateUI();
 	}
 
-	/// <summary>The ad was watched: the part goes up a level for free.</summary>
+	/// <summary>The ad was watched: the part goes up a level for free, and the garage offers no other upgrade for an ad until the cooldown has passed.</summary>
 	public void OnUpgradeFromW2EConfirmed()
 	{
 		Truck truck = Game.Player.LastPreviewedTruck;
 		if (truck != null && !truck.IsMaxUpgraded(m_upgradePart))
 		{
 			WatchToEarnActive = false;
+			Game.Player.W2UpgradeCooldownTime = Game.ServerTime.AddMinutes(k_watchToEarnCooldownMinutes);
 			Upgrade(truck);
 		}
 

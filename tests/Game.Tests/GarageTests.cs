@@ -198,6 +198,19 @@ public class GarageTests : SceneTest
 		Assert.False(garage.transform.Find("Details/Upgrades/Boost").gameObject.activeSelf);
 		Assert.False(Find<UIUpgrade>(garage, "Details/Upgrades/Boost").WatchToEarnActive);
 		Assert.True(Find<UIUpgrade>(garage, "Details/Upgrades/Speed").WatchToEarnActive);
+
+		// Its popup's ad upgrades the part for free once watched, and no bar is offered for an ad until the cooldown ends.
+		Click(garage, "Details/Upgrades/Speed/Button");
+		Click(Popup<UIUpgradePopup>(), "WatchAdButton");
+		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
+		Assert.True(FramesUntil(() => micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed) == 2, 5));
+		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.UpgradePopup));
+		Assert.Equal(0, Game.Currency.GetBalance(micro.CurrencyName));
+		Assert.InRange((Game.Player.W2UpgradeCooldownTime.Value - Game.ServerTime).TotalMinutes, 59, 60);
+		Assert.False(Find<UIUpgrade>(garage, "Details/Upgrades/Speed").WatchToEarnActive);
+		Click(garage, "NextButton");
+		Click(garage, "PrevButton");
+		Assert.DoesNotContain(garage.GetComponentsInChildren<UIUpgrade>(), bar => bar.WatchToEarnActive);
 	}
 
 	[Fact]
