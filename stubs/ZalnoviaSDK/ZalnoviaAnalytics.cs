@@ -58,9 +58,14 @@ public class ZalnoviaAnalytics : ZalnoviaService<ZalnoviaAnalytics>
 		return s_abTestAttributes.TryGetValue(name, out value) ? Convert.ToSingle(value, CultureInfo.InvariantCulture) : defaultValue;
 	}
 
-	// Recorded nowhere.
+	// Recorded nowhere. The session's start brings the A/B data that a test has given, as the server answers a session's start.
 	public static void StartSession()
 	{
+		ZalnoviaAnalytics analytics = Live;
+		if (s_abTestAttributes.Count > 0 && analytics != null && analytics.ABTestDataReceived != null)
+		{
+			analytics.ABTestDataReceived();
+		}
 	}
 
 	// No notifications come from the analytics providers.

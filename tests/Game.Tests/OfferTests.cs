@@ -13,6 +13,7 @@ public class OfferTests : SceneTest
 	{
 		ZalnoviaBackend.Handler = null;
 		ZalnoviaBackend.Connected = false;
+		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object>());
 		base.Dispose();
 	}
 
