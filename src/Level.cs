@@ -353,6 +353,17 @@ public partial class Level : MonoBehaviour
 		}
 
         this.StageInfo.OnRunCompleted(!m_playerWasDebugMoved);
+
+		// The onboarding's race is over: the intro's test drive, or the race that gave the pedal tips.
+		Save save = ZalnoviaSaveManager<Save>.Current;
+		if (save.m_onboardingStep == OnBoardingStep.Intro)
+		{
+			save.m_onboardingStep = OnBoardingStep.StealTruck;
+		}
+		else if (save.m_onboardingStep == OnBoardingStep.Pedals3Pending)
+		{
+			save.m_onboardingStep = OnBoardingStep.Upgrade;
+		}
 		
 		EventRouter.Global.RouteEvent(GameEventCode.Level_Finished);
 

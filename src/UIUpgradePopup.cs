@@ -99,6 +99,12 @@ public class UIUpgradePopup : ZalnoviaPopupBase<UIUpgradePopup.Data>
         m_clickedFTUEConfirm = true;
         m_uiUpgrade.CheckCanAfford();
         base.Confirm(source);
+        // The forced first upgrade is confirmed: the onboarding is complete.
+        if(ZalnoviaSaveManager<Save>.Current.m_onboardingStep == OnBoardingStep.Upgrade)
+        {
+            ZalnoviaSaveManager<Save>.Current.m_onboardingStep = OnBoardingStep.Complete;
+            ZalnoviaSaveManager<Save>.SaveLocal();
+        }
     }
 
     public override void Cancel(GameObject source = null)

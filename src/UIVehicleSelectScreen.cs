@@ -157,6 +157,11 @@ public class UIVehicleSelectScreen : ZalnoviaScreenBase
 		if(m_pendingTruckUnlock!=null)
 		{
 			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, new object[] { PopupNames.UnlockPopUp, m_pendingTruckUnlock });
+			// The first truck is taken (the unlock saves the step with it): the first level's onboarding starts.
+			if (ZalnoviaSaveManager<Save>.Current.m_onboardingStep == OnBoardingStep.StealTruck)
+			{
+				ZalnoviaSaveManager<Save>.Current.m_onboardingStep = OnBoardingStep.Level1;
+			}
 			m_pendingTruckUnlock.Unlock();
 			SetVehicle(m_pendingTruckUnlock.Name, m_pendingTruckUnlock.SelectedPrestigeLevel, m_pendingTruckUnlock.EquippedPaintJobID, m_pendingTruckUnlock.EquippedMascotID, m_pendingTruckUnlock.EquippedHubID);
 
