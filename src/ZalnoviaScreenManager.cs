@@ -8,8 +8,8 @@ using UnityEngine;
 /// GoToScreen (a ScreenNames, [name, data] or an EventPayloadGoToScreen), OpenPopup (a PopupNames or
 /// [name, data]), ClosePopup, OpenOverlay (an OverlayNames or [name, refreshContent]), CloseOverlay,
 /// RefreshContent ([name, data], for whatever is open under that name) and Back (to the top popup,
-/// else the current screen). Screens and overlays are made once and kept; a popup is made each time it
-/// opens and destroyed once it has closed.
+/// else the current screen). Screens and overlays are made once and kept (the screen names of one prefab share
+/// its screen); a popup is made each time it opens and destroyed once it has closed.
 /// </summary>
 public class ZalnoviaScreenManager : MonoBehaviour
 {
@@ -385,10 +385,29 @@ public class ZalnoviaScreenManager : MonoBehaviour
 		ZalnoviaScreenBase instance;
 		if (!m_instances.TryGetValue(resource, out instance) || instance == null)
 		{
-			instance = Create(resource);
+			instance = resource.m_kind == ScreenResource.Kind.Screen ? FindScreen(resource.m_prefab) : null;
+			if (instance == null)
+			{
+				instance = Create(resource);
+			}
 			m_instances[resource] = instance;
 		}
 		return instance;
+	}
+
+	/// <summary>
+	/// The screen made from the prefab under another name: the names of one screen share it.
+	/// </summary>
+	private ZalnoviaScreenBase FindScreen(ZalnoviaScreenBase prefab)
+	{
+		foreach (KeyValuePair<ScreenResource, ZalnoviaScreenBase> pair in m_instances)
+		{
+			if (pair.Key.m_kind == ScreenResource.Kind.Screen && pair.Key.m_prefab == prefab && pair.Value != null)
+			{
+				return pair.Value;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>

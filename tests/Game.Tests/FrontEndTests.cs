@@ -171,6 +171,66 @@ public class FrontEndTests : SceneTest
 	}
 
 	[Fact]
+	public void ANewInstallInTheIntroCohortPlaysTheIntroGetsItsTruckAndTipsAndIsLedThroughItsFirstUpgrade()
+	{
+		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object> { { "IntroLevel", true } });
+		try
+		{
+			// The intro: a test drive of the Supercar on the intro stage.
+			Boot.Start();
+			Save save = ZalnoviaSaveManager<Save>.Current;
+			Tap(Shown<UIConfirmPopup>(), "CloseButton");
+			UIRaceScreen hud = Shown<UIRaceScreen>();
+			Assert.Equal(OnBoardingStep.Intro, save.m_onboardingStep);
+			Assert.Equal("Supercar", Game.Player.LoadedTruck.Name);
+			Assert.Equal("Intro", Game.Level.StageInfo.m_name);
+			Assert.True(hud.transform.Find("TestDrive").gameObject.activeSelf);
+			Race.Hold(hud, "Gas");
+			Frames(2);
+			Race.DriveTo(51f);
+			Assert.True(FramesUntil(() => Current() == ScreenNames.ResultsSP2));
+			Assert.Equal(OnBoardingStep.StealTruck, save.m_onboardingStep);
+
+			// The garage gives the first truck; its race button goes on to the first level.
+			Tap(Shown<UIResultsSP>(), "Continue");
+			Tap(Shown<UIUnlockPopup>(), "ConfirmButton");
+			Assert.True(Game.TruckLibrary.GetTruck("Micro").IsUnlocked);
+			Assert.Equal(OnBoardingStep.Level1, save.m_onboardingStep);
+			Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE));
+			UIVehicleSelectScreen garage = Shown<UIVehicleSelectScreen>();
+			Tap(garage, "RaceButton");
+			Assert.True(FramesUntil(() => Game.Level != null && Game.Level.StageInfo == Game.SetLibrary.Stages[0] && !GestureController.WaitingForScreens));
+			// Under the name Friends, the same race screen: the gas hint and the brake tip.
+			Assert.Same(hud, Game.ScreenManager.CurrentScreen);
+			Assert.Equal("Micro", Game.Player.LoadedTruck.Name);
+			Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.HudFtueOverlay));
+			Tap(Game.ScreenManager.transform.Find("TutorialBrakePopup(Clone)"), "ConfirmButton");
+			Assert.Equal(OnBoardingStep.Pedals3Pending, save.m_onboardingStep);
+			Tap(Race.CrashAt(hud, 40f), "Continue");
+			Assert.Equal(OnBoardingStep.Upgrade, save.m_onboardingStep);
+
+			// The forced first upgrade, paid for, ends the onboarding; a restart keeps it ended.
+			Assert.True(FramesUntil(() => Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_TryUpgradeSpeed)));
+			Tap(garage, "Details/Upgrades/Speed/Button");
+			UIUpgradePopup upgrade = Shown<UIUpgradePopup>();
+			Assert.True(upgrade.transform.Find("FtueHand").gameObject.activeSelf);
+			Tap(upgrade, "ConfirmButton");
+			Assert.Equal(1, Game.TruckLibrary.GetTruck("Micro").CurrentUpgradeLevel(Truck.UpgradePart.Speed));
+			Assert.Equal(OnBoardingStep.Complete, save.m_onboardingStep);
+			Tap(garage, "RaceButton");
+			Assert.True(FramesUntil(() => Current() == ScreenNames.MainScreen));
+			AssertNoMissingName();
+			Boot.Restart();
+			Assert.Equal(OnBoardingStep.Complete, ZalnoviaSaveManager<Save>.Current.m_onboardingStep);
+			Assert.Equal(ScreenNames.MainScreen, Current());
+		}
+		finally
+		{
+			ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object>());
+		}
+	}
+
+	[Fact]
 	public void DebugPanelOfTheBootObjectDrawsTheGamesSectionsAndItsOwn()
 	{
 		Boot.Start();
