@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The game's ads over ZalnoviaAds: one ad zone a place in the game (ZoneType, with its zone id set in the boot
 /// object), zones that a purchase suppresses, and the watch-to-earn reward of the garage (W2EReward, offered again
-/// m_w2eCooldownMinutes after each ad watched, with the server told of each watch).
+/// m_w2eCooldownMinutes after each ad watched, with the server told of each watch). The sounds that a screen mutes while
+/// its ad shows are given back once the ad has closed.
 /// </summary>
 public class AdsManager : MonoBehaviour
 {
@@ -37,6 +38,21 @@ public class AdsManager : MonoBehaviour
 	/// Raised with the new watch-to-earn reward whenever it changes.
 	/// </summary>
 	public event Action<int> W2ERewardChanged;
+
+	private void Awake()
+	{
+		ZalnoviaAds.AdClosed += OnAdClosed;
+	}
+
+	private void OnDestroy()
+	{
+		ZalnoviaAds.AdClosed -= OnAdClosed;
+	}
+
+	private void OnAdClosed()
+	{
+		Game.Settings.MuteAllSounds(false);
+	}
 
 	#region Zones
 	/// <summary>

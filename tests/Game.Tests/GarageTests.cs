@@ -200,11 +200,15 @@ public class GarageTests : SceneTest
 		Assert.False(Find<UIUpgrade>(garage, "Details/Upgrades/Boost").WatchToEarnActive);
 		Assert.True(Find<UIUpgrade>(garage, "Details/Upgrades/Speed").WatchToEarnActive);
 
-		// Its popup's ad upgrades the part for free once watched, and no bar is offered for an ad until the cooldown ends.
+		// Its popup's ad upgrades the part for free once watched, with the sounds muted until the ad has closed, and no
+		// bar is offered for an ad until the cooldown ends.
+		List<float> volumes = new List<float>();
+		EventRouter.Global.Subscribe(ZalnoviaAudioEventCode.SetSFXVolume, (code, volume) => volumes.Add((float)volume));
 		Click(garage, "Details/Upgrades/Speed/Button");
 		Click(Popup<UIUpgradePopup>(), "WatchAdButton");
 		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));
 		Assert.True(FramesUntil(() => micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed) == 2, 5));
+		Assert.Equal(new[] { 0f, 1f }, volumes);
 		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.UpgradePopup));
 		Assert.Equal(0, Game.Currency.GetBalance(micro.CurrencyName));
 		Assert.InRange((Game.Player.W2UpgradeCooldownTime.Value - Game.ServerTime).TotalMinutes, 59, 60);
