@@ -471,6 +471,7 @@ public class Game : ZalnoviaSingleton<Game>
 	void OnServerLoginSuccess(IDictionary<string, object> response)
 	{
 		ParseResponseForUserAndServerTime(response);
+		ZalnoviaSaveManager<Save>.SavePendingServer();
 		EventRouter.Global.RouteEvent(HighwayEventCode.GetState);
 		ZalnoviaAnalytics.Get.SetCrashlyticUserDetails(ZalnoviaBackend.Get.UserId, string.Empty, string.Empty);
 		EventRouter.Global.RouteEvent(GameEventCode.Network_BootSyncComplete);

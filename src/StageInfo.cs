@@ -366,7 +366,8 @@ public class StageInfo : MonoBehaviour
 
 	/// <summary>
 	/// Records the run that the level has just ended: a run and, when it did not finish, a failure;
-	/// a finish completes the stage. A valid run that beats the personal best becomes the new best
+	/// a finish completes the stage. A valid run adds its distance to the save's metres travelled.
+	/// A valid run that beats the personal best becomes the new best
 	/// (and the ghost to race next), moves the player up the leaderboard, flagging the entries
 	/// overtaken for their rewards, and marks the truck's run as a new record. The truck's own best
 	/// on the roster is updated too.
@@ -396,6 +397,7 @@ public class StageInfo : MonoBehaviour
 		bool isNewRecord = false;
 		if (isValidRun)
 		{
+			ZalnoviaSaveManager<Save>.Current.m_metresTravelled += distance;
 			Leaderboard.LeaderboardEntry entry = CreatePlayerEntry(distance, time, finished, truck, prestigeLevel);
 			Leaderboard.LeaderboardEntry best = HasBest ? CreateBestEntry() : null;
 			isNewRecord = best == null || entry.BeatsEntry(best);

@@ -40,6 +40,7 @@ public class ZalnoviaSaveManager<T> where T : ZalnoviaSave, new()
 	Task m_pendingWrite = Task.CompletedTask;
 	T m_serverSave;
 	int m_serverRevision;
+	bool m_serverSavePending;
 
 	/// <summary>
 	/// Makes the manager that keeps the saves of type T.
@@ -122,11 +123,16 @@ public class ZalnoviaSaveManager<T> where T : ZalnoviaSave, new()
 
 	/// <summary>
 	/// Sends the current save to the server with the revision it was last synced with. The server answers the new
-	/// revision, or a conflict with its own save and revision.
+	/// revision, or a conflict with its own save and revision. Signed out, the save waits for SavePendingServer.
 	/// </summary>
 	public static void SaveServer()
 	{
 		ZalnoviaSaveManager<T> manager = s_instance;
+		manager.m_serverSavePending = !ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn;
+		if (manager.m_serverSavePending)
+		{
+			return;
+		}
 		Dictionary<string, object> payload = new Dictionary<string, object>
 		{
 			{ "name", manager.m_name },
@@ -134,6 +140,17 @@ public class ZalnoviaSaveManager<T> where T : ZalnoviaSave, new()
 			{ "save", JsonConvert.SerializeObject(manager.m_current, s_settings) }
 		};
 		ZalnoviaSingleton<ZalnoviaBackend>.Get.Execute(k_serverEndPoint, payload, manager.OnServerSaved, manager.OnServerSaveFailed, k_serverRetries);
+	}
+
+	/// <summary>
+	/// Sends the save that SaveServer kept back while signed out; called once signed in.
+	/// </summary>
+	public static void SavePendingServer()
+	{
+		if (s_instance.m_serverSavePending)
+		{
+			SaveServer();
+		}
 	}
 
 	/// <summary>

@@ -15,11 +15,14 @@ public class SaveConflictTests : SceneTest
 	}
 
 	/// <summary>
-	/// A new install signed in to an account whose server save (revision 7) has 5000 metres, the Buggy and the second
-	/// stage: the boot's first save is answered with that save as a conflict, and the conflict popup shows both.
+	/// A new install races 40 metres off line, then goes on line, signed in to an account whose server save (revision 7)
+	/// has 5000 metres, the Buggy and the second stage: the save made signed out follows the login, is answered with that
+	/// save as a conflict, and the conflict popup shows both under its labels.
 	/// </summary>
 	UIConflictPopup BootIntoConflict(TestServer server)
 	{
+		ZalnoviaBackend.Connected = false;
+		Race.Click(Race.CrashAt(Race.Open(), 40f), "Continue");
 		server.m_answers["api/user/save"] = request =>
 		{
 			JObject save = JObject.Parse((string)request.Payload["save"]);
@@ -34,12 +37,14 @@ public class SaveConflictTests : SceneTest
 			cloud["m_stages"]["2"]["m_isUnlocked"] = true;
 			return new Dictionary<string, object> { { "conflict", new Dictionary<string, object> { { "save", cloud.ToString() }, { "revision", 7 } } } };
 		};
-		Boot.Start();
+		ZalnoviaBackend.Connected = true;
 		Assert.True(FramesUntil(() => Game.ScreenManager.IsPopupOpen(PopupNames.ConflictPopup)));
+		Assert.Equal(new[] { LoginManager.k_loginEndPoint, "api/user/save" }, server.EndPoints.Take(2));
 		UIConflictPopup popup = Game.ScreenManager.GetComponentInChildren<UIConflictPopup>();
 		Frames(20);
 		Assert.Equal(0f, Time.timeScale);
-		Assert.Equal(new[] { "0", "1", "1" }, new[] { Text(popup, "Local/Metres"), Text(popup, "Local/Levels"), Text(popup, "Local/Vehicles") });
+		Assert.Equal(new[] { "Save conflict", "Keep this device's", "Keep the online one" }, new[] { Text(popup, "Title"), Text(popup, "UseLocalButton/Text"), Text(popup, "UseCloudButton/Text") });
+		Assert.Equal(new[] { "40", "1", "1" }, new[] { Text(popup, "Local/Metres"), Text(popup, "Local/Levels"), Text(popup, "Local/Vehicles") });
 		Assert.Equal(new[] { "5000", "2", "2" }, new[] { Text(popup, "Cloud/Metres"), Text(popup, "Cloud/Levels"), Text(popup, "Cloud/Vehicles") });
 		return popup;
 	}

@@ -59,14 +59,15 @@ public class SaveTests : SceneTest
 		List<IDictionary<string, object>> sent = new List<IDictionary<string, object>>();
 		ZalnoviaSaveManager<TestSave>.ResetLocal("test");
 		ZalnoviaSaveManager<TestSave>.Current.m_coins = 5;
-		ZalnoviaSaveManager<TestSave>.SaveServer();
-		Frames();
-		Assert.Contains(m_log, line => line.Contains("save not sent to the server (0): Not connected"));
-
 		ZalnoviaBackend.Connected = true;
 		int serverRevision = 3;
 		ZalnoviaBackend.Handler = request =>
 		{
+			if (request.EndPoint == LoginManager.k_loginEndPoint)
+			{
+				request.Succeed(new Dictionary<string, object>());
+				return;
+			}
 			sent.Add(request.Payload);
 			if ((int)request.Payload["revision"] < serverRevision)
 			{
@@ -75,7 +76,11 @@ public class SaveTests : SceneTest
 			}
 			request.Succeed(new Dictionary<string, object> { { "revision", ++serverRevision } });
 		};
+		// Signed out, the save is kept back until the sign-in sends it.
 		ZalnoviaSaveManager<TestSave>.SaveServer();
+		Assert.Empty(sent);
+		Make<LoginManager>().SyncServer();
+		ZalnoviaSaveManager<TestSave>.SavePendingServer();
 		Assert.Equal(5, ZalnoviaSaveManager<TestSave>.Current.m_coins);
 		ZalnoviaSaveManager<TestSave>.ResolveConflict(ZalnoviaSaveManager<TestSave>.ConflictResolution.TakeServer);
 		Assert.True(ZalnoviaSaveManager<TestSave>.LoadlLocal("test"));
