@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application (Unity engine): the data folder (GAME_DATA_PATH, else a temporary folder), the platform, the log event.
+// Stand-in for UnityEngine.Application (Unity engine): the data folder (GAME_DATA_PATH, else a temporary folder), the platform, the network (the server stand-in's connection), the log event.
 using System;
 using System.IO;
 
@@ -33,10 +33,10 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		/// <summary>The device is on a local network; whether the services answer is theirs to say (their stand-ins are offline unless a test connects them).</summary>
+		/// <summary>The device is on a local network while the game's server stand-in is on line (ZalnoviaBackend.Connected), else on none.</summary>
 		public static NetworkReachability internetReachability
 		{
-			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
+			get { return ZalnoviaBackend.Connected ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
 		}
 
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);

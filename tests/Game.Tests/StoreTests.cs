@@ -112,7 +112,14 @@ public class StoreTests : SceneTest
 
 		store.Close();
 		Frames(2);
-		Assert.Equal(5, ProductRows(OpenStore()).Length);
+		UIStoreScrollerItem[] paidRows = ProductRows(OpenStore());
+		Assert.Equal(5, paidRows.Length);
+
+		// Off line, a row opens the no-network popup and starts no purchase.
+		ZalnoviaBackend.Connected = false;
+		Click(paidRows[0]);
+		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Popup_NoNetwork));
+		Assert.False(Loading);
 	}
 
 	[Fact]
