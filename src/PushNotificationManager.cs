@@ -33,12 +33,16 @@ public class PushNotificationManager : MonoBehaviour
 	// Device token
 	private	string m_deviceToken;
 
+	// Device token last sent to the backend
+	private string m_backendToken;
+
 	// Subscribe to boot events
 	void Awake()
 	{
 		// AddTo(this) disposes the subscription when this component is destroyed, so the boot
 		// callback cannot reach a dead manager.
 		EventRouter.Global.Subscribe(OnGameInitialized, BootCodes.BOOT_GameInitialized).AddTo(this);
+		EventRouter.Global.Subscribe(GameEventCode.Network_BootSyncComplete, RegisterTokenWithBackend).AddTo(this);
 	}
 
 	// Initialize push platform and register device
@@ -77,6 +81,8 @@ public class PushNotificationManager : MonoBehaviour
 	// Unregister device for push
 	public void UnregisterDevice()
 	{
+		UnregisterWithBackend();
+		m_backendToken = null;
 		Platform.Unregister();
 	}
 
@@ -88,7 +94,7 @@ public class PushNotificationManager : MonoBehaviour
 	public bool RegisterWithBackend()
 	{
 		// Returns false without starting a coroutine until the player is logged in and a device
-		// token has arrived, so callers can retry after DeviceRegistrationSucceeded.
+		// token has arrived; RegisterTokenWithBackend calls it when the token arrives and at each sign-in.
 		if (!ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn || m_deviceToken == null)
 		{
 			return false;
@@ -99,6 +105,15 @@ public class PushNotificationManager : MonoBehaviour
 		StartCoroutine(BackendRegistrationCoroutine());
 
 		return true;
+	}
+
+	// Register each device token with the backend once, as soon as the token and the sign-in are both there
+	private void RegisterTokenWithBackend()
+	{
+		if (m_deviceToken != m_backendToken && RegisterWithBackend())
+		{
+			m_backendToken = m_deviceToken;
+		}
 	}
 
 	// Unregister device with backend
@@ -173,6 +188,7 @@ public class PushNotificationManager : MonoBehaviour
 		// The token is stored before listeners are told, so a handler that calls
 		// RegisterWithBackend passes the token check.
 		m_deviceToken = deviceToken;
+		RegisterTokenWithBackend();
 
 		if (DeviceRegistrationSucceeded != null) { DeviceRegistrationSucceeded(deviceToken, deviceTokenBytes); }
 

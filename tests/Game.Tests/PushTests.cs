@@ -15,11 +15,10 @@ public class PushTests : SceneTest
 		base.Dispose();
 	}
 
-	/// <summary>A second launch (the manager of the first one ends), signed in to a server that answers the push calls.</summary>
+	/// <summary>A second launch (the manager of the first one ends) that signs in to a server that answers the push calls.</summary>
 	PushNotificationManager Launch(bool serverAccepts)
 	{
 		Boot.Start();
-		Boot.Restart();
 		ZalnoviaBackend.Connected = true;
 		ZalnoviaBackend.Handler = request =>
 		{
@@ -43,6 +42,7 @@ public class PushTests : SceneTest
 				request.Fail(500, "Server error");
 			}
 		};
+		Boot.Restart();
 		PushNotificationManager push = Game.PushNotificationManager;
 		push.DeviceRegistrationSucceeded += (token, bytes) => m_events.Add("device " + token);
 		push.DeviceRegistrationFailed += () => m_events.Add("device failed");
@@ -54,22 +54,17 @@ public class PushTests : SceneTest
 	}
 
 	[Fact]
-	public void DeviceRegistersForPushThenWithTheBackendAndEachStepIsReportedOnce()
+	public void TheBootRegistersTheDeviceWithTheBackendOnceSignedInAndUnregisteringTheDeviceUnregistersItThere()
 	{
 		GoogleCloudMessaging.RegistrationId = "reg-1";
 		PushNotificationManager push = Launch(true);
+		Assert.True(ZalnoviaBackend.Get.IsLoggedIn);
+		Assert.Equal(new[] { "api/user/push/register reg-1" }, m_server);
+		Assert.Contains("Log: Push[Android]: Register for 000000000000", m_log);
 
-		push.RegisterDevice();
-		Assert.False(push.RegisterWithBackend());
-		Game.LoginManager.StartLogin();
-		Assert.True(FramesUntil(() => ZalnoviaBackend.Get.IsLoggedIn));
-		Assert.True(push.RegisterWithBackend());
-		Frames(2);
-		Assert.True(push.UnregisterWithBackend());
-		Frames(2);
 		push.UnregisterDevice();
-
-		Assert.Equal(new[] { "device reg-1", "backend", "backend off", "device off" }, m_events);
+		Frames(2);
+		Assert.Equal(new[] { "backend off", "device off" }, m_events);
 		Assert.Equal(new[] { "api/user/push/register reg-1", "api/user/push/unregister reg-1" }, m_server);
 	}
 
@@ -77,14 +72,12 @@ public class PushTests : SceneTest
 	public void FailedRegistrationsAreReportedAndWithoutATokenTheBackendIsNotAsked()
 	{
 		PushNotificationManager push = Launch(false);
-		Game.LoginManager.StartLogin();
-		Assert.True(FramesUntil(() => ZalnoviaBackend.Get.IsLoggedIn));
+		Assert.True(ZalnoviaBackend.Get.IsLoggedIn);
 
 		push.RegisterDevice();
 		Assert.False(push.RegisterWithBackend());
 		GoogleCloudMessaging.RegistrationId = "reg-2";
 		push.RegisterDevice();
-		Assert.True(push.RegisterWithBackend());
 		Frames(2);
 
 		Assert.Equal(new[] { "device failed", "device reg-2", "backend failed" }, m_events);
