@@ -1,11 +1,13 @@
 // Stand-in for LoginManager (Prime31's REST sign-in kit as the maker's SDK uses it): it signs in to the game's server and links social accounts through ZalnoviaBackend and ZalnoviaSocial; with no server or network answering, each attempt fails.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// Signs the player in to the game's server and links social accounts to the server's user. The
-/// answers come from the server (ZalnoviaBackend's handler): a login answer may give "userId".
+/// answers come from the server (ZalnoviaBackend's handler): a login answer may give "userId" and
+/// "providers", the names of the providers linked to the user.
 /// </summary>
 public class LoginManager : MonoBehaviour
 {
@@ -121,6 +123,16 @@ public class LoginManager : MonoBehaviour
 		object userId;
 		response.TryGetValue("userId", out userId);
 		ZalnoviaBackend.Get.SetLoggedIn(userId as string);
+		object providers;
+		response.TryGetValue("providers", out providers);
+		foreach (object name in providers as IEnumerable ?? new object[0])
+		{
+			ZalnoviaSocial.ESocialProvider provider;
+			if (Enum.TryParse(name as string, out provider))
+			{
+				m_associated |= provider;
+			}
+		}
 		LoginSucceeded = true;
 		LoginFailed = false;
 		HasSynced = true;

@@ -20,12 +20,21 @@ public class SocialTests : SceneTest
 		base.Dispose();
 	}
 
-	/// <summary>Puts the server on line; it answers the account links in turn (null: linked, else the refusal).</summary>
+	/// <summary>
+	/// Puts the server on line; it answers the account links in turn (null: linked, else the refusal), and a login with
+	/// the providers linked.
+	/// </summary>
 	void ServeAssociations(params string[] replies)
 	{
 		Queue<string> queue = new Queue<string>(replies);
+		List<object> linked = new List<object>();
 		ZalnoviaBackend.Handler = request =>
 		{
+			if (request.EndPoint == LoginManager.k_loginEndPoint)
+			{
+				request.Succeed(new Dictionary<string, object> { { "userId", "u1" }, { "providers", linked } });
+				return;
+			}
 			if (request.EndPoint != LoginManager.k_associateEndPoint)
 			{
 				request.Fail(404, "Not found");
@@ -35,6 +44,7 @@ public class SocialTests : SceneTest
 			string reply = queue.Dequeue();
 			if (reply == null)
 			{
+				linked.Add(request.Payload["provider"]);
 				request.Succeed(new Dictionary<string, object>());
 			}
 			else
@@ -75,6 +85,11 @@ public class SocialTests : SceneTest
 		Assert.True(Game.LoginManager.IsAssociated(k_facebook));
 		Assert.False(popup.IsOpen);
 		Assert.Equal(new[] { "closed" }, closed);
+
+		// The next launch's login brings the link back from the server.
+		Boot.Restart();
+		Assert.True(Game.LoginManager.IsAssociated(k_facebook));
+		Assert.Equal(2, m_associations.Count);
 	}
 
 	[Fact]
