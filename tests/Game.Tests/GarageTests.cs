@@ -204,6 +204,7 @@ public class GarageTests : SceneTest
 		// bar is offered for an ad until the cooldown ends.
 		List<float> volumes = new List<float>();
 		EventRouter.Global.Subscribe(ZalnoviaAudioEventCode.SetSFXVolume, (code, volume) => volumes.Add((float)volume));
+		ZalnoviaBackend.Connected = true;
 		Click(garage, "Details/Upgrades/Speed/Button");
 		Click(Popup<UIUpgradePopup>(), "WatchAdButton");
 		Assert.Equal(1, micro.CurrentUpgradeLevel(Truck.UpgradePart.Speed));

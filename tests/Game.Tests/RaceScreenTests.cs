@@ -9,6 +9,7 @@ public class RaceScreenTests : SceneTest
 	public override void Dispose()
 	{
 		ZalnoviaAnalytics.ReceiveABTestData(new System.Collections.Generic.Dictionary<string, object>());
+		ZalnoviaBackend.Connected = false;
 		base.Dispose();
 	}
 
@@ -226,7 +227,12 @@ public class RaceScreenTests : SceneTest
 		respawn = Race.Popup<UIRespawn>();
 		Assert.Equal("20", Text(respawn, "BuyRespawn/Cost"));
 
-		// Or for an ad: the game waits, paused, until it has closed, and the Premium is kept.
+		// Or for an ad: off line the no-network popup opens; on line the game waits, paused, until the ad has closed, and
+		// the Premium is kept.
+		Race.Click(respawn, "AdRespawn");
+		Race.Popup<UINoNetworkPopup>();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		ZalnoviaBackend.Connected = true;
 		Race.Click(respawn, "AdRespawn");
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(Race.Truck.IsDead);
