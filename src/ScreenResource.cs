@@ -42,4 +42,21 @@ public class ScreenResource
 	/// something else, such as the race screen, whose back opens the pause popup.
 	/// </summary>
 	public bool m_backReturnsToPrevious;
+	/// <summary>
+	/// For a screen: back never returns to it (the race's HUD and results, once the race is left).
+	/// </summary>
+	public bool m_keptOutOfHistory;
+	/// <summary>
+	/// For a screen: the other names that the same screen stands for (the race HUD is also the RaceEvent
+	/// that a race's reset refreshes).
+	/// </summary>
+	public string[] m_otherNames = new string[0];
+
+	/// <summary>
+	/// Whether the entry stands for the name: its own or one of its other names.
+	/// </summary>
+	public bool Answers(string name)
+	{
+		return m_name == name || Array.IndexOf(m_otherNames, name) >= 0;
+	}
 }

@@ -14,6 +14,8 @@ public class UIHighwayButton : ZalnoviaButton
     [SerializeField]
     private GameObject m_noConnectionObject;
 
+    private RouterSubscription m_resetStateWait;
+
     public enum Events { SelectHighwayButton }
     #region Public
     protected override void OnEnable()
@@ -87,8 +89,8 @@ public class UIHighwayButton : ZalnoviaButton
             Game.HighwayManager.ResetAndGetState();
 
             // Subscribes GoToHighway to the next QueryReady_State, so the scene loads only after
-            // the reset state has arrived, not with the ended round.
-            this.SubscribeToEvent(GoToHighway, HighwayEventCode.QueryReady_State);
+            // the reset state has arrived, not with the ended round; GoToHighway ends the wait.
+            m_resetStateWait = this.SubscribeToEvent(GoToHighway, HighwayEventCode.QueryReady_State);
             UILoadingOverlay.Show();
         }
         else
@@ -99,6 +101,12 @@ public class UIHighwayButton : ZalnoviaButton
 
     private void GoToHighway()
     {
+        if (m_resetStateWait != null)
+        {
+            m_resetStateWait.Dispose();
+            m_resetStateWait = null;
+        }
+
         // Hides the overlay shown by OnClicked; on the direct path it is hidden without having
         // been shown.
         UILoadingOverlay.Hide();

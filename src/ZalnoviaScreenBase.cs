@@ -99,12 +99,17 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IScreenTr
 	}
 
 	/// <summary>
-	/// Closing twice does nothing. A popup is destroyed once it has transitioned out.
+	/// Closing twice does nothing. A popup is destroyed once it has transitioned out; one that closes while
+	/// it is refreshed, before it opens, is not opened.
 	/// </summary>
 	public virtual void Close()
 	{
 		if (!m_isOpen)
 		{
+			if (m_manager != null && m_resource.m_kind == ScreenResource.Kind.Popup)
+			{
+				m_manager.OnScreenClosing(this);
+			}
 			return;
 		}
 		m_isOpen = false;

@@ -8,8 +8,8 @@ using UnityEngine;
 /// GoToScreen (a ScreenNames, [name, data] or an EventPayloadGoToScreen), OpenPopup (a PopupNames or
 /// [name, data]), ClosePopup, OpenOverlay (an OverlayNames or [name, refreshContent]), CloseOverlay,
 /// RefreshContent ([name, data], for whatever is open under that name) and Back (to the top popup,
-/// else the current screen). Screens and overlays are made once and kept; a popup is made each time it
-/// opens and destroyed once it has closed.
+/// else the current screen), which the device's back key routes. Screens and overlays are made once and
+/// kept; a popup is made each time it opens and destroyed once it has closed.
 /// </summary>
 public class ZalnoviaScreenManager : MonoBehaviour
 {
@@ -59,6 +59,17 @@ public class ZalnoviaScreenManager : MonoBehaviour
 		m_subscriptions.Add(router.Subscribe(ZalnoviaUIEventCode.CloseOverlay, OnCloseOverlay));
 		m_subscriptions.Add(router.Subscribe(ZalnoviaUIEventCode.RefreshContent, OnRefreshContent));
 		m_subscriptions.Add(router.Subscribe(ZalnoviaUIEventCode.Back, OnBackButton));
+	}
+
+	/// <summary>
+	/// The device's back key (Escape, Android's back key) routes Back when the press gate lets a press through.
+	/// </summary>
+	private void Update()
+	{
+		if (Input.GetKeyDown(KeyCode.Escape) && GestureController.CanPressButton())
+		{
+			EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		}
 	}
 
 	private void OnDestroy()
@@ -129,7 +140,7 @@ public class ZalnoviaScreenManager : MonoBehaviour
 		{
 			m_history.Clear();
 		}
-		else if (m_currentScreen != null && m_currentScreen != screen)
+		else if (m_currentScreen != null && m_currentScreen != screen && !m_currentScreen.Resource.m_keptOutOfHistory)
 		{
 			m_history.Add(new KeyValuePair<ScreenNames, object>(m_currentScreen.ScreenName, m_currentPayload));
 		}
@@ -194,6 +205,12 @@ public class ZalnoviaScreenManager : MonoBehaviour
 		ZalnoviaScreenBase popup = Create(resource);
 		m_popups.Add(popup);
 		popup.RefreshContent(data);
+		// A popup that closed itself while it was refreshed (it has nothing to show) is not opened.
+		if (!m_popups.Contains(popup))
+		{
+			Destroy(popup.gameObject);
+			return;
+		}
 		popup.Open();
 	}
 
@@ -321,7 +338,7 @@ public class ZalnoviaScreenManager : MonoBehaviour
 		open.AddRange(m_instances.Values);
 		foreach (ZalnoviaScreenBase screen in open)
 		{
-			if (screen.IsOpen && screen.Resource.m_kind == kind && screen.Resource.m_name == targetName)
+			if (screen.IsOpen && screen.Resource.m_kind == kind && screen.Resource.Answers(targetName))
 			{
 				screen.RefreshContent(data);
 			}
@@ -346,14 +363,14 @@ public class ZalnoviaScreenManager : MonoBehaviour
 
 	#region Instances
 	/// <summary>
-	/// The entry of the name for the player's A/B group, else the first entry of the name.
+	/// The entry that answers the name for the player's A/B group, else the first entry that answers it.
 	/// </summary>
 	private ScreenResource FindResource(ScreenResource.Kind kind, string resourceName)
 	{
 		ScreenResource found = null;
 		foreach (ScreenResource resource in m_screens)
 		{
-			if (resource.m_kind != kind || resource.m_name != resourceName)
+			if (resource.m_kind != kind || !resource.Answers(resourceName))
 			{
 				continue;
 			}

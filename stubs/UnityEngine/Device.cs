@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Input, SystemInfo and QualitySettings (Unity engine): a screen of a fixed size, an input with no device pressed (a test may move an axis), the host's system figures, the quality settings as set.
+// Stand-in for UnityEngine.Screen, Input, KeyCode, SystemInfo and QualitySettings (Unity engine): a screen of a fixed size, an input with no device pressed (a test may move an axis or press a key), the host's system figures, the quality settings as set.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -16,11 +16,20 @@ namespace UnityEngine
 		public int tapCount { get; set; }
 	}
 
-	/// <summary>No keyboard, mouse, touch or pad is pressed: the axes are 0 (unless a test moves one), no button is down, no touch is on the screen.</summary>
+	/// <summary>The keys that the game reads, with Unity's values.</summary>
+	public enum KeyCode
+	{
+		Escape = 27
+	}
+
+	/// <summary>No keyboard, mouse, touch or pad is pressed: the axes are 0 (unless a test moves one), no key or button is down (unless a test presses a key), no touch is on the screen.</summary>
 	public static class Input
 	{
 		/// <summary>The axes that a test moves, as a mouse or pad would (internal).</summary>
 		internal static readonly System.Collections.Generic.Dictionary<string, float> s_axes = new System.Collections.Generic.Dictionary<string, float>();
+
+		/// <summary>The key that a test presses (internal): it is down in the frame that runs next, whose end lets it go.</summary>
+		internal static KeyCode? s_keyDown;
 
 		public static Vector3 mousePosition
 		{
@@ -36,6 +45,12 @@ namespace UnityEngine
 		{
 			float value;
 			return s_axes.TryGetValue(axisName, out value) ? value : 0f;
+		}
+
+		/// <summary>Whether the key went down in this frame.</summary>
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return s_keyDown == key;
 		}
 
 		public static bool GetMouseButton(int button)

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-// The tests stand for the user at the engine's internal input hooks (GUI.s_press).
+// The tests stand for the user at the engine's internal input hooks (GUI.s_press, Input.s_keyDown).
 [assembly: InternalsVisibleTo("Game.Tests")]
 
 namespace UnityEngine
@@ -21,7 +21,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 		static float s_fixedAccumulator;
 
-		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, coroutines, the animators, LateUpdate, OnGUI, end of frame, then the destroys that fell due.</summary>
+		/// <summary>Advances Time by the given real seconds and runs one frame: Start, FixedUpdate and the physics step, Update, coroutines, the animators, LateUpdate, OnGUI, end of frame, then the destroys that fell due; the key pressed for the frame is let go.</summary>
 		public static void Step(float deltaTime = 1f / 60f)
 		{
 			Time.Advance(deltaTime);
@@ -50,6 +50,7 @@ namespace UnityEngine
 			Broadcast("OnGUI");
 			RunCoroutines(true);
 			RunDestroys();
+			Input.s_keyDown = null;
 		}
 
 		static void RunStarts()

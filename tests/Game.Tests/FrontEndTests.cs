@@ -24,6 +24,14 @@ public class FrontEndTests : SceneTest
 		}
 	}
 
+	/// <summary>A press of the device's back key once the press gate lets one through.</summary>
+	internal static void BackKey()
+	{
+		Frames(20);
+		Input.s_keyDown = KeyCode.Escape;
+		Frames(1);
+	}
+
 	/// <summary>The screen, overlay or popup of that class that is open.</summary>
 	internal static T Shown<T>() where T : ZalnoviaScreenBase
 	{
@@ -48,6 +56,13 @@ public class FrontEndTests : SceneTest
 		UIMainMenu main = Shown<UIMainMenu>();
 		Assert.False(main.transform.Find("InboxButton").gameObject.activeSelf);
 		Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar));
+		// A new install has no quests: the quest popup closes itself as it is refreshed, and does not open.
+		Tap(main, "QuestsButton");
+		Assert.False(Game.ScreenManager.IsAnyPopupOpen());
+		// The bar shows the balances: Premium and the coins of the truck.
+		Game.Currency.AddToBalance(new Currency.Amount("MicroCoins", 120));
+		Assert.Equal("0", StoreTests.Text(Shown<UITopBar>(), "Balances/Premium"));
+		Assert.Equal("120", StoreTests.Text(Shown<UITopBar>(), "Balances/Coins"));
 
 		Tap(Shown<UITopBar>(), "VehiclesButton");
 		Assert.Equal(ScreenNames.VehicleSelect, Current());
@@ -55,9 +70,13 @@ public class FrontEndTests : SceneTest
 		// The tab of the screen shown is off.
 		Assert.False(Shown<UITopBar>().transform.Find("VehiclesButton").GetComponent<ZalnoviaButton>().interactable);
 		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.TopBar));
+		// The next truck's coins.
+		Tap(Game.ScreenManager.CurrentScreen, "NextButton");
+		Assert.Equal("0", StoreTests.Text(Shown<UITopBar>(), "Balances/Coins"));
 
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		BackKey();
 		Assert.Equal(ScreenNames.MainScreen, Current());
+		Assert.Equal("120", StoreTests.Text(Shown<UITopBar>(), "Balances/Coins"));
 
 		Tap(Shown<UITopBar>(), "VehiclesButton");
 		StageInfo quarry = Game.SetLibrary.Stages[1];

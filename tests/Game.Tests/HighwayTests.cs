@@ -279,37 +279,35 @@ public class HighwayTests : SceneTest
 	{
 		using (TestServer server = SignedIn(0, Run(6, Prize(), Prize(), false, true)))
 		{
-			GameObject go = new GameObject("HighwayButton");
-			go.SetActive(false);
-			UIHighwayButton button = go.AddComponent<UIHighwayButton>();
-			Text timer = new GameObject("Timer").AddComponent<Text>();
-			ScreenTests.SetField(button, "m_timerObject", timer.gameObject);
-			ScreenTests.SetField(button, "m_timerText", timer);
-			ScreenTests.SetField(button, "m_noConnectionObject", new GameObject("NoConnection"));
-			go.SetActive(true);
+			UIMainMenu main = FrontEndTests.Shown<UIMainMenu>();
+			UIHighwayButton button = main.transform.Find("HighwayButton").GetComponent<UIHighwayButton>();
+			Text timer = button.transform.Find("Timer/Text").GetComponent<Text>();
 
 			ZalnoviaScreenManager.OpenPopup(PopupNames.HighwayUnlockPopup, true);
 			UIHighwayUnlockFeaturePopup unlock = Popup<UIHighwayUnlockFeaturePopup>();
 			Assert.False(unlock.transform.Find("CloseButton").gameObject.activeSelf);
-			// The popup asked for the state again: the run has ended, an hour of its cooldown is left.
+			// The popup asked for the state again: the run has ended, an hour of its cooldown is left, counting down.
 			Assert.Equal("01:00:00", timer.text);
-			Assert.True(timer.gameObject.activeSelf);
+			Assert.True(timer.transform.parent.gameObject.activeSelf);
 			Assert.False(button.IsInteractable());
+			Frames(70);
+			Assert.StartsWith("00:59:5", timer.text);
 			TestServer.Click(unlock.transform.Find("ConfirmButton"));
 			Assert.False(unlock.IsOpen);
 			Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_HTW));
 
-			// Back on line two hours later: the cooldown is over; a press starts a new run.
+			// Off line the button tells so; back on line two hours later the cooldown is over, and a tap starts a new run.
 			Dictionary<string, object> later = Run(6, Prize(), Prize(), false, true);
 			later["serverTime"] = s_now.AddHours(2).ToString(TimeUtils.JavaScriptISOTimeFormat);
 			server.m_answers["api/game/highwaytowealth"] = r => later;
 			ZalnoviaBackend.Connected = false;
+			Assert.True(button.transform.Find("NoConnection").gameObject.activeSelf);
 			ZalnoviaBackend.Connected = true;
-			Assert.False(timer.gameObject.activeSelf);
+			Assert.False(timer.transform.parent.gameObject.activeSelf);
 			Assert.True(button.IsInteractable());
 			server.m_answers["api/game/highwaytowealth"] = r => Run(1, Prize(premium: 10), Prize(), false, false, Prize(stamina: 5));
 			server.m_holdAnswers = true;
-			button.OnClicked();
+			FrontEndTests.Tap(main, "HighwayButton");
 			Assert.True(UnityEngine.Object.FindObjectOfType<UILoadingOverlay>().IsOpen);
 			server.LetAnswersGo();
 
@@ -321,6 +319,18 @@ public class HighwayTests : SceneTest
 			GUI.s_press = "Make FTUE popup available";
 			Frames(1);
 			Assert.False(ZalnoviaSaveManager<Save>.Current.m_hasSeenHtwFtue);
+
+			// Leaving the highway asks for its state again: the tap's wait has ended, and the main screen stays without the
+			// highway's help popup.
+			// (Its help popup and the first launch's Facebook popup close first.)
+			for (int i = 0; i < 3; ++i)
+			{
+				EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+			}
+			Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.MainScreen));
+			Frames(30);
+			Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+			Assert.False(Game.ScreenManager.IsAnyPopupOpen());
 			Assert.DoesNotContain(m_log, l => l.StartsWith("Exception"));
 		}
 	}

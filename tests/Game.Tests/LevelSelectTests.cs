@@ -31,6 +31,13 @@ public class LevelSelectTests : SceneTest
 		Assert.True(rows[1].IsSelected && !rows[0].IsSelected);
 		Race.Click(popup, "CloseButton");
 
+		// Back leaves for the main screen, not for the results of the race that is over; the levels tab opens it again.
+		FrontEndTests.BackKey();
+		Assert.IsType<UIMainMenu>(Game.ScreenManager.CurrentScreen);
+		FrontEndTests.Tap(FrontEndTests.Shown<UITopBar>(), "LevelsButton");
+		Assert.Same(screen, Game.ScreenManager.CurrentScreen);
+		rows = Rows(screen);
+
 		// The tapped stage loads behind the loading overlay, then the main screen's race is on it.
 		ScreenTests.Click(rows[1]);
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIMainMenu));

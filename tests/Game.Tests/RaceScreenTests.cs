@@ -65,7 +65,7 @@ public class RaceScreenTests : SceneTest
 	[Fact]
 	public void PausePopupStopsTimeSetsTheSoundAndResumesRestartsOrQuits()
 	{
-		UIRaceScreen hud = Race.Open();
+		UIRaceScreen hud = Race.Open(0, () => Game.Player.LoadedTruck.SelectedPrestigeLevel = 1);
 		Race.Hold(hud, "Gas");
 		Race.DriveTo(40f);
 		Frames(10);
@@ -95,11 +95,14 @@ public class RaceScreenTests : SceneTest
 		Assert.False(Game.ScreenManager.IsAnyPopupOpen());
 		Assert.True(FramesUntil(() => Time.timeScale == 1f && Game.Level.RaceTime > time));
 
-		// Restart: the same race from the start, waiting for the pedal.
-		Race.Click(hud, "Pause");
+		// Restart (paused by the device's back key): the same race from the start, waiting for the pedal, its turbo back.
+		Race.Hold(hud, "Turbo");
+		Assert.True(FramesUntil(() => Text(hud, "Turbo/Count") == "x0"));
+		FrontEndTests.BackKey();
 		Race.Click(Race.Popup<UIPausePopup>(), "Restart");
 		Assert.False(Game.Level.HasRaceStarted);
 		Assert.Equal(-5f, Race.Truck.PlayerPosition);
+		Assert.Equal("x1", Text(hud, "Turbo/Count"));
 
 		// Quit: back to the garage, the run not counted.
 		Race.Hold(hud, "Gas");

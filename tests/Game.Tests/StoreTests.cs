@@ -107,6 +107,7 @@ public class StoreTests : SceneTest
 		Assert.Contains(ZalnoviaStore.k_validateEndPoint, m_requests);
 		Assert.Equal(650, Game.Currency.GetBalance("Premium"));
 		Assert.Equal("650", Text(store, "Balances/Premium"));
+		Assert.Equal("650", Text(FrontEndTests.Shown<UITopBar>(), "Balances/Premium"));
 		Assert.False(Loading);
 		Assert.True(Game.IAPManager.IsPayingCustomer);
 
