@@ -378,11 +378,11 @@ internal class MockMPNetworkInterface : IMPNetworkInterface
         // Award the rewards
 
         var gameCurrency = Game.Currency;
-        // The currency amounts are added even when they are zero, and nothing is written into the
-        // response.
+        // The currency amounts are added even when they are zero.
         gameCurrency.AddToBalance(new Currency.Amount("Premium", m_tournamentReward.m_premiumCurrency));
         gameCurrency.AddToBalance(new Currency.Amount("Workshop", m_tournamentReward.m_workshopCurrency));
         gameCurrency.AddToBalance(new Currency.Amount("Prestige", m_tournamentReward.m_prestigeCurrency));
+        AddServerTime(response);
     }
 
 	/// <summary>
@@ -420,6 +420,7 @@ internal class MockMPNetworkInterface : IMPNetworkInterface
 			var gameCurrency = Game.Currency;
 			gameCurrency.RemoveFromBalance(paidAmount, Currency.PurchaseType.VehicleCooldown, "VehicleCooldownPremium");
 		}
+		AddServerTime(response);
 	}
 
     /// <summary>
@@ -437,6 +438,7 @@ internal class MockMPNetworkInterface : IMPNetworkInterface
         // Unlike the grant in endRace, this one shows a notification. It is not limited to a
         // single call.
         currency.AddToBalance(new Currency.Amount("Stamina", 1), displayNotification: true);
+        AddServerTime(response);
     }
 
     /// <summary>
@@ -450,5 +452,15 @@ internal class MockMPNetworkInterface : IMPNetworkInterface
     {
         // Do not test this api
         yield return null;
+        AddServerTime(response);
+    }
+
+    /// <summary>
+    /// A backend answer is never empty (MultiplayerManager takes an empty one for a request that was not
+    /// sent): the answers that carry nothing else carry the backend's time, which Game reads from any answer.
+    /// </summary>
+    private static void AddServerTime(IDictionary<string, object> response)
+    {
+        response.Add("serverTime", Game.ServerTime.ToString(TimeUtils.JavaScriptISOTimeFormat));
     }
 }

@@ -586,7 +586,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.removeVehicleCooldown(args, response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			m_cooldowns.Remove(CooldownKey(vehicleName, prestigeLevel));
@@ -659,7 +659,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.syncStatus(response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			ParseSync(response);
@@ -847,7 +847,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.claimReward(args, response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			m_pendingReward = null;
@@ -871,7 +871,7 @@ public class MultiplayerManager : MonoBehaviour
 		Dictionary<string, object> response = new Dictionary<string, object>();
 		yield return m_networkInterface.claimFreeStamina(response);
 
-		bool success = !HasError(response);
+		bool success = IsAnswered(response);
 		if (success)
 		{
 			m_freeStaminaCount = 0;

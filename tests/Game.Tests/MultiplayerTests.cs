@@ -72,6 +72,12 @@ public class MultiplayerTests : SceneTest
 		return dictionary;
 	}
 
+	/// <summary>An answer with nothing else to tell than the server's time (an empty one is a request never sent).</summary>
+	static Dictionary<string, object> Done()
+	{
+		return D("serverTime", Game.ServerTime.ToString(TimeUtils.JavaScriptISOTimeFormat));
+	}
+
 	static Dictionary<string, object> Opponent(string name, string vehicle, int distance, float time)
 	{
 		return D("id", "", "name", name, "fbid", "", "opponentPerformance", D("vehicleName", vehicle, "distance", distance, "time", time, "ghostIndex", 0));
@@ -310,7 +316,7 @@ public class MultiplayerTests : SceneTest
 					return D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
 						"leaderboard", D("players", Players(1, 900), "rewards", new List<object> { D("premiumReward", 100), D("premiumReward", 50, "workshopReward", 20, "prestigeReward", 5) }));
 				case "api/game/tournament/claimReward":
-					return D();
+					return Done();
 				default:
 					return null;
 			}
@@ -590,7 +596,7 @@ public class MultiplayerTests : SceneTest
 	[Fact]
 	public void PvpScreenOpensTheFreeStaminaPopupThatTheSyncOffers()
 	{
-		BootWithServer(request => request.EndPoint == "api/tournament/sync" ? D("playerMultiplayerStatus", D("freeStamina", true)) : request.EndPoint.Contains("tournament") ? D() : null);
+		BootWithServer(request => request.EndPoint == "api/tournament/sync" ? D("playerMultiplayerStatus", D("freeStamina", true)) : request.EndPoint.Contains("tournament") ? Done() : null);
 		OpenPvp();
 		Race.Click(Race.Popup<UIMultiplayerFreeStaminaPopup>(), "ConfirmButton");
 		Assert.True(FramesUntil(() => m_requests.Any(request => request.EndPoint == "api/game/tournament/claimFreeStamina")));
@@ -600,7 +606,7 @@ public class MultiplayerTests : SceneTest
 	public void PvpScreenClaimsTheRewardOfAnEndedSeasonOnceAndShowsIt()
 	{
 		string season = "s1";
-		BootWithServer(request => !request.EndPoint.Contains("tournament") ? null : request.EndPoint != "api/tournament/sync" ? D() : D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
+		BootWithServer(request => !request.EndPoint.Contains("tournament") ? null : request.EndPoint != "api/tournament/sync" ? Done() : D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
 			"leaderboard", D("players", Players(1, 900), "rewards", new List<object> { D("premiumReward", 100), D("premiumReward", 50, "workshopReward", 20, "prestigeReward", 5) })));
 		Race.Click(OpenPvp(), "BackButton");
 		season = "s2";
@@ -634,5 +640,17 @@ public class MultiplayerTests : SceneTest
 		Assert.False(multiplayer.IsInMultiplayer || multiplayer.IsEnabled);
 		Assert.False(Run(done => multiplayer.UpdateChallengeReplays(1, done)));
 		Assert.False(Run(done => multiplayer.StartCoroutine(multiplayer.PostResultToServer(done))));
+
+		// Nor a status sync, which leaves the top bar's PvP button off; a cooldown, a reward or a free stamina
+		// asked for stays waiting.
+		Assert.False(Run(multiplayer.SyncStatus));
+		Assert.False(FrontEndTests.Shown<UITopBar>().transform.Find("PvpButton").GetComponent<ZalnoviaButton>().IsInteractable());
+		multiplayer.SetVehicleCooldown("Micro", 0, TimeSpan.FromHours(1));
+		Assert.False(Run(done => multiplayer.RemoveVehicleCooldown("Micro", 0, MultiplayerManager.RemoveCooldownType.Premium, (removed, ended) => done(removed))));
+		Assert.True(multiplayer.HasCooldown("Micro", 0));
+		typeof(MultiplayerManager).GetField("m_pendingReward", k_private).SetValue(multiplayer, new MultiplayerManager.TournamentReward("s1", 0, 50, 0, 0, MultiplayerManager.League.Stone, MultiplayerManager.League.Wood));
+		Assert.False(Run(multiplayer.ClaimReward));
+		Assert.Equal("s1", multiplayer.PendingReward.m_seasonId);
+		Assert.False(Run(multiplayer.ClaimFreeStamina));
 	}
 }
