@@ -50,10 +50,22 @@ public class UIPvpScreen : ZalnoviaScreenBase
 	#region Buttons
 
 	/// <summary>
-	/// Asks the backend for another opponent, at the refresh cost that the button shows.
+	/// Asks the backend for another opponent, at the refresh cost that the button shows; short of Premium, the
+	/// not-enough popup shows what is missing and offers the store instead.
 	/// </summary>
 	public void OnRefreshOpponentButton()
 	{
+		int cost = Game.MultiplayerManager.RefreshOpponentCost;
+		int premium = Game.Currency.GetBalance("Premium");
+		if (premium < cost)
+		{
+			UINotEnoughPopup.Data data = new UINotEnoughPopup.Data(LocalisationKeys.POPUP_YOU_NEED, LocalisationKeys.None, true, cost - premium);
+			data.SetConfirmationText(LocalisationKeys.BUTTON_GOTO_STORE);
+			data.m_goToStore = true;
+			OpenPopup(PopupNames.NotEnoughPopup, data);
+			return;
+		}
+
 		UILoadingOverlay.Show();
 		Game.MultiplayerManager.RefreshOpponent(OnOpponentRefreshed);
 	}

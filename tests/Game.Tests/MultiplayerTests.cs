@@ -575,6 +575,14 @@ public class MultiplayerTests : SceneTest
 		Assert.Equal("0:45.00", Text(pvp, "Opponent/Result"));
 		Assert.StartsWith("02:59:", Text(pvp, "Cooldown/Timer"));
 		Assert.Equal("30", Text(pvp, "RefreshButton/Cost"));
+		// Short of Premium the refresh asks for what is missing and sends nothing.
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 20));
+		Race.Click(pvp, "RefreshButton");
+		UINotEnoughPopup missing = Race.Popup<UINotEnoughPopup>();
+		Assert.Equal("10", Text(missing, "Amount"));
+		Race.Click(missing, "CancelButton");
+		Assert.DoesNotContain(m_requests, request => request.EndPoint == "api/game/tournament/refreshopponent");
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 10));
 		Race.Click(pvp, "RefreshButton");
 		Assert.True(FramesUntil(() => Text(pvp, "Opponent/Name") == "Lee"));
 		Assert.Equal("90m", Text(pvp, "Opponent/Result"));
