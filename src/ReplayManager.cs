@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Keeps the runs raced against as ghosts, by kind and stage: the player's personal best, a
 /// friend's run fetched from the server, a stage ghost and the multiplayer opponent's. The
-/// personal best and friends' runs are saved to disk and read back on first use.
+/// personal best and friends' runs are saved to disk and read back on first use; a stage ghost's
+/// run ships with the stage data (StageInfo.m_ghostReplay) in the same form.
 /// </summary>
 public class ReplayManager : MonoBehaviour
 {
@@ -138,6 +139,11 @@ public class ReplayManager : MonoBehaviour
 
 	private ReplayDescription Load(ReplayType replayType, int stageId)
 	{
+		if (replayType == ReplayType.Zalnovia)
+		{
+			return LoadStageGhost(stageId);
+		}
+
 		string fileName = GetFileName(replayType, stageId);
 		if (!IsSaved(replayType) || !File.Exists(fileName))
 		{
@@ -145,6 +151,20 @@ public class ReplayManager : MonoBehaviour
 		}
 		ReplayDescription replay = new ReplayDescription();
 		return replay.Serialise(false, fileName) ? replay : null;
+	}
+
+	private static ReplayDescription LoadStageGhost(int stageId)
+	{
+		StageInfo stage = Game.SetLibrary.FindStageById(stageId);
+		if (stage == null || stage.m_ghostReplay == null)
+		{
+			return null;
+		}
+		using (MemoryStream stream = new MemoryStream(stage.m_ghostReplay.bytes))
+		{
+			ReplayDescription replay = new ReplayDescription();
+			return replay.Deserialise(stream) ? replay : null;
+		}
 	}
 
 	private static string GetFileName(ReplayType replayType, int stageId)

@@ -66,6 +66,10 @@ public class StageInfo : MonoBehaviour
 	/// </summary>
 	public string m_recommendedTruck = string.Empty;
 	public Ghost[] m_ghosts = new Ghost[0];
+	/// <summary>
+	/// The recorded run that a stage ghost races, in the form of ReplayManager's saved runs.
+	/// </summary>
+	public TextAsset m_ghostReplay;
 
 	private int m_levelIndex;
 	private bool m_initialized;

@@ -237,12 +237,10 @@ public class MultiplayerTests : SceneTest
 		Assert.Equal("Test Data Opponent 2", multiplayer.OpponentAliasName);
 		Assert.Equal(90, multiplayer.OpponentDistance);
 
-		// The start puts the truck on its cooldown; the HUD shows how far the opponent is.
-		UIPVPHudScreen hud = StartChallenge(multiplayer);
+		// The start puts the truck on its cooldown.
+		StartChallenge(multiplayer);
 		Truck truck = Game.Player.LoadedTruck;
 		Assert.True(multiplayer.HasCooldown(truck.Type.ToString(), truck.SelectedPrestigeLevel));
-		MoveTo(Game.Level.OpponentTruck, 60.5f);
-		Assert.Equal("60m", Text(hud, "OpponentProgress"));
 
 		// Out of fuel at 120 m, past the opponent's 90: a win by 25 % of the distance.
 		MoveTo(truck, 120f);
@@ -478,18 +476,27 @@ public class MultiplayerTests : SceneTest
 	}
 
 	[Fact]
-	public void HudShowsTheOpponentsFinishTimeOnceItHasFinished()
+	public void StageGhostDrivesTheRunRecordedWithTheStageAndTheHudShowsHowFarThenItsFinishTime()
 	{
 		MultiplayerManager multiplayer = BootWithMock();
 		// The stage ghost that finished in 45 s.
 		UnityEngine.Random.InitState(1);
 		Assert.True(Run(multiplayer.Sync));
 		UIPVPHudScreen hud = StartChallenge(multiplayer);
+		RaceRecorder.RaceData run = RaceRecorder.ExtractData(Game.Level.OpponentReplayDesc.ghostData, true);
+		Assert.Equal(new object[] { "Micro", 152 }, new object[] { run.m_truckType, run.m_distance });
 
-		MoveTo(Game.Level.OpponentTruck, 160f);
-		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+		// Ten seconds in, its truck is where the recording has it, and the HUD says how far.
+		Frames(600);
+		TruckController ghost = Game.Level.OpponentTruckController;
+		Assert.InRange(ghost.PlayerPosition, run.m_samples.Last(sample => sample.m_time <= 9.8f).m_positions[0].x, run.m_samples.First(sample => sample.m_time >= 10.2f).m_positions[0].x);
+		Assert.True(ghost.PlayerPosition > 20f);
+		Assert.Equal((int)ghost.CourseDistance + "m", Text(hud, "OpponentProgress"));
+
+		Assert.True(FramesUntil(() => Text(hud, "OpponentProgress") == "0:45.00", 60 * 40));
 		Frames(60);
 		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+		Assert.Equal(run.m_samples[run.m_samples.Count - 1].m_positions[0].x, ghost.PlayerPosition);
 	}
 
 	/// <summary>Opens the PvP screen as the top bar's PvP button does (or takes the one a flow went to) once its sync has ended.</summary>
