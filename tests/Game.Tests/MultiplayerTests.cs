@@ -72,6 +72,12 @@ public class MultiplayerTests : SceneTest
 		return dictionary;
 	}
 
+	/// <summary>An answer with nothing else to tell than the server's time (an empty one is a request never sent).</summary>
+	static Dictionary<string, object> Done()
+	{
+		return D("serverTime", Game.ServerTime.ToString(TimeUtils.JavaScriptISOTimeFormat));
+	}
+
 	static Dictionary<string, object> Opponent(string name, string vehicle, int distance, float time)
 	{
 		return D("id", "", "name", name, "fbid", "", "opponentPerformance", D("vehicleName", vehicle, "distance", distance, "time", time, "ghostIndex", 0));
@@ -231,12 +237,10 @@ public class MultiplayerTests : SceneTest
 		Assert.Equal("Test Data Opponent 2", multiplayer.OpponentAliasName);
 		Assert.Equal(90, multiplayer.OpponentDistance);
 
-		// The start puts the truck on its cooldown; the HUD shows how far the opponent is.
-		UIPVPHudScreen hud = StartChallenge(multiplayer);
+		// The start puts the truck on its cooldown.
+		StartChallenge(multiplayer);
 		Truck truck = Game.Player.LoadedTruck;
 		Assert.True(multiplayer.HasCooldown(truck.Type.ToString(), truck.SelectedPrestigeLevel));
-		MoveTo(Game.Level.OpponentTruck, 60.5f);
-		Assert.Equal("60m", Text(hud, "OpponentProgress"));
 
 		// Out of fuel at 120 m, past the opponent's 90: a win by 25 % of the distance.
 		MoveTo(truck, 120f);
@@ -310,7 +314,7 @@ public class MultiplayerTests : SceneTest
 					return D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
 						"leaderboard", D("players", Players(1, 900), "rewards", new List<object> { D("premiumReward", 100), D("premiumReward", 50, "workshopReward", 20, "prestigeReward", 5) }));
 				case "api/game/tournament/claimReward":
-					return D();
+					return Done();
 				default:
 					return null;
 			}
@@ -484,18 +488,27 @@ public class MultiplayerTests : SceneTest
 	}
 
 	[Fact]
-	public void HudShowsTheOpponentsFinishTimeOnceItHasFinished()
+	public void StageGhostDrivesTheRunRecordedWithTheStageAndTheHudShowsHowFarThenItsFinishTime()
 	{
 		MultiplayerManager multiplayer = BootWithMock();
 		// The stage ghost that finished in 45 s.
 		UnityEngine.Random.InitState(1);
 		Assert.True(Run(multiplayer.Sync));
 		UIPVPHudScreen hud = StartChallenge(multiplayer);
+		RaceRecorder.RaceData run = RaceRecorder.ExtractData(Game.Level.OpponentReplayDesc.ghostData, true);
+		Assert.Equal(new object[] { "Micro", 152 }, new object[] { run.m_truckType, run.m_distance });
 
-		MoveTo(Game.Level.OpponentTruck, 160f);
-		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+		// Ten seconds in, its truck is where the recording has it, and the HUD says how far.
+		Frames(600);
+		TruckController ghost = Game.Level.OpponentTruckController;
+		Assert.InRange(ghost.PlayerPosition, run.m_samples.Last(sample => sample.m_time <= 9.8f).m_positions[0].x, run.m_samples.First(sample => sample.m_time >= 10.2f).m_positions[0].x);
+		Assert.True(ghost.PlayerPosition > 20f);
+		Assert.Equal((int)ghost.CourseDistance + "m", Text(hud, "OpponentProgress"));
+
+		Assert.True(FramesUntil(() => Text(hud, "OpponentProgress") == "0:45.00", 60 * 40));
 		Frames(60);
 		Assert.Equal("0:45.00", Text(hud, "OpponentProgress"));
+		Assert.Equal(run.m_samples[run.m_samples.Count - 1].m_positions[0].x, ghost.PlayerPosition);
 	}
 
 	/// <summary>Opens the PvP screen as the top bar's PvP button does (or takes the one a flow went to) once its sync has ended.</summary>
@@ -581,6 +594,14 @@ public class MultiplayerTests : SceneTest
 		Assert.Equal("0:45.00", Text(pvp, "Opponent/Result"));
 		Assert.StartsWith("02:59:", Text(pvp, "Cooldown/Timer"));
 		Assert.Equal("30", Text(pvp, "RefreshButton/Cost"));
+		// Short of Premium the refresh asks for what is missing and sends nothing.
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 20));
+		Race.Click(pvp, "RefreshButton");
+		UINotEnoughPopup missing = Race.Popup<UINotEnoughPopup>();
+		Assert.Equal("10", Text(missing, "Amount"));
+		Race.Click(missing, "CancelButton");
+		Assert.DoesNotContain(m_requests, request => request.EndPoint == "api/game/tournament/refreshopponent");
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 10));
 		Race.Click(pvp, "RefreshButton");
 		Assert.True(FramesUntil(() => Text(pvp, "Opponent/Name") == "Lee"));
 		Assert.Equal("90m", Text(pvp, "Opponent/Result"));
@@ -602,7 +623,7 @@ public class MultiplayerTests : SceneTest
 	[Fact]
 	public void PvpScreenOpensTheFreeStaminaPopupThatTheSyncOffers()
 	{
-		BootWithServer(request => request.EndPoint == "api/tournament/sync" ? D("playerMultiplayerStatus", D("freeStamina", true)) : request.EndPoint.Contains("tournament") ? D() : null);
+		BootWithServer(request => request.EndPoint == "api/tournament/sync" ? D("playerMultiplayerStatus", D("freeStamina", true)) : request.EndPoint.Contains("tournament") ? Done() : null);
 		OpenPvp();
 		Race.Click(Race.Popup<UIMultiplayerFreeStaminaPopup>(), "ConfirmButton");
 		Assert.True(FramesUntil(() => m_requests.Any(request => request.EndPoint == "api/game/tournament/claimFreeStamina")));
@@ -612,7 +633,7 @@ public class MultiplayerTests : SceneTest
 	public void PvpScreenClaimsTheRewardOfAnEndedSeasonOnceAndShowsIt()
 	{
 		string season = "s1";
-		BootWithServer(request => !request.EndPoint.Contains("tournament") ? null : request.EndPoint != "api/tournament/sync" ? D() : D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
+		BootWithServer(request => !request.EndPoint.Contains("tournament") ? null : request.EndPoint != "api/tournament/sync" ? Done() : D("seasonId", season, "playerMultiplayerStatus", D("league", season == "s1" ? 2 : 3),
 			"leaderboard", D("players", Players(1, 900), "rewards", new List<object> { D("premiumReward", 100), D("premiumReward", 50, "workshopReward", 20, "prestigeReward", 5) })));
 		Race.Click(OpenPvp(), "BackButton");
 		season = "s2";
@@ -646,5 +667,17 @@ public class MultiplayerTests : SceneTest
 		Assert.False(multiplayer.IsInMultiplayer || multiplayer.IsEnabled);
 		Assert.False(Run(done => multiplayer.UpdateChallengeReplays(1, done)));
 		Assert.False(Run(done => multiplayer.StartCoroutine(multiplayer.PostResultToServer(done))));
+
+		// Nor a status sync, which leaves the top bar's PvP button off; a cooldown, a reward or a free stamina
+		// asked for stays waiting.
+		Assert.False(Run(multiplayer.SyncStatus));
+		Assert.False(FrontEndTests.Shown<UITopBar>().transform.Find("PvpButton").GetComponent<ZalnoviaButton>().IsInteractable());
+		multiplayer.SetVehicleCooldown("Micro", 0, TimeSpan.FromHours(1));
+		Assert.False(Run(done => multiplayer.RemoveVehicleCooldown("Micro", 0, MultiplayerManager.RemoveCooldownType.Premium, (removed, ended) => done(removed))));
+		Assert.True(multiplayer.HasCooldown("Micro", 0));
+		typeof(MultiplayerManager).GetField("m_pendingReward", k_private).SetValue(multiplayer, new MultiplayerManager.TournamentReward("s1", 0, 50, 0, 0, MultiplayerManager.League.Stone, MultiplayerManager.League.Wood));
+		Assert.False(Run(multiplayer.ClaimReward));
+		Assert.Equal("s1", multiplayer.PendingReward.m_seasonId);
+		Assert.False(Run(multiplayer.ClaimFreeStamina));
 	}
 }
