@@ -215,7 +215,7 @@ public class HighwayTests : SceneTest
 
 			TestServer.Click(rewards.transform.Find("ConfirmButton"));
 			UIHighwaySetCompletionPopup set = Popup<UIHighwaySetCompletionPopup>();
-			Assert.Equal("VEHICLES_MICRO", Text(set, "CarName"));
+			Assert.Equal("Micro", Text(set, "CarName"));
 			Assert.Equal("1 / 3", Text(set, "Total"));
 			Assert.False(set.transform.Find("Cards/Mascot/Locked").gameObject.activeSelf);
 			Assert.True(set.transform.Find("Cards/Hubs/Locked").gameObject.activeSelf);

@@ -72,7 +72,7 @@ public class LevelSelectTests : SceneTest
 		Assert.Same(countryside, Game.Level.StageInfo);
 		Assert.Null(Game.Player.StageToLoad);
 		Assert.Same(screen, Game.ScreenManager.CurrentScreen);
-		Assert.Equal("UNLOCK_COMPLETE_STAGE", StoreTests.Text(screen, "UnlockRule"));
+		Assert.Equal("Complete Countryside (level 1) to unlock", StoreTests.Text(screen, "UnlockRule"));
 
 		Race.Click(screen, "BackButton");
 		UIVehicleSelectScreen garage = Assert.IsType<UIVehicleSelectScreen>(Game.ScreenManager.CurrentScreen);

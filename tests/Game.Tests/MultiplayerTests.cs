@@ -247,7 +247,7 @@ public class MultiplayerTests : SceneTest
 		truck.TruckController.TriggerOutOfFuelDeath();
 		Frames(2);
 		UIMultiplayerResultsScreen2 results = Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen);
-		Assert.Equal("RESULT_YOU_WIN", Text(results, "StatusText"));
+		Assert.Equal("You win!", Text(results, "StatusText"));
 		Assert.Equal("120", Text(results, "Player/Time"));
 		Assert.Equal("90", Text(results, "Opponent/Time"));
 		Assert.Equal("25", Text(results, "Breakdown/BaseScore"));
@@ -462,7 +462,7 @@ public class MultiplayerTests : SceneTest
 		Game.Player.LoadedTruck.TruckController.TriggerOutOfFuelDeath();
 		Frames(10);
 		UIMultiplayerResultsScreen2 results = Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen);
-		Assert.Equal("RESULT_YOU_LOSE", Text(results, "StatusText"));
+		Assert.Equal("You lose", Text(results, "StatusText"));
 		Assert.Equal("100", Text(results, "RetryButton/Cost"));
 
 		Click(results, "RetryButton");
@@ -559,7 +559,7 @@ public class MultiplayerTests : SceneTest
 		FrontEndTests.Tap(bar, "PvpButton");
 		UIPvpScreen pvp = OpenPvp(false);
 		Assert.True(multiplayer.IsInMultiplayer);
-		Assert.Equal(new[] { "PVP_LEAGUE_SILVER", "250", "2", "Kim", "90m", "VEHICLES_BUGGY" }, new[] { "League", "Score", "Medals/Gold", "Opponent/Name", "Opponent/Result", "Opponent/Vehicle" }.Select(path => Text(pvp, path)));
+		Assert.Equal(new[] { "Silver", "250", "2", "Kim", "90m", "Buggy" }, new[] { "League", "Score", "Medals/Gold", "Opponent/Name", "Opponent/Result", "Opponent/Vehicle" }.Select(path => Text(pvp, path)));
 		Assert.Equal(4, pvp.GetComponentsInChildren<UIMultiplayerLeaderboardScrollerItem>().Length);
 
 		// Race, then the garage's race: the challenge on the PvP HUD, whose pause button pauses it.
@@ -639,7 +639,7 @@ public class MultiplayerTests : SceneTest
 		season = "s2";
 		OpenPvp();
 		UIConfirmPopup ended = ConfirmPopup();
-		Assert.Equal("The tournament has ended. Your reward: 50 Premium, 20 Workshop, 5 Prestige. Your league: PVP_LEAGUE_SILVER.", Text(ended, "Body"));
+		Assert.Equal("The tournament has ended. Your reward: 50 Premium, 20 Workshop, 5 Prestige. Your league: Silver.", Text(ended, "Body"));
 		Race.Click(ended, "ConfirmButton");
 		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
 
@@ -662,7 +662,7 @@ public class MultiplayerTests : SceneTest
 		// On line but signed out nothing is sent: no sync, race start or posted result.
 		ZalnoviaBackend.Connected = true;
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.Pvp);
-		Assert.Equal("CONNECTION_ERROR_TITLE", Text(ConfirmPopup(), "Title"));
+		Assert.Equal("Connection error", Text(ConfirmPopup(), "Title"));
 		Assert.Equal(ScreenNames.MainScreen, Game.ScreenManager.CurrentScreen.ScreenName);
 		Assert.False(multiplayer.IsInMultiplayer || multiplayer.IsEnabled);
 		Assert.False(Run(done => multiplayer.UpdateChallengeReplays(1, done)));

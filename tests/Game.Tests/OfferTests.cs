@@ -39,11 +39,11 @@ public class OfferTests : SceneTest
 		Frames(2);
 
 		UIOfferPanel panel = Assert.Single(OffersTab(StoreTests.OpenStore()));
-		Assert.Equal("STARTER_OFFER_TITLE", StoreTests.Text(panel, "Title"));
+		Assert.Equal("Starter offer", StoreTests.Text(panel, "Title"));
 		Assert.Equal("$1.99", StoreTests.Text(panel, "BuyButton/Price"));
 		Assert.Equal("+100%", StoreTests.Text(panel, "Bonus"));
 		Assert.Equal("500", StoreTests.Text(panel, "Items/Item0/Label"));
-		Assert.Equal("CUSTOMISATION_FLAMES", StoreTests.Text(panel, "Items/Item1/Label"));
+		Assert.Equal("Flames", StoreTests.Text(panel, "Items/Item1/Label"));
 		Assert.False(panel.transform.Find("Items/Item1/Vehicle").gameObject.activeSelf);
 		// The starter offer runs for 48 hours from when the store first showed it.
 		Assert.Equal("Ends in 1d 23h", StoreTests.Text(panel, "OfferEnds"));
@@ -126,16 +126,16 @@ public class OfferTests : SceneTest
 		Assert.Equal(2, panels.Length);
 		Assert.Equal(Game.TruckLibrary.GetTruck("Buggy").LocalisedNameForPrestigeLevel(0) + " offer", StoreTests.Text(panels[0], "Title"));
 		Assert.True(panels[0].transform.Find("Items/Item0/Vehicle").gameObject.activeSelf);
-		Assert.Equal("PVP_LEAGUE_BRONZE league offer", StoreTests.Text(panels[1], "Title"));
+		Assert.Equal("Bronze league offer", StoreTests.Text(panels[1], "Title"));
 		Assert.StartsWith("Ends in 1m", StoreTests.Text(panels[1], "OfferEnds"));
 
 		ZalnoviaAnalytics.ReceiveABTestData(new Dictionary<string, object> { { "SeasonalOfferId", "offer.buggy" } });
 		Game.Currency.AddToBalance(new Currency.Amount("Premium", 1));
 		OffersTab(store);
-		Assert.Equal("SPECIAL_OFFER_SEASONAL_TITLE", StoreTests.Text(panels[0], "Title"));
+		Assert.Equal("Seasonal offer", StoreTests.Text(panels[0], "Title"));
 
 		Frames(100, 1f);
-		Assert.Equal("OFFER_EXPIRED", StoreTests.Text(panels[1], "OfferEnds"));
+		Assert.Equal("Offer expired", StoreTests.Text(panels[1], "OfferEnds"));
 		Assert.False(panels[1].transform.Find("BuyButton").GetComponent<ZalnoviaButton>().interactable);
 	}
 }

@@ -49,7 +49,7 @@ public class QuestTests : SceneTest
 			Animator store = popup.transform.Find("Panels/Quest1").GetComponent<Animator>();
 			Assert.True(store.GetBool("Complete"));
 			Assert.True(popup.transform.Find("Panels/Quest0").GetComponent<Animator>().GetBool("Active"));
-			Assert.Equal("QUEST_VISIT_STORE", popup.transform.Find("Panels/Quest1/Description").GetComponent<ZalnoviaText>().text);
+			Assert.Equal("Visit the store", popup.transform.Find("Panels/Quest1/Description").GetComponent<ZalnoviaText>().text);
 
 			TestServer.Click(popup.transform.Find("Panels/Quest1/ClaimButton"));
 			Assert.Equal("VISIT_STORE", server.m_requests.Last().Payload["questId"]);

@@ -204,7 +204,7 @@ public class RaceScreenTests : SceneTest
 		Race.Explode();
 		UIRespawn respawn = Race.Popup<UIRespawn>();
 		Assert.Equal(Player.CauseOfDeath.Exploded, Race.Truck.CauseOfDeath);
-		Assert.Equal("RESULT_EXPLOSION", Text(respawn, "DeathText"));
+		Assert.Equal("Your truck exploded!", Text(respawn, "DeathText"));
 		Assert.Equal("10", Text(respawn, "BuyRespawn/Cost"));
 
 		// 4 Premium short of 10: the not-enough popup asks for the 6 missing.
@@ -255,7 +255,7 @@ public class RaceScreenTests : SceneTest
 		// A crash at 40 of 152: the first run is a record, shown as a distance.
 		Assert.True(results.transform.Find("Fail").gameObject.activeSelf);
 		Assert.False(results.transform.Find("Success").gameObject.activeSelf);
-		Assert.Equal("RESULT_EXPLODED", Text(results, "Fail"));
+		Assert.Equal("The Micro exploded!", Text(results, "Fail"));
 		Assert.Equal("40", Text(results, "Score"));
 		Assert.Equal("/152m", Text(results, "MaxDistance"));
 		Assert.Equal("40", Text(results, "PersonalBest"));
@@ -267,7 +267,7 @@ public class RaceScreenTests : SceneTest
 			r => Text(r, "Rank") + " " + Text(r, "Name") + " " + Text(r, "Score") + (r.transform.Find("Highlight").GetComponent<Image>().enabled ? " *" : "")));
 		Assert.Equal("1 Ace 0:45.00, 2 Dusty 90m, 3 You 40m *", rows());
 		ScreenTests.Click(results.transform.Find("TrucksTab"));
-		Assert.Equal("1 VEHICLES_MICRO 40m", rows());
+		Assert.Equal("1 Micro 40m", rows());
 		Assert.Equal(1, board.ItemViewIndex);
 		ScreenTests.Click(results.transform.Find("FriendsTab"));
 		Assert.Equal(3, board.content.GetComponentsInChildren<ZalnoviaScrollerItem>().Length);

@@ -50,7 +50,7 @@ public class StageTests : SceneTest
 		Assert.Null(library.GetPendingStageUnlock());
 		countryside.DebugSetCompleted(true);
 		Assert.Same(quarry, library.GetPendingStageUnlock());
-		Assert.Equal("UNLOCK_COMPLETE_STAGE", quarry.m_unlockCriteria[0].ToString());
+		Assert.Equal("Complete Countryside (level 1) to unlock", quarry.m_unlockCriteria[0].ToString());
 		Assert.False(library.IsSetUnlockedInMultiplayer(0));
 		library.UnlockSetInMultiplayer(0, true);
 		Assert.True(quarry.IsUnlocked);

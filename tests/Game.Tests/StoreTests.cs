@@ -140,7 +140,7 @@ public class StoreTests : SceneTest
 
 		// The purchase may have been paid while the game was away: the store is asked to restore, and it fails.
 		Frames(2);
-		Assert.Contains("Log: ZalnoviaDevice: system dialog '': APP_STORE_UNAVAILABLE_BODY [OK]", m_log);
+		Assert.Contains("Log: ZalnoviaDevice: system dialog '': The store is not available. Please try again later. [OK]", m_log);
 		Assert.True(Game.IAPManager.StartPurchase("premium.tier1"));
 	}
 
