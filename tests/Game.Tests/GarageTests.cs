@@ -118,7 +118,7 @@ public class GarageTests : SceneTest
 		Assert.True(buggy.IsUnlocked);
 		Assert.Same(buggy, Game.Player.LastPreviewedTruck);
 		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
-		Assert.Equal(buggy.LocalisedName, Popup<UIUnlockPopup>().transform.Find("Anim/Body").GetComponent<ZalnoviaText>().LocalisationParameter);
+		Assert.Equal("Buggy unlocked!", Popup<UIUnlockPopup>().transform.Find("Anim/Body").GetComponent<ZalnoviaText>().text);
 		Click(Popup<UIUnlockPopup>(), "ConfirmButton");
 		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.UnlockPopUp));
 		Assert.Equal(2, library.NumOwnedVehicles);
