@@ -1397,6 +1397,10 @@ public class Game : ZalnoviaSingleton<Game>
 
 	private void OnApplicationPause(bool paused)
 	{
+		if(paused)
+		{
+			ZalnoviaSaveManager<Save>.SaveLocal();
+		}
 		if(paused == false && m_loginManager.HasSynced == true && m_lastTimeServerTriedSync.AddSeconds(30.0) < DateTime.UtcNow)
 		{
 			m_lastTimeServerTriedSync = DateTime.UtcNow;
@@ -1410,6 +1414,11 @@ public class Game : ZalnoviaSingleton<Game>
 			
 			NetworkRequest(sink, null, success, failure, true, 10);
 		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		ZalnoviaSaveManager<Save>.SaveLocal();
 	}
 
 #region Boot Platform / Backend

@@ -24,14 +24,22 @@ public class BootTests : SceneTest
 		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Facebook_Popup));
 		Assert.DoesNotContain(m_log, line => line.StartsWith("Exception"));
 
+		// The customisation hint once shown, the app quits: the save in memory is written.
 		ZalnoviaSaveManager<Save>.Current.m_numProductsPurchased = 3;
-		ZalnoviaSaveManager<Save>.SaveLocal();
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
+		Game.Currency.AddToBalance(new Currency.Amount("Workshop", 1));
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Assert.True(FramesUntil(() => Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_Customisation)));
+		game.SendMessage("OnApplicationQuit");
 		Boot.Restart();
 
 		Assert.NotSame(game, ZalnoviaSingleton<Game>.Get);
 		Assert.Equal(3, ZalnoviaSaveManager<Save>.Current.m_numProductsPurchased);
 		Assert.Equal(OnBoardingStep.Skipped, ZalnoviaSaveManager<Save>.Current.m_onboardingStep);
 		Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.Facebook_Popup));
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.VehicleSelect);
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIVehicleSelectScreen && !GestureController.WaitingForScreens));
+		Assert.False(Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_Customisation));
 	}
 
 	[Fact]

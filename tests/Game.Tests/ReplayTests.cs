@@ -40,8 +40,18 @@ public class ReplayTests : SceneTest
 		Assert.Equal(153, run.m_distance);
 		Assert.True(run.m_samples.Count >= 10, run.m_samples.Count.ToString());
 
+		// The level select unlocks Quarry; the app sent to the background and closed keeps that and the race's result.
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.LevelSelect);
+		Frames(2);
+		ZalnoviaSingleton<Game>.Get.SendMessage("OnApplicationPause", true);
 		// Read back from the device on the next launch, the ghost is still the personal best.
 		Boot.Restart();
+		StageInfo countryside = Game.SetLibrary.FindStageByName("Countryside");
+		Assert.True(Game.SetLibrary.FindStageByName("Quarry").IsUnlocked);
+		Assert.True(countryside.IsCompleted);
+		Assert.Equal(1, countryside.Runs);
+		Assert.NotEqual("0m", countryside.PbAsString);
+		Assert.Equal(152, ZalnoviaSaveManager<Save>.Current.m_metresTravelled);
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIRaceScreen && !GestureController.WaitingForScreens));
