@@ -121,10 +121,10 @@ namespace UnityEngine
 			set { m_Controller = value; }
 		}
 
-		/// <summary>Whether the animator runs a controller: it has one and is active and enabled.</summary>
+		/// <summary>Whether the animator has a controller bound: it has one and its object is active (a disabled animator keeps its graph, as Unity's does).</summary>
 		public bool hasBoundPlayables
 		{
-			get { return m_Controller != null && isActiveAndEnabled; }
+			get { return m_Controller != null && gameObject.activeInHierarchy; }
 		}
 
 		public float speed

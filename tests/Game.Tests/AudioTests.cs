@@ -68,6 +68,9 @@ public class AudioTests : SceneTest
 		Boot.Start();
 		StreamedMusicFixer music = Object.FindObjectOfType<StreamedMusicFixer>();
 		AudioSource source = music.GetComponent<AudioSource>();
+		// The front-end music plays from the boot, looping.
+		Assert.True(source.isPlaying && source.loop);
+		Assert.Equal("FrontendMusic", source.clip.name);
 
 		EventRouter.Global.RouteEvent(AudioEventCode.SetMusicVolumeMultiplier, 0.25f);
 		Frames(8, 0.05f);

@@ -207,7 +207,7 @@ public class FrontEndTests : SceneTest
 			Race.Hold(hud, "Gas");
 			Frames(2);
 			Race.DriveTo(51f);
-			Assert.True(FramesUntil(() => Current() == ScreenNames.ResultsSP2));
+			Assert.True(FramesUntil(() => Current() == ScreenNames.ResultsSP2 && !GestureController.WaitingForScreens));
 			Assert.Equal(OnBoardingStep.StealTruck, save.m_onboardingStep);
 
 			// The garage gives the first truck; its race button goes on to the first level.

@@ -17,7 +17,7 @@ public class LevelSelectTests : SceneTest
 		Race.Hold(hud, "Gas");
 		Frames(1);
 		Race.DriveTo(153f);
-		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIResultsSP));
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIResultsSP && !GestureController.WaitingForScreens));
 		Race.Click(Game.ScreenManager.CurrentScreen, "Continue");
 
 		UILevelSelectScreen screen = Assert.IsType<UILevelSelectScreen>(Game.ScreenManager.CurrentScreen);

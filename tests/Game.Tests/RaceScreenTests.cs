@@ -99,11 +99,11 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal(1f, sfx.volume);
 		Assert.Equal(1f, musicSource.volume);
 
-		// The pause popup's music toggle, on, plays the front-end music on the music source, on into the garage after Quit.
-		Assert.False(musicSource.isPlaying);
+		// The front-end music plays from the boot on into the race; the pause popup's music toggle turns it off and on.
+		Assert.True(musicSource.isPlaying);
+		Assert.Equal("FrontendMusic", musicSource.clip.name);
 		Race.Click(hud, "Pause");
 		UIPausePopup pause = Race.Popup<UIPausePopup>();
-		Assert.Equal("FrontendMusic", musicSource.clip.name);
 		Assert.Equal(0f, Time.timeScale);
 		float time = Game.Level.RaceTime;
 		Frames(30);
@@ -116,8 +116,12 @@ public class RaceScreenTests : SceneTest
 		Assert.Equal(0f, Game.Settings.MusicVolume);
 		Race.Click(pause, "Sfx");
 		Assert.Equal(0f, Game.Settings.SfxVolume);
+		Frames(30);
+		Assert.Equal(0f, musicSource.volume);
 		Race.Click(pause, "Music");
 		Assert.Equal(1f, Game.Settings.MusicVolume);
+		Frames(30);
+		Assert.True(musicSource.isPlaying && musicSource.volume == 1f);
 
 		bool unpaused = false;
 		EventRouter.Global.Subscribe(GameEventCode.Level_UnPaused, () => unpaused = true);
@@ -250,9 +254,12 @@ public class RaceScreenTests : SceneTest
 	{
 		// Interstitials are due from the first session: the first continue fetches one, the next shows it.
 		UIRaceScreen hud = Race.Open(0, () => ZalnoviaAnalytics.ReceiveABTestData(new System.Collections.Generic.Dictionary<string, object> { { "SessionsBeforeFirstAd", 1 } }));
+		System.Collections.Generic.List<object> sounds = new System.Collections.Generic.List<object>();
+		EventRouter.Global.Subscribe(ZalnoviaAudioEventCode.PlayOneShotSound, (code, sound) => sounds.Add(sound));
 		UIResultsSP results = Race.CrashAt(hud, 40f);
 
-		// A crash at 40 of 152: the first run is a record, shown as a distance.
+		// A crash at 40 of 152: the first run is a record, shown as a distance; the results land one by one, with the record's sound.
+		Assert.EndsWith("ResultsLand ResultsLand NewRecord ResultsLand ResultsWhoosh ResultsWhoosh", string.Join(" ", sounds));
 		Assert.True(results.transform.Find("Fail").gameObject.activeSelf);
 		Assert.False(results.transform.Find("Success").gameObject.activeSelf);
 		Assert.Equal("The Micro exploded!", Text(results, "Fail"));
@@ -284,7 +291,9 @@ public class RaceScreenTests : SceneTest
 			Race.Hold(hud, "Gas");
 			Frames(60);
 			Race.DriveTo(153f);
-			Assert.True(FramesUntil(() => results.IsOpen));
+			sounds.Clear();
+			Assert.True(FramesUntil(() => results.IsOpen && !GestureController.WaitingForScreens));
+			Assert.Equal("ResultsFanfare ResultsLand ResultsLand NewRecord ResultsLand ResultsWhoosh ResultsWhoosh", string.Join(" ", sounds));
 			Assert.Equal("0:" + Game.Level.RaceTime.ToString("00.00"), Text(results, "Score"));
 		}
 		finally

@@ -118,8 +118,7 @@ public class StageTests : SceneTest
 
 		// Leaving the results pays the ghost overtaken (Dusty, 20) and the friend (25) once.
 		Race.Click(results, "Continue");
-		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect));
-		Assert.Equal(45, Game.Currency.GetBalance("MicroCoins"));
+		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.VehicleSelect && Game.Currency.GetBalance("MicroCoins") == 45));
 		board.IssueAllRewards();
 		Assert.Equal(45, Game.Currency.GetBalance("MicroCoins"));
 
