@@ -5,6 +5,8 @@ using Xunit;
 
 public class ConnectionTests : SceneTest
 {
+	internal const string k_noNetworkTexts = "Connection error|No internet connection. Please check your connection and try again.|Retry|";
+
 	int m_succeeded;
 	int m_failed;
 

@@ -70,6 +70,12 @@ public class SocialTests : SceneTest
 		List<string> closed = new List<string>();
 		Social.LogInHandler = provider => new Social.User { m_sName = "Fb" };
 		UIFacebookPopup popup = BootToFacebookPopup(closed);
+		Assert.Equal("Connect to Facebook|Connect to Facebook to keep your progress safe and race your friends.|OK|Cancel", StoreTests.Texts(popup, "ConfirmButton/Text"));
+		// Off line, Confirm offers the no-network popup, with the cancel text that it passes.
+		ConnectionTests.Press(popup, "ConfirmButton");
+		UINoNetworkPopup noNetwork = Object.FindObjectOfType<UINoNetworkPopup>();
+		Assert.Equal(ConnectionTests.k_noNetworkTexts + "Go", StoreTests.Texts(noNetwork, "RetryButton/Text"));
+		ConnectionTests.Press(noNetwork, "CancelButton");
 		ServeAssociations("Failed", null);
 
 		ConnectionTests.Press(popup, "ConfirmButton");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using P31;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -74,6 +75,12 @@ public class StoreTests : SceneTest
 		return root.transform.Find(path).GetComponent<ZalnoviaText>().text;
 	}
 
+	/// <summary>A popup's title, body and button texts.</summary>
+	internal static string Texts(Component popup, string confirm)
+	{
+		return string.Join("|", new[] { "Title", "Body", confirm, "CancelButton/Text" }.Select(path => Text(popup, path)));
+	}
+
 	static UIStoreScrollerItem[] ProductRows(UIStore store)
 	{
 		return store.transform.Find("Tabs/Premium/Scroll/Content").GetComponentsInChildren<UIStoreScrollerItem>();
@@ -119,7 +126,7 @@ public class StoreTests : SceneTest
 		// Off line, a row opens the no-network popup and starts no purchase.
 		ZalnoviaBackend.Connected = false;
 		Click(paidRows[0]);
-		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.Popup_NoNetwork));
+		Assert.Equal(ConnectionTests.k_noNetworkTexts + "Cancel", Texts(Object.FindObjectOfType<UINoNetworkPopup>(), "RetryButton/Text"));
 		Assert.False(Loading);
 	}
 
