@@ -354,9 +354,10 @@ public partial class Level : MonoBehaviour
 
         this.StageInfo.OnRunCompleted(!m_playerWasDebugMoved);
 
-		// The onboarding's race is over: the intro's test drive, or the race that gave the pedal tips.
+		// The onboarding's race is over: the intro's test drive once finished (else the intro is raced
+		// again), or the race that gave the pedal tips.
 		Save save = ZalnoviaSaveManager<Save>.Current;
-		if (save.m_onboardingStep == OnBoardingStep.Intro)
+		if (save.m_onboardingStep == OnBoardingStep.Intro && PlayerHasFinished)
 		{
 			save.m_onboardingStep = OnBoardingStep.StealTruck;
 		}

@@ -204,6 +204,17 @@ public class FrontEndTests : SceneTest
 			Assert.Equal("Supercar", Game.Player.LoadedTruck.Name);
 			Assert.Equal("Intro", Game.Level.StageInfo.m_name);
 			Assert.True(hud.transform.Find("TestDrive").gameObject.activeSelf);
+			// Quit from the back key's pause, or a crash given up, goes to the garage and back to the intro.
+			Race.Hold(hud, "Gas");
+			BackKey();
+			Race.Click(Race.Popup<UIPausePopup>(), "Quit");
+			Assert.True(FramesUntil(() => Current() == ScreenNames.VehicleSelect));
+			BackKey();
+			Tap(Race.CrashAt(Shown<UIRaceScreen>(), 30f), "Continue");
+			Assert.True(FramesUntil(() => Current() == ScreenNames.VehicleSelect));
+			BackKey();
+			Assert.Same(hud, Shown<UIRaceScreen>());
+			Assert.Equal(OnBoardingStep.Intro, save.m_onboardingStep);
 			Race.Hold(hud, "Gas");
 			Frames(2);
 			Race.DriveTo(51f);
