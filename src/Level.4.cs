@@ -554,7 +554,7 @@ public partial class Level : MonoBehaviour
 
 	/// <summary>
 	/// Picks the run to race against: the challenge opponent's in multiplayer, otherwise the
-	/// best ghost of the stage (a friend's or the personal best). Its truck is loaded into the
+	/// best ghost of the stage (a friend's, the personal best, else its first). Its truck is loaded into the
 	/// opponent's lane and its recording handed to the opponent's recorder. Without one there is no
 	/// opponent.
 	/// </summary>
@@ -569,7 +569,7 @@ public partial class Level : MonoBehaviour
 		}
 		else
 		{
-			m_opponentReplayDesc = m_stageInfo != null ? Game.ReplayManager.GetGhostReplay(m_stageInfo.m_id) : null;
+			m_opponentReplayDesc = m_stageInfo != null ? Game.ReplayManager.GetGhostReplay(m_stageInfo.m_id) ?? Game.ReplayManager.GetStageGhostReplay(m_stageInfo, 0) : null;
 		}
 
 		m_opponentRaceRecorder.Clear();

@@ -249,11 +249,12 @@ internal class MockMPNetworkInterface : IMPNetworkInterface
             var opponentPerformance = new Dictionary<string, object>();
 
             // Handle special opponent performance data
-            var randomGhost = stage.m_ghosts[UnityEngine.Random.Range(0, ghostCount)];
+            int ghostIndex = UnityEngine.Random.Range(0, ghostCount);
+            var randomGhost = stage.m_ghosts[ghostIndex];
             opponentPerformance.Add("vehicleName", randomGhost.m_truckType);
             opponentPerformance.Add("distance", randomGhost.m_distance);
             opponentPerformance.Add("time", randomGhost.m_time);
-            opponentPerformance.Add("ghostIndex", 0);
+            opponentPerformance.Add("ghostIndex", ghostIndex);
 
             opponent.Add("opponentPerformance", opponentPerformance);
         }

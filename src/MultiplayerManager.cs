@@ -1016,7 +1016,7 @@ public class MultiplayerManager : MonoBehaviour
 
 	/// <summary>
 	/// The opponent's run for the level: the fetched run of another player, or the opponent's figures
-	/// with the recording of the stage ghost when one is kept. A stage ghost carries its index as
+	/// with the recording of that stage ghost when one is kept. A stage ghost carries its index as
 	/// avatar, another player their Facebook id.
 	/// </summary>
 	private ReplayDescription CreateOpponentReplay(int stageId)
@@ -1024,7 +1024,7 @@ public class MultiplayerManager : MonoBehaviour
 		ReplayManager replayManager = Game.ReplayManager;
 		if (IsZalnoviaGhost)
 		{
-			ReplayDescription ghost = replayManager.GetReplay(ReplayManager.ReplayType.Zalnovia, stageId);
+			ReplayDescription ghost = replayManager.GetStageGhostReplay(Game.SetLibrary.FindStageById(stageId), m_opponentGhostIndex);
 			ReplayDescription ghostReplay = new ReplayDescription(m_opponentDistance, m_opponentTime, OpponentAliasName, ReplayManager.ReplayType.Zalnovia, ghost != null ? ghost.trackVersion : 0, ghost != null ? ghost.ghostData : null);
 			ghostReplay.avatarInfo = m_opponentGhostIndex.ToString(CultureInfo.InvariantCulture);
 			return ghostReplay;

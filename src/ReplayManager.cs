@@ -7,7 +7,7 @@ using UnityEngine;
 /// Keeps the runs raced against as ghosts, by kind and stage: the player's personal best, a
 /// friend's run fetched from the server, a stage ghost and the multiplayer opponent's. The
 /// personal best and friends' runs are saved to disk and read back on first use; a stage ghost's
-/// run ships with the stage data (StageInfo.m_ghostReplay) in the same form.
+/// run ships with the stage data (StageInfo.Ghost.m_ghostReplay) in the same form.
 /// </summary>
 public class ReplayManager : MonoBehaviour
 {
@@ -139,11 +139,6 @@ public class ReplayManager : MonoBehaviour
 
 	private ReplayDescription Load(ReplayType replayType, int stageId)
 	{
-		if (replayType == ReplayType.Zalnovia)
-		{
-			return LoadStageGhost(stageId);
-		}
-
 		string fileName = GetFileName(replayType, stageId);
 		if (!IsSaved(replayType) || !File.Exists(fileName))
 		{
@@ -153,17 +148,22 @@ public class ReplayManager : MonoBehaviour
 		return replay.Serialise(false, fileName) ? replay : null;
 	}
 
-	private static ReplayDescription LoadStageGhost(int stageId)
+	/// <summary>
+	/// The run of a stage's ghost as it ships with the stage (a Zalnovia run carrying the ghost's
+	/// index as avatar), under the ghost's name; null if the stage has no such ghost or recording.
+	/// </summary>
+	public ReplayDescription GetStageGhostReplay(StageInfo stage, int ghostIndex)
 	{
-		StageInfo stage = Game.SetLibrary.FindStageById(stageId);
-		if (stage == null || stage.m_ghostReplay == null)
+		if (ghostIndex >= stage.m_ghosts.Length || stage.m_ghosts[ghostIndex].m_ghostReplay == null)
 		{
 			return null;
 		}
-		using (MemoryStream stream = new MemoryStream(stage.m_ghostReplay.bytes))
+		using (MemoryStream stream = new MemoryStream(stage.m_ghosts[ghostIndex].m_ghostReplay.bytes))
 		{
 			ReplayDescription replay = new ReplayDescription();
-			return replay.Deserialise(stream) ? replay : null;
+			bool read = replay.Deserialise(stream);
+			replay.displayName = ZalnoviaCore.Localise(Game.GhostNames[ghostIndex], null);
+			return read ? replay : null;
 		}
 	}
 

@@ -26,6 +26,10 @@ public class StageInfo : MonoBehaviour
 		public int m_distance;
 		public float m_time;
 		public bool m_completedStage;
+		/// <summary>
+		/// The recorded run that the ghost races, in the form of ReplayManager's saved runs.
+		/// </summary>
+		public TextAsset m_ghostReplay;
 	}
 
 	/// <summary>
@@ -66,10 +70,6 @@ public class StageInfo : MonoBehaviour
 	/// </summary>
 	public string m_recommendedTruck = string.Empty;
 	public Ghost[] m_ghosts = new Ghost[0];
-	/// <summary>
-	/// The recorded run that a stage ghost races, in the form of ReplayManager's saved runs.
-	/// </summary>
-	public TextAsset m_ghostReplay;
 
 	private int m_levelIndex;
 	private bool m_initialized;

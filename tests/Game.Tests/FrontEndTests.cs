@@ -204,7 +204,9 @@ public class FrontEndTests : SceneTest
 			Assert.Equal("Supercar", Game.Player.LoadedTruck.Name);
 			Assert.Equal("Intro", Game.Level.StageInfo.m_name);
 			Assert.True(hud.transform.Find("TestDrive").gameObject.activeSelf);
-			// Quit from the back key's pause, or a crash given up, goes to the garage and back to the intro.
+			// It races its stage's ghost. Quit from the back key's pause, or a crash given up, goes to the garage and back to the intro.
+			Assert.Equal("OpponentSupercar", Game.Level.OpponentTruck.name);
+			Assert.True(hud.transform.Find("GhostLabel").gameObject.activeSelf);
 			Race.Hold(hud, "Gas");
 			BackKey();
 			Race.Click(Race.Popup<UIPausePopup>(), "Quit");

@@ -237,10 +237,13 @@ public class MultiplayerTests : SceneTest
 		Assert.Equal("Test Data Opponent 2", multiplayer.OpponentAliasName);
 		Assert.Equal(90, multiplayer.OpponentDistance);
 
-		// The start puts the truck on its cooldown.
-		StartChallenge(multiplayer);
+		// The start puts the truck on its cooldown; the ghost's Buggy drives its own run, which stops at 90 m.
+		UIPVPHudScreen hud = StartChallenge(multiplayer);
 		Truck truck = Game.Player.LoadedTruck;
 		Assert.True(multiplayer.HasCooldown(truck.Type.ToString(), truck.SelectedPrestigeLevel));
+		Assert.Equal("OpponentBuggy", Game.Level.OpponentTruck.name);
+		Frames(60 * 32);
+		Assert.Equal("90m", Text(hud, "OpponentProgress"));
 
 		// Out of fuel at 120 m, past the opponent's 90: a win by 25 % of the distance.
 		MoveTo(truck, 120f);

@@ -32,7 +32,13 @@ public class ReplayTests : SceneTest
 	[Fact]
 	public void TheBestRunIsKeptAndRacedAsAGhostThatReplaysIt()
 	{
-		Finish(Race.Open());
+		// A new install's first race is against the stage's first ghost, labelled with its name, time and avatar.
+		UIRaceScreen first = Race.Open();
+		Assert.Equal("OpponentMicro", Game.Level.OpponentTruck.name);
+		Transform label = first.transform.Find("GhostLabel");
+		Assert.Equal("Ace 0:45.00", label.Find("Name").GetComponent<Text>().text + " " + label.Find("Score").GetComponent<Text>().text);
+		Assert.Same(Game.GhostAvatars[0].texture, label.Find("Avatar").GetComponent<RawImage>().texture);
+		Finish(first);
 		ReplayDescription best = Game.ReplayManager.GetGhostReplay(1);
 		RaceRecorder.RaceData run = RaceRecorder.ExtractData(best.ghostData, true);
 		Assert.Equal("Micro", run.m_truckType);
@@ -52,7 +58,7 @@ public class ReplayTests : SceneTest
 		Assert.Equal("OpponentMicro", Game.Level.OpponentTruck.name);
 
 		// The label over the ghost: "PB" and its time, the player's avatar.
-		Transform label = hud.transform.Find("GhostLabel");
+		label = hud.transform.Find("GhostLabel");
 		Assert.True(label.gameObject.activeSelf);
 		Assert.Equal("PB", label.Find("Name").GetComponent<Text>().text);
 		Assert.Equal(string.Format("0:{0:00.00}", best.timeTaken), label.Find("Score").GetComponent<Text>().text);
