@@ -139,6 +139,13 @@ public class BlurZalnovia : PostEffectsBaseZalnovia
 		{
 			Destroy(m_onRenderImageScript);
 		}
+
+		// Go back to single camera behaviour
+		if (m_thisCam)
+		{
+			m_thisCam.cullingMask = m_defaultCullingMaskState;
+			m_thisCam.clearFlags = CameraClearFlags.Skybox;
+		}
 		
 		// Reduce active shader variants
 		Shader.DisableKeyword("USING_BLUR");
@@ -259,6 +266,7 @@ public class BlurZalnovia : PostEffectsBaseZalnovia
 			// Set camera info
 			m_separateCamera.targetTexture = m_rtBlur;
 			m_separateCamera.aspect = m_thisCam.aspect;
+			m_thisCam.enabled = true;
 
 			// Render only if enabled
 			if (!m_render)

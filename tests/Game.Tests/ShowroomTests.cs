@@ -105,6 +105,16 @@ public class ShowroomTests : SceneTest
 			Assert.Equal(95f, Shader.GetGlobalFloat("_BlurStart"));
 			Assert.Equal(100f, Shader.GetGlobalFloat("_BlurEnd"));
 
+			// Switched off, the blur gives the camera back its own clear; not rendered in one pass, the camera is back on with the separate pass.
+			blur.enabled = false;
+			Assert.Equal(CameraClearFlags.Skybox, camera.clearFlags);
+			blur.enabled = true;
+			blur.m_render = blur.m_renderSeparatePass = false;
+			Frames(1);
+			blur.m_renderSeparatePass = true;
+			Frames(1);
+			Assert.True(camera.enabled);
+
 			// At the top quality the passes blur twice at full size; blended, the frame is blurred as an image effect.
 			QualitySettings.SetQualityLevel(2);
 			BlurZalnovia blended = new GameObject("Blended", typeof(Camera)).AddComponent<BlurZalnovia>();
