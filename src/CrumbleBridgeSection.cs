@@ -210,6 +210,7 @@ public class CrumbleBridgeSection : MonoBehaviour
 		this.m_crumbled = false;
 		this.m_disabled = false;
 		this.m_time = -1f;
+		base.enabled = true;
 		this.EnableRendering(true);
 		this.EnablePhysics(true, true);
 		if (!this.m_lowQuality && this.m_crumbleParticlesInstance != null)
