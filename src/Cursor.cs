@@ -6,8 +6,8 @@ public sealed class Cursor : Image
     private const float k_translateValue = 250.0f;
 
     /// <summary>
-    /// Axis values between -1 and 1 move the cursor that many units each frame, so distance covered
-    /// depends on frame rate.
+    /// Axis values between -1 and 1 scale the cursor speed per second, so distance covered
+    /// does not depend on frame rate.
     /// </summary>
     private void Update()
     {
@@ -17,6 +17,6 @@ public sealed class Cursor : Image
         x = Input.GetAxis("Horizontal");
         y = Input.GetAxis("Vertical");
 
-        this.transform.Translate(x, y, 0);
+        this.transform.Translate(x * k_translateValue * Time.deltaTime, y * k_translateValue * Time.deltaTime, 0);
     }
 }
