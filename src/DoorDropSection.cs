@@ -41,10 +41,10 @@ public class DoorDropSection : MonoBehaviour
 	private MeshRenderer[]			m_doorMeshesOpponent;
 
 	// Debris
-	private Rigidbody2D[]			m_debrisRigidbodiesPlayer;
-	private Rigidbody2D[]			m_debrisRigidbodiesOpponent;
-	private MeshRenderer[]			m_debrisMeshesPlayer;
-	private MeshRenderer[]			m_debrisMeshesOpponent;
+	private Rigidbody2D[]			m_debrisRigidbodiesPlayer = new Rigidbody2D[0];
+	private Rigidbody2D[]			m_debrisRigidbodiesOpponent = new Rigidbody2D[0];
+	private MeshRenderer[]			m_debrisMeshesPlayer = new MeshRenderer[0];
+	private MeshRenderer[]			m_debrisMeshesOpponent = new MeshRenderer[0];
 
 	private bool					m_doorBrokenPlayer;
 	private bool					m_doorBrokenOpponent;
@@ -140,7 +140,7 @@ public class DoorDropSection : MonoBehaviour
 		}
 
 		// Debris arrays are only filled when a debris group is assigned; without one these loops
-		// would hit a null array.
+		// see an empty array.
 		for (int i = 0; i < m_debrisMeshesPlayer.Length; i++)
 		{
 			m_debrisMeshesPlayer[i].enabled = false;
