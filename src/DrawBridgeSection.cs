@@ -296,7 +296,7 @@ public class DrawBridgeSection : MonoBehaviour
 
 		m_timer = 0f;
 		m_triggered = false;
-		m_firstFrame = false;
+		m_firstFrame = true;
 		// Re-enables a spring a past overload may have turned off.
 		m_springJoint.enabled = true;
 
