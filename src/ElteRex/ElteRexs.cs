@@ -141,6 +141,9 @@ namespace ElteRex
 			catch ( Exception e)
 			{
 				Debug.Log ( "Video prepare has failed. This is likely an issue with the video player libraries. Error " + e.Message);
+				NotifyRequestRespondersOfCompletion ( false );
+				onComplete(this);
+				GameObject.Destroy ( assetRequestObject );
 			}
    
             yield return null;
