@@ -198,6 +198,9 @@ public class FinishLineSection : MonoBehaviour {
 
         if ( m_successEffectLocators.Count > 0 ) {
             for ( int i = 0; i < m_successEffectLocators.Count; ++i ) {
+                if ( m_successEffectLocators[i].ParticleInstance == null ) {
+                    continue;
+                }
                 m_successEffectLocators[i].ParticleInstance.Stop( true, ParticleSystemStopBehavior.StopEmittingAndClear );
                 m_successEffectLocators[i].ParticleInstance.gameObject.SetActive( false );
             }
@@ -216,6 +219,9 @@ public class FinishLineSection : MonoBehaviour {
 
         if ( m_successEffectLocators.Count > 0 ) {
             for ( int i = 0; i < m_successEffectLocators.Count; ++i ) {
+                if ( m_successEffectLocators[i].ParticleInstance == null ) {
+                    continue;
+                }
                 m_successEffectLocators[i].ParticleInstance.gameObject.SetActive( true );
                 m_successEffectLocators[i].ParticleInstance.Play( true );
             }
