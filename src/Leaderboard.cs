@@ -32,6 +32,8 @@ public class Leaderboard
     public void Clear()
     {
         m_entries.Clear();
+        m_ghostEntries.Clear();
+        m_playerIndex = -1;
     }
 
     public void AddEntry(LeaderboardEntry entry)
@@ -284,7 +286,7 @@ public class Leaderboard
         using (BinaryWriter writer = new BinaryWriter(File.Open(GetFileName(), FileMode.Create)))
         {
             writer.Write(k_version);
-            writer.Write(m_entries.Count);
+            writer.Write(m_entries.FindAll(e => e.m_name != null && e.m_item != null).Count);
             for (int i = 0; i < m_entries.Count; i++)
             {
                 m_entries[i].Serialise(writer);
@@ -310,7 +312,7 @@ public class Leaderboard
             }
 
             int num = reader.ReadInt32();
-            m_entries.Clear();
+            Clear();
             // A count read from the file is used as the capacity. A negative value throws here.
             m_entries.Capacity = num;
 
@@ -324,7 +326,6 @@ public class Leaderboard
                 m_entries.Add(entry);
                 if (entry.IsZalnoviaGhost)
                 {
-                    // Ghosts are appended here without clearing m_ghostEntries first.
                     m_ghostEntries.Add(entry);
                 }
                 else if (entry.m_isPlayer)
@@ -466,8 +467,8 @@ public class Leaderboard
         {
 
             #region ZALNOVIA-9755
-            // Entries with no name or truck write nothing while the count written before them
-            // still includes them, so the entries after them are misread on load.
+            // Entries with no name or truck write nothing, and the count written before them
+            // leaves them out.
             if (this.m_name == null || this.m_item == null)
             {   
                 return;
