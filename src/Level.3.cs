@@ -138,10 +138,10 @@ public partial class Level : MonoBehaviour
                                 gameObject4.SetActive(false);
                                 aez.m_bridgeSectionsPlayer[k] = gameObject3.GetComponent<RopeBridgeSection>();
                                 aez.m_bridgeSectionsOpponent[k] = gameObject4.GetComponent<RopeBridgeSection>();
-                                // Slots 0, poolSize and 2 * poolSize start a new bridge. With a
-                                // pool size of 10, those are 0, 10 and 20. Every other plank hangs
-                                // from the plank before it in its own chain.
-                                if (k != 0 && k != aez.m_bridgeSectionPoolSize && k != aez.m_bridgeSectionPoolSize * 2)
+                                // Every slot that is a multiple of poolSize starts a new bridge.
+                                // With a pool size of 10, those are 0, 10, 20 and so on. Every
+                                // other plank hangs from the plank before it in its own chain.
+                                if (k % aez.m_bridgeSectionPoolSize != 0)
                                 {
                                     // The previous plank's hinge connects to this plank, so the
                                     // hinge joints form a chain across the ravine.
@@ -258,7 +258,7 @@ public partial class Level : MonoBehaviour
 
                     // Placement uses m_platformInstances, which this method only fills when the
                     // prefab loaded.
-                    if (aez.m_bridgePlatformLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                    if (resource4 && (aez.m_bridgePlatformLevelSections.Count <= 3 || aez.m_preBuildTrackOn))
                     {
                         for (int num6 = 0; num6 < aez.m_bridgePlatformLevelSections.Count; num6++)
                         {
@@ -314,6 +314,17 @@ public partial class Level : MonoBehaviour
 
                     // Both halves need an EdgeCollider2D on the same object as their
                     // DrawBridgeSection, because it becomes the hill-shaped trigger below.
+                    if (aez.m_drawbridgesPlayer[i] == null || aez.m_drawbridgesOpponent[i] == null)
+                    {
+                        Debug.LogWarning("One or both drawbridge objects are missing a DrawBridgeSection script.");
+                        // Every instance is a copy of the same prefab, so this stops at the first
+                        // one. Without a pool, the level's reset and streaming place no drawbridge.
+                        Object.Destroy(aez.m_drawbridgeInstances[i]);
+                        aez.m_drawbridgeInstances = null;
+                        aez.m_render = false;
+                        return;
+                    }
+
                     aez.m_drawbridgeTriggersPlayer[i] = aez.m_drawbridgesPlayer[i].GetComponent<EdgeCollider2D>();
                     aez.m_drawbridgeTriggersOpponent[i] = aez.m_drawbridgesOpponent[i].GetComponent<EdgeCollider2D>();
                 }
