@@ -62,10 +62,10 @@ public class PushNotificationManager : MonoBehaviour
 		RegisterForSupportNotifications();
 	}
 
-	// Re-initialize push platform
+	// Detach from push platform
 	private void OnDestroy()
 	{
-		Platform.Init(this);
+		Platform.Shutdown(this);
 	}
 
 	//
@@ -252,7 +252,7 @@ public class PushNotificationManager : MonoBehaviour
 		{
 			// Static because the plugin events are static. Each Init call replaces the manager
 			// that callbacks are forwarded to, so the last caller wins; the handlers are added
-			// once however many times Init runs (again at each OnDestroy).
+			// once however many times Init runs.
 			ms_mgr = mgr;
             Prime31.GoogleCloudMessagingManager.registrationSucceededEvent -= OnRegistered;
             Prime31.GoogleCloudMessagingManager.registrationSucceededEvent += OnRegistered;
@@ -268,6 +268,16 @@ public class PushNotificationManager : MonoBehaviour
 
             // GCM check
             Prime31.GoogleCloudMessaging.checkForNotifications();
+		}
+
+		public static void Shutdown(PushNotificationManager mgr)
+		{
+			if (ms_mgr != mgr) { return; }
+			Prime31.GoogleCloudMessagingManager.registrationSucceededEvent -= OnRegistered;
+			Prime31.GoogleCloudMessagingManager.registrationFailedEvent -= OnRegisterFailed;
+			Prime31.GoogleCloudMessagingManager.unregistrationSucceededEvent -= OnUnregistered;
+			Prime31.GoogleCloudMessagingManager.unregistrationFailedEvent -= OnUnregisterFailed;
+			ms_mgr = null;
 		}
 
 		// Register device with push notifications
