@@ -321,7 +321,7 @@ public class RenderTextureArea : MonoBehaviour
 						m_camera.targetTexture = m_opponentRenderTexture;
 						break;
 					case RenderTarget.Prestige:
-						m_camera.targetTexture = m_prestigeRenderTexture;
+						m_camera.targetTexture = GetPrestigeRenderTexture();
 						break;
 				}
 
@@ -336,9 +336,13 @@ public class RenderTextureArea : MonoBehaviour
 				}
 
 				// The camera is repositioned with the saved settings and retargeted to the player
-				// texture before the stored vehicle and background are re-enabled.
+				// texture before the stored vehicle and background are re-enabled. With no settings
+				// saved (nothing shown yet), the next show still snaps into place.
 				m_currentSettings = currentSettingsCopy;
-				FocusOn(CustomisationItem.Category.PaintJobs, true);
+				if(m_currentSettings != null)
+					FocusOn(CustomisationItem.Category.PaintJobs, true);
+				else
+					m_firstFocus = true;
 				m_camera.targetTexture = m_playerRenderTexture;
 				m_cameraBackground.enabled = backgroundCameraEnabled;
 
@@ -740,7 +744,7 @@ public class RenderTextureArea : MonoBehaviour
 		if(roIlluminationPrefab != null)
 		{
 			GameObject roInstance = GameObject.Instantiate(roIlluminationPrefab, backgroundClone.transform.position, Quaternion.identity, backgroundClone.transform);
-			ProjectedShadow projectedShadow = roInstance.GetComponentInChildren<ProjectedShadow>();
+			ProjectedShadow projectedShadow = roInstance.GetComponentInChildren<ProjectedShadow>(true);
 			if(projectedShadow)
 			{
 				// The ProjectedShadow component is stripped from the lighting copy, so this copy
@@ -763,7 +767,7 @@ public class RenderTextureArea : MonoBehaviour
 			m_renderOnceLighting.transform.localPosition = Vector2.zero;
 			m_renderOnceLighting.SetActive(false);
 			GameObject.Instantiate(roIlluminationPrefab, m_plinth.position, Quaternion.identity, m_renderOnceLighting.transform);
-			ProjectedShadow projectedShadow = m_renderOnceLighting.GetComponentInChildren<ProjectedShadow>();
+			ProjectedShadow projectedShadow = m_renderOnceLighting.GetComponentInChildren<ProjectedShadow>(true);
 			if(projectedShadow)
 			{
 				GameObject.Destroy(projectedShadow);

@@ -19,6 +19,9 @@ public class ShowroomTests : SceneTest
 		Camera camera = showroom.TruckCamera;
 		Assert.Same(showroom.PlayerRenderTexture, camera.targetTexture);
 		Assert.Equal(Screen.height, showroom.PlayerRenderTexture.height);
+		// A one-off render before any truck is shown (a truck's unlock popup from the main screen) leaves the camera on the player's texture.
+		showroom.ShowVehicle("Micro", 0, "", "", "", true, RenderTextureArea.RenderTarget.Opponent);
+		Assert.Same(showroom.PlayerRenderTexture, camera.targetTexture);
 
 		// The truck stands still on the plinth, drawn by the showroom camera, which frames it with its settings at once.
 		showroom.ShowVehicle("Buggy", 0, "Default", "Default", "Default");
