@@ -35,10 +35,13 @@ public class SuspensionRodController : MonoBehaviour {
 
     m_tAxle = m_axle.transform;
     foreach (Transform child in m_transform) {
-      // Assignment inside the if keeps the last child that has an anchor; if none exists,
+      // Keeps the last child that has an anchor; if none exists,
       // m_tAnchor stays null and the next line fails.
-      if (m_anchor = child.GetComponent<SuspensionRodAnchor>())
-        m_tAnchor = m_anchor.transform;
+      SuspensionRodAnchor anchor = child.GetComponent<SuspensionRodAnchor>();
+      if (anchor) {
+        m_anchor = anchor;
+        m_tAnchor = anchor.transform;
+      }
     }
 
     // Stores the rotation from the anchor's rest direction to forward, so LateUpdate's aim adds no
