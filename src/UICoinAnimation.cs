@@ -1,8 +1,20 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class UICoinAnimation : MonoBehaviour
 {
+	private readonly List<Material> m_ownMaterials = new List<Material>();
+
+	void OnDestroy()
+	{
+		for (int i = 0; i < m_ownMaterials.Count; i++)
+		{
+			Destroy(m_ownMaterials[i]);
+		}
+		m_ownMaterials.Clear();
+	}
+
 	void OnEnable()
 	{
 		// With no game instance there is no player truck colour, so the sprites keep their default
@@ -19,6 +31,12 @@ public class UICoinAnimation : MonoBehaviour
 			for (int i = 0; i < sprites.Length; i++)
 			{
 				Material m = sprites[i].material;
+				if (!m_ownMaterials.Contains(m))
+				{
+					m = new Material(m);
+					sprites[i].material = m;
+					m_ownMaterials.Add(m);
+				}
 				if (m.HasProperty("_Color"))
 				{
 					m.SetColor("_Color", trailColour);
