@@ -61,9 +61,9 @@ public class UIElementUV2 : BaseMeshEffect
 			float num2 = y2 - y;
 			x3 = x + num / 2f;
 			y3 = y + num2 / 2f;
-			// Applies only when the element is taller than wide. With width 100 and height 200,
+			// Both divisors become the larger extent. With width 100 and height 200,
 			// both divisors become 200, and x spans uv 0.25 to 0.75.
-			if (forceSquare && num < num2)
+			if (forceSquare)
 			{
 				num = (num2 = Mathf.Max(num, num2));
 			}
