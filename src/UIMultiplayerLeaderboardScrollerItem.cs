@@ -72,7 +72,7 @@ public class UIMultiplayerLeaderboardScrollerItem : ZalnoviaScrollerItem
 			    {
 				    // The callback checks the flag because the row may have been reassigned to
 				    // another index before the picture arrived.
-				    if (m_fetchingFacebookProfilePicture)
+				    if (m_fetchingFacebookProfilePicture && m_entry.m_socialId == socialId)
 				    {
 					    m_profileImage.texture = tex == null ? Game.DefaultAvatar : tex;
 				    }
@@ -83,7 +83,7 @@ public class UIMultiplayerLeaderboardScrollerItem : ZalnoviaScrollerItem
         int rank = m_entry.m_rank;
         // Ranks are zero based here, so ranks 0, 1 and 2 get a medal and the rank doubles as the
         // medal enum value.
-        bool showMedal = rank <= 2;
+        bool showMedal = rank >= 0 && rank <= 2;
         
         m_medalGameObject.gameObject.SetActive(showMedal);
         
