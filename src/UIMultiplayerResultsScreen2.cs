@@ -141,6 +141,7 @@ public class UIMultiplayerResultsScreen2 : ZalnoviaScreenBase {
             EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, SoundClipNames.ResultsFanfare);
         }
         
+        m_animator.enabled = true;
         m_animator.ResetTrigger("ShowResults");
         m_animator.Play("Intro");
     }
