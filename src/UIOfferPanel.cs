@@ -65,7 +65,7 @@ public class UIOfferPanel : ScreenTransitionListener
             else
             {
                 m_offerEnds.text = ZalnoviaText.Localise("OFFER_EXPIRED");
-                // Once expired the buy button is disabled, but nothing here enables it again.
+                // Once expired the buy button is disabled; SetOffer enables it again.
                 m_buyButton.interactable = false;
             }
         }
@@ -84,6 +84,7 @@ public class UIOfferPanel : ScreenTransitionListener
             PlayerOffers playerOffers = Game.Player.PlayerOffers;
 
             m_expiryTime = playerOffers.GetOfferExpiryDateTime(m_offer);
+            m_buyButton.interactable = true;
 
             OfferBundle offerBundle = playerOffers.GetOfferBundleByGuid(m_offer.Guid);
 

@@ -137,5 +137,12 @@ public class OfferTests : SceneTest
 		Frames(100, 1f);
 		Assert.Equal("Offer expired", StoreTests.Text(panels[1], "OfferEnds"));
 		Assert.False(panels[1].transform.Find("BuyButton").GetComponent<ZalnoviaButton>().interactable);
+
+		// The server runs the league offer a day longer: its row can be bought again.
+		((List<object>)user["offers"])[1] = ServerOffer("e41a5c07-9d3b-42f8-b6a1-08c7d2e5f934", "offer.pvp.league3", now.AddDays(1));
+		Game.LoginManager.SyncServer();
+		Game.Currency.AddToBalance(new Currency.Amount("Premium", 1));
+		Frames(1);
+		Assert.True(panels[1].transform.Find("BuyButton").GetComponent<ZalnoviaButton>().interactable);
 	}
 }
