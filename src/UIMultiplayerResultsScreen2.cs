@@ -242,7 +242,7 @@ public class UIMultiplayerResultsScreen2 : ZalnoviaScreenBase {
         bool inChallenge = multiplayerManager.IsInChallenge;
         bool hasRetry = multiplayerManager.HasWatchToEarnRetry;
         bool displayPaidRetry = inChallenge && hasRetry && !playerWon;
-        m_watchToEarnButton.gameObject.SetActive(false);
+        m_watchToEarnButton.gameObject.SetActive(displayPaidRetry);
         if (!playerWon)
         {
             int retryCost = multiplayerManager.RetryCost;

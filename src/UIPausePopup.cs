@@ -84,7 +84,7 @@ public class UIPausePopup : ZalnoviaPopupBase<UIPausePopup.Data>
         }
 
         bool showW2E = inChallenge && hasWatchToEarn;
-        m_watchToEarnButton.gameObject.SetActive(false);
+        m_watchToEarnButton.gameObject.SetActive(showW2E);
 
         // In a challenge, the retry button uses the PvP label.
         LocalisationKeys retryLocalisation = inChallenge ? LocalisationKeys.PVP_RACE_UI_BUTTON_RETRY_PVP : LocalisationKeys.HUD_DEATH_BUTTON_Retry;

@@ -456,6 +456,9 @@ public class MultiplayerTests : SceneTest
 	public void RetryFromTheResultsStartsANewAttemptAndLetsGoOfItsHandlers()
 	{
 		MultiplayerManager multiplayer = BootWithMock();
+		// The round offers a free retry for an ad.
+		object mock = typeof(MultiplayerManager).GetField("m_networkInterface", k_private).GetValue(multiplayer);
+		mock.GetType().GetField("m_watchToEarnAvailable", k_private).SetValue(mock, true);
 		Assert.True(Run(multiplayer.Sync));
 		UnityEngine.Random.InitState(0);
 		Assert.True(Run(multiplayer.RefreshOpponent));
@@ -467,6 +470,7 @@ public class MultiplayerTests : SceneTest
 		UIMultiplayerResultsScreen2 results = Assert.IsType<UIMultiplayerResultsScreen2>(Game.ScreenManager.CurrentScreen);
 		Assert.Equal("You lose", Text(results, "StatusText"));
 		Assert.Equal("100", Text(results, "RetryButton/Cost"));
+		Assert.True(Shown(results, "WatchToEarnButton"));
 
 		Click(results, "RetryButton");
 		Assert.True(FramesUntil(() => Game.ScreenManager.CurrentScreen is UIPVPHudScreen));
@@ -477,13 +481,15 @@ public class MultiplayerTests : SceneTest
 			Assert.True(handlers == null || handlers.GetInvocationList().All(handler => handler.Target != results), name);
 		}
 
-		// Paused in it, the free retry for an ad (a button that the popup keeps hidden) starts the challenge again once the ad has closed.
+		// Paused in it, the free retry for an ad starts the challenge again once the ad has closed.
 		UIPVPHudScreen hud = (UIPVPHudScreen)Game.ScreenManager.CurrentScreen;
 		Race.Hold(hud, "Gas");
 		Frames(2);
 		Assert.True(Game.Level.HasRaceStarted);
 		Race.Click(hud, "Pause");
-		Race.Popup<UIPausePopup>().OnWatchToEarnRetry();
+		UIPausePopup pause = Race.Popup<UIPausePopup>();
+		Assert.True(Shown(pause, "WatchToEarn"));
+		Race.Click(pause, "WatchToEarn");
 		Frames(1);
 		Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.PausePopup));
 		Assert.True(FramesUntil(() => !Game.ScreenManager.IsPopupOpen(PopupNames.PausePopup) && !Game.Level.HasRaceStarted));
