@@ -890,6 +890,10 @@ public class UIRaceScreen : ZalnoviaScreenBase
 		if( m_boostTime >= 0f && time > m_boostTime )
 		{
 			UseTurbo();
+			if( m_isBoosting )
+			{
+				m_boostTime = -1f;
+			}
 		}
 	}
 

@@ -159,14 +159,15 @@ public class RaceScreenTests : SceneTest
 	[Fact]
 	public void InputRecordedOnARaceIsPlayedBackOnTheNext()
 	{
-		UIRaceScreen hud = Race.Open();
+		UIRaceScreen hud = Race.Open(0, () => Game.Player.LoadedTruck.SelectedPrestigeLevel = 2);
 		string file = Path.Combine(Application.persistentDataPath, "RecordedInput", "Micro_Countryside_0_0_0_0.txt");
 		Assert.Equal("Micro_Countryside_0_0_0_0", UIRaceScreen.GetPlaybackName());
 		Assert.False(UIRaceScreen.PlaybackInput());
 		Assert.True(UIRaceScreen.RecordInput());
 
-		// Gas from the start for 0.5 s, then brake for 0.25 s.
+		// Gas and a turbo from the start, gas for 0.5 s, then brake for 0.25 s.
 		Race.Hold(hud, "Gas");
+		Race.Hold(hud, "Turbo");
 		Frames(30);
 		Race.Hold(hud, "Gas", false);
 		Race.Hold(hud, "Brake");
@@ -189,6 +190,10 @@ public class RaceScreenTests : SceneTest
 		Assert.True(Race.Truck.LeftInput);
 		Frames(15);
 		Assert.False(Race.Truck.LeftInput);
+		// The recorded turbo uses one of the two boosts, once.
+		Assert.True(FramesUntil(() => Text(hud, "Turbo/Count") == "x1"));
+		Frames(200);
+		Assert.Equal("x1", Text(hud, "Turbo/Count"));
 
 		// Stopped, the pedals are the player's again.
 		Assert.True(UIRaceScreen.PlaybackInput(false));
