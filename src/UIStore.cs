@@ -40,6 +40,7 @@ public class UIStore : ZalnoviaScreenBase<UIStore.Data>
 
 	//------------------------------------------------------------/
 	private bool m_firstRefresh = true;
+	private int m_selectedTab;
 
 	/// <summary>
 	/// Builds the store view from current state; called again whenever a balance changes, the truck
@@ -77,9 +78,9 @@ public class UIStore : ZalnoviaScreenBase<UIStore.Data>
 		}
 		
 		m_tabRoot.SetActive(hasOffers);
-		// Every refresh resets to the first tab, so a balance change moves the player off the tab
-		// they were on.
-		OnTabSelected(0);
+		// Refreshes keep the tab the player was on; the first tab is shown while the tab row is
+		// hidden.
+		OnTabSelected(hasOffers ? m_selectedTab : 0);
 
 		Truck activeTruck = Game.Player.LastPreviewedTruck;
 		
@@ -145,6 +146,7 @@ public class UIStore : ZalnoviaScreenBase<UIStore.Data>
 	//------------------------------------------------------------/
 	public void OnTabSelected(int tabIndex)
 	{
+		m_selectedTab = tabIndex;
 		const int kNumTabs = 3;
 		const int kPremiumTabIndex = 2;
 		// Assumes both tab arrays hold at least three entries.

@@ -17,7 +17,7 @@ public class OfferTests : SceneTest
 		base.Dispose();
 	}
 
-	/// <summary>The offer rows of the store popup, on its offers tab (every refresh of the store goes back to the first tab).</summary>
+	/// <summary>The offer rows of the store popup, on its offers tab.</summary>
 	static UIOfferPanel[] OffersTab(UIStore store)
 	{
 		store.OnTabSelected(2);

@@ -202,6 +202,9 @@ public class StoreTests : SceneTest
 		Assert.False(store.transform.Find("Tabs/Premium").gameObject.activeSelf);
 		Assert.False(store.transform.Find("TabRoot/Offers").GetComponent<ZalnoviaButton>().interactable);
 		Assert.Single(store.transform.Find("Tabs/Offers/Scroll/Content").GetComponentsInChildren<UIOfferPanel>());
+		// A balance change refreshes the store on the tab the player is on.
+		Game.Currency.AddToBalance(new Currency.Amount("Workshop", 5));
+		Assert.True(store.transform.Find("Tabs/Offers").gameObject.activeSelf);
 	}
 
 	[Fact]
