@@ -34,6 +34,7 @@ public class UIUnlockPopup : ZalnoviaScreenBase
             if (payload is StageInfo)
             {
                 unlockedStage = (StageInfo)payload;
+                unlockedTruck = null;
                 // Load the level screenshot.
                 m_image.texture = Resources.Load<Sprite>(unlockedStage.LevelImageName).texture;
                 itemName = unlockedStage.LocalisedName;
@@ -44,6 +45,7 @@ public class UIUnlockPopup : ZalnoviaScreenBase
                 // target passed to ShowVehicle.
                 m_image.texture = Game.RenderTextureArea.OpponentRenderTexture;
                 unlockedTruck = (Truck)payload;
+                unlockedStage = null;
                 // Show the unlocked truck.
                 Game.RenderTextureArea.ShowVehicle(unlockedTruck.m_name,
                                                    unlockedTruck.SelectedPrestigeLevel,
