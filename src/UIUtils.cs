@@ -21,7 +21,9 @@ public sealed class UIUtils {
 	/// </summary>
 	public static bool IsPointerDoubleClick(PointerEventData pointerEventData) {
 		var index = pointerEventData.pointerId;
-		return index >= 0 && Input.touches[index].tapCount == 2;
+		if (index < 0) { return false; }
+		foreach (var touch in Input.touches) { if (touch.fingerId == index) { return touch.tapCount == 2; } }
+		return false;
 	}
 
 	/// <summary>

@@ -13,6 +13,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
+		public int fingerId { get; set; }
 		public int tapCount { get; set; }
 	}
 
