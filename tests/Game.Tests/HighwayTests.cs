@@ -275,6 +275,26 @@ public class HighwayTests : SceneTest
 	}
 
 	[Fact]
+	public void AConfirmBeforeAnySyncLeadsOnToTheHighwayOnceItsSyncSucceeds()
+	{
+		Boot.Start();
+		// On line before the server answers: the top bar's sign-in fails, and its next try waits for a slow answer.
+		ZalnoviaBackend.Connected = true;
+		Frames(2);
+		using (TestServer server = new TestServer(new Dictionary<string, object>()))
+		{
+			server.m_answers["api/game/highwaytowealth"] = r => Run(1, Prize(premium: 10), Prize());
+			server.m_holdAnswers = true;
+			ZalnoviaScreenManager.OpenPopup(PopupNames.HighwayUnlockPopup, true);
+			TestServer.Click(Popup<UIHighwayUnlockFeaturePopup>().transform.Find("ConfirmButton"));
+			Assert.True(UnityEngine.Object.FindObjectOfType<UILoadingOverlay>().IsOpen);
+			server.LetAnswersGo();
+			Assert.True(FramesUntil(() => Game.ScreenManager.IsOverlayOpen(OverlayNames.FTUE_HTW)));
+			Assert.False(UnityEngine.Object.FindObjectOfType<UILoadingOverlay>().IsOpen);
+		}
+	}
+
+	[Fact]
 	public void AnEndedRunCountsDownItsCooldownAndTheUnlockPopupLeadsOnToTheHighway()
 	{
 		using (TestServer server = SignedIn(0, Run(6, Prize(), Prize(), false, true)))

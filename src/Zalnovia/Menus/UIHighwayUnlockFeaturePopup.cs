@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,6 +9,7 @@ namespace Zalnovia.Menus
     /// </summary>
     public class UIHighwayUnlockFeaturePopup : UIConfirmPopup
     {
+        private Coroutine m_syncWait;
         #region Constructor
         protected override void Awake()
         {
@@ -42,16 +44,25 @@ namespace Zalnovia.Menus
                 return;
             }
             
-            // If no sync has finished yet, a sync is started behind the loading overlay instead of
-            // opening the mode.
+            // If no sync has finished yet, a sync is started behind the loading overlay and the
+            // mode opens once it has finished.
             if (!Game.LoginManager.HasSynced) {
                 Game.LoginManager.SyncServer();
                 UILoadingOverlay.Show();
+                if (m_syncWait != null) StopCoroutine(m_syncWait);
+                m_syncWait = StartCoroutine(WaitForSyncThenGoToHighway());
             }
             else
             {
                 GoToHighway();
             }
+        }
+
+        private IEnumerator WaitForSyncThenGoToHighway()
+        {
+            yield return new WaitUntil(() => Game.LoginManager.HasSynced);
+            m_syncWait = null;
+            GoToHighway();
         }
 
         // Popup Event Handling
@@ -68,6 +79,12 @@ namespace Zalnovia.Menus
         #region Popup Callbacks
         private void NoNetwork()
         {
+            // A failed sync ends the wait; the player confirms again once on line.
+            if (m_syncWait != null)
+            {
+                StopCoroutine(m_syncWait);
+                m_syncWait = null;
+            }
             UILoadingOverlay.Hide();
             OpenPopup(PopupNames.Popup_NoNetwork, new UINoNetworkPopup.Data(LocalisationKeys.BUTTON_RETRY, LocalisationKeys.None, null, Close));
         }
