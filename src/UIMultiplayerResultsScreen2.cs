@@ -141,6 +141,7 @@ public class UIMultiplayerResultsScreen2 : ZalnoviaScreenBase {
             EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, SoundClipNames.ResultsFanfare);
         }
         
+        m_animator.enabled = true;
         m_animator.ResetTrigger("ShowResults");
         m_animator.Play("Intro");
     }
@@ -241,7 +242,7 @@ public class UIMultiplayerResultsScreen2 : ZalnoviaScreenBase {
         bool inChallenge = multiplayerManager.IsInChallenge;
         bool hasRetry = multiplayerManager.HasWatchToEarnRetry;
         bool displayPaidRetry = inChallenge && hasRetry && !playerWon;
-        m_watchToEarnButton.gameObject.SetActive(false);
+        m_watchToEarnButton.gameObject.SetActive(displayPaidRetry);
         if (!playerWon)
         {
             int retryCost = multiplayerManager.RetryCost;

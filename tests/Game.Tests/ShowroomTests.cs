@@ -19,6 +19,9 @@ public class ShowroomTests : SceneTest
 		Camera camera = showroom.TruckCamera;
 		Assert.Same(showroom.PlayerRenderTexture, camera.targetTexture);
 		Assert.Equal(Screen.height, showroom.PlayerRenderTexture.height);
+		// A one-off render before any truck is shown (a truck's unlock popup from the main screen) leaves the camera on the player's texture.
+		showroom.ShowVehicle("Micro", 0, "", "", "", true, RenderTextureArea.RenderTarget.Opponent);
+		Assert.Same(showroom.PlayerRenderTexture, camera.targetTexture);
 
 		// The truck stands still on the plinth, drawn by the showroom camera, which frames it with its settings at once.
 		showroom.ShowVehicle("Buggy", 0, "Default", "Default", "Default");
@@ -104,6 +107,16 @@ public class ShowroomTests : SceneTest
 			Frames(1);
 			Assert.Equal(95f, Shader.GetGlobalFloat("_BlurStart"));
 			Assert.Equal(100f, Shader.GetGlobalFloat("_BlurEnd"));
+
+			// Switched off, the blur gives the camera back its own clear; not rendered in one pass, the camera is back on with the separate pass.
+			blur.enabled = false;
+			Assert.Equal(CameraClearFlags.Skybox, camera.clearFlags);
+			blur.enabled = true;
+			blur.m_render = blur.m_renderSeparatePass = false;
+			Frames(1);
+			blur.m_renderSeparatePass = true;
+			Frames(1);
+			Assert.True(camera.enabled);
 
 			// At the top quality the passes blur twice at full size; blended, the frame is blurred as an image effect.
 			QualitySettings.SetQualityLevel(2);
