@@ -44,7 +44,7 @@ public class CoinObject : MonoBehaviour
         {
             // The pickup effect is created as a separate object rather than a child, so it keeps
             // playing after this coin's prefab is hidden.
-            var pickupEffectInstance = (GameObject)Instantiate(pickupEffect, this.transform.position, this.transform.rotation);
+            var pickupEffectInstance = Instantiate(pickupEffect, this.transform.position, this.transform.rotation);
             if (pickupEffectInstance)
             {
                 m_pickupParticles = pickupEffectInstance.GetComponent<ParticleSystem>();

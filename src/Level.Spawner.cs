@@ -53,27 +53,27 @@ public partial class Level : MonoBehaviour
 
                 // A missing tile asset leaves that surface's meshes and material unset, so a
                 // section using that surface has no source to build from.
-                if ((bool)tileAAsset)
+                if (tileAAsset)
                 {
                     GetTileAssets(tileAAsset, ref m_tileASourceMesh, ref m_tileAStartSourceMesh, ref m_tileAEndSourceMesh, ref m_tileASourceMaterial, tileAName);
                 }
-                if ((bool)tileBAsset)
+                if (tileBAsset)
                 {
                     GetTileAssets(tileBAsset, ref m_tileBSourceMesh, ref m_tileBStartSourceMesh, ref m_tileBEndSourceMesh, ref m_tileBSourceMaterial, tileBName);
                 }
-                if ((bool)tileCAsset)
+                if (tileCAsset)
                 {
                     GetTileAssets(tileCAsset, ref m_tileCSourceMesh, ref m_tileCStartSourceMesh, ref m_tileCEndSourceMesh, ref m_tileCSourceMaterial, tileCName);
                 }
-                if ((bool)tileDAsset)
+                if (tileDAsset)
                 {
                     GetTileAssets(tileDAsset, ref m_tileDSourceMesh, ref m_tileDStartSourceMesh, ref m_tileDEndSourceMesh, ref m_tileDSourceMaterial, tileDName);
                 }
-                if ((bool)tileEAsset)
+                if (tileEAsset)
                 {
                     GetTileAssets(tileEAsset, ref m_tileESourceMesh, ref m_tileEStartSourceMesh, ref m_tileEEndSourceMesh, ref m_tileESourceMaterial, tileEName);
                 }
-                if ((bool)tileFAsset)
+                if (tileFAsset)
                 {
                     GetTileAssets(tileFAsset, ref m_tileFSourceMesh, ref m_tileFStartSourceMesh, ref m_tileFEndSourceMesh, ref m_tileFSourceMaterial, tileFName);
                 }
@@ -160,8 +160,8 @@ public partial class Level : MonoBehaviour
                     // The player effector acts on "Player Near", "Player Far" and "Antenna
                     // Player".
                     m_hillEffectors[i * 2].forceTarget = m_hillEffectors[i * 2 + 1].forceTarget = EffectorSelection2D.Collider;
-                    ((Effector2D)m_hillEffectors[i * 2]).colliderMask = LayerMask.GetMask(new string[] { "Player Only", "Opponent Only" });
-                    ((Effector2D)m_hillEffectors[i * 2 + 1]).colliderMask = LayerMask.GetMask(new string[] { "Player Near", "Player Far", "Antenna Player" });
+                    m_hillEffectors[i * 2].colliderMask = LayerMask.GetMask(new string[] { "Player Only", "Opponent Only" });
+                    m_hillEffectors[i * 2 + 1].colliderMask = LayerMask.GetMask(new string[] { "Player Near", "Player Far", "Antenna Player" });
 
                     // When pre-building, objects start inactive and are turned back on below once
                     // their section is built. The player collider object is never turned off here.
@@ -227,7 +227,7 @@ public partial class Level : MonoBehaviour
                     false,
                     fallbackEnvironment + "Background",
                     defaultEnvironment + "Background");
-                if ((bool)backgroundAsset)
+                if (backgroundAsset)
                 {
                     m_backgroundInstance = Instantiate(backgroundAsset, Vector3.zero, Quaternion.identity);
                     m_backgroundInstance.tag = "LevelAsset";
@@ -254,7 +254,7 @@ public partial class Level : MonoBehaviour
                     false,
                     fallbackEnvironment + startlineAssetName,
                     defaultEnvironment + startlineAssetName);
-                if ((bool)startlineAsset)
+                if (startlineAsset)
                 {
                     m_startlineInstance = Instantiate(startlineAsset, Vector3.zero, Quaternion.identity);
                     m_startlineInstance.tag = "LevelAsset";
@@ -268,7 +268,7 @@ public partial class Level : MonoBehaviour
                     m_startlineCollider.sharedMaterial = GetHillPhysicsMaterial(m_startlineSurfaceType, true);
                     m_startlineCollider.enabled = true;
                     StartlineSection startSection = m_startlineInstance.GetComponent<StartlineSection>();
-                    if ((bool)startSection)
+                    if (startSection)
                     {
                         startSection.SetSurfaceType(m_startlineSurfaceType);
                     }
@@ -288,7 +288,7 @@ public partial class Level : MonoBehaviour
                     fallbackEnvironment + "FinishLine",
                     defaultEnvironment + "FinishLine");
                 // A missing finish line asset clears m_render, which also skips car crushing.
-                if (!(bool)finishline)
+                if (!finishline)
                     m_render = false;
                 else
                 {
@@ -313,12 +313,12 @@ public partial class Level : MonoBehaviour
                     defaultEnvironment + "CarCrushing");
                 // A missing prefab or one without a CarCrushingSection turns rendering off rather
                 // than placing broken obstacles.
-                if (!(bool)carCrushing)
+                if (!carCrushing)
                 {
                     Debug.LogWarning("No car crushing tile found with name " + m_environmentType + "CarCrushing.");
                     m_render = false;
                 }
-                else if (!(bool)carCrushing.GetComponent<CarCrushingSection>())
+                else if (!carCrushing.GetComponent<CarCrushingSection>())
                 {
                     Debug.LogWarning("No CarCrushingSection script found on " + carCrushing.name);
                     m_render = false;

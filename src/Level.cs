@@ -713,7 +713,7 @@ public partial class Level : MonoBehaviour
 					resultsAnimation.SetActive(true);
 				}
 
-				var startLine = ((GameObject)Instantiate(m_startLinePrefab, Vector3.zero, Quaternion.identity));
+				var startLine = Instantiate(m_startLinePrefab, Vector3.zero, Quaternion.identity);
 				if (startLine == null)
 				{
 					Debug.LogError("startLine not found in " + m_startLinePrefab.name);
@@ -1114,7 +1114,7 @@ public partial class Level : MonoBehaviour
 			m_coins = new CoinObject[m_coinPoolSize];
 			for (int i=0; i<m_coinPoolSize; i++)
 			{
-				GameObject tag = (GameObject)GameObject.Instantiate(coinPrefab, Vector3.zero, Quaternion.identity);
+				GameObject tag = GameObject.Instantiate(coinPrefab, Vector3.zero, Quaternion.identity);
 				tag.tag = "LevelAsset";
 				tag.hideFlags = HideFlags.HideInHierarchy;
 				tag.SetActive(false);
@@ -1139,7 +1139,7 @@ public partial class Level : MonoBehaviour
 			m_fuel = new FuelObject[m_fuelPoolSize];
 			for (int i=0; i<m_fuelPoolSize; i++)
 			{
-				GameObject tag = (GameObject)GameObject.Instantiate(fuelPrefab, Vector3.zero, Quaternion.identity);
+				GameObject tag = GameObject.Instantiate(fuelPrefab, Vector3.zero, Quaternion.identity);
 				tag.tag = "LevelAsset";
 				tag.hideFlags = HideFlags.HideInHierarchy;
 				tag.SetActive(false);
@@ -1171,7 +1171,7 @@ public partial class Level : MonoBehaviour
 						continue;
 					}
 
-					GameObject po = (GameObject)GameObject.Instantiate(propPrefab, Vector3.zero, Quaternion.identity);
+					GameObject po = GameObject.Instantiate(propPrefab, Vector3.zero, Quaternion.identity);
 					po.tag = "LevelAsset";
 					po.hideFlags = HideFlags.HideInHierarchy;
 					// The player copy is offset by +m_playerOffset and the opponent copy by
@@ -1194,7 +1194,7 @@ public partial class Level : MonoBehaviour
 					// prop is a platform.
 					if (m_preBuildTrackOn || ls.m_props[j].m_type.ToString().Contains("Platform"))
 					{
-						po = (GameObject)GameObject.Instantiate(propPrefab, Vector3.zero, Quaternion.identity);
+						po = GameObject.Instantiate(propPrefab, Vector3.zero, Quaternion.identity);
 						po.tag = "LevelAsset";
 						po.hideFlags = HideFlags.HideInHierarchy;
 						po.transform.position = ls.m_startPos + ls.m_props[j].m_position - ls.m_props[j].HandleOffset - m_playerOffset - diff;
@@ -1223,7 +1223,7 @@ public partial class Level : MonoBehaviour
 		GameObject propExplosivePrefab = Resources.Load("PropExplosiveStartline", typeof(GameObject)) as GameObject;
 		if (propExplosivePrefab)
 		{
-			GameObject po = (GameObject)GameObject.Instantiate(propExplosivePrefab, Vector3.zero, Quaternion.identity);
+			GameObject po = GameObject.Instantiate(propExplosivePrefab, Vector3.zero, Quaternion.identity);
 			po.tag = "LevelAsset";
 			po.hideFlags = HideFlags.HideInHierarchy;
 			// The start-line explosives are placed at x = -18 in each lane (z = ±3.9), and the
@@ -1235,7 +1235,7 @@ public partial class Level : MonoBehaviour
 			prop.EnableRendering(false);
 			prop.EnablePhysics(false, false);
 
-			po = (GameObject)GameObject.Instantiate(propExplosivePrefab, Vector3.zero, Quaternion.identity);
+			po = GameObject.Instantiate(propExplosivePrefab, Vector3.zero, Quaternion.identity);
 			po.tag = "LevelAsset";
 			po.hideFlags = HideFlags.HideInHierarchy;
 			po.transform.position = new Vector3(-18f, 1f, 3.9f);

@@ -236,7 +236,7 @@ public class PropObject : MonoBehaviour
 		// Otherwise the low set is hidden. This must run before Start reads the particle fields.
 		if (QualitySettings.GetQualityLevel() < 1)
 		{
-			if ((bool)m_particlesWindRoot)
+			if (m_particlesWindRoot)
 			{
 				m_particlesWindRoot.gameObject.SetActive(false);
 			}
@@ -245,7 +245,7 @@ public class PropObject : MonoBehaviour
 			m_particlesWindSquibs = m_particlesWindSquibsLow;
 			m_lowPower = true;
 		}
-		else if ((bool)m_particlesWindRootLow)
+		else if (m_particlesWindRootLow)
 		{
 			m_particlesWindRootLow.gameObject.SetActive(false);
 		}
@@ -255,13 +255,13 @@ public class PropObject : MonoBehaviour
 	{
 		if (!m_master)
 		{
-			Debug.LogWarning((object)("[PropObject] Missing Master object on " + ((UnityEngine.Object)this).name));
-			((Behaviour)this).enabled = false;
+			Debug.LogWarning("[PropObject] Missing Master object on " + base.name);
+			base.enabled = false;
 			return;
 		}
 		// Start poses are stored for every transform, including debris, so ResetProp can restore
 		// replays.
-		m_allTransforms = ((Component)this).GetComponentsInChildren<Transform>();
+		m_allTransforms = GetComponentsInChildren<Transform>();
 		m_startPositions = new Vector3[m_allTransforms.Length];
 		m_startRotations = new Quaternion[m_allTransforms.Length];
 		for (int i = 0; i < m_allTransforms.Length; i++)
@@ -276,7 +276,7 @@ public class PropObject : MonoBehaviour
 			if (child != m_debrisGroup)
 			{
 				Rigidbody2D component = child.GetComponent<Rigidbody2D>();
-				if ((bool)component)
+				if (component)
 				{
 					m_masterRigidbodies.Add(component);
 				}
@@ -302,7 +302,7 @@ public class PropObject : MonoBehaviour
 				}
 			}
 		}
-		if ((bool)m_debrisGroup)
+		if (m_debrisGroup)
 		{
 			m_debrisRigidbodies = new Rigidbody2D[m_debrisGroup.childCount];
 			m_debrisTransforms = new Transform[m_debrisGroup.childCount];
@@ -325,43 +325,43 @@ public class PropObject : MonoBehaviour
 			}
 		}
 		m_audio = GetComponent<AudioSource>();
-		if ((bool)m_audio)
+		if (m_audio)
 		{
 			// Pitch and volume are lowered by a random fraction up to their range, never raised.
 			m_audio.pitch *= 1f - UnityEngine.Random.value * m_audioPitchRange;
 			m_audio.volume *= 1f - UnityEngine.Random.value * m_audioVolumeRange;
 		}
 		m_rigidbody = m_master.GetComponent<Rigidbody2D>();
-		if ((bool)m_rigidbody && (m_waitForTrigger || m_static))
+		if (m_rigidbody && (m_waitForTrigger || m_static))
 		{
 			m_rigidbody.isKinematic = true;
 		}
 		if (m_waitForTrigger)
 		{
-			m_triggerCollider = ((Component)this).gameObject.AddComponent<EdgeCollider2D>();
+			m_triggerCollider = base.gameObject.AddComponent<EdgeCollider2D>();
 		}
-		if ((bool)m_triggerCollider)
+		if (m_triggerCollider)
 		{
-			((Collider2D)m_triggerCollider).isTrigger = true;
+			m_triggerCollider.isTrigger = true;
 			// A vertical edge 1000 units tall, offset horizontally by m_triggerDistance. With the
 			// default of -10, "position - left * -10" lands 10 units to the left of the prop. So a
 			// truck crossing that line fires the trigger, whatever its height.
 			m_triggerCollider.points = new Vector2[2]
 			{
-				(Vector2)base.transform.InverseTransformPoint(base.transform.position - Vector3.left * m_triggerDistance - Vector3.up * -500f),
-				(Vector2)base.transform.InverseTransformPoint(base.transform.position - Vector3.left * m_triggerDistance - Vector3.up * 500f)
+				base.transform.InverseTransformPoint(base.transform.position - Vector3.left * m_triggerDistance - Vector3.up * -500f),
+				base.transform.InverseTransformPoint(base.transform.position - Vector3.left * m_triggerDistance - Vector3.up * 500f)
 			};
 		}
 		if (m_breakable || m_explodes || m_collisionSounds.Length > 0 || m_landingSounds.Length > 0)
 		{
 			// The detector is created only when something reads it. FixedUpdate dereferences it
 			// unchecked for explosions and breaking, relying on this condition.
-			m_collisionDetector = ((Component)m_master).gameObject.AddComponent<CollisionDetector>();
+			m_collisionDetector = m_master.gameObject.AddComponent<CollisionDetector>();
 		}
 		if (m_breakable)
 		{
 			GameObject gameObject = Resources.Load(m_breakPrimedEffect, typeof(GameObject)) as GameObject;
-			if ((bool)gameObject)
+			if (gameObject)
 			{
 				GameObject gameObject2 = UnityEngine.Object.Instantiate(gameObject, m_master.position, m_master.rotation);
 				gameObject2.tag = "LevelAsset";
@@ -370,7 +370,7 @@ public class PropObject : MonoBehaviour
 				gameObject2.SetActive(false);
 			}
 			GameObject gameObject3 = Resources.Load(m_breakEffect, typeof(GameObject)) as GameObject;
-			if ((bool)gameObject3)
+			if (gameObject3)
 			{
 				GameObject gameObject4 = UnityEngine.Object.Instantiate(gameObject3, m_master.position, m_master.rotation);
 				gameObject4.tag = "LevelAsset";
@@ -380,7 +380,7 @@ public class PropObject : MonoBehaviour
 			}
 		}
 		// Snow drag zones apply only to the player's side.
-		if (m_playerType == Truck.PlayerType.Opponent && (bool)m_colliderEffectorSnow)
+		if (m_playerType == Truck.PlayerType.Opponent && m_colliderEffectorSnow)
 		{
 			m_colliderEffectorSnow.enabled = false;
 		}
@@ -392,13 +392,13 @@ public class PropObject : MonoBehaviour
 			gameObject5.transform.localPosition = Vector3.zero;
 			gameObject5.layer = LayerMask.NameToLayer(text + " Only");
 			m_pointEffectorCollider = gameObject5.AddComponent<CircleCollider2D>();
-			((Collider2D)m_pointEffectorCollider).isTrigger = true;
-			((Collider2D)m_pointEffectorCollider).usedByEffector = true;
+			m_pointEffectorCollider.isTrigger = true;
+			m_pointEffectorCollider.usedByEffector = true;
 			m_pointEffectorCollider.radius = m_blastRadius;
 			m_pointEffectorCollider.enabled = false;
 			m_pointEffector = gameObject5.AddComponent<PointEffector2D>();
-			((Effector2D)m_pointEffector).useColliderMask = true;
-			((Effector2D)m_pointEffector).colliderMask = LayerMask.GetMask(text + " Only", text + " Near", text + " Far", "Debris");
+			m_pointEffector.useColliderMask = true;
+			m_pointEffector.colliderMask = LayerMask.GetMask(text + " Only", text + " Near", text + " Far", "Debris");
 			m_pointEffector.forceMagnitude = m_blastForce * m_blastForceScale;
 			m_pointEffector.forceSource = EffectorSelection2D.Rigidbody;
 			m_pointEffector.forceTarget = EffectorSelection2D.Collider;
@@ -412,12 +412,12 @@ public class PropObject : MonoBehaviour
 				gameObject6.layer = LayerMask.NameToLayer(text + " Only");
 				gameObject6.tag = "ExplosionDeathTrigger";
 				m_deathTrigger = gameObject6.AddComponent<CircleCollider2D>();
-				((Collider2D)m_deathTrigger).isTrigger = true;
+				m_deathTrigger.isTrigger = true;
 				m_deathTrigger.radius = m_killRange;
 				m_deathTrigger.enabled = false;
 			}
 			GameObject gameObject7 = Resources.Load(m_explosionEffect, typeof(GameObject)) as GameObject;
-			if ((bool)gameObject7)
+			if (gameObject7)
 			{
 				GameObject gameObject8 = UnityEngine.Object.Instantiate(gameObject7, m_master.position, Quaternion.identity);
 				gameObject8.tag = "LevelAsset";
@@ -426,7 +426,7 @@ public class PropObject : MonoBehaviour
 				gameObject8.SetActive(false);
 			}
 			GameObject gameObject9 = Resources.Load(m_fuseEffect, typeof(GameObject)) as GameObject;
-			if ((bool)gameObject9)
+			if (gameObject9)
 			{
 				GameObject gameObject10 = UnityEngine.Object.Instantiate(gameObject9, m_master.position, Quaternion.identity);
 				gameObject10.tag = "LevelAsset";
@@ -439,11 +439,11 @@ public class PropObject : MonoBehaviour
 		}
 		if (m_windType != 0)
 		{
-			if ((bool)m_areaEffectorDefault)
+			if (m_areaEffectorDefault)
 			{
 				m_areaEffectorDefault.forceMagnitude = m_windForce;
 				m_colliderDefault = m_areaEffectorDefault.GetComponent<BoxCollider2D>();
-				if ((bool)m_colliderDefault)
+				if (m_colliderDefault)
 				{
 					if (m_windType == WindType.Fan)
 					{
@@ -474,20 +474,20 @@ public class PropObject : MonoBehaviour
 				m_areaEffectorAntenna = gameObject12.GetComponent<AreaEffector2D>();
 				m_colliderTruck = gameObject11.GetComponent<BoxCollider2D>();
 				m_colliderAntenna = gameObject12.GetComponent<BoxCollider2D>();
-				if ((bool)m_areaEffectorTruck)
+				if (m_areaEffectorTruck)
 				{
 					m_areaEffectorTruck.forceMagnitude = m_windForce * m_windForceScale;
 				}
-				if ((bool)m_areaEffectorAntenna)
+				if (m_areaEffectorAntenna)
 				{
 					m_areaEffectorAntenna.forceMagnitude = m_windForce * m_windForceScale * 0.002f;
 				}
 			}
-			if (m_windType != 0 && (bool)m_particlesWindRoot)
+			if (m_windType != 0 && m_particlesWindRoot)
 			{
 				// Tornado particles travel an extra 4 units to match the column's extra height.
 				float num = ((m_windType != WindType.Fan) ? 4f : 0f);
-				if ((bool)m_particlesWindRings)
+				if (m_particlesWindRings)
 				{
 					// Ring speed is clamped to between 5 and 10. Lifetime is the distance divided
 					// by speed, so rings stop near the far end. For example, a fan with force 1
@@ -504,7 +504,7 @@ public class PropObject : MonoBehaviour
 					ParticleSystem.EmissionModule emission = m_particlesWindRings.emission;
 					emission.rateOverTimeMultiplier = ((!m_lowPower) ? num3 : (num3 * 0.6f));
 				}
-				if ((bool)m_particlesWindSquibs)
+				if (m_particlesWindSquibs)
 				{
 					ParticleSystem.MainModule main2 = m_particlesWindSquibs.main;
 					main2.startSpeedMultiplier = m_windDistance + num;
@@ -534,7 +534,7 @@ public class PropObject : MonoBehaviour
 		}
 		if (m_waitForTrigger)
 		{
-			if ((bool)m_rigidbody)
+			if (m_rigidbody)
 			{
 				m_rigidbody.isKinematic = m_static;
 			}
@@ -563,7 +563,7 @@ public class PropObject : MonoBehaviour
 					if (m_fuseTime > 0f)
 					{
 						m_fuseTime -= Time.deltaTime;
-						if ((bool)m_fuseEffectInstance)
+						if (m_fuseEffectInstance)
 						{
 							m_fuseEffectTransform.position = m_master.position;
 							m_fuseEffectTransform.rotation = m_master.rotation;
@@ -576,29 +576,29 @@ public class PropObject : MonoBehaviour
 					}
 					else
 					{
-						if ((bool)m_fuseEffectInstance)
+						if (m_fuseEffectInstance)
 						{
 							m_fuseEffectTransform.position = m_master.position;
 							m_fuseEffectTransform.rotation = m_master.rotation;
 							m_fuseEffectInstance.Stop(true);
 							m_fuseEffectInstance.Clear(true);
 						}
-						if ((bool)m_explosionEffectInstance && !m_explosionEffectInstance.isPlaying)
+						if (m_explosionEffectInstance && !m_explosionEffectInstance.isPlaying)
 						{
 							m_explosionEffectInstance.gameObject.SetActive(true);
 							m_explosionEffectInstance.transform.position = m_master.position;
 							m_explosionEffectInstance.Clear(true);
 							m_explosionEffectInstance.Play(true);
 						}
-						if ((bool)m_audio && !m_audio.isPlaying)
+						if (m_audio && !m_audio.isPlaying)
 						{
 							m_audio.Play();
 						}
-						if ((bool)m_pointEffector)
+						if (m_pointEffector)
 						{
 							m_pointEffector.transform.position = m_master.position;
 						}
-						if ((bool)m_deathTrigger)
+						if (m_deathTrigger)
 						{
 							m_deathTrigger.transform.position = m_master.position;
 						}
@@ -618,15 +618,15 @@ public class PropObject : MonoBehaviour
 					// disabled once m_explodeTime reaches zero, so they stay live for roughly
 					// m_blastDuration.
 					m_explodeTime -= Time.deltaTime;
-					if ((bool)m_pointEffector)
+					if (m_pointEffector)
 					{
 						m_pointEffector.enabled = m_explodeTime > 0f;
 					}
-					if ((bool)m_pointEffectorCollider)
+					if (m_pointEffectorCollider)
 					{
 						m_pointEffectorCollider.enabled = m_explodeTime > 0f;
 					}
-					if ((bool)m_deathTrigger)
+					if (m_deathTrigger)
 					{
 						m_deathTrigger.enabled = m_explodeTime > 0f;
 					}
@@ -656,7 +656,7 @@ public class PropObject : MonoBehaviour
 					m_breakPrimed = true;
 					m_breakTime = m_breakTimer * m_breakTimerScale;
 					EnableRendering(true);
-					if ((bool)m_breakPrimedEffectInstance && !m_breakPrimedEffectInstance.isPlaying)
+					if (m_breakPrimedEffectInstance && !m_breakPrimedEffectInstance.isPlaying)
 					{
 						m_breakPrimedEffectInstance.gameObject.SetActive(true);
 						m_breakPrimedEffectInstance.transform.position = m_master.position;
@@ -673,7 +673,7 @@ public class PropObject : MonoBehaviour
 				}
 			}
 		}
-		if (m_windType == WindType.Fan && !m_exploded && (bool)m_fanBlades)
+		if (m_windType == WindType.Fan && !m_exploded && m_fanBlades)
 		{
 			// Spin scales with wind force: a force of 1 gives 500 degrees per second, and 3 gives
 			// 1000.
@@ -752,7 +752,7 @@ public class PropObject : MonoBehaviour
 				m_debrisMeshRenderers[l].enabled = enable && m_broken;
 			}
 		}
-		if ((bool)m_particlesWindRoot && m_particlesWindRoot.gameObject.activeSelf != enable)
+		if (m_particlesWindRoot && m_particlesWindRoot.gameObject.activeSelf != enable)
 		{
 			m_particlesWindRoot.gameObject.SetActive(enable);
 		}
@@ -791,33 +791,33 @@ public class PropObject : MonoBehaviour
 				}
 			}
 		}
-		if ((bool)m_triggerCollider && m_triggerCollider.enabled != enable)
+		if (m_triggerCollider && m_triggerCollider.enabled != enable)
 		{
 			m_triggerCollider.enabled = enable;
 		}
-		if ((bool)m_collisionDetector && m_collisionDetector.enabled != enable)
+		if (m_collisionDetector && m_collisionDetector.enabled != enable)
 		{
 			m_collisionDetector.enabled = enable;
 		}
-		if ((bool)m_colliderDefault && m_colliderDefault.enabled != enable)
+		if (m_colliderDefault && m_colliderDefault.enabled != enable)
 		{
 			m_colliderDefault.enabled = enable;
 		}
-		if ((bool)m_colliderTruck && m_colliderTruck.enabled != enable)
+		if (m_colliderTruck && m_colliderTruck.enabled != enable)
 		{
 			m_colliderTruck.enabled = enable;
 		}
-		if ((bool)m_colliderAntenna && m_colliderAntenna.enabled != enable)
+		if (m_colliderAntenna && m_colliderAntenna.enabled != enable)
 		{
 			m_colliderAntenna.enabled = enable;
 		}
-		if ((bool)m_colliderEffectorSnow && m_colliderEffectorSnow.enabled != enable)
+		if (m_colliderEffectorSnow && m_colliderEffectorSnow.enabled != enable)
 		{
 			// Snow colliders are only touched when their state differs from the requested one, and
 			// can still end up disabled by the extra conditions.
 			m_colliderEffectorSnow.enabled = enable && !m_broken && m_playerType != Truck.PlayerType.Opponent;
 		}
-		if ((bool)m_colliderSnow && m_colliderSnow.enabled != enable)
+		if (m_colliderSnow && m_colliderSnow.enabled != enable)
 		{
 			m_colliderSnow.enabled = enable && m_snowSpeciality;
 		}
@@ -855,11 +855,11 @@ public class PropObject : MonoBehaviour
 				}
 			}
 		}
-		if ((bool)m_colliderEffectorSnow)
+		if (m_colliderEffectorSnow)
 		{
 			m_colliderEffectorSnow.enabled = false;
 		}
-		if ((bool)m_breakEffectInstance && !m_breakEffectInstance.isPlaying)
+		if (m_breakEffectInstance && !m_breakEffectInstance.isPlaying)
 		{
 			m_breakEffectInstance.gameObject.SetActive(true);
 			m_breakEffectInstance.transform.position = m_master.position;
@@ -877,7 +877,7 @@ public class PropObject : MonoBehaviour
 			return;
 		}
 		GameCamera gameCamera = Game.GameCamera;
-		if (gameCamera.IsSeenByCamera(((Component)m_master).transform.position))
+		if (gameCamera.IsSeenByCamera(m_master.transform.position))
 		{
 			int num2 = UnityEngine.Random.Range(0, m_destructionSounds.Length);
 			SoundClipNames soundClipName = m_destructionSounds[num2];
@@ -897,7 +897,7 @@ public class PropObject : MonoBehaviour
 				m_allTransforms[i].rotation = m_startRotations[i];
 			}
 		}
-		if ((bool)m_rigidbody)
+		if (m_rigidbody)
 		{
 			m_rigidbody.velocity = Vector2.zero;
 			m_rigidbody.angularVelocity = 0f;
@@ -906,23 +906,23 @@ public class PropObject : MonoBehaviour
 				m_rigidbody.isKinematic = true;
 			}
 		}
-		if ((bool)m_pointEffector)
+		if (m_pointEffector)
 		{
 			m_pointEffector.enabled = false;
 		}
-		if ((bool)m_deathTrigger)
+		if (m_deathTrigger)
 		{
 			m_deathTrigger.enabled = false;
 		}
-		if ((bool)m_explosionEffectInstance)
+		if (m_explosionEffectInstance)
 		{
 			m_explosionEffectInstance.gameObject.SetActive(false);
 		}
-		if ((bool)m_breakEffectInstance)
+		if (m_breakEffectInstance)
 		{
 			m_breakEffectInstance.gameObject.SetActive(false);
 		}
-		if ((bool)m_breakPrimedEffectInstance)
+		if (m_breakPrimedEffectInstance)
 		{
 			m_breakPrimedEffectInstance.gameObject.SetActive(false);
 		}
@@ -960,23 +960,23 @@ public class PropObject : MonoBehaviour
 		m_blastForceScale = blastForceScale;
 		m_windForceScale = windForceScale;
 		m_breakTimerScale = breakTimerScale;
-		if ((bool)m_pointEffector)
+		if (m_pointEffector)
 		{
 			m_pointEffector.forceMagnitude = m_blastForce * m_blastForceScale;
 		}
-		if ((bool)m_areaEffectorDefault)
+		if (m_areaEffectorDefault)
 		{
 			m_areaEffectorDefault.forceMagnitude = m_windForce;
 		}
-		if ((bool)m_areaEffectorTruck)
+		if (m_areaEffectorTruck)
 		{
 			m_areaEffectorTruck.forceMagnitude = m_windForce * m_windForceScale;
 		}
-		if ((bool)m_areaEffectorAntenna)
+		if (m_areaEffectorAntenna)
 		{
 			m_areaEffectorAntenna.forceMagnitude = m_windForce * m_windForceScale * 0.002f;
 		}
-		if ((bool)m_areaEffectorSnow)
+		if (m_areaEffectorSnow)
 		{
 			// The same scaled drag applies to linear and angular motion. For example, a scale of
 			// 0.5 gives 2.
@@ -988,7 +988,7 @@ public class PropObject : MonoBehaviour
 		{
 			snowSpeciality = false;
 		}
-		if ((bool)m_colliderSnow)
+		if (m_colliderSnow)
 		{
 			m_colliderSnow.enabled = snowSpeciality;
 		}
@@ -1010,21 +1010,21 @@ public class PropObject : MonoBehaviour
 			{
 				if (LayerMask.LayerToName(componentsInChildren[i].gameObject.layer).Contains(text))
 				{
-					((Component)componentsInChildren[i]).gameObject.layer = LayerMask.NameToLayer(LayerMask.LayerToName(((Component)componentsInChildren[i]).gameObject.layer).Replace(text, text2));
+					componentsInChildren[i].gameObject.layer = LayerMask.NameToLayer(LayerMask.LayerToName(componentsInChildren[i].gameObject.layer).Replace(text, text2));
 				}
 			}
 		}
-		if ((bool)m_areaEffectorDefault)
+		if (m_areaEffectorDefault)
 		{
-			((Effector2D)m_areaEffectorDefault).colliderMask = 1 << LayerMask.NameToLayer(text2 + " Only");
+			m_areaEffectorDefault.colliderMask = 1 << LayerMask.NameToLayer(text2 + " Only");
 		}
-		if ((bool)m_areaEffectorTruck)
+		if (m_areaEffectorTruck)
 		{
-			((Effector2D)m_areaEffectorTruck).colliderMask = (1 << LayerMask.NameToLayer(text2 + " Near")) | (1 << LayerMask.NameToLayer(text2 + " Far"));
+			m_areaEffectorTruck.colliderMask = (1 << LayerMask.NameToLayer(text2 + " Near")) | (1 << LayerMask.NameToLayer(text2 + " Far"));
 		}
-		if ((bool)m_areaEffectorAntenna)
+		if (m_areaEffectorAntenna)
 		{
-			((Effector2D)m_areaEffectorAntenna).colliderMask = 1 << LayerMask.NameToLayer("Antenna " + text2);
+			m_areaEffectorAntenna.colliderMask = 1 << LayerMask.NameToLayer("Antenna " + text2);
 		}
 	}
 }

@@ -219,7 +219,7 @@ public class Truck : MonoBehaviour, IUnlockable
         }
     }
 
-    public float m_catapultFlapHeight = (float)0.0;
+    public float m_catapultFlapHeight = 0.0f;
 
     public UnlockCriterion m_unlockCriterion = null;
 

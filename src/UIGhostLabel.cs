@@ -95,7 +95,7 @@ public class UIGhostLabel : MonoBehaviour
 				m_image.texture = ((opponentAvatar < 0 || opponentAvatar >= avatarSprites.Length) ? Game.DefaultAvatar : avatarSprites[opponentAvatar].texture);
 			}
 			m_camera = Camera.main;
-			if ((bool)m_animator)
+			if (m_animator)
 			{
 				m_animator.enabled = true;
 			}
@@ -107,7 +107,7 @@ public class UIGhostLabel : MonoBehaviour
 	{
 		m_camera = Camera.main;
 		Level level = Game.Level;
-		if ((bool)level && (bool)m_camera)
+		if (level && m_camera)
 		{
 			TruckController opponentTruckController = level.OpponentTruckController;
 			if (opponentTruckController != null)

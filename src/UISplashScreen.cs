@@ -43,7 +43,7 @@ public class UISplashScreen : MonoBehaviour
 		System.Enum[] eventCodes = new System.Enum[1] { eventCode };
 		// Subscribed in Awake so a start event raised during other components' startup is not
 		// missed. AddTo ends the subscription with this component.
-		global.Subscribe(callback, eventCodes).AddTo((Component)this);
+		global.Subscribe(callback, eventCodes).AddTo(this);
 	}
 
 	private void OnGameStarted()
