@@ -360,23 +360,23 @@ public class PropObject : MonoBehaviour
 		}
 		if (m_breakable)
 		{
-			GameObject gameObject = Resources.Load(m_breakPrimedEffect, typeof(GameObject)) as GameObject;
-			if (gameObject)
+			GameObject breakPrimedPrefab = Resources.Load(m_breakPrimedEffect, typeof(GameObject)) as GameObject;
+			if (breakPrimedPrefab)
 			{
-				GameObject gameObject2 = UnityEngine.Object.Instantiate(gameObject, m_master.position, m_master.rotation);
-				gameObject2.tag = "LevelAsset";
-				gameObject2.hideFlags = HideFlags.HideInHierarchy;
-				m_breakPrimedEffectInstance = gameObject2.GetComponent<ParticleSystem>();
-				gameObject2.SetActive(false);
+				GameObject breakPrimedInstance = UnityEngine.Object.Instantiate(breakPrimedPrefab, m_master.position, m_master.rotation);
+				breakPrimedInstance.tag = "LevelAsset";
+				breakPrimedInstance.hideFlags = HideFlags.HideInHierarchy;
+				m_breakPrimedEffectInstance = breakPrimedInstance.GetComponent<ParticleSystem>();
+				breakPrimedInstance.SetActive(false);
 			}
-			GameObject gameObject3 = Resources.Load(m_breakEffect, typeof(GameObject)) as GameObject;
-			if (gameObject3)
+			GameObject breakPrefab = Resources.Load(m_breakEffect, typeof(GameObject)) as GameObject;
+			if (breakPrefab)
 			{
-				GameObject gameObject4 = UnityEngine.Object.Instantiate(gameObject3, m_master.position, m_master.rotation);
-				gameObject4.tag = "LevelAsset";
-				gameObject4.hideFlags = HideFlags.HideInHierarchy;
-				m_breakEffectInstance = gameObject4.GetComponent<ParticleSystem>();
-				gameObject4.SetActive(false);
+				GameObject breakInstance = UnityEngine.Object.Instantiate(breakPrefab, m_master.position, m_master.rotation);
+				breakInstance.tag = "LevelAsset";
+				breakInstance.hideFlags = HideFlags.HideInHierarchy;
+				m_breakEffectInstance = breakInstance.GetComponent<ParticleSystem>();
+				breakInstance.SetActive(false);
 			}
 		}
 		// Snow drag zones apply only to the player's side.
@@ -386,19 +386,19 @@ public class PropObject : MonoBehaviour
 		}
 		if (m_explodes)
 		{
-			string text = m_playerType.ToString();
-			GameObject gameObject5 = new GameObject("PointEffector");
-			gameObject5.transform.parent = base.transform;
-			gameObject5.transform.localPosition = Vector3.zero;
-			gameObject5.layer = LayerMask.NameToLayer(text + " Only");
-			m_pointEffectorCollider = gameObject5.AddComponent<CircleCollider2D>();
+			string sideName = m_playerType.ToString();
+			GameObject pointEffectorObject = new GameObject("PointEffector");
+			pointEffectorObject.transform.parent = base.transform;
+			pointEffectorObject.transform.localPosition = Vector3.zero;
+			pointEffectorObject.layer = LayerMask.NameToLayer(sideName + " Only");
+			m_pointEffectorCollider = pointEffectorObject.AddComponent<CircleCollider2D>();
 			m_pointEffectorCollider.isTrigger = true;
 			m_pointEffectorCollider.usedByEffector = true;
 			m_pointEffectorCollider.radius = m_blastRadius;
 			m_pointEffectorCollider.enabled = false;
-			m_pointEffector = gameObject5.AddComponent<PointEffector2D>();
+			m_pointEffector = pointEffectorObject.AddComponent<PointEffector2D>();
 			m_pointEffector.useColliderMask = true;
-			m_pointEffector.colliderMask = LayerMask.GetMask(text + " Only", text + " Near", text + " Far", "Debris");
+			m_pointEffector.colliderMask = LayerMask.GetMask(sideName + " Only", sideName + " Near", sideName + " Far", "Debris");
 			m_pointEffector.forceMagnitude = m_blastForce * m_blastForceScale;
 			m_pointEffector.forceSource = EffectorSelection2D.Rigidbody;
 			m_pointEffector.forceTarget = EffectorSelection2D.Collider;
@@ -407,31 +407,31 @@ public class PropObject : MonoBehaviour
 			m_pointEffector.enabled = false;
 			if (m_explosionKillsPlayer && m_playerType == Truck.PlayerType.Player)
 			{
-				GameObject gameObject6 = new GameObject("DeathTrigger");
-				gameObject6.transform.parent = base.transform;
-				gameObject6.layer = LayerMask.NameToLayer(text + " Only");
-				gameObject6.tag = "ExplosionDeathTrigger";
-				m_deathTrigger = gameObject6.AddComponent<CircleCollider2D>();
+				GameObject deathTriggerObject = new GameObject("DeathTrigger");
+				deathTriggerObject.transform.parent = base.transform;
+				deathTriggerObject.layer = LayerMask.NameToLayer(sideName + " Only");
+				deathTriggerObject.tag = "ExplosionDeathTrigger";
+				m_deathTrigger = deathTriggerObject.AddComponent<CircleCollider2D>();
 				m_deathTrigger.isTrigger = true;
 				m_deathTrigger.radius = m_killRange;
 				m_deathTrigger.enabled = false;
 			}
-			GameObject gameObject7 = Resources.Load(m_explosionEffect, typeof(GameObject)) as GameObject;
-			if (gameObject7)
+			GameObject explosionPrefab = Resources.Load(m_explosionEffect, typeof(GameObject)) as GameObject;
+			if (explosionPrefab)
 			{
-				GameObject gameObject8 = UnityEngine.Object.Instantiate(gameObject7, m_master.position, Quaternion.identity);
-				gameObject8.tag = "LevelAsset";
-				gameObject8.hideFlags = HideFlags.HideInHierarchy;
-				m_explosionEffectInstance = gameObject8.GetComponent<ParticleSystem>();
-				gameObject8.SetActive(false);
+				GameObject explosionInstance = UnityEngine.Object.Instantiate(explosionPrefab, m_master.position, Quaternion.identity);
+				explosionInstance.tag = "LevelAsset";
+				explosionInstance.hideFlags = HideFlags.HideInHierarchy;
+				m_explosionEffectInstance = explosionInstance.GetComponent<ParticleSystem>();
+				explosionInstance.SetActive(false);
 			}
-			GameObject gameObject9 = Resources.Load(m_fuseEffect, typeof(GameObject)) as GameObject;
-			if (gameObject9)
+			GameObject fusePrefab = Resources.Load(m_fuseEffect, typeof(GameObject)) as GameObject;
+			if (fusePrefab)
 			{
-				GameObject gameObject10 = UnityEngine.Object.Instantiate(gameObject9, m_master.position, Quaternion.identity);
-				gameObject10.tag = "LevelAsset";
-				gameObject10.hideFlags = HideFlags.HideInHierarchy;
-				m_fuseEffectInstance = gameObject10.GetComponent<ParticleSystem>();
+				GameObject fuseInstance = UnityEngine.Object.Instantiate(fusePrefab, m_master.position, Quaternion.identity);
+				fuseInstance.tag = "LevelAsset";
+				fuseInstance.hideFlags = HideFlags.HideInHierarchy;
+				m_fuseEffectInstance = fuseInstance.GetComponent<ParticleSystem>();
 				m_fuseEffectTransform = m_fuseEffectInstance.transform;
 				m_fuseEffectInstance.Stop(true);
 				m_fuseEffectInstance.Clear(true);
@@ -464,16 +464,16 @@ public class PropObject : MonoBehaviour
 				// Two copies of the default wind zone are made: one for truck bodies and one for
 				// antennas. Antennas receive 0.002 of the scaled truck force. The default zone
 				// keeps the unscaled force.
-				GameObject gameObject11 = UnityEngine.Object.Instantiate(m_areaEffectorDefault.gameObject, m_areaEffectorDefault.transform.position, m_areaEffectorDefault.transform.rotation);
-				GameObject gameObject12 = UnityEngine.Object.Instantiate(m_areaEffectorDefault.gameObject, m_areaEffectorDefault.transform.position, m_areaEffectorDefault.transform.rotation);
-				Transform transform = gameObject11.transform;
+				GameObject truckWindZone = UnityEngine.Object.Instantiate(m_areaEffectorDefault.gameObject, m_areaEffectorDefault.transform.position, m_areaEffectorDefault.transform.rotation);
+				GameObject antennaWindZone = UnityEngine.Object.Instantiate(m_areaEffectorDefault.gameObject, m_areaEffectorDefault.transform.position, m_areaEffectorDefault.transform.rotation);
+				Transform truckWindZoneTransform = truckWindZone.transform;
 				Transform parent = m_areaEffectorDefault.transform.parent;
-				gameObject12.transform.parent = parent;
-				transform.parent = parent;
-				m_areaEffectorTruck = gameObject11.GetComponent<AreaEffector2D>();
-				m_areaEffectorAntenna = gameObject12.GetComponent<AreaEffector2D>();
-				m_colliderTruck = gameObject11.GetComponent<BoxCollider2D>();
-				m_colliderAntenna = gameObject12.GetComponent<BoxCollider2D>();
+				antennaWindZone.transform.parent = parent;
+				truckWindZoneTransform.parent = parent;
+				m_areaEffectorTruck = truckWindZone.GetComponent<AreaEffector2D>();
+				m_areaEffectorAntenna = antennaWindZone.GetComponent<AreaEffector2D>();
+				m_colliderTruck = truckWindZone.GetComponent<BoxCollider2D>();
+				m_colliderAntenna = antennaWindZone.GetComponent<BoxCollider2D>();
 				if (m_areaEffectorTruck)
 				{
 					m_areaEffectorTruck.forceMagnitude = m_windForce * m_windForceScale;
@@ -486,28 +486,28 @@ public class PropObject : MonoBehaviour
 			if (m_windType != 0 && m_particlesWindRoot)
 			{
 				// Tornado particles travel an extra 4 units to match the column's extra height.
-				float num = ((m_windType != WindType.Fan) ? 4f : 0f);
+				float extraDistance = ((m_windType != WindType.Fan) ? 4f : 0f);
 				if (m_particlesWindRings)
 				{
 					// Ring speed is clamped to between 5 and 10. Lifetime is the distance divided
 					// by speed, so rings stop near the far end. For example, a fan with force 1
 					// gives 20, clamped to 10; a distance of 15 then gives a 1.5 s lifetime.
-					float num2 = ((m_windType != WindType.Fan) ? (2.5f * m_windForce) : (20f * m_windForce));
-					float num3 = Mathf.Clamp(num2, 5f, 10f);
+					float windSpeed = ((m_windType != WindType.Fan) ? (2.5f * m_windForce) : (20f * m_windForce));
+					float ringSpeed = Mathf.Clamp(windSpeed, 5f, 10f);
 					ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = m_particlesWindRings.velocityOverLifetime;
 					ParticleSystem.MinMaxCurve y = velocityOverLifetime.y;
-					y.constantMin = num3 - 1f;
-					y.constantMax = num3 + 1f;
+					y.constantMin = ringSpeed - 1f;
+					y.constantMax = ringSpeed + 1f;
 					velocityOverLifetime.y = y;
 					ParticleSystem.MainModule main = m_particlesWindRings.main;
-					main.startLifetimeMultiplier = (m_windDistance + num) / num3;
+					main.startLifetimeMultiplier = (m_windDistance + extraDistance) / ringSpeed;
 					ParticleSystem.EmissionModule emission = m_particlesWindRings.emission;
-					emission.rateOverTimeMultiplier = ((!m_lowPower) ? num3 : (num3 * 0.6f));
+					emission.rateOverTimeMultiplier = ((!m_lowPower) ? ringSpeed : (ringSpeed * 0.6f));
 				}
 				if (m_particlesWindSquibs)
 				{
-					ParticleSystem.MainModule main2 = m_particlesWindSquibs.main;
-					main2.startSpeedMultiplier = m_windDistance + num;
+					ParticleSystem.MainModule squibsMain = m_particlesWindSquibs.main;
+					squibsMain.startSpeedMultiplier = m_windDistance + extraDistance;
 				}
 				m_particlesWindRoot.Play(true);
 			}
@@ -677,8 +677,8 @@ public class PropObject : MonoBehaviour
 		{
 			// Spin scales with wind force: a force of 1 gives 500 degrees per second, and 3 gives
 			// 1000.
-			float num = (m_windForce - 1f) * 0.5f + 1f;
-			m_fanBlades.Rotate(Vector3.right, Time.deltaTime * num * 500f);
+			float spinScale = (m_windForce - 1f) * 0.5f + 1f;
+			m_fanBlades.Rotate(Vector3.right, Time.deltaTime * spinScale * 500f);
 		}
 		// The same squared comparison applies to collision sounds. Broken, exploded or
 		// non-contacting props play no impact sound.
@@ -691,22 +691,22 @@ public class PropObject : MonoBehaviour
 		{
 			Vector3 colliderPosition = m_collisionDetector.ColliderPosition;
 			Vector3 position = base.transform.position;
-			Vector3 a = colliderPosition - position;
-			Vector3 normalized = Vector3.Normalize(a);
+			Vector3 toCollider = colliderPosition - position;
+			Vector3 directionToCollider = Vector3.Normalize(toCollider);
 			// The dot product of up with the direction from the prop to the collider. A value of 1
 			// means the other body is straight above. At or above m_landingThreshold (0.6, about
 			// 53° from vertical), landing sounds replace collision sounds when any are set.
-			float num2 = Vector3.Dot(Vector3.up, normalized);
-			SoundClipNames[] array = m_collisionSounds;
-			if (m_landingSounds.Length > 0 && num2 >= m_landingThreshold)
+			float upDot = Vector3.Dot(Vector3.up, directionToCollider);
+			SoundClipNames[] soundChoices = m_collisionSounds;
+			if (m_landingSounds.Length > 0 && upDot >= m_landingThreshold)
 			{
-				array = m_landingSounds;
+				soundChoices = m_landingSounds;
 			}
-			if (array.Length > 0)
+			if (soundChoices.Length > 0)
 			{
-				int num3 = UnityEngine.Random.Range(0, array.Length);
-				SoundClipNames soundClipNames = array[num3];
-				EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, soundClipNames);
+				int soundIndex = UnityEngine.Random.Range(0, soundChoices.Length);
+				SoundClipNames soundClipName = soundChoices[soundIndex];
+				EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, soundClipName);
 			}
 		}
 	}
@@ -738,10 +738,10 @@ public class PropObject : MonoBehaviour
 				{
 					continue;
 				}
-				bool flag = enable && !m_broken;
-				if (m_masterPrefabLoaders[k].PrefabHolder.activeSelf != flag)
+				bool showMaster = enable && !m_broken;
+				if (m_masterPrefabLoaders[k].PrefabHolder.activeSelf != showMaster)
 				{
-					m_masterPrefabLoaders[k].PrefabHolder.SetActive(flag);
+					m_masterPrefabLoaders[k].PrefabHolder.SetActive(showMaster);
 				}
 			}
 		}
@@ -765,12 +765,12 @@ public class PropObject : MonoBehaviour
 		{
 			for (int i = 0; i < m_masterRigidbodies.Count; i++)
 			{
-				bool flag = enable && !m_broken;
-				bool simulated = m_masterRigidbodies[i].simulated;
-				m_masterRigidbodies[i].simulated = flag;
+				bool simulateMaster = enable && !m_broken;
+				bool wasSimulated = m_masterRigidbodies[i].simulated;
+				m_masterRigidbodies[i].simulated = simulateMaster;
 				// Bodies are zeroed when they start simulating again, or on request, so they do
 				// not resume with stale velocity.
-				if (flag && (!simulated || zeroVelocities))
+				if (simulateMaster && (!wasSimulated || zeroVelocities))
 				{
 					m_masterRigidbodies[i].velocity = Vector2.zero;
 					m_masterRigidbodies[i].angularVelocity = 0f;
@@ -781,10 +781,10 @@ public class PropObject : MonoBehaviour
 		{
 			for (int j = 0; j < m_debrisRigidbodies.Length; j++)
 			{
-				bool flag2 = enable && m_broken;
-				bool simulated2 = m_debrisRigidbodies[j].simulated;
-				m_debrisRigidbodies[j].simulated = flag2;
-				if (flag2 && (!simulated2 || zeroVelocities))
+				bool simulateDebris = enable && m_broken;
+				bool debrisWasSimulated = m_debrisRigidbodies[j].simulated;
+				m_debrisRigidbodies[j].simulated = simulateDebris;
+				if (simulateDebris && (!debrisWasSimulated || zeroVelocities))
 				{
 					m_debrisRigidbodies[j].velocity = Vector2.zero;
 					m_debrisRigidbodies[j].angularVelocity = 0f;
@@ -836,7 +836,7 @@ public class PropObject : MonoBehaviour
 			// Debris speed along the normal is picked between half and the full impact magnitude.
 			// The result, added to the master velocity, is scaled by 0.6. For example, a squared
 			// force of 100 gives a magnitude of 10, so 5 to 10 units along the normal.
-			float num = ((!(impactForceSquared > 0f)) ? 0f : Mathf.Sqrt(impactForceSquared));
+			float impactForce = ((!(impactForceSquared > 0f)) ? 0f : Mathf.Sqrt(impactForceSquared));
 			for (int i = 0; i < m_debrisTransforms.Length; i++)
 			{
 				if (!(m_debrisTransforms[i] == null))
@@ -847,9 +847,9 @@ public class PropObject : MonoBehaviour
 					if (!(m_debrisRigidbodies[i] == null))
 					{
 						// Uses the master's velocity so the debris carries the prop's motion.
-						Vector2 vector = ((!(m_rigidbody != null)) ? Vector2.zero : m_rigidbody.velocity);
-						vector += impactNormal * Mathf.Lerp(num * 0.5f, num, UnityEngine.Random.value);
-						m_debrisRigidbodies[i].velocity = vector * 0.6f;
+						Vector2 debrisVelocity = ((!(m_rigidbody != null)) ? Vector2.zero : m_rigidbody.velocity);
+						debrisVelocity += impactNormal * Mathf.Lerp(impactForce * 0.5f, impactForce, UnityEngine.Random.value);
+						m_debrisRigidbodies[i].velocity = debrisVelocity * 0.6f;
 						m_debrisRigidbodies[i].angularVelocity = UnityEngine.Random.Range(-180f, 180f);
 					}
 				}
@@ -879,8 +879,8 @@ public class PropObject : MonoBehaviour
 		GameCamera gameCamera = Game.GameCamera;
 		if (gameCamera.IsSeenByCamera(m_master.transform.position))
 		{
-			int num2 = UnityEngine.Random.Range(0, m_destructionSounds.Length);
-			SoundClipNames soundClipName = m_destructionSounds[num2];
+			int soundIndex = UnityEngine.Random.Range(0, m_destructionSounds.Length);
+			SoundClipNames soundClipName = m_destructionSounds[soundIndex];
 			EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, soundClipName);
 		}
 	}
@@ -1001,30 +1001,30 @@ public class PropObject : MonoBehaviour
 		// comparison is against the enum's zero value, so whichever player type has value 0 maps
 		// "Opponent" to "Player" and every other value maps "Player" to "Opponent". Running this
 		// twice swaps the layers back.
-		string text = ((m_playerType != 0) ? "Player" : "Opponent");
-		string text2 = ((m_playerType != 0) ? "Opponent" : "Player");
-		Collider2D[] componentsInChildren = GetComponentsInChildren<Collider2D>(true);
-		if (componentsInChildren != null)
+		string fromSide = ((m_playerType != 0) ? "Player" : "Opponent");
+		string toSide = ((m_playerType != 0) ? "Opponent" : "Player");
+		Collider2D[] colliders = GetComponentsInChildren<Collider2D>(true);
+		if (colliders != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < colliders.Length; i++)
 			{
-				if (LayerMask.LayerToName(componentsInChildren[i].gameObject.layer).Contains(text))
+				if (LayerMask.LayerToName(colliders[i].gameObject.layer).Contains(fromSide))
 				{
-					componentsInChildren[i].gameObject.layer = LayerMask.NameToLayer(LayerMask.LayerToName(componentsInChildren[i].gameObject.layer).Replace(text, text2));
+					colliders[i].gameObject.layer = LayerMask.NameToLayer(LayerMask.LayerToName(colliders[i].gameObject.layer).Replace(fromSide, toSide));
 				}
 			}
 		}
 		if (m_areaEffectorDefault)
 		{
-			m_areaEffectorDefault.colliderMask = 1 << LayerMask.NameToLayer(text2 + " Only");
+			m_areaEffectorDefault.colliderMask = 1 << LayerMask.NameToLayer(toSide + " Only");
 		}
 		if (m_areaEffectorTruck)
 		{
-			m_areaEffectorTruck.colliderMask = (1 << LayerMask.NameToLayer(text2 + " Near")) | (1 << LayerMask.NameToLayer(text2 + " Far"));
+			m_areaEffectorTruck.colliderMask = (1 << LayerMask.NameToLayer(toSide + " Near")) | (1 << LayerMask.NameToLayer(toSide + " Far"));
 		}
 		if (m_areaEffectorAntenna)
 		{
-			m_areaEffectorAntenna.colliderMask = 1 << LayerMask.NameToLayer("Antenna " + text2);
+			m_areaEffectorAntenna.colliderMask = 1 << LayerMask.NameToLayer("Antenna " + toSide);
 		}
 	}
 }
