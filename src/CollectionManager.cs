@@ -182,8 +182,8 @@ public class CollectionManager<C, T, V> : PlayerComponent where C : Collection<T
                     if (rarity.Equals(rarityStr))
                     {
                         List<T> unlockedRarityListItems = pair.Value;
-                        int num = unlockedRarityListItems.Count;
-                        if (num == 0)
+                        int itemCount = unlockedRarityListItems.Count;
+                        if (itemCount == 0)
                         {
                             // An empty bucket clears the choice so the next bucket in the scan is
                             // used; if no later bucket has items, this pick is skipped.
@@ -193,10 +193,10 @@ public class CollectionManager<C, T, V> : PlayerComponent where C : Collection<T
 
                         T itemToAward = null;
                         int idx = 0;
-                        if (num > 1)
+                        if (itemCount > 1)
                         {
                             // Choose a random item from the collection, of this rarity
-                            idx = UnityEngine.Random.Range(0, num);
+                            idx = UnityEngine.Random.Range(0, itemCount);
                         }
                         // Otherwise, there is only one item this rarity
 

@@ -68,14 +68,14 @@ public class CrumbleBridgeSection : MonoBehaviour
 			}
 			if (!this.m_lowQuality)
 			{
-				GameObject gameObject = Resources.Load(this.m_crumbleParticles, typeof(GameObject)) as GameObject;
-				if (gameObject)
+				GameObject particlesPrefab = Resources.Load(this.m_crumbleParticles, typeof(GameObject)) as GameObject;
+				if (particlesPrefab)
 				{
 					// Particles are parented to the piece so they follow it while falling.
-					GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(gameObject, base.transform.position, base.transform.rotation);
-					gameObject2.transform.parent = base.transform;
-					this.m_crumbleParticlesInstance = gameObject2.GetComponent<ParticleSystem>();
-					gameObject2.SetActive(false);
+					GameObject particlesInstance = UnityEngine.Object.Instantiate<GameObject>(particlesPrefab, base.transform.position, base.transform.rotation);
+					particlesInstance.transform.parent = base.transform;
+					this.m_crumbleParticlesInstance = particlesInstance.GetComponent<ParticleSystem>();
+					particlesInstance.SetActive(false);
 				}
 			}
 			else
@@ -118,8 +118,8 @@ public class CrumbleBridgeSection : MonoBehaviour
 		if (this.m_primed)
 		{
 			// Adding x to time offsets the phase per piece so neighbours jiggle out of step.
-			float num = this.m_jiggleCurve.Evaluate((this.m_brokenMesh.transform.position.x + Time.time) * this.m_jiggleFrequency) * this.m_jiggleAmplitude;
-			this.m_brokenMesh.transform.localEulerAngles = new Vector3(0f, 0f, num);
+			float jiggleAngle = this.m_jiggleCurve.Evaluate((this.m_brokenMesh.transform.position.x + Time.time) * this.m_jiggleFrequency) * this.m_jiggleAmplitude;
+			this.m_brokenMesh.transform.localEulerAngles = new Vector3(0f, 0f, jiggleAngle);
 		}
 		else
 		{
@@ -190,12 +190,12 @@ public class CrumbleBridgeSection : MonoBehaviour
 
 	public void EnablePhysics(bool enable, bool zeroVelocities = false)
 	{
-		bool flag = enable && !this.m_disabled;
-		bool simulated = this.m_rigidbody.simulated;
+		bool simulate = enable && !this.m_disabled;
+		bool wasSimulated = this.m_rigidbody.simulated;
 		this.m_rigidbody.isKinematic = !this.m_crumbled;
-		this.m_rigidbody.simulated = flag;
+		this.m_rigidbody.simulated = simulate;
 		// Velocities reset when simulation is being switched back on, or when asked.
-		if (flag && (!simulated || zeroVelocities))
+		if (simulate && (!wasSimulated || zeroVelocities))
 		{
 			this.m_rigidbody.velocity = Vector2.zero;
 			this.m_rigidbody.angularVelocity = 0f;

@@ -9,21 +9,21 @@ public class EmergencyAudioListener : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		bool flag = false;
+		bool cameraHasListener = false;
 		Camera[] allCameras = Camera.allCameras;
 		for (int i = 0; i < allCameras.Length; i++)
 		{
 			if (allCameras[i].GetComponent<AudioListener>() != null)
 			{
-				flag = true;
+				cameraHasListener = true;
 				break;
 			}
 		}
-		if (!flag && this.m_listener == null)
+		if (!cameraHasListener && this.m_listener == null)
 		{
 			this.m_listener = base.gameObject.AddComponent<AudioListener>();
 		}
-		else if (flag && this.m_listener != null)
+		else if (cameraHasListener && this.m_listener != null)
 		{
 			// Destroy takes effect at frame end, but Unity's null check already reports the
 			// destroyed component as null afterwards.

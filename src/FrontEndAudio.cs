@@ -94,10 +94,10 @@ public class FrontEndAudio : MonoBehaviour
 	private void OnEngineRev(Enum enumValue, object parameter)
 	{
 		// Example: m_nextRevPitch 1.25 and 0.5 s since the last rev gives 1.25 - 0.25 = 1.0.
-		float num = Mathf.Clamp(this.m_nextRevPitch - (Time.unscaledTime - this.m_lastRev) / 2f, 0.75f, 1.5f);
-		this.engineRev.pitch = num;
+		float pitch = Mathf.Clamp(this.m_nextRevPitch - (Time.unscaledTime - this.m_lastRev) / 2f, 0.75f, 1.5f);
+		this.engineRev.pitch = pitch;
 		// Adds the played pitch, so the next call usually hits the 1.25 cap below.
-		this.m_nextRevPitch += num;
+		this.m_nextRevPitch += pitch;
 		this.m_lastRev = Time.unscaledTime;
 		if (this.m_nextRevPitch > 1.25f)
 		{

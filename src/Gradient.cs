@@ -26,45 +26,45 @@ public class Gradient : BaseMeshEffect
 		{
 			List<UIVertex> list = new List<UIVertex>();
 			helper.GetUIVertexStream(list);
-			float y;
+			float minY;
 			UIVertex uIVertex = list[0];
-			y = uIVertex.position.y;
-			float y2;
+			minY = uIVertex.position.y;
+			float maxY;
 			UIVertex uIVertex2 = list[0];
-			y2 = uIVertex2.position.y;
-			float x;
+			maxY = uIVertex2.position.y;
+			float minX;
 			UIVertex uIVertex3 = list[0];
-			x = uIVertex3.position.x;
-			float x2;
+			minX = uIVertex3.position.x;
+			float maxX;
 			UIVertex uIVertex4 = list[0];
-			x2 = uIVertex4.position.x;
+			maxX = uIVertex4.position.x;
 			// Finds the bounding box. Every vertex starts at the first one, so the else-if never
 			// misses a new minimum.
 			for (int i = 1; i < list.Count; i++)
 			{
 				UIVertex uIVertex5 = list[i];
-				float y3 = uIVertex5.position.y;
-				if (y3 > y2)
+				float vertexY = uIVertex5.position.y;
+				if (vertexY > maxY)
 				{
-					y2 = y3;
+					maxY = vertexY;
 				}
-				else if (y3 < y)
+				else if (vertexY < minY)
 				{
-					y = y3;
+					minY = vertexY;
 				}
 				UIVertex uIVertex6 = list[i];
-				float x3 = uIVertex6.position.x;
-				if (x3 > x2)
+				float vertexX = uIVertex6.position.x;
+				if (vertexX > maxX)
 				{
-					x2 = x3;
+					maxX = vertexX;
 				}
-				else if (x3 < x)
+				else if (vertexX < minX)
 				{
-					x = x3;
+					minX = vertexX;
 				}
 			}
-			float num = Mathf.Max(y2 - y, Mathf.Epsilon);
-			float num2 = Mathf.Max(x2 - x, Mathf.Epsilon);
+			float height = Mathf.Max(maxY - minY, Mathf.Epsilon);
+			float width = Mathf.Max(maxX - minX, Mathf.Epsilon);
 			UIVertex vertex = default(UIVertex);
 			for (int j = 0; j < helper.currentVertCount; j++)
 			{
@@ -73,11 +73,11 @@ public class Gradient : BaseMeshEffect
 				{
 					// t is 0 at the lowest vertex and 1 at the highest, and Color32.Lerp clamps
 					// it.
-					vertex.color = Color32.Lerp(bottomColor, topColor, (vertex.position.y - y) / num);
+					vertex.color = Color32.Lerp(bottomColor, topColor, (vertex.position.y - minY) / height);
 				}
 				else
 				{
-					vertex.color = Color32.Lerp(bottomColor, topColor, (vertex.position.x - x) / num2);
+					vertex.color = Color32.Lerp(bottomColor, topColor, (vertex.position.x - minX) / width);
 				}
 				helper.SetUIVertex(vertex, j);
 			}

@@ -11,10 +11,10 @@ public class ImpactAudio : MonoBehaviour
 	{
 		// Volume grows linearly with impact speed above m_threshold; threshold 5, scale 0.1 and
 		// speed 8 give volume 0.3.
-		float num = this.m_volumeScale * (coll.relativeVelocity.magnitude - this.m_threshold);
-		if (num > 0f)
+		float volume = this.m_volumeScale * (coll.relativeVelocity.magnitude - this.m_threshold);
+		if (volume > 0f)
 		{
-			this.m_audioSource.PlayOneShot(this.m_clip, num);
+			this.m_audioSource.PlayOneShot(this.m_clip, volume);
 		}
 	}
 

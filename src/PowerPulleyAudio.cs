@@ -46,11 +46,11 @@ public class PowerPulleyAudio : MonoBehaviour
 		{
 			float y = this.m_rigidBody.velocity.y;
 			// Vertical acceleration from the change in velocity over one fixed step.
-			float num = (y - this.m_lastV) / Time.fixedDeltaTime;
+			float acceleration = (y - this.m_lastV) / Time.fixedDeltaTime;
 			this.m_lastV = y;
 			// An impact is a sharp acceleration (above 10) opposing a slow motion (speed under 1),
 			// i.e. a sudden stop.
-			if (Mathf.Abs(num) > 10f && Mathf.Abs(y) < 1f && Mathf.Sign(num) != Mathf.Sign(y))
+			if (Mathf.Abs(acceleration) > 10f && Mathf.Abs(y) < 1f && Mathf.Sign(acceleration) != Mathf.Sign(y))
 			{
 				this.m_impactAudio.Play();
 				this.m_nextImpact = Time.time + 1f;

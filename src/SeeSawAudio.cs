@@ -17,9 +17,9 @@ public class SeeSawAudio : MonoBehaviour
 		if (!this.m_audioSource.isPlaying && Time.time > this.m_nextImpact)
 		{
 			float angularVelocity = this.m_rigidBody.angularVelocity;
-			float num = (angularVelocity - this.m_lastV) / Time.fixedDeltaTime;
+			float angularAcceleration = (angularVelocity - this.m_lastV) / Time.fixedDeltaTime;
 			this.m_lastV = angularVelocity;
-			if (Mathf.Abs(num) > 10f && Mathf.Abs(angularVelocity) < 1f && Mathf.Sign(num) != Mathf.Sign(angularVelocity))
+			if (Mathf.Abs(angularAcceleration) > 10f && Mathf.Abs(angularVelocity) < 1f && Mathf.Sign(angularAcceleration) != Mathf.Sign(angularVelocity))
 			{
 				this.m_audioSource.Play();
 				// At most one knock per second.

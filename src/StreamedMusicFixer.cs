@@ -51,17 +51,17 @@ public class StreamedMusicFixer : MonoBehaviour
 	private void UpdateMusicVolume()
 	{
 		// Target volume; all fades and ducking move toward this value.
-		float num = this.m_volume * this.m_volumeMultiplier;
+		float targetVolume = this.m_volume * this.m_volumeMultiplier;
 		if (this.m_isFadingIn)
 		{
 			// 0.5 s of silence after resume, then a 0.5 s sine ease up to the target.
 			if (Time.unscaledTime > this.m_fadeStart + 0.5f)
 			{
-				float num2 = Mathf.Clamp01((Time.unscaledTime - this.m_fadeStart - 0.5f) / 0.5f);
-				this.m_audioSource.volume = CurveUtils.SineInOut(num2) * num;
+				float fadeProgress = Mathf.Clamp01((Time.unscaledTime - this.m_fadeStart - 0.5f) / 0.5f);
+				this.m_audioSource.volume = CurveUtils.SineInOut(fadeProgress) * targetVolume;
 				// SineInOut is assumed to reach 1 at the end, letting volume equal the target and
 				// ending the fade.
-				if (this.m_audioSource.volume >= num)
+				if (this.m_audioSource.volume >= targetVolume)
 				{
 					this.m_isFadingIn = false;
 				}
@@ -71,22 +71,22 @@ public class StreamedMusicFixer : MonoBehaviour
 				this.m_audioSource.volume = 0f;
 			}
 		}
-		else if (this.m_audioSource.volume < num)
+		else if (this.m_audioSource.volume < targetVolume)
 		{
 			// Outside a fade, volume moves linearly toward the target at m_duckRate per unscaled
 			// second, without overshooting.
 			this.m_audioSource.volume += Time.unscaledDeltaTime * this.m_duckRate;
-			if (this.m_audioSource.volume > num)
+			if (this.m_audioSource.volume > targetVolume)
 			{
-				this.m_audioSource.volume = num;
+				this.m_audioSource.volume = targetVolume;
 			}
 		}
-		else if (this.m_audioSource.volume > num)
+		else if (this.m_audioSource.volume > targetVolume)
 		{
 			this.m_audioSource.volume -= Time.unscaledDeltaTime * this.m_duckRate;
-			if (this.m_audioSource.volume < num)
+			if (this.m_audioSource.volume < targetVolume)
 			{
-				this.m_audioSource.volume = num;
+				this.m_audioSource.volume = targetVolume;
 			}
 		}
 	}
@@ -97,34 +97,34 @@ public class StreamedMusicFixer : MonoBehaviour
 	/// </summary>
 	private void OnSetMusicVolumeMultipler(Enum enumValue, object parameter)
 	{
-		float num = 1f;
-		float num2 = 2f;
+		float multiplier = 1f;
+		float duckRate = 2f;
 		if (parameter != null)
 		{
 			if (parameter is Array)
 			{
-				object[] array = parameter as object[];
-				if (array.Length > 0)
+				object[] values = parameter as object[];
+				if (values.Length > 0)
 				{
-					num = (float)array[0];
+					multiplier = (float)values[0];
 				}
-				if (array.Length > 1)
+				if (values.Length > 1)
 				{
-					num2 = (float)array[1];
+					duckRate = (float)values[1];
 				}
 			}
 			else
 			{
-				num = (float)parameter;
+				multiplier = (float)parameter;
 			}
 			// A negative multiplier is clamped to 0; the duck rate is not checked.
-			if (num < 0f)
+			if (multiplier < 0f)
 			{
-				num = 0f;
+				multiplier = 0f;
 			}
 		}
-		this.m_volumeMultiplier = num;
-		this.m_duckRate = num2;
+		this.m_volumeMultiplier = multiplier;
+		this.m_duckRate = duckRate;
 	}
 
 	private const float k_deadTime = 0.5f;

@@ -67,10 +67,10 @@ public class UIGhostLabel : MonoBehaviour
 			}
 			else if (ghostReplay.replayType == ReplayManager.ReplayType.Zalnovia)
 			{
-				int num = int.Parse(ghostReplay.avatarInfo);
-				if (num < Game.GhostAvatars.Length)
+				int avatarIndex = int.Parse(ghostReplay.avatarInfo);
+				if (avatarIndex < Game.GhostAvatars.Length)
 				{
-					m_image.texture = (Texture)Game.GhostAvatars[num].texture;
+					m_image.texture = (Texture)Game.GhostAvatars[avatarIndex].texture;
 				}
 				else
 				{
@@ -113,10 +113,10 @@ public class UIGhostLabel : MonoBehaviour
 			if (opponentTruckController != null)
 			{
 				// m_heightOffset is a fraction of viewport height, not pixels.
-				Vector2 vector = (Vector2)m_camera.WorldToViewportPoint(opponentTruckController.m_artShell.transform.position) + m_heightOffset * Vector2.up;
+				Vector2 viewportPosition = (Vector2)m_camera.WorldToViewportPoint(opponentTruckController.m_artShell.transform.position) + m_heightOffset * Vector2.up;
 				// Turns viewport 0..1 into offsets from the canvas centre. Viewport (0.75, 0.5) on
 				// a 1920x1080 canvas gives (480, 0).
-				Vector2 anchoredPosition = Vector2.Scale(vector - 0.5f * Vector2.one, m_canvasRect.sizeDelta);
+				Vector2 anchoredPosition = Vector2.Scale(viewportPosition - 0.5f * Vector2.one, m_canvasRect.sizeDelta);
 				m_rectTransform.anchoredPosition = anchoredPosition;
 			}
 			if (m_animator != null)

@@ -51,80 +51,80 @@ namespace UnityEngine.UI
 			{
 				return;
 			}
-			Text component = GetComponent<Text>();
-			if (component == null)
+			Text textComponent = GetComponent<Text>();
+			if (textComponent == null)
 			{
 				Debug.LogWarning("LetterSpacing: Missing Text component");
 				return;
 			}
-			string[] array = component.text.Split('\n');
-			Vector3 b = default(Vector3);
+			string[] lines = textComponent.text.Split('\n');
+			Vector3 offset = default(Vector3);
 			// Spacing is in hundredths of the font size. With spacing 10 and size 40, each
 			// character moves 4 units further than the one before.
-			float num = spacing * (float)component.fontSize / 100f;
-			float num2 = 0f;
-			int num3 = 0;
-			switch (component.alignment)
+			float letterStep = spacing * (float)textComponent.fontSize / 100f;
+			float alignmentFactor = 0f;
+			int charIndex = 0;
+			switch (textComponent.alignment)
 			{
 			case TextAnchor.UpperLeft:
 			case TextAnchor.MiddleLeft:
 			case TextAnchor.LowerLeft:
-				num2 = 0f;
+				alignmentFactor = 0f;
 				break;
 			case TextAnchor.UpperCenter:
 			case TextAnchor.MiddleCenter:
 			case TextAnchor.LowerCenter:
-				num2 = 0.5f;
+				alignmentFactor = 0.5f;
 				break;
 			case TextAnchor.UpperRight:
 			case TextAnchor.MiddleRight:
 			case TextAnchor.LowerRight:
-				num2 = 1f;
+				alignmentFactor = 1f;
 				break;
 			}
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				string text = array[i];
+				string line = lines[i];
 				// Shifts the line back by a fraction set by alignment, so its anchor stays put. A
 				// centred 5-letter line with step 4 gives offsets -8, -4, 0, 4, 8.
-				float num4 = (float)(text.Length - 1) * num * num2;
-				for (int j = 0; j < text.Length; j++)
+				float lineShift = (float)(line.Length - 1) * letterStep * alignmentFactor;
+				for (int j = 0; j < line.Length; j++)
 				{
 					// Assumes six stream vertices (two triangles) per character, in text order.
-					int num5 = num3 * 6;
-					int num6 = num3 * 6 + 1;
-					int num7 = num3 * 6 + 2;
-					int num8 = num3 * 6 + 3;
-					int num9 = num3 * 6 + 4;
-					int num10 = num3 * 6 + 5;
+					int vertexIndex0 = charIndex * 6;
+					int vertexIndex1 = charIndex * 6 + 1;
+					int vertexIndex2 = charIndex * 6 + 2;
+					int vertexIndex3 = charIndex * 6 + 3;
+					int vertexIndex4 = charIndex * 6 + 4;
+					int vertexIndex5 = charIndex * 6 + 5;
 					// Stops quietly when the mesh has fewer quads than the string has characters.
-					if (num10 > verts.Count - 1)
+					if (vertexIndex5 > verts.Count - 1)
 					{
 						return;
 					}
-					UIVertex value = verts[num5];
-					UIVertex value2 = verts[num6];
-					UIVertex value3 = verts[num7];
-					UIVertex value4 = verts[num8];
-					UIVertex value5 = verts[num9];
-					UIVertex value6 = verts[num10];
-					b = Vector3.right * (num * (float)j - num4);
-					value.position += b;
-					value2.position += b;
-					value3.position += b;
-					value4.position += b;
-					value5.position += b;
-					value6.position += b;
-					verts[num5] = value;
-					verts[num6] = value2;
-					verts[num7] = value3;
-					verts[num8] = value4;
-					verts[num9] = value5;
-					verts[num10] = value6;
-					num3++;
+					UIVertex vertex0 = verts[vertexIndex0];
+					UIVertex vertex1 = verts[vertexIndex1];
+					UIVertex vertex2 = verts[vertexIndex2];
+					UIVertex vertex3 = verts[vertexIndex3];
+					UIVertex vertex4 = verts[vertexIndex4];
+					UIVertex vertex5 = verts[vertexIndex5];
+					offset = Vector3.right * (letterStep * (float)j - lineShift);
+					vertex0.position += offset;
+					vertex1.position += offset;
+					vertex2.position += offset;
+					vertex3.position += offset;
+					vertex4.position += offset;
+					vertex5.position += offset;
+					verts[vertexIndex0] = vertex0;
+					verts[vertexIndex1] = vertex1;
+					verts[vertexIndex2] = vertex2;
+					verts[vertexIndex3] = vertex3;
+					verts[vertexIndex4] = vertex4;
+					verts[vertexIndex5] = vertex5;
+					charIndex++;
 				}
 				// Skips the quad taken by the newline that Split removed.
-				num3++;
+				charIndex++;
 			}
 		}
 	}
