@@ -16,7 +16,7 @@ public class BoulderAudio : MonoBehaviour
 	{
 		// Rolling needs horizontal speed over 1 and a ground contact within the last 0.5 s, so a
 		// boulder in flight fades out.
-		if (Mathf.Abs(this.m_rigidBody.velocity.x) > 1f && Time.time < this.m_lastGroundContact + 0.5f)
+		if (Mathf.Abs(this.m_rigidBody.velocity.x) > k_rollingSpeedThresh && Time.time < this.m_lastGroundContact + k_groundContactThresh)
 		{
 			if (!this.m_rollingLoopAudio.isPlaying)
 			{
@@ -50,11 +50,11 @@ public class BoulderAudio : MonoBehaviour
 			Vector2 normal = contacts[i].normal;
 			// Only a contact whose normal points mostly upward (y above 0.75) counts as ground;
 			// the first such contact ends the scan.
-			if (normal.y > 0.75f)
+			if (normal.y > k_groundNormalThresh)
 			{
 				// The ground impact plays only after more than 1 s without ground contact and at
 				// most once every m_impactDeltaTime (7 s).
-				if (Time.time - this.m_lastGroundContact > 1f && Time.time > this.m_nextGroundImpact)
+				if (Time.time - this.m_lastGroundContact > k_groundImpactThresh && Time.time > this.m_nextGroundImpact)
 				{
 					this.m_nextGroundImpact = Time.time + this.m_impactDeltaTime;
 					this.m_groundImpactAudio.Play();
@@ -67,7 +67,7 @@ public class BoulderAudio : MonoBehaviour
 		}
 		// A horizontal relative speed above 10 counts as a truck hit, rate-limited separately from
 		// ground impacts.
-		if (Mathf.Abs(collision.relativeVelocity.x) > 10f && Time.time > this.m_nextTruckImpact)
+		if (Mathf.Abs(collision.relativeVelocity.x) > k_impactThresh && Time.time > this.m_nextTruckImpact)
 		{
 			this.m_nextTruckImpact = Time.time + this.m_impactDeltaTime;
 			this.m_truckImpactAudio.Play();

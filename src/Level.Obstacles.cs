@@ -29,7 +29,7 @@ public partial class Level : MonoBehaviour
 
                 // Unless the whole track is prebuilt, at most three pieces are pooled. For
                 // example, 7 ravines give 3 pooled ravines, or 7 when prebuilt.
-                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_ravineLevelSections.Count, 3) : aez.m_ravineLevelSections.Count;
+                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_ravineLevelSections.Count, k_maxPooledInstances) : aez.m_ravineLevelSections.Count;
                 // Each ravine needs two tiles, one for each edge, so the arrays hold twice the
                 // pooled count.
                 aez.m_ravineInstances = new GameObject[num * 2];
@@ -54,7 +54,7 @@ public partial class Level : MonoBehaviour
 
                 // Pieces are only placed here when every ravine has its own pooled copy. Beyond
                 // three sections without prebuilding, this method leaves the pool at the origin.
-                if (aez.m_ravineLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                if (aez.m_ravineLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
                 {
                     for (int j = 0; j < aez.m_ravineLevelSections.Count; j++)
                     {
@@ -90,7 +90,7 @@ public partial class Level : MonoBehaviour
                         aez.m_ravineTriggers[j].isTrigger = true;
                     }
 
-                    if (aez.m_ravineLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                    if (aez.m_ravineLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
                     {
                         for (int j = 0; j < aez.m_ravineLevelSections.Count; j++)
                         {
@@ -113,7 +113,7 @@ public partial class Level : MonoBehaviour
                             // Each pooled bridge uses m_bridgeSectionPoolSize consecutive array
                             // slots. For example, a pool size of 10 and 3 bridges give 30 slots
                             // per side.
-                            int num2 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeLevelSections.Count, 3) : aez.m_bridgeLevelSections.Count;
+                            int num2 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeLevelSections.Count, k_maxPooledInstances) : aez.m_bridgeLevelSections.Count;
                             aez.m_bridgeSectionsPlayer = new RopeBridgeSection[aez.m_bridgeSectionPoolSize * num2];
                             aez.m_bridgeSectionsOpponent = new RopeBridgeSection[aez.m_bridgeSectionPoolSize * num2];
                             for (int k = 0; k < aez.m_bridgeSectionPoolSize * num2; k++)
@@ -159,14 +159,14 @@ public partial class Level : MonoBehaviour
                                 }
                             }
 
-                            if (aez.m_bridgeLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                            if (aez.m_bridgeLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
                             {
                                 for (int l = 0; l < aez.m_bridgeLevelSections.Count; l++)
                                 {
                                     // The player and opponent copies of the same bridge get
                                     // opposite offsets of 3.9, so the two sides sit apart.
-                                    aez.PositionRopeBridge(aez.m_bridgeSectionsPlayer, l, aez.m_levelSections[aez.m_bridgeLevelSections[l]], -3.9f);
-                                    aez.PositionRopeBridge(aez.m_bridgeSectionsOpponent, l, aez.m_levelSections[aez.m_bridgeLevelSections[l]], 3.9f);
+                                    aez.PositionRopeBridge(aez.m_bridgeSectionsPlayer, l, aez.m_levelSections[aez.m_bridgeLevelSections[l]], -Z_LANE_OFFSET);
+                                    aez.PositionRopeBridge(aez.m_bridgeSectionsOpponent, l, aez.m_levelSections[aez.m_bridgeLevelSections[l]], Z_LANE_OFFSET);
                                 }
                             }
                         }
@@ -190,7 +190,7 @@ public partial class Level : MonoBehaviour
                             // Crumble pieces use the same pooling scheme as rope bridges, with
                             // m_bridgeCrumblePoolSize slots per bridge, but without hinge chaining
                             // or anchors.
-                            int num3 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeCrumbleLevelSections.Count, 3) : aez.m_bridgeCrumbleLevelSections.Count;
+                            int num3 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeCrumbleLevelSections.Count, k_maxPooledInstances) : aez.m_bridgeCrumbleLevelSections.Count;
                             aez.m_crumbleSectionsPlayer = new CrumbleBridgeSection[aez.m_bridgeCrumblePoolSize * num3];
                             aez.m_crumbleSectionsOpponent = new CrumbleBridgeSection[aez.m_bridgeCrumblePoolSize * num3];
                             GameObject gameObject5 = new GameObject("BridgeCrumbleSectionParent");
@@ -214,12 +214,12 @@ public partial class Level : MonoBehaviour
                                 aez.m_crumbleSectionsOpponent[m] = gameObject7.GetComponent<CrumbleBridgeSection>();
                             }
 
-                            if (aez.m_bridgeCrumbleLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                            if (aez.m_bridgeCrumbleLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
                             {
                                 for (int n = 0; n < aez.m_bridgeCrumbleLevelSections.Count; n++)
                                 {
-                                    aez.PositionCrumbleBridge(aez.m_crumbleSectionsPlayer, n, aez.m_levelSections[aez.m_bridgeCrumbleLevelSections[n]], -3.9f);
-                                    aez.PositionCrumbleBridge(aez.m_crumbleSectionsOpponent, n, aez.m_levelSections[aez.m_bridgeCrumbleLevelSections[n]], 3.9f);
+                                    aez.PositionCrumbleBridge(aez.m_crumbleSectionsPlayer, n, aez.m_levelSections[aez.m_bridgeCrumbleLevelSections[n]], -Z_LANE_OFFSET);
+                                    aez.PositionCrumbleBridge(aez.m_crumbleSectionsOpponent, n, aez.m_levelSections[aez.m_bridgeCrumbleLevelSections[n]], Z_LANE_OFFSET);
                                 }
                             }
                         }
@@ -246,7 +246,7 @@ public partial class Level : MonoBehaviour
                     }
                     else
                     {
-                        int num4 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgePlatformLevelSections.Count, 3) : aez.m_bridgePlatformLevelSections.Count;
+                        int num4 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgePlatformLevelSections.Count, k_maxPooledInstances) : aez.m_bridgePlatformLevelSections.Count;
                         aez.m_platformInstances = new GameObject[num4];
                         for (int num5 = 0; num5 < num4; num5++)
                         {
@@ -285,7 +285,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_drawbridgeLevelSections.Count, 3) : aez.m_drawbridgeLevelSections.Count;
+                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_drawbridgeLevelSections.Count, k_maxPooledInstances) : aez.m_drawbridgeLevelSections.Count;
                 aez.m_drawbridgeInstances = new GameObject[num];
                 aez.m_drawbridgesPlayer = new DrawBridgeSection[num];
                 aez.m_drawbridgesOpponent = new DrawBridgeSection[num];
@@ -336,7 +336,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                if (aez.m_drawbridgeLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                if (aez.m_drawbridgeLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
                 {
                     for (int k = 0; k < aez.m_drawbridgeLevelSections.Count; k++)
                     {
@@ -383,7 +383,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_loopLevelSections.Count, 3) : aez.m_loopLevelSections.Count;
+                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_loopLevelSections.Count, k_maxPooledInstances) : aez.m_loopLevelSections.Count;
                 aez.m_loopInstances = new GameObject[num];
                 aez.m_loopSections = new LoopSection[num];
                 for (int i = 0; i < num; i++)
@@ -394,7 +394,7 @@ public partial class Level : MonoBehaviour
                     aez.m_loopSections[i] = aez.m_loopInstances[i].GetComponent<LoopSection>();
                 }
 
-                if (aez.m_loopLevelSections.Count <= 3 || aez.m_preBuildTrackOn)
+                if (aez.m_loopLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
                 {
                     for (int j = 0; j < aez.m_loopLevelSections.Count; j++)
                     {
@@ -422,7 +422,7 @@ public partial class Level : MonoBehaviour
 
                 // This method and the ones after it test m_preBuildTrack, not m_preBuildTrackOn,
                 // to decide between a capped and a full pool.
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopSplitLevelSections.Count, 3) : aez.m_loopSplitLevelSections.Count;
+                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopSplitLevelSections.Count, k_maxPooledInstances) : aez.m_loopSplitLevelSections.Count;
                 aez.m_loopSplitInstances = new GameObject[num];
                 for (int i = 0; i < num; i++)
                 {
@@ -431,7 +431,7 @@ public partial class Level : MonoBehaviour
                     aez.m_loopSplitInstances[i].hideFlags = HideFlags.HideInHierarchy;
                 }
 
-                if (aez.m_loopSplitLevelSections.Count <= 3 || aez.m_preBuildTrack)
+                if (aez.m_loopSplitLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrack)
                 {
                     for (int j = 0; j < aez.m_loopSplitLevelSections.Count; j++)
                     {
@@ -453,7 +453,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopDoubleLevelSections.Count, 3) : aez.m_loopDoubleLevelSections.Count;
+                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopDoubleLevelSections.Count, k_maxPooledInstances) : aez.m_loopDoubleLevelSections.Count;
                 aez.m_loopDoubleInstances = new GameObject[num];
                 // Double loops reuse the LoopSection component and are later gathered together
                 // with the single loops.
@@ -466,7 +466,7 @@ public partial class Level : MonoBehaviour
                     aez.m_loopDoubleSections[i] = aez.m_loopDoubleInstances[i].GetComponent<LoopSection>();
                 }
 
-                if (aez.m_loopDoubleLevelSections.Count <= 3 || aez.m_preBuildTrack)
+                if (aez.m_loopDoubleLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrack)
                 {
                     for (int j = 0; j < aez.m_loopDoubleLevelSections.Count; j++)
                     {
@@ -526,7 +526,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_boosterLevelSections.Count, 3) : aez.m_boosterLevelSections.Count;
+                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_boosterLevelSections.Count, k_maxPooledInstances) : aez.m_boosterLevelSections.Count;
                 aez.m_boosterInstances = new GameObject[num];
                 aez.m_boosterSections = new BoosterSection[num];
                 for (int i = 0; i < num; i++)
@@ -537,7 +537,7 @@ public partial class Level : MonoBehaviour
                     aez.m_boosterSections[i] = aez.m_boosterInstances[i].GetComponent<BoosterSection>();
                 }
 
-                if (aez.m_boosterLevelSections.Count <= 3 || aez.m_preBuildTrack)
+                if (aez.m_boosterLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrack)
                 {
                     for (int j = 0; j < aez.m_boosterLevelSections.Count; j++)
                     {
@@ -577,7 +577,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_flipFlapLevelSections.Count, 3) : aez.m_flipFlapLevelSections.Count;
+                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_flipFlapLevelSections.Count, k_maxPooledInstances) : aez.m_flipFlapLevelSections.Count;
                 aez.m_flipFlapInstances = new GameObject[num];
                 for (int i = 0; i < num; i++)
                 {
@@ -586,7 +586,7 @@ public partial class Level : MonoBehaviour
                     aez.m_flipFlapInstances[i].hideFlags = HideFlags.HideInHierarchy;
                 }
 
-                if (aez.m_flipFlapLevelSections.Count <= 3 || aez.m_preBuildTrack)
+                if (aez.m_flipFlapLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrack)
                 {
                     for (int j = 0; j < aez.m_flipFlapLevelSections.Count; j++)
                     {
@@ -608,7 +608,7 @@ public partial class Level : MonoBehaviour
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_switchbackLevelSections.Count, 3) : aez.m_switchbackLevelSections.Count;
+                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_switchbackLevelSections.Count, k_maxPooledInstances) : aez.m_switchbackLevelSections.Count;
                 aez.m_switchbackInstances = new GameObject[num];
                 for (int i = 0; i < num; i++)
                 {
@@ -617,7 +617,7 @@ public partial class Level : MonoBehaviour
                     aez.m_switchbackInstances[i].hideFlags = HideFlags.HideInHierarchy;
                 }
 
-                if (aez.m_switchbackLevelSections.Count <= 3 || aez.m_preBuildTrack)
+                if (aez.m_switchbackLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrack)
                 {
                     for (int j = 0; j < aez.m_switchbackLevelSections.Count; j++)
                     {

@@ -90,7 +90,7 @@ public partial class Level : MonoBehaviour
                 // their surface types, instead of one per section.
                 int numberOfHillParts = m_preBuildTrackOn // Stop kicking when level is pre-built.
                     ? m_hillLevelSections.Count
-                    : Mathf.Min(m_hillLevelSections.Count, 3); // Create max 3 hill meshes and change their surface types, instead of constantly creating new ones.
+                    : Mathf.Min(m_hillLevelSections.Count, k_maxPooledInstances); // Create max 3 hill meshes and change their surface types, instead of constantly creating new ones.
                 m_hillMeshes = new Mesh[numberOfHillParts];
                 m_hillMeshRenderers = new MeshRenderer[numberOfHillParts];
                 // Colliders, effector colliders and effectors come in pairs per hill part: index
@@ -177,7 +177,7 @@ public partial class Level : MonoBehaviour
                 // With more than 3 sections and no pre-build, nothing is built here, and m_hillIDs
                 // and m_previousHillSection keep their values. Then the count of hill parts is at
                 // most 3, so indexing by section i here stays within the arrays.
-                if (m_hillLevelSections.Count <= 3 || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
+                if (m_hillLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
                 {
                     for (int i = 0; i < m_hillLevelSections.Count; ++i)
                     {
@@ -329,7 +329,7 @@ public partial class Level : MonoBehaviour
                     // moved between sections.
                     int numberOfCarCrushingParts = m_preBuildTrackOn
                         ? m_carCrushingLevelSections.Count
-                        : Mathf.Min(m_carCrushingLevelSections.Count, 3); // Create a max of three and move to different positions.
+                        : Mathf.Min(m_carCrushingLevelSections.Count, k_maxPooledInstances); // Create a max of three and move to different positions.
                     m_carCrushingInstances = new GameObject[numberOfCarCrushingParts];
                     m_carCrushingSections = new CarCrushingSection[numberOfCarCrushingParts];
                     m_carCrushingControllers = new List<CarCrushController>();
@@ -345,7 +345,7 @@ public partial class Level : MonoBehaviour
 
                     // As with hills, more than 3 sections without pre-build leaves the instances
                     // inactive and unplaced here.
-                    if (m_carCrushingLevelSections.Count <= 3 || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
+                    if (m_carCrushingLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
                     {
                         for (int i = 0; i < m_carCrushingLevelSections.Count; ++i)
                         {

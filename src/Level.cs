@@ -106,7 +106,7 @@ public partial class Level : MonoBehaviour
 			{
 				// The opponent starts at the same x of -5 as the player. The lanes are separated
 				// by z, not x.
-				m_opponentTruck.TruckController.ResetPosition(new Vector2(-5.0f, m_truckController.m_spawnHeight), true);
+				m_opponentTruck.TruckController.ResetPosition(new Vector2(k_spawnX, m_truckController.m_spawnHeight), true);
 
 				// Replay is restarted only when recorded opponent data exists; otherwise the
 				// opponent stays idle with RightInput off.
@@ -118,7 +118,7 @@ public partial class Level : MonoBehaviour
 
 				m_opponentTruck.TruckController.ResetWheelPositions();
 				m_opponentTruck.TruckController.RightInput = false;
-				m_opponentPosition = -5.0f;
+				m_opponentPosition = k_spawnX;
 			}
 		}
 
@@ -138,9 +138,9 @@ public partial class Level : MonoBehaviour
 			}
 			else
 			{
-				m_truckController.ResetPosition(new Vector2(-5.0f, m_truckController.m_spawnHeight));
+				m_truckController.ResetPosition(new Vector2(k_spawnX, m_truckController.m_spawnHeight));
 				m_furthestCheckpointPassed = null;
-				m_playerPosition = -5.0f;
+				m_playerPosition = k_spawnX;
 			}
 		}
 
@@ -154,14 +154,14 @@ public partial class Level : MonoBehaviour
 		// With more than three rope-bridge sections and no pre-built track, bridges are placed
 		// lazily as the player advances; resetting the previous section to -1 forces that
 		// placement to start again from the beginning.
-		if (m_bridgeLevelSections.Count <= 3 || m_preBuildTrackOn)
+		if (m_bridgeLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn)
 		{
 			for (int i = 0; i < m_bridgeLevelSections.Count; i++)
 			{
 				// The player lane is at z = -3.9 and the opponent lane at +3.9; every per-lane
 				// object mirrors these offsets.
-				PositionRopeBridge(m_bridgeSectionsPlayer, i, m_levelSections[m_bridgeLevelSections[i]], -3.9f);
-				PositionRopeBridge(m_bridgeSectionsOpponent, i, m_levelSections[m_bridgeLevelSections[i]], 3.9f);
+				PositionRopeBridge(m_bridgeSectionsPlayer, i, m_levelSections[m_bridgeLevelSections[i]], -Z_LANE_OFFSET);
+				PositionRopeBridge(m_bridgeSectionsOpponent, i, m_levelSections[m_bridgeLevelSections[i]], Z_LANE_OFFSET);
 			}
 		}
 		else
@@ -169,12 +169,12 @@ public partial class Level : MonoBehaviour
 			m_previousBridgeSection = -1;
 		}
 
-		if (m_bridgeCrumbleLevelSections.Count <= 3 || m_preBuildTrackOn)
+		if (m_bridgeCrumbleLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn)
 		{
 			for (int i = 0; i < m_bridgeCrumbleLevelSections.Count; i++)
 			{
-				PositionCrumbleBridge(m_crumbleSectionsPlayer, i, m_levelSections[m_bridgeCrumbleLevelSections[i]], -3.9f);
-				PositionCrumbleBridge(m_crumbleSectionsOpponent, i, m_levelSections[m_bridgeCrumbleLevelSections[i]], 3.9f);
+				PositionCrumbleBridge(m_crumbleSectionsPlayer, i, m_levelSections[m_bridgeCrumbleLevelSections[i]], -Z_LANE_OFFSET);
+				PositionCrumbleBridge(m_crumbleSectionsOpponent, i, m_levelSections[m_bridgeCrumbleLevelSections[i]], Z_LANE_OFFSET);
 			}
 		}
 		else
@@ -238,7 +238,7 @@ public partial class Level : MonoBehaviour
 		if (array != null)
 		{
 			// Make sure we aren't going to double up when we are also pre-building.
-			if (array.Length <= 3 || m_preBuildTrack)
+			if (array.Length <= k_maxPooledInstances || m_preBuildTrack)
 			{
 				for (int i = 0; i < array.Length; i++)
 				{
@@ -1228,7 +1228,7 @@ public partial class Level : MonoBehaviour
 			po.hideFlags = HideFlags.HideInHierarchy;
 			// The start-line explosives are placed at x = -18 in each lane (z = ±3.9), and the
 			// opponent copy is mirrored.
-			po.transform.position = new Vector3(-18f, 1f, -3.9f);
+			po.transform.position = new Vector3(-18f, 1f, -Z_LANE_OFFSET);
 
 			PropObject prop = po.GetComponent<PropObject>();
 			m_props.Add(prop);
@@ -1238,7 +1238,7 @@ public partial class Level : MonoBehaviour
 			po = GameObject.Instantiate(propExplosivePrefab, Vector3.zero, Quaternion.identity);
 			po.tag = "LevelAsset";
 			po.hideFlags = HideFlags.HideInHierarchy;
-			po.transform.position = new Vector3(-18f, 1f, 3.9f);
+			po.transform.position = new Vector3(-18f, 1f, Z_LANE_OFFSET);
 			po.transform.localScale = new Vector3(1,1,-1);
 
 			prop = po.GetComponent<PropObject>();

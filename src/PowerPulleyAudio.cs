@@ -50,10 +50,10 @@ public class PowerPulleyAudio : MonoBehaviour
 			this.m_lastV = y;
 			// An impact is a sharp acceleration (above 10) opposing a slow motion (speed under 1),
 			// i.e. a sudden stop.
-			if (Mathf.Abs(acceleration) > 10f && Mathf.Abs(y) < 1f && Mathf.Sign(acceleration) != Mathf.Sign(y))
+			if (Mathf.Abs(acceleration) > k_impactThresh && Mathf.Abs(y) < k_rollingSpeedThresh && Mathf.Sign(acceleration) != Mathf.Sign(y))
 			{
 				this.m_impactAudio.Play();
-				this.m_nextImpact = Time.time + 1f;
+				this.m_nextImpact = Time.time + k_impactDeltaTime;
 			}
 		}
 	}

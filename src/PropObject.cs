@@ -40,7 +40,7 @@ public class PropObject : MonoBehaviour
 
 	public SoundClipNames[] m_landingSounds;
 
-	public float m_landingThreshold = 0.6f;
+	public float m_landingThreshold = k_defaultLandingCollisionThreshold;
 
 	public bool m_breakable;
 
@@ -480,7 +480,7 @@ public class PropObject : MonoBehaviour
 				}
 				if (m_areaEffectorAntenna)
 				{
-					m_areaEffectorAntenna.forceMagnitude = m_windForce * m_windForceScale * 0.002f;
+					m_areaEffectorAntenna.forceMagnitude = m_windForce * m_windForceScale * k_antennaWindForceScale;
 				}
 			}
 			if (m_windType != 0 && m_particlesWindRoot)
@@ -849,7 +849,7 @@ public class PropObject : MonoBehaviour
 						// Uses the master's velocity so the debris carries the prop's motion.
 						Vector2 debrisVelocity = ((!(m_rigidbody != null)) ? Vector2.zero : m_rigidbody.velocity);
 						debrisVelocity += impactNormal * Mathf.Lerp(impactForce * 0.5f, impactForce, UnityEngine.Random.value);
-						m_debrisRigidbodies[i].velocity = debrisVelocity * 0.6f;
+						m_debrisRigidbodies[i].velocity = debrisVelocity * k_debrisVelocityScale;
 						m_debrisRigidbodies[i].angularVelocity = UnityEngine.Random.Range(-180f, 180f);
 					}
 				}
@@ -974,7 +974,7 @@ public class PropObject : MonoBehaviour
 		}
 		if (m_areaEffectorAntenna)
 		{
-			m_areaEffectorAntenna.forceMagnitude = m_windForce * m_windForceScale * 0.002f;
+			m_areaEffectorAntenna.forceMagnitude = m_windForce * m_windForceScale * k_antennaWindForceScale;
 		}
 		if (m_areaEffectorSnow)
 		{

@@ -19,11 +19,11 @@ public class SeeSawAudio : MonoBehaviour
 			float angularVelocity = this.m_rigidBody.angularVelocity;
 			float angularAcceleration = (angularVelocity - this.m_lastV) / Time.fixedDeltaTime;
 			this.m_lastV = angularVelocity;
-			if (Mathf.Abs(angularAcceleration) > 10f && Mathf.Abs(angularVelocity) < 1f && Mathf.Sign(angularAcceleration) != Mathf.Sign(angularVelocity))
+			if (Mathf.Abs(angularAcceleration) > k_impactThresh && Mathf.Abs(angularVelocity) < k_rollingSpeedThresh && Mathf.Sign(angularAcceleration) != Mathf.Sign(angularVelocity))
 			{
 				this.m_audioSource.Play();
 				// At most one knock per second.
-				this.m_nextImpact = Time.time + 1f;
+				this.m_nextImpact = Time.time + k_impactDeltaTime;
 			}
 		}
 	}

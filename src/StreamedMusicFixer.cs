@@ -55,9 +55,9 @@ public class StreamedMusicFixer : MonoBehaviour
 		if (this.m_isFadingIn)
 		{
 			// 0.5 s of silence after resume, then a 0.5 s sine ease up to the target.
-			if (Time.unscaledTime > this.m_fadeStart + 0.5f)
+			if (Time.unscaledTime > this.m_fadeStart + k_deadTime)
 			{
-				float fadeProgress = Mathf.Clamp01((Time.unscaledTime - this.m_fadeStart - 0.5f) / 0.5f);
+				float fadeProgress = Mathf.Clamp01((Time.unscaledTime - this.m_fadeStart - k_deadTime) / k_fadeTime);
 				this.m_audioSource.volume = CurveUtils.SineInOut(fadeProgress) * targetVolume;
 				// SineInOut is assumed to reach 1 at the end, letting volume equal the target and
 				// ending the fade.
@@ -98,7 +98,7 @@ public class StreamedMusicFixer : MonoBehaviour
 	private void OnSetMusicVolumeMultipler(Enum enumValue, object parameter)
 	{
 		float multiplier = 1f;
-		float duckRate = 2f;
+		float duckRate = k_defaultDuckRate;
 		if (parameter != null)
 		{
 			if (parameter is Array)
@@ -143,7 +143,7 @@ public class StreamedMusicFixer : MonoBehaviour
 
 	private float m_volumeMultiplier = 1f;
 
-	private float m_duckRate = 2f;
+	private float m_duckRate = k_defaultDuckRate;
 
 	private List<RouterSubscription> m_subscriptions = new List<RouterSubscription>();
 }
