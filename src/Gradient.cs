@@ -26,24 +26,15 @@ public class Gradient : BaseMeshEffect
 		{
 			List<UIVertex> list = new List<UIVertex>();
 			helper.GetUIVertexStream(list);
-			float minY;
-			UIVertex uIVertex = list[0];
-			minY = uIVertex.position.y;
-			float maxY;
-			UIVertex uIVertex2 = list[0];
-			maxY = uIVertex2.position.y;
-			float minX;
-			UIVertex uIVertex3 = list[0];
-			minX = uIVertex3.position.x;
-			float maxX;
-			UIVertex uIVertex4 = list[0];
-			maxX = uIVertex4.position.x;
+			float minY = list[0].position.y;
+			float maxY = list[0].position.y;
+			float minX = list[0].position.x;
+			float maxX = list[0].position.x;
 			// Finds the bounding box. Every vertex starts at the first one, so the else-if never
 			// misses a new minimum.
 			for (int i = 1; i < list.Count; i++)
 			{
-				UIVertex uIVertex5 = list[i];
-				float vertexY = uIVertex5.position.y;
+				float vertexY = list[i].position.y;
 				if (vertexY > maxY)
 				{
 					maxY = vertexY;
@@ -52,8 +43,7 @@ public class Gradient : BaseMeshEffect
 				{
 					minY = vertexY;
 				}
-				UIVertex uIVertex6 = list[i];
-				float vertexX = uIVertex6.position.x;
+				float vertexX = list[i].position.x;
 				if (vertexX > maxX)
 				{
 					maxX = vertexX;
