@@ -17,8 +17,8 @@ public partial class Level : MonoBehaviour
             // built for tracks that also have ravines.
             if (aez.m_render && aez.m_ravineLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Ravine", false, fallbackEnvironment + "Ravine", defaultEnvironment + "Ravine");
-                if (!resource)
+                GameObject ravinePrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Ravine", false, fallbackEnvironment + "Ravine", defaultEnvironment + "Ravine");
+                if (!ravinePrefab)
                 {
                     Debug.LogWarning("No ravine tile found with name " + aez.m_environmentType + "Ravine.");
                     // Turning rendering off here also makes every later generator that checks
@@ -29,14 +29,14 @@ public partial class Level : MonoBehaviour
 
                 // Unless the whole track is prebuilt, at most three pieces are pooled. For
                 // example, 7 ravines give 3 pooled ravines, or 7 when prebuilt.
-                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_ravineLevelSections.Count, k_maxPooledInstances) : aez.m_ravineLevelSections.Count;
+                int ravinePoolCount = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_ravineLevelSections.Count, k_maxPooledInstances) : aez.m_ravineLevelSections.Count;
                 // Each ravine needs two tiles, one for each edge, so the arrays hold twice the
                 // pooled count.
-                aez.m_ravineInstances = new GameObject[num * 2];
-                aez.m_ravineSections = new RavineSection[num * 2];
-                for (int i = 0; i < num * 2; i++)
+                aez.m_ravineInstances = new GameObject[ravinePoolCount * 2];
+                aez.m_ravineSections = new RavineSection[ravinePoolCount * 2];
+                for (int i = 0; i < ravinePoolCount * 2; i++)
                 {
-                    aez.m_ravineInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_ravineInstances[i] = Object.Instantiate<GameObject>(ravinePrefab, Vector3.zero, Quaternion.identity);
                     aez.m_ravineInstances[i].tag = "LevelAsset";
                     aez.m_ravineInstances[i].hideFlags = HideFlags.HideInHierarchy;
                     aez.m_ravineSections[i] = aez.m_ravineInstances[i].GetComponent<RavineSection>();
@@ -45,7 +45,7 @@ public partial class Level : MonoBehaviour
                     aez.m_bridgeOffset = aez.m_ravineSections[i].m_bridgeOffset;
                 }
 
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < ravinePoolCount; j++)
                 {
                     // Odd slots hold the far-edge tile. A negative X scale mirrors it so it faces
                     // back across the gap toward the even slot's tile.
@@ -69,9 +69,9 @@ public partial class Level : MonoBehaviour
                     }
                 }
 
-                // There is one trigger per ravine, not per tile, so its length is num rather than
-                // num * 2.
-                aez.m_ravineTriggers = new EdgeCollider2D[num];
+                // There is one trigger per ravine, not per tile, so its length is ravinePoolCount
+                // rather than ravinePoolCount * 2.
+                aez.m_ravineTriggers = new EdgeCollider2D[ravinePoolCount];
                 // Triggers and bridges carry physics and are only created while the game is
                 // running, never in edit mode.
                 if (Application.isPlaying)
@@ -79,14 +79,14 @@ public partial class Level : MonoBehaviour
                     aez.m_ravineTriggerObject = new GameObject("RavineTriggerParent");
                     aez.m_ravineTriggerObject.tag = "LevelAsset";
                     aez.m_ravineTriggerObject.hideFlags = HideFlags.HideInHierarchy;
-                    for (int j = 0; j < num; j++)
+                    for (int j = 0; j < ravinePoolCount; j++)
                     {
-                        GameObject gameObject = new GameObject("RavineDeathTrigger");
-                        gameObject.transform.parent = aez.m_ravineTriggerObject.transform;
-                        gameObject.tag = "RavineDeathTrigger";
+                        GameObject deathTrigger = new GameObject("RavineDeathTrigger");
+                        deathTrigger.transform.parent = aez.m_ravineTriggerObject.transform;
+                        deathTrigger.tag = "RavineDeathTrigger";
                         // These edge colliders have no points yet. GenerateHillCollider later
                         // gives them the shape of their ravine section.
-                        aez.m_ravineTriggers[j] = gameObject.AddComponent<EdgeCollider2D>();
+                        aez.m_ravineTriggers[j] = deathTrigger.AddComponent<EdgeCollider2D>();
                         aez.m_ravineTriggers[j].isTrigger = true;
                     }
 
@@ -100,44 +100,44 @@ public partial class Level : MonoBehaviour
 
                     if (aez.m_bridgeLevelSections.Count > 0)
                     {
-                        GameObject resource2 = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "BridgeSection", false, fallbackEnvironment + "BridgeSection", defaultEnvironment + "BridgeSection");
-                        if (!resource2)
+                        GameObject bridgeSectionPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "BridgeSection", false, fallbackEnvironment + "BridgeSection", defaultEnvironment + "BridgeSection");
+                        if (!bridgeSectionPrefab)
                         {
                             Debug.LogWarning("No bridge section found with name " + aez.m_environmentType + "BridgeSection.");
                         }
-                        else if (resource2.GetComponent<RopeBridgeSection>() && resource2.GetComponent<Rigidbody2D>() && resource2.GetComponent<Collider2D>() && resource2.GetComponent<HingeJoint2D>() && resource2.GetComponent<MeshRenderer>())
+                        else if (bridgeSectionPrefab.GetComponent<RopeBridgeSection>() && bridgeSectionPrefab.GetComponent<Rigidbody2D>() && bridgeSectionPrefab.GetComponent<Collider2D>() && bridgeSectionPrefab.GetComponent<HingeJoint2D>() && bridgeSectionPrefab.GetComponent<MeshRenderer>())
                         {
-                            GameObject gameObject2 = new GameObject("BridgeSectionParent");
-                            gameObject2.tag = "LevelAsset";
-                            gameObject2.hideFlags = HideFlags.HideInHierarchy;
+                            GameObject bridgeSectionParent = new GameObject("BridgeSectionParent");
+                            bridgeSectionParent.tag = "LevelAsset";
+                            bridgeSectionParent.hideFlags = HideFlags.HideInHierarchy;
                             // Each pooled bridge uses m_bridgeSectionPoolSize consecutive array
                             // slots. For example, a pool size of 10 and 3 bridges give 30 slots
                             // per side.
-                            int num2 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeLevelSections.Count, k_maxPooledInstances) : aez.m_bridgeLevelSections.Count;
-                            aez.m_bridgeSectionsPlayer = new RopeBridgeSection[aez.m_bridgeSectionPoolSize * num2];
-                            aez.m_bridgeSectionsOpponent = new RopeBridgeSection[aez.m_bridgeSectionPoolSize * num2];
-                            for (int k = 0; k < aez.m_bridgeSectionPoolSize * num2; k++)
+                            int bridgePoolCount = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeLevelSections.Count, k_maxPooledInstances) : aez.m_bridgeLevelSections.Count;
+                            aez.m_bridgeSectionsPlayer = new RopeBridgeSection[aez.m_bridgeSectionPoolSize * bridgePoolCount];
+                            aez.m_bridgeSectionsOpponent = new RopeBridgeSection[aez.m_bridgeSectionPoolSize * bridgePoolCount];
+                            for (int k = 0; k < aez.m_bridgeSectionPoolSize * bridgePoolCount; k++)
                             {
                                 // Player and opponent each get their own copy of every plank, so
                                 // each copy only collides with its own side's layer.
-                                GameObject gameObject3 = Object.Instantiate<GameObject>(resource2, Vector3.zero, Quaternion.identity);
-                                GameObject gameObject4 = Object.Instantiate<GameObject>(resource2, Vector3.zero, Quaternion.identity);
-                                gameObject3.transform.parent = gameObject2.transform;
-                                gameObject4.transform.parent = gameObject2.transform;
-                                gameObject3.tag = "LevelAsset";
-                                gameObject4.tag = "LevelAsset";
+                                GameObject playerPlank = Object.Instantiate<GameObject>(bridgeSectionPrefab, Vector3.zero, Quaternion.identity);
+                                GameObject opponentPlank = Object.Instantiate<GameObject>(bridgeSectionPrefab, Vector3.zero, Quaternion.identity);
+                                playerPlank.transform.parent = bridgeSectionParent.transform;
+                                opponentPlank.transform.parent = bridgeSectionParent.transform;
+                                playerPlank.tag = "LevelAsset";
+                                opponentPlank.tag = "LevelAsset";
                                 // LayerMask.NameToLayer returns -1 when the layer name is not
                                 // defined in the project settings.
-                                gameObject3.layer = LayerMask.NameToLayer("Player Only");
-                                gameObject4.layer = LayerMask.NameToLayer("Opponent Only");
-                                gameObject3.hideFlags = HideFlags.HideInHierarchy;
-                                gameObject4.hideFlags = HideFlags.HideInHierarchy;
+                                playerPlank.layer = LayerMask.NameToLayer("Player Only");
+                                opponentPlank.layer = LayerMask.NameToLayer("Opponent Only");
+                                playerPlank.hideFlags = HideFlags.HideInHierarchy;
+                                opponentPlank.hideFlags = HideFlags.HideInHierarchy;
                                 // Planks start inactive, and PositionRopeBridge is what lays them
                                 // out.
-                                gameObject3.SetActive(false);
-                                gameObject4.SetActive(false);
-                                aez.m_bridgeSectionsPlayer[k] = gameObject3.GetComponent<RopeBridgeSection>();
-                                aez.m_bridgeSectionsOpponent[k] = gameObject4.GetComponent<RopeBridgeSection>();
+                                playerPlank.SetActive(false);
+                                opponentPlank.SetActive(false);
+                                aez.m_bridgeSectionsPlayer[k] = playerPlank.GetComponent<RopeBridgeSection>();
+                                aez.m_bridgeSectionsOpponent[k] = opponentPlank.GetComponent<RopeBridgeSection>();
                                 // Every slot that is a multiple of poolSize starts a new bridge.
                                 // With a pool size of 10, those are 0, 10, 20 and so on. Every
                                 // other plank hangs from the plank before it in its own chain.
@@ -174,44 +174,44 @@ public partial class Level : MonoBehaviour
                         {
                             Debug.LogWarning("Bridge section with name " + aez.m_environmentType + "BridgeSection requires a Rigidbody2D and a HingeJoint2D.");
                             // The prefab is unloaded so an unusable asset does not stay in memory.
-                            Resources.UnloadAsset(resource2);
+                            Resources.UnloadAsset(bridgeSectionPrefab);
                         }
                     }
 
                     if (aez.m_bridgeCrumbleLevelSections.Count > 0)
                     {
-                        GameObject resource3 = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "BridgeCrumble", false, fallbackEnvironment + "BridgeCrumble", defaultEnvironment + "BridgeCrumble");
-                        if (!resource3)
+                        GameObject crumblePrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "BridgeCrumble", false, fallbackEnvironment + "BridgeCrumble", defaultEnvironment + "BridgeCrumble");
+                        if (!crumblePrefab)
                         {
                             Debug.LogWarning("No crumble section found with name " + aez.m_environmentType + "BridgeCrumble.");
                         }
-                        else if (resource3.GetComponent<CrumbleBridgeSection>() && resource3.GetComponent<Rigidbody2D>() && resource3.GetComponent<Collider2D>())
+                        else if (crumblePrefab.GetComponent<CrumbleBridgeSection>() && crumblePrefab.GetComponent<Rigidbody2D>() && crumblePrefab.GetComponent<Collider2D>())
                         {
                             // Crumble pieces use the same pooling scheme as rope bridges, with
                             // m_bridgeCrumblePoolSize slots per bridge, but without hinge chaining
                             // or anchors.
-                            int num3 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeCrumbleLevelSections.Count, k_maxPooledInstances) : aez.m_bridgeCrumbleLevelSections.Count;
-                            aez.m_crumbleSectionsPlayer = new CrumbleBridgeSection[aez.m_bridgeCrumblePoolSize * num3];
-                            aez.m_crumbleSectionsOpponent = new CrumbleBridgeSection[aez.m_bridgeCrumblePoolSize * num3];
-                            GameObject gameObject5 = new GameObject("BridgeCrumbleSectionParent");
-                            gameObject5.tag = "LevelAsset";
-                            gameObject5.hideFlags = HideFlags.HideInHierarchy;
-                            for (int m = 0; m < aez.m_bridgeCrumblePoolSize * num3; m++)
+                            int crumblePoolCount = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgeCrumbleLevelSections.Count, k_maxPooledInstances) : aez.m_bridgeCrumbleLevelSections.Count;
+                            aez.m_crumbleSectionsPlayer = new CrumbleBridgeSection[aez.m_bridgeCrumblePoolSize * crumblePoolCount];
+                            aez.m_crumbleSectionsOpponent = new CrumbleBridgeSection[aez.m_bridgeCrumblePoolSize * crumblePoolCount];
+                            GameObject crumbleSectionParent = new GameObject("BridgeCrumbleSectionParent");
+                            crumbleSectionParent.tag = "LevelAsset";
+                            crumbleSectionParent.hideFlags = HideFlags.HideInHierarchy;
+                            for (int m = 0; m < aez.m_bridgeCrumblePoolSize * crumblePoolCount; m++)
                             {
-                                GameObject gameObject6 = Object.Instantiate<GameObject>(resource3, Vector3.zero, Quaternion.identity);
-                                GameObject gameObject7 = Object.Instantiate<GameObject>(resource3, Vector3.zero, Quaternion.identity);
-                                gameObject6.transform.parent = gameObject5.transform;
-                                gameObject7.transform.parent = gameObject5.transform;
-                                gameObject6.tag = "LevelAsset";
-                                gameObject7.tag = "LevelAsset";
-                                gameObject6.layer = LayerMask.NameToLayer("Player Only");
-                                gameObject7.layer = LayerMask.NameToLayer("Opponent Only");
-                                gameObject6.hideFlags = HideFlags.HideInHierarchy;
-                                gameObject7.hideFlags = HideFlags.HideInHierarchy;
-                                gameObject6.SetActive(false);
-                                gameObject7.SetActive(false);
-                                aez.m_crumbleSectionsPlayer[m] = gameObject6.GetComponent<CrumbleBridgeSection>();
-                                aez.m_crumbleSectionsOpponent[m] = gameObject7.GetComponent<CrumbleBridgeSection>();
+                                GameObject playerCrumblePiece = Object.Instantiate<GameObject>(crumblePrefab, Vector3.zero, Quaternion.identity);
+                                GameObject opponentCrumblePiece = Object.Instantiate<GameObject>(crumblePrefab, Vector3.zero, Quaternion.identity);
+                                playerCrumblePiece.transform.parent = crumbleSectionParent.transform;
+                                opponentCrumblePiece.transform.parent = crumbleSectionParent.transform;
+                                playerCrumblePiece.tag = "LevelAsset";
+                                opponentCrumblePiece.tag = "LevelAsset";
+                                playerCrumblePiece.layer = LayerMask.NameToLayer("Player Only");
+                                opponentCrumblePiece.layer = LayerMask.NameToLayer("Opponent Only");
+                                playerCrumblePiece.hideFlags = HideFlags.HideInHierarchy;
+                                opponentCrumblePiece.hideFlags = HideFlags.HideInHierarchy;
+                                playerCrumblePiece.SetActive(false);
+                                opponentCrumblePiece.SetActive(false);
+                                aez.m_crumbleSectionsPlayer[m] = playerCrumblePiece.GetComponent<CrumbleBridgeSection>();
+                                aez.m_crumbleSectionsOpponent[m] = opponentCrumblePiece.GetComponent<CrumbleBridgeSection>();
                             }
 
                             if (aez.m_bridgeCrumbleLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn)
@@ -226,7 +226,7 @@ public partial class Level : MonoBehaviour
                         else
                         {
                             Debug.LogWarning("Crumble section with name " + aez.m_environmentType + "BridgeCrumble is missing one or more required components.");
-                            Resources.UnloadAsset(resource3);
+                            Resources.UnloadAsset(crumblePrefab);
                         }
 
                         // This runs even when the crumble prefab failed to load or validate, so it
@@ -239,30 +239,30 @@ public partial class Level : MonoBehaviour
                 {
                     // Platforms are built outside the play-mode check, so they also appear in the
                     // editor.
-                    GameObject resource4 = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "BridgePlatform", false, fallbackEnvironment + "BridgePlatform", defaultEnvironment + "BridgePlatform");
-                    if (!resource4)
+                    GameObject platformPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "BridgePlatform", false, fallbackEnvironment + "BridgePlatform", defaultEnvironment + "BridgePlatform");
+                    if (!platformPrefab)
                     {
                         Debug.LogWarning("No platform bridge section found with name " + aez.m_environmentType + "BridgePlatform.");
                     }
                     else
                     {
-                        int num4 = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgePlatformLevelSections.Count, k_maxPooledInstances) : aez.m_bridgePlatformLevelSections.Count;
-                        aez.m_platformInstances = new GameObject[num4];
-                        for (int num5 = 0; num5 < num4; num5++)
+                        int platformPoolCount = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_bridgePlatformLevelSections.Count, k_maxPooledInstances) : aez.m_bridgePlatformLevelSections.Count;
+                        aez.m_platformInstances = new GameObject[platformPoolCount];
+                        for (int i = 0; i < platformPoolCount; i++)
                         {
-                            aez.m_platformInstances[num5] = Object.Instantiate<GameObject>(resource4, Vector3.zero, Quaternion.identity);
-                            aez.m_platformInstances[num5].tag = "LevelAsset";
-                            aez.m_platformInstances[num5].hideFlags = HideFlags.HideInHierarchy;
+                            aez.m_platformInstances[i] = Object.Instantiate<GameObject>(platformPrefab, Vector3.zero, Quaternion.identity);
+                            aez.m_platformInstances[i].tag = "LevelAsset";
+                            aez.m_platformInstances[i].hideFlags = HideFlags.HideInHierarchy;
                         }
                     }
 
                     // Placement uses m_platformInstances, which this method only fills when the
                     // prefab loaded.
-                    if (resource4 && (aez.m_bridgePlatformLevelSections.Count <= 3 || aez.m_preBuildTrackOn))
+                    if (platformPrefab && (aez.m_bridgePlatformLevelSections.Count <= 3 || aez.m_preBuildTrackOn))
                     {
-                        for (int num6 = 0; num6 < aez.m_bridgePlatformLevelSections.Count; num6++)
+                        for (int j = 0; j < aez.m_bridgePlatformLevelSections.Count; j++)
                         {
-                            aez.PositionBridgePlatform(aez.m_platformInstances[num6], aez.m_levelSections[aez.m_bridgePlatformLevelSections[num6]]);
+                            aez.PositionBridgePlatform(aez.m_platformInstances[j], aez.m_levelSections[aez.m_bridgePlatformLevelSections[j]]);
                         }
                     }
                 }
@@ -277,38 +277,38 @@ public partial class Level : MonoBehaviour
         {
             if (aez.m_render && aez.m_drawbridgeLevelSections.Count > 0 && Application.isPlaying)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Drawbridge", false, fallbackEnvironment + "Drawbridge", defaultEnvironment + "Drawbridge");
-                if (!resource)
+                GameObject drawbridgePrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Drawbridge", false, fallbackEnvironment + "Drawbridge", defaultEnvironment + "Drawbridge");
+                if (!drawbridgePrefab)
                 {
                     Debug.LogWarning("No drawbridge found with name " + aez.m_environmentType + "Drawbridge.");
                     aez.m_render = false;
                     return;
                 }
 
-                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_drawbridgeLevelSections.Count, k_maxPooledInstances) : aez.m_drawbridgeLevelSections.Count;
-                aez.m_drawbridgeInstances = new GameObject[num];
-                aez.m_drawbridgesPlayer = new DrawBridgeSection[num];
-                aez.m_drawbridgesOpponent = new DrawBridgeSection[num];
-                aez.m_drawbridgeTriggersPlayer = new EdgeCollider2D[num];
-                aez.m_drawbridgeTriggersOpponent = new EdgeCollider2D[num];
-                for (int i = 0; i < num; i++)
+                int drawbridgePoolCount = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_drawbridgeLevelSections.Count, k_maxPooledInstances) : aez.m_drawbridgeLevelSections.Count;
+                aez.m_drawbridgeInstances = new GameObject[drawbridgePoolCount];
+                aez.m_drawbridgesPlayer = new DrawBridgeSection[drawbridgePoolCount];
+                aez.m_drawbridgesOpponent = new DrawBridgeSection[drawbridgePoolCount];
+                aez.m_drawbridgeTriggersPlayer = new EdgeCollider2D[drawbridgePoolCount];
+                aez.m_drawbridgeTriggersOpponent = new EdgeCollider2D[drawbridgePoolCount];
+                for (int i = 0; i < drawbridgePoolCount; i++)
                 {
-                    aez.m_drawbridgeInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_drawbridgeInstances[i] = Object.Instantiate<GameObject>(drawbridgePrefab, Vector3.zero, Quaternion.identity);
                     aez.m_drawbridgeInstances[i].tag = "LevelAsset";
                     aez.m_drawbridgeInstances[i].hideFlags = HideFlags.HideInHierarchy;
-                    DrawBridgeSection[] componentsInChildren = aez.m_drawbridgeInstances[i].GetComponentsInChildren<DrawBridgeSection>();
-                    for (int j = 0; j < componentsInChildren.Length; j++)
+                    DrawBridgeSection[] drawbridgeHalves = aez.m_drawbridgeInstances[i].GetComponentsInChildren<DrawBridgeSection>();
+                    for (int j = 0; j < drawbridgeHalves.Length; j++)
                     {
                         // The match is on a substring of the layer name. A layer whose name
                         // contains "Player" is checked first and is always taken as the player
                         // half.
-                        if (LayerMask.LayerToName(componentsInChildren[j].gameObject.layer).Contains("Player"))
+                        if (LayerMask.LayerToName(drawbridgeHalves[j].gameObject.layer).Contains("Player"))
                         {
-                            aez.m_drawbridgesPlayer[i] = componentsInChildren[j];
+                            aez.m_drawbridgesPlayer[i] = drawbridgeHalves[j];
                         }
-                        else if (LayerMask.LayerToName(componentsInChildren[j].gameObject.layer).Contains("Opponent"))
+                        else if (LayerMask.LayerToName(drawbridgeHalves[j].gameObject.layer).Contains("Opponent"))
                         {
-                            aez.m_drawbridgesOpponent[i] = componentsInChildren[j];
+                            aez.m_drawbridgesOpponent[i] = drawbridgeHalves[j];
                         }
                     }
 
@@ -366,8 +366,8 @@ public partial class Level : MonoBehaviour
             // Builds the single loops and records their start and end points on each LoopSection.
             if (aez.m_render && aez.m_loopLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Loop", false, fallbackEnvironment + "Loop", defaultEnvironment + "Loop");
-                if (!resource)
+                GameObject loopPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Loop", false, fallbackEnvironment + "Loop", defaultEnvironment + "Loop");
+                if (!loopPrefab)
                 {
                     Debug.LogWarning("No loop found with name " + aez.m_environmentType + "Loop.");
                     aez.m_render = false;
@@ -376,19 +376,19 @@ public partial class Level : MonoBehaviour
 
                 // The LoopSection component is required, because start and end positions are
                 // written through it.
-                if (!resource.GetComponent<LoopSection>())
+                if (!loopPrefab.GetComponent<LoopSection>())
                 {
-                    Debug.LogWarning("No LoopSection script found on " + resource.name);
+                    Debug.LogWarning("No LoopSection script found on " + loopPrefab.name);
                     aez.m_render = false;
                     return;
                 }
 
-                int num = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_loopLevelSections.Count, k_maxPooledInstances) : aez.m_loopLevelSections.Count;
-                aez.m_loopInstances = new GameObject[num];
-                aez.m_loopSections = new LoopSection[num];
-                for (int i = 0; i < num; i++)
+                int loopPoolCount = !aez.m_preBuildTrackOn ? Mathf.Min(aez.m_loopLevelSections.Count, k_maxPooledInstances) : aez.m_loopLevelSections.Count;
+                aez.m_loopInstances = new GameObject[loopPoolCount];
+                aez.m_loopSections = new LoopSection[loopPoolCount];
+                for (int i = 0; i < loopPoolCount; i++)
                 {
-                    aez.m_loopInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_loopInstances[i] = Object.Instantiate<GameObject>(loopPrefab, Vector3.zero, Quaternion.identity);
                     aez.m_loopInstances[i].tag = "LevelAsset";
                     aez.m_loopInstances[i].hideFlags = HideFlags.HideInHierarchy;
                     aez.m_loopSections[i] = aez.m_loopInstances[i].GetComponent<LoopSection>();
@@ -412,8 +412,8 @@ public partial class Level : MonoBehaviour
         {
             if (aez.m_render && aez.m_loopSplitLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "LoopSplit", false, fallbackEnvironment + "LoopSplit", defaultEnvironment + "LoopSplit");
-                if (!resource)
+                GameObject loopSplitPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "LoopSplit", false, fallbackEnvironment + "LoopSplit", defaultEnvironment + "LoopSplit");
+                if (!loopSplitPrefab)
                 {
                     Debug.LogWarning("No loop found with name " + aez.m_environmentType + "LoopSplit.");
                     aez.m_render = false;
@@ -422,11 +422,11 @@ public partial class Level : MonoBehaviour
 
                 // This method and the ones after it test m_preBuildTrack, not m_preBuildTrackOn,
                 // to decide between a capped and a full pool.
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopSplitLevelSections.Count, k_maxPooledInstances) : aez.m_loopSplitLevelSections.Count;
-                aez.m_loopSplitInstances = new GameObject[num];
-                for (int i = 0; i < num; i++)
+                int loopSplitPoolCount = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopSplitLevelSections.Count, k_maxPooledInstances) : aez.m_loopSplitLevelSections.Count;
+                aez.m_loopSplitInstances = new GameObject[loopSplitPoolCount];
+                for (int i = 0; i < loopSplitPoolCount; i++)
                 {
-                    aez.m_loopSplitInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_loopSplitInstances[i] = Object.Instantiate<GameObject>(loopSplitPrefab, Vector3.zero, Quaternion.identity);
                     aez.m_loopSplitInstances[i].tag = "LevelAsset";
                     aez.m_loopSplitInstances[i].hideFlags = HideFlags.HideInHierarchy;
                 }
@@ -445,22 +445,22 @@ public partial class Level : MonoBehaviour
         {
             if (aez.m_render && aez.m_loopDoubleLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "LoopDouble", false, fallbackEnvironment + "LoopDouble", defaultEnvironment + "LoopDouble");
-                if (!resource)
+                GameObject loopDoublePrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "LoopDouble", false, fallbackEnvironment + "LoopDouble", defaultEnvironment + "LoopDouble");
+                if (!loopDoublePrefab)
                 {
                     Debug.LogWarning("No loop found with name " + aez.m_environmentType + "LoopDouble.");
                     aez.m_render = false;
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopDoubleLevelSections.Count, k_maxPooledInstances) : aez.m_loopDoubleLevelSections.Count;
-                aez.m_loopDoubleInstances = new GameObject[num];
+                int loopDoublePoolCount = !aez.m_preBuildTrack ? Mathf.Min(aez.m_loopDoubleLevelSections.Count, k_maxPooledInstances) : aez.m_loopDoubleLevelSections.Count;
+                aez.m_loopDoubleInstances = new GameObject[loopDoublePoolCount];
                 // Double loops reuse the LoopSection component and are later gathered together
                 // with the single loops.
-                aez.m_loopDoubleSections = new LoopSection[num];
-                for (int i = 0; i < num; i++)
+                aez.m_loopDoubleSections = new LoopSection[loopDoublePoolCount];
+                for (int i = 0; i < loopDoublePoolCount; i++)
                 {
-                    aez.m_loopDoubleInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_loopDoubleInstances[i] = Object.Instantiate<GameObject>(loopDoublePrefab, Vector3.zero, Quaternion.identity);
                     aez.m_loopDoubleInstances[i].tag = "LevelAsset";
                     aez.m_loopDoubleInstances[i].hideFlags = HideFlags.HideInHierarchy;
                     aez.m_loopDoubleSections[i] = aez.m_loopDoubleInstances[i].GetComponent<LoopSection>();
@@ -511,27 +511,27 @@ public partial class Level : MonoBehaviour
         {
             if (aez.m_render && aez.m_boosterLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Booster", false, fallbackEnvironment + "Booster", defaultEnvironment + "Booster");
-                if (!resource)
+                GameObject boosterPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Booster", false, fallbackEnvironment + "Booster", defaultEnvironment + "Booster");
+                if (!boosterPrefab)
                 {
                     Debug.LogWarning("No booster found with name " + aez.m_environmentType + "Booster.");
                     aez.m_render = false;
                     return;
                 }
 
-                if (!resource.GetComponent<BoosterSection>())
+                if (!boosterPrefab.GetComponent<BoosterSection>())
                 {
-                    Debug.LogWarning("No BoosterSection script found on " + resource.name);
+                    Debug.LogWarning("No BoosterSection script found on " + boosterPrefab.name);
                     aez.m_render = false;
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_boosterLevelSections.Count, k_maxPooledInstances) : aez.m_boosterLevelSections.Count;
-                aez.m_boosterInstances = new GameObject[num];
-                aez.m_boosterSections = new BoosterSection[num];
-                for (int i = 0; i < num; i++)
+                int boosterPoolCount = !aez.m_preBuildTrack ? Mathf.Min(aez.m_boosterLevelSections.Count, k_maxPooledInstances) : aez.m_boosterLevelSections.Count;
+                aez.m_boosterInstances = new GameObject[boosterPoolCount];
+                aez.m_boosterSections = new BoosterSection[boosterPoolCount];
+                for (int i = 0; i < boosterPoolCount; i++)
                 {
-                    aez.m_boosterInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_boosterInstances[i] = Object.Instantiate<GameObject>(boosterPrefab, Vector3.zero, Quaternion.identity);
                     aez.m_boosterInstances[i].tag = "LevelAsset";
                     aez.m_boosterInstances[i].hideFlags = HideFlags.HideInHierarchy;
                     aez.m_boosterSections[i] = aez.m_boosterInstances[i].GetComponent<BoosterSection>();
@@ -569,19 +569,19 @@ public partial class Level : MonoBehaviour
         {
             if (aez.m_render && aez.m_flipFlapLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "FlipFlaps", false, fallbackEnvironment + "FlipFlaps", defaultEnvironment + "FlipFlaps");
-                if (!resource)
+                GameObject flipFlapPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "FlipFlaps", false, fallbackEnvironment + "FlipFlaps", defaultEnvironment + "FlipFlaps");
+                if (!flipFlapPrefab)
                 {
                     Debug.LogWarning("No flip flaps found with name " + aez.m_environmentType + "FlipFlaps.");
                     aez.m_render = false;
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_flipFlapLevelSections.Count, k_maxPooledInstances) : aez.m_flipFlapLevelSections.Count;
-                aez.m_flipFlapInstances = new GameObject[num];
-                for (int i = 0; i < num; i++)
+                int flipFlapPoolCount = !aez.m_preBuildTrack ? Mathf.Min(aez.m_flipFlapLevelSections.Count, k_maxPooledInstances) : aez.m_flipFlapLevelSections.Count;
+                aez.m_flipFlapInstances = new GameObject[flipFlapPoolCount];
+                for (int i = 0; i < flipFlapPoolCount; i++)
                 {
-                    aez.m_flipFlapInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_flipFlapInstances[i] = Object.Instantiate<GameObject>(flipFlapPrefab, Vector3.zero, Quaternion.identity);
                     aez.m_flipFlapInstances[i].tag = "LevelAsset";
                     aez.m_flipFlapInstances[i].hideFlags = HideFlags.HideInHierarchy;
                 }
@@ -600,19 +600,19 @@ public partial class Level : MonoBehaviour
         {
             if (aez.m_render && aez.m_switchbackLevelSections.Count > 0)
             {
-                GameObject resource = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Switchback", false, fallbackEnvironment + "Switchback", defaultEnvironment + "Switchback");
-                if (!resource)
+                GameObject switchbackPrefab = ResourceManager.LoadResource<GameObject>(aez.m_environmentType + "Switchback", false, fallbackEnvironment + "Switchback", defaultEnvironment + "Switchback");
+                if (!switchbackPrefab)
                 {
                     Debug.LogWarning("No switchback found with name " + aez.m_environmentType + "Switchback.");
                     aez.m_render = false;
                     return;
                 }
 
-                int num = !aez.m_preBuildTrack ? Mathf.Min(aez.m_switchbackLevelSections.Count, k_maxPooledInstances) : aez.m_switchbackLevelSections.Count;
-                aez.m_switchbackInstances = new GameObject[num];
-                for (int i = 0; i < num; i++)
+                int switchbackPoolCount = !aez.m_preBuildTrack ? Mathf.Min(aez.m_switchbackLevelSections.Count, k_maxPooledInstances) : aez.m_switchbackLevelSections.Count;
+                aez.m_switchbackInstances = new GameObject[switchbackPoolCount];
+                for (int i = 0; i < switchbackPoolCount; i++)
                 {
-                    aez.m_switchbackInstances[i] = Object.Instantiate<GameObject>(resource, Vector3.zero, Quaternion.identity);
+                    aez.m_switchbackInstances[i] = Object.Instantiate<GameObject>(switchbackPrefab, Vector3.zero, Quaternion.identity);
                     aez.m_switchbackInstances[i].tag = "LevelAsset";
                     aez.m_switchbackInstances[i].hideFlags = HideFlags.HideInHierarchy;
                 }
