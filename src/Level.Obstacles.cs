@@ -258,7 +258,7 @@ public partial class Level : MonoBehaviour
 
                     // Placement uses m_platformInstances, which this method only fills when the
                     // prefab loaded.
-                    if (platformPrefab && (aez.m_bridgePlatformLevelSections.Count <= 3 || aez.m_preBuildTrackOn))
+                    if (platformPrefab && (aez.m_bridgePlatformLevelSections.Count <= k_maxPooledInstances || aez.m_preBuildTrackOn))
                     {
                         for (int j = 0; j < aez.m_bridgePlatformLevelSections.Count; j++)
                         {

@@ -182,7 +182,7 @@ public partial class Level : MonoBehaviour
 			m_previousBridgeCrumbleSection = -1;
 		}
 
-		if (m_platformInstances != null && (m_bridgePlatformLevelSections.Count <= 3 || m_preBuildTrackOn))
+		if (m_platformInstances != null && (m_bridgePlatformLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn))
 		{
 			for (int i = 0; i < m_bridgePlatformLevelSections.Count; i++)
 				PositionBridgePlatform(m_platformInstances[i],m_levelSections[m_bridgePlatformLevelSections[i]]);
