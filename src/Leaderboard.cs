@@ -311,16 +311,16 @@ public class Leaderboard
                 return false;
             }
 
-            int num = reader.ReadInt32();
+            int entryCount = reader.ReadInt32();
             Clear();
             // A count read from the file is used as the capacity. A negative value throws here.
-            m_entries.Capacity = num;
+            m_entries.Capacity = entryCount;
 
             // The player beats all friends only if no friend was read before the player's entry.
             // That relies on the file order, which is the sorted order.
             m_numFriends = 0;
             
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < entryCount; i++)
             {
                 var entry = new LeaderboardEntry(reader, version);
                 m_entries.Add(entry);
