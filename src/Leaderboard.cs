@@ -466,14 +466,12 @@ public class Leaderboard
         public void Serialise(BinaryWriter writer)
         {
 
-            #region ZALNOVIA-9755
             // Entries with no name or truck write nothing, and the count written before them
             // leaves them out.
             if (this.m_name == null || this.m_item == null)
             {   
                 return;
             }
-            #endregion
 
             writer.Write(m_rank); 
             writer.Write(m_name);
