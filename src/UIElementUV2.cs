@@ -16,56 +16,56 @@ public class UIElementUV2 : BaseMeshEffect
 		{
 			List<UIVertex> list = new List<UIVertex>();
 			helper.GetUIVertexStream(list);
-			float x;
+			float minX;
 			UIVertex uIVertex = list[0];
-			x = uIVertex.position.x;
-			float x2;
+			minX = uIVertex.position.x;
+			float maxX;
 			UIVertex uIVertex2 = list[0];
-			x2 = uIVertex2.position.x;
-			float x3;
+			maxX = uIVertex2.position.x;
+			float centreX;
 			UIVertex uIVertex3 = list[0];
-			x3 = uIVertex3.position.x;
-			float y;
+			centreX = uIVertex3.position.x;
+			float minY;
 			UIVertex uIVertex4 = list[0];
-			y = uIVertex4.position.y;
-			float y2;
+			minY = uIVertex4.position.y;
+			float maxY;
 			UIVertex uIVertex5 = list[0];
-			y2 = uIVertex5.position.y;
-			float y3;
+			maxY = uIVertex5.position.y;
+			float centreY;
 			UIVertex uIVertex6 = list[0];
-			y3 = uIVertex6.position.y;
+			centreY = uIVertex6.position.y;
 			for (int i = 1; i < list.Count; i++)
 			{
 				UIVertex uIVertex7 = list[i];
-				float x4 = uIVertex7.position.x;
-				if (x4 > x2)
+				float vertexX = uIVertex7.position.x;
+				if (vertexX > maxX)
 				{
-					x2 = x4;
+					maxX = vertexX;
 				}
-				else if (x4 < x)
+				else if (vertexX < minX)
 				{
-					x = x4;
+					minX = vertexX;
 				}
 				UIVertex uIVertex8 = list[i];
-				float y4 = uIVertex8.position.y;
-				if (y4 > y2)
+				float vertexY = uIVertex8.position.y;
+				if (vertexY > maxY)
 				{
-					y2 = y4;
+					maxY = vertexY;
 				}
-				else if (y4 < y)
+				else if (vertexY < minY)
 				{
-					y = y4;
+					minY = vertexY;
 				}
 			}
-			float num = x2 - x;
-			float num2 = y2 - y;
-			x3 = x + num / 2f;
-			y3 = y + num2 / 2f;
+			float width = maxX - minX;
+			float height = maxY - minY;
+			centreX = minX + width / 2f;
+			centreY = minY + height / 2f;
 			// Both divisors become the larger extent. With width 100 and height 200,
 			// both divisors become 200, and x spans uv 0.25 to 0.75.
 			if (forceSquare)
 			{
-				num = (num2 = Mathf.Max(num, num2));
+				width = (height = Mathf.Max(width, height));
 			}
 			UIVertex vertex = default(UIVertex);
 			for (int j = 0; j < helper.currentVertCount; j++)
@@ -75,14 +75,14 @@ public class UIElementUV2 : BaseMeshEffect
 				{
 					// Measured from the centre, so with equal divisors the shorter axis stays
 					// centred on 0.5.
-					vertex.uv1.x = (vertex.position.x - x3) / num + 0.5f;
-					vertex.uv1.y = (vertex.position.y - y3) / num2 + 0.5f;
+					vertex.uv1.x = (vertex.position.x - centreX) / width + 0.5f;
+					vertex.uv1.y = (vertex.position.y - centreY) / height + 0.5f;
 				}
 				else
 				{
 					// Each axis is stretched independently to cover 0 to 1.
-					vertex.uv1.x = (vertex.position.x - x) / num;
-					vertex.uv1.y = (vertex.position.y - y) / num2;
+					vertex.uv1.x = (vertex.position.x - minX) / width;
+					vertex.uv1.y = (vertex.position.y - minY) / height;
 				}
 				helper.SetUIVertex(vertex, j);
 			}
