@@ -16,28 +16,15 @@ public class UIElementUV2 : BaseMeshEffect
 		{
 			List<UIVertex> list = new List<UIVertex>();
 			helper.GetUIVertexStream(list);
-			float minX;
-			UIVertex uIVertex = list[0];
-			minX = uIVertex.position.x;
-			float maxX;
-			UIVertex uIVertex2 = list[0];
-			maxX = uIVertex2.position.x;
-			float centreX;
-			UIVertex uIVertex3 = list[0];
-			centreX = uIVertex3.position.x;
-			float minY;
-			UIVertex uIVertex4 = list[0];
-			minY = uIVertex4.position.y;
-			float maxY;
-			UIVertex uIVertex5 = list[0];
-			maxY = uIVertex5.position.y;
-			float centreY;
-			UIVertex uIVertex6 = list[0];
-			centreY = uIVertex6.position.y;
+			float minX = list[0].position.x;
+			float maxX = list[0].position.x;
+			float centreX = list[0].position.x;
+			float minY = list[0].position.y;
+			float maxY = list[0].position.y;
+			float centreY = list[0].position.y;
 			for (int i = 1; i < list.Count; i++)
 			{
-				UIVertex uIVertex7 = list[i];
-				float vertexX = uIVertex7.position.x;
+				float vertexX = list[i].position.x;
 				if (vertexX > maxX)
 				{
 					maxX = vertexX;
@@ -46,8 +33,7 @@ public class UIElementUV2 : BaseMeshEffect
 				{
 					minX = vertexX;
 				}
-				UIVertex uIVertex8 = list[i];
-				float vertexY = uIVertex8.position.y;
+				float vertexY = list[i].position.y;
 				if (vertexY > maxY)
 				{
 					maxY = vertexY;
