@@ -80,10 +80,10 @@ public class CrumbleBridgeSection : MonoBehaviour
 			}
 			else
 			{
-				AudioSource component = base.GetComponent<AudioSource>();
-				if (component)
+				AudioSource audioSource = base.GetComponent<AudioSource>();
+				if (audioSource)
 				{
-					component.enabled = false;
+					audioSource.enabled = false;
 				}
 			}
 			this.m_startY = this.m_transform.position.y;
