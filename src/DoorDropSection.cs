@@ -96,13 +96,13 @@ public class DoorDropSection : MonoBehaviour
 		if (prefab)
 		{
 			// create explosions seperately so they don't start when the level loads
-			GameObject particlesPlayer = Instantiate(prefab, m_doorPlayer.position, m_doorPlayer.rotation) as GameObject;
+			GameObject particlesPlayer = Instantiate(prefab, m_doorPlayer.position, m_doorPlayer.rotation);
 			// Parented to the door so the effect stays at the door position.
 			particlesPlayer.transform.parent = m_doorPlayer;
 			m_breakParticlesPlayer = particlesPlayer.GetComponent<ParticleSystem>();
 			particlesPlayer.SetActive(false);
 
-			GameObject particlesOpponent =  Instantiate(prefab, m_doorOpponent.position, m_doorOpponent.rotation) as GameObject;
+			GameObject particlesOpponent =  Instantiate(prefab, m_doorOpponent.position, m_doorOpponent.rotation);
 			particlesOpponent.transform.parent = m_doorOpponent;
 			m_breakParticlesOpponent = particlesOpponent.GetComponent<ParticleSystem>();
 			particlesOpponent.SetActive(false);
