@@ -67,10 +67,10 @@ public class UIGhostLabel : MonoBehaviour
 			}
 			else if (ghostReplay.replayType == ReplayManager.ReplayType.Zalnovia)
 			{
-				int num = int.Parse(ghostReplay.avatarInfo);
-				if (num < Game.GhostAvatars.Length)
+				int avatarIndex = int.Parse(ghostReplay.avatarInfo);
+				if (avatarIndex < Game.GhostAvatars.Length)
 				{
-					m_image.texture = (Texture)Game.GhostAvatars[num].texture;
+					m_image.texture = (Texture)Game.GhostAvatars[avatarIndex].texture;
 				}
 				else
 				{
@@ -95,7 +95,7 @@ public class UIGhostLabel : MonoBehaviour
 				m_image.texture = ((opponentAvatar < 0 || opponentAvatar >= avatarSprites.Length) ? Game.DefaultAvatar : avatarSprites[opponentAvatar].texture);
 			}
 			m_camera = Camera.main;
-			if ((bool)m_animator)
+			if (m_animator)
 			{
 				m_animator.enabled = true;
 			}
@@ -107,16 +107,16 @@ public class UIGhostLabel : MonoBehaviour
 	{
 		m_camera = Camera.main;
 		Level level = Game.Level;
-		if ((bool)level && (bool)m_camera)
+		if (level && m_camera)
 		{
 			TruckController opponentTruckController = level.OpponentTruckController;
 			if (opponentTruckController != null)
 			{
 				// m_heightOffset is a fraction of viewport height, not pixels.
-				Vector2 vector = (Vector2)m_camera.WorldToViewportPoint(opponentTruckController.m_artShell.transform.position) + m_heightOffset * Vector2.up;
+				Vector2 viewportPosition = (Vector2)m_camera.WorldToViewportPoint(opponentTruckController.m_artShell.transform.position) + m_heightOffset * Vector2.up;
 				// Turns viewport 0..1 into offsets from the canvas centre. Viewport (0.75, 0.5) on
 				// a 1920x1080 canvas gives (480, 0).
-				Vector2 anchoredPosition = Vector2.Scale(vector - 0.5f * Vector2.one, m_canvasRect.sizeDelta);
+				Vector2 anchoredPosition = Vector2.Scale(viewportPosition - 0.5f * Vector2.one, m_canvasRect.sizeDelta);
 				m_rectTransform.anchoredPosition = anchoredPosition;
 			}
 			if (m_animator != null)

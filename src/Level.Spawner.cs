@@ -53,27 +53,27 @@ public partial class Level : MonoBehaviour
 
                 // A missing tile asset leaves that surface's meshes and material unset, so a
                 // section using that surface has no source to build from.
-                if ((bool)tileAAsset)
+                if (tileAAsset)
                 {
                     GetTileAssets(tileAAsset, ref m_tileASourceMesh, ref m_tileAStartSourceMesh, ref m_tileAEndSourceMesh, ref m_tileASourceMaterial, tileAName);
                 }
-                if ((bool)tileBAsset)
+                if (tileBAsset)
                 {
                     GetTileAssets(tileBAsset, ref m_tileBSourceMesh, ref m_tileBStartSourceMesh, ref m_tileBEndSourceMesh, ref m_tileBSourceMaterial, tileBName);
                 }
-                if ((bool)tileCAsset)
+                if (tileCAsset)
                 {
                     GetTileAssets(tileCAsset, ref m_tileCSourceMesh, ref m_tileCStartSourceMesh, ref m_tileCEndSourceMesh, ref m_tileCSourceMaterial, tileCName);
                 }
-                if ((bool)tileDAsset)
+                if (tileDAsset)
                 {
                     GetTileAssets(tileDAsset, ref m_tileDSourceMesh, ref m_tileDStartSourceMesh, ref m_tileDEndSourceMesh, ref m_tileDSourceMaterial, tileDName);
                 }
-                if ((bool)tileEAsset)
+                if (tileEAsset)
                 {
                     GetTileAssets(tileEAsset, ref m_tileESourceMesh, ref m_tileEStartSourceMesh, ref m_tileEEndSourceMesh, ref m_tileESourceMaterial, tileEName);
                 }
-                if ((bool)tileFAsset)
+                if (tileFAsset)
                 {
                     GetTileAssets(tileFAsset, ref m_tileFSourceMesh, ref m_tileFStartSourceMesh, ref m_tileFEndSourceMesh, ref m_tileFSourceMaterial, tileFName);
                 }
@@ -90,7 +90,7 @@ public partial class Level : MonoBehaviour
                 // their surface types, instead of one per section.
                 int numberOfHillParts = m_preBuildTrackOn // Stop kicking when level is pre-built.
                     ? m_hillLevelSections.Count
-                    : Mathf.Min(m_hillLevelSections.Count, 3); // Create max 3 hill meshes and change their surface types, instead of constantly creating new ones.
+                    : Mathf.Min(m_hillLevelSections.Count, k_maxPooledInstances); // Create max 3 hill meshes and change their surface types, instead of constantly creating new ones.
                 m_hillMeshes = new Mesh[numberOfHillParts];
                 m_hillMeshRenderers = new MeshRenderer[numberOfHillParts];
                 // Colliders, effector colliders and effectors come in pairs per hill part: index
@@ -160,8 +160,8 @@ public partial class Level : MonoBehaviour
                     // The player effector acts on "Player Near", "Player Far" and "Antenna
                     // Player".
                     m_hillEffectors[i * 2].forceTarget = m_hillEffectors[i * 2 + 1].forceTarget = EffectorSelection2D.Collider;
-                    ((Effector2D)m_hillEffectors[i * 2]).colliderMask = LayerMask.GetMask(new string[] { "Player Only", "Opponent Only" });
-                    ((Effector2D)m_hillEffectors[i * 2 + 1]).colliderMask = LayerMask.GetMask(new string[] { "Player Near", "Player Far", "Antenna Player" });
+                    m_hillEffectors[i * 2].colliderMask = LayerMask.GetMask(new string[] { "Player Only", "Opponent Only" });
+                    m_hillEffectors[i * 2 + 1].colliderMask = LayerMask.GetMask(new string[] { "Player Near", "Player Far", "Antenna Player" });
 
                     // When pre-building, objects start inactive and are turned back on below once
                     // their section is built. The player collider object is never turned off here.
@@ -177,7 +177,7 @@ public partial class Level : MonoBehaviour
                 // With more than 3 sections and no pre-build, nothing is built here, and m_hillIDs
                 // and m_previousHillSection keep their values. Then the count of hill parts is at
                 // most 3, so indexing by section i here stays within the arrays.
-                if (m_hillLevelSections.Count <= 3 || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
+                if (m_hillLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
                 {
                     for (int i = 0; i < m_hillLevelSections.Count; ++i)
                     {
@@ -227,7 +227,7 @@ public partial class Level : MonoBehaviour
                     false,
                     fallbackEnvironment + "Background",
                     defaultEnvironment + "Background");
-                if ((bool)backgroundAsset)
+                if (backgroundAsset)
                 {
                     m_backgroundInstance = Instantiate(backgroundAsset, Vector3.zero, Quaternion.identity);
                     m_backgroundInstance.tag = "LevelAsset";
@@ -254,7 +254,7 @@ public partial class Level : MonoBehaviour
                     false,
                     fallbackEnvironment + startlineAssetName,
                     defaultEnvironment + startlineAssetName);
-                if ((bool)startlineAsset)
+                if (startlineAsset)
                 {
                     m_startlineInstance = Instantiate(startlineAsset, Vector3.zero, Quaternion.identity);
                     m_startlineInstance.tag = "LevelAsset";
@@ -268,7 +268,7 @@ public partial class Level : MonoBehaviour
                     m_startlineCollider.sharedMaterial = GetHillPhysicsMaterial(m_startlineSurfaceType, true);
                     m_startlineCollider.enabled = true;
                     StartlineSection startSection = m_startlineInstance.GetComponent<StartlineSection>();
-                    if ((bool)startSection)
+                    if (startSection)
                     {
                         startSection.SetSurfaceType(m_startlineSurfaceType);
                     }
@@ -288,7 +288,7 @@ public partial class Level : MonoBehaviour
                     fallbackEnvironment + "FinishLine",
                     defaultEnvironment + "FinishLine");
                 // A missing finish line asset clears m_render, which also skips car crushing.
-                if (!(bool)finishline)
+                if (!finishline)
                     m_render = false;
                 else
                 {
@@ -313,12 +313,12 @@ public partial class Level : MonoBehaviour
                     defaultEnvironment + "CarCrushing");
                 // A missing prefab or one without a CarCrushingSection turns rendering off rather
                 // than placing broken obstacles.
-                if (!(bool)carCrushing)
+                if (!carCrushing)
                 {
                     Debug.LogWarning("No car crushing tile found with name " + m_environmentType + "CarCrushing.");
                     m_render = false;
                 }
-                else if (!(bool)carCrushing.GetComponent<CarCrushingSection>())
+                else if (!carCrushing.GetComponent<CarCrushingSection>())
                 {
                     Debug.LogWarning("No CarCrushingSection script found on " + carCrushing.name);
                     m_render = false;
@@ -329,7 +329,7 @@ public partial class Level : MonoBehaviour
                     // moved between sections.
                     int numberOfCarCrushingParts = m_preBuildTrackOn
                         ? m_carCrushingLevelSections.Count
-                        : Mathf.Min(m_carCrushingLevelSections.Count, 3); // Create a max of three and move to different positions.
+                        : Mathf.Min(m_carCrushingLevelSections.Count, k_maxPooledInstances); // Create a max of three and move to different positions.
                     m_carCrushingInstances = new GameObject[numberOfCarCrushingParts];
                     m_carCrushingSections = new CarCrushingSection[numberOfCarCrushingParts];
                     m_carCrushingControllers = new List<CarCrushController>();
@@ -345,7 +345,7 @@ public partial class Level : MonoBehaviour
 
                     // As with hills, more than 3 sections without pre-build leaves the instances
                     // inactive and unplaced here.
-                    if (m_carCrushingLevelSections.Count <= 3 || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
+                    if (m_carCrushingLevelSections.Count <= k_maxPooledInstances || m_preBuildTrackOn) // Only if we doesn't have alot of shapes or if we pre-build them.
                     {
                         for (int i = 0; i < m_carCrushingLevelSections.Count; ++i)
                         {
