@@ -172,7 +172,7 @@ public class TruckAudioCurvePlayer
     /// Curve time of the main playing curve (0.0 - TotalCurveLength)
     /// </summary>
     public float CurveTime
-    { get { return m_main.CurveTime; } }
+    { get { return m_main == null ? 0 : m_main.CurveTime; } }
 
     public TruckAudioCurve MainCurve
     { 
@@ -261,20 +261,20 @@ public class TruckAudioCurvePlayer
 
         m_main = new CurveState(curve);
 
-        // Walks forward in 0.05 s steps and stops at the first sample whose difference grows. That
-        // sample is one step past the closest point found. If the difference never grows, the
-        // start time stays 0.
+        // Walks forward in 0.05 s steps and stops at the first sample whose difference grows, so
+        // the start time is the last sample before it, the closest point found. If the difference
+        // never grows, it is the last sample.
         for (float curveTime = 0; curveTime < curve.Length; curveTime += curveStep)
         {
             float currentDifference = Mathf.Abs(curve.GetVolume(curveTime) - volume);
             
             if (currentDifference > lastDifference)
             {
-                m_main.CurveTime = curveTime;
                 break;
             }
 
             lastDifference = currentDifference;
+            m_main.CurveTime = curveTime;
         }
     }
 
@@ -303,11 +303,11 @@ public class TruckAudioCurvePlayer
 
             if (currentDifference > lastDifference)
             {
-                m_main.CurveTime = curveTime;
                 break;
             }
 
             lastDifference = currentDifference;
+            m_main.CurveTime = curveTime;
         }
     }
 

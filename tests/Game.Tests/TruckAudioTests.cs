@@ -43,16 +43,24 @@ public class TruckAudioTests : SceneTest
 		Assert.Equal(0.2f, player.Volume, 3);
 		Assert.False(player.IsFinished);
 
-		// Volume 0.2 is reached at 0.4 s on the rising curve; the search stops one 0.05 s step past it.
+		// Volume 0.2 is reached at 0.4 s on the rising curve.
 		player.PlayFromClosestVolume(rev);
-		Assert.Equal(0.45f, player.CurveTime, 2);
-		// Pitch 0.725 is reached at 1.55 s on a falling curve.
+		Assert.Equal(0.4f, player.CurveTime, 2);
+		// Pitch 0.7 is reached at 1.6 s on a falling curve.
 		player.PlayFromClosestPitch(Curve(1f, 0f, 1.5f, 0.5f));
 		Assert.Equal(1.6f, player.CurveTime, 2);
 		Run(player, 20);
 		Assert.False(player.IsFinished);
 		Run(player, 6);
 		Assert.True(player.IsFinished);
+
+		// A level as loud as the rising curve's end, or as high as its pitch's end, is entered at its last step.
+		player.Play(Curve(1f, 1f, 1.5f, 1.5f));
+		player.PlayFromClosestVolume(rev);
+		Assert.Equal(1.95f, player.CurveTime, 1);
+		player.Play(Curve(1f, 1f, 1.5f, 1.5f));
+		player.PlayFromClosestPitch(rev);
+		Assert.Equal(1.95f, player.CurveTime, 1);
 	}
 
 	[Fact]
@@ -66,6 +74,7 @@ public class TruckAudioTests : SceneTest
 		Assert.Equal(0f, player.Volume);
 		Assert.Equal(0f, player.Pitch);
 		Assert.True(player.IsFinished);
+		Assert.Equal(0f, player.CurveTime);
 
 		player.CrossFade(Curve(0.6f, 0.6f, 1f, 1f));
 		Run(player, 1);

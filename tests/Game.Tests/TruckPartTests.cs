@@ -80,7 +80,7 @@ public class TruckPartTests : SceneTest
 		// The rev curve climbs from pitch 1 to 2 over a second, entered at the idle's pitch.
 		Race.Hold(hud, "Gas");
 		Frames(30);
-		Assert.Equal(1.53f, engine.pitch, 2);
+		Assert.Equal(1.48f, engine.pitch, 2);
 		Frames(40);
 		Assert.Equal(2f, engine.pitch, 3);
 		Assert.Equal(1f, engine.volume, 3);
