@@ -52,11 +52,11 @@ public class ZalnoviaAnimatedUI : MonoBehaviour {
 																.DoOnError(e => {
 																})
 																.DoOnCompleted(() => {
-																	// The callback runs before sleeping, so it may wake
+																	// The callback runs after sleeping, so it may wake
 																	// the animator again with a new trigger.
-																	m_callback?.Invoke();
 																	SleepAnimator();
 																	m_sleepDisposable = null;
+																	m_callback?.Invoke();
 																})
 																.Subscribe();
 				}

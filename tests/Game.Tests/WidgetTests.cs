@@ -101,6 +101,11 @@ public class WidgetTests : SceneTest
 		Assert.False(animator.enabled);
 		Assert.False(animatedUI.enabled);
 
+		// A callback that sets another trigger plays that animation in turn.
+		bool chained = false;
+		animatedUI.SetTrigger("Pressed", () => animatedUI.SetTrigger("Released", () => chained = true));
+		Assert.True(FramesUntil(() => chained, 200));
+
 		// Without a controller nothing can play, so the callback runs at once.
 		bool atOnce = false;
 		Make<ZalnoviaAnimatedUI>("Brake").SetTrigger("Pressed", () => atOnce = true);
