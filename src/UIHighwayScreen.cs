@@ -99,8 +99,8 @@ public class UIHighwayScreen : ZalnoviaScreenBase
         {
             if (i == index) // selected prize
             {
-                // The pick is always shown on the first selected card, whichever slot was tapped.
-                m_selectedCards[0].FlipPrize(prize);
+                // The pick is shown on the selected card of the tapped slot.
+                m_selectedCards[i].FlipPrize(prize);
             }
             else if (m_notSelectedCards[i].isActiveAndEnabled) // others
             {

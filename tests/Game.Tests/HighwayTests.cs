@@ -142,14 +142,14 @@ public class HighwayTests : SceneTest
 		card.OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
-	static Transform Card(UIHighwayScreen screen, int slot)
+	static Transform Card(UIHighwayScreen screen, int slot, bool picked = false)
 	{
-		return screen.transform.Find(slot < 0 ? "Cards/SelectedCard" : "Cards/Card" + slot);
+		return screen.transform.Find((picked ? "Cards/SelectedCard" : "Cards/Card") + slot);
 	}
 
-	static string Face(UIHighwayScreen screen, int slot)
+	static string Face(UIHighwayScreen screen, int slot, bool picked = false)
 	{
-		Transform card = Card(screen, slot);
+		Transform card = Card(screen, slot, picked);
 		HighwayManager highway = Game.HighwayManager;
 		string amount = card.Find("Amount").GetComponent<ZalnoviaText>().text;
 		return card.Find("Background").GetComponent<Image>().sprite == highway.failCardBG ? "roadblock" : card.Find("Icon").GetComponent<Image>().sprite.name + " " + amount;
@@ -176,7 +176,7 @@ public class HighwayTests : SceneTest
 			Assert.Equal("0", Text(screen, "Miles/Mile0/Number"));
 			Assert.Equal(4, ActiveCards(screen));
 			Pick(screen, 1);
-			Assert.Equal("Premium 10", Face(screen, -1));
+			Assert.Equal("Premium 10", Face(screen, 1, true));
 			Assert.Equal(new[] { "Prestige 2", "Stamina 5", "Workshop 4" }, new[] { Face(screen, 0), Face(screen, 2), Face(screen, 3) });
 			Assert.True(screen.transform.Find("ClaimButton").GetComponent<Button>().interactable);
 			// The pick moves away: the tapped card leaves the hand.
@@ -196,7 +196,7 @@ public class HighwayTests : SceneTest
 			Assert.False(screen.transform.Find("Prizes/Workshop").gameObject.activeSelf);
 			Assert.Equal(3, ActiveCards(screen));
 			Pick(screen, 0);
-			Assert.Equal("Workshop 3", Face(screen, -1));
+			Assert.Equal("Workshop 3", Face(screen, 0, true));
 			Assert.Equal(new[] { "Premium 20", "roadblock" }, new[] { Face(screen, 1), Face(screen, 2) }.OrderBy(f => f));
 
 			// A request retried while the claim is being confirmed: its popup goes, the confirmation stays.
@@ -236,7 +236,7 @@ public class HighwayTests : SceneTest
 			UIHighwayScreen screen = Enter();
 			Pick(screen, 2);
 
-			Assert.Equal("roadblock", Face(screen, -1));
+			Assert.Equal("roadblock", Face(screen, 2, true));
 			Assert.Equal(new[] { "Premium 50", "Workshop 2" }, new[] { Face(screen, 0), Face(screen, 1) }.OrderBy(f => f));
 			Assert.False(screen.transform.Find("ClaimButton").GetComponent<Button>().interactable);
 			TestServer.Click(screen.transform.Find("ContinueButton"));
@@ -257,7 +257,7 @@ public class HighwayTests : SceneTest
 			Assert.Equal(60, Game.Currency.GetBalance("Premium"));
 			Assert.Equal(3, ActiveCards(screen));
 			Pick(screen, 0);
-			Assert.Equal("Premium 50", Face(screen, -1));
+			Assert.Equal("Premium 50", Face(screen, 0, true));
 
 			// The next mile is lost too: backing out of the offer gives the run up and leaves the highway.
 			server.m_answers["api/game/highwaytowealth/continue"] = r => Run(4, Prize(premium: 80), Prize(premium: 60), true, false, Prize(stamina: 3));
