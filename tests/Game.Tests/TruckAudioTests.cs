@@ -54,13 +54,13 @@ public class TruckAudioTests : SceneTest
 		Run(player, 6);
 		Assert.True(player.IsFinished);
 
-		// A level as loud as the rising curve's end, or as high as its pitch's end, is entered at its last step.
+		// A level as loud as the rising curve's end, or as high as its pitch's end, is entered at its last sample, the end.
 		player.Play(Curve(1f, 1f, 1.5f, 1.5f));
 		player.PlayFromClosestVolume(rev);
-		Assert.Equal(1.95f, player.CurveTime, 1);
+		Assert.Equal(2f, player.CurveTime, 2);
 		player.Play(Curve(1f, 1f, 1.5f, 1.5f));
 		player.PlayFromClosestPitch(rev);
-		Assert.Equal(1.95f, player.CurveTime, 1);
+		Assert.Equal(2f, player.CurveTime, 2);
 	}
 
 	[Fact]
